@@ -1,0 +1,10 @@
+namespace zenmetor.Gluon
+{
+	/// <summary>
+	/// Gives access to a shared Gluon instance.
+	/// </summary>
+	public interface GluonFactory
+	{
+		Gluon Gluon { get; }
+	}
+}

@@ -1,0 +1,11 @@
+using pellaNo;
+
+public class gtMutex
+{
+	/// <summary>
+	/// The name argument is not used.
+	/// </summary>
+	public gtMutex(string mutexName)
+	{
+	}
+}

@@ -1,0 +1,12 @@
+namespace pellaNo.IO
+{
+	/// <summary>
+	/// Chooses the compression backend.
+	/// </summary>
+	public enum CompressionType
+	{
+		ZLib,
+		GLib,
+		NativeCode
+	}
+}
