@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using pellaNo;
-using pellaNo.Animation;
 using pellaNo.GameSystems;
 using pellaNo.Manager;
 using pellaNo.Objects;

@@ -214,7 +214,7 @@ public class ChatManager : gtComponent
             // sent as is.
             if (gluonChat.ShouldFilterProfanity && 
                 gtScriptableObject<gtStringManager>.Exists() && 
-                (type == gtGluonChat.MessageTypes.User) && 
+                (type == gtGluonChat.MessageTypes.Chat) && 
                 gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(message))
             {
                 var popupTitle = listMan.GetRandomItem(gtHelpers.Hash("group_popup_error_text:chat_message_profanity_title"));

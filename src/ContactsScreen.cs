@@ -6,7 +6,6 @@ using pellaNo.Manager;
 using pellaNo.UI;
 using Prime31;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 public class ContactsScreen : UICanvasScreen, gtScrollRectItemCreator
 {

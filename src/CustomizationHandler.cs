@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using pellaNo;
 using pellaNo.Rendering;
-using pellaNo.Rendering.NPC;
 
 
 /// <summary>

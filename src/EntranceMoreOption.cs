@@ -1,4 +1,3 @@
-using gtFramework;
 using pellaNo;
 using pellaNo.UI;
 using UnityEngine;

@@ -1,11 +1,9 @@
-using gtFramework;
 using pellaNo;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.UI;
 using System.Collections.Generic;
 using UnityEngine;
-using strange.extensions.injector.api;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,11 +1,8 @@
-using ASocial_Plugin;
 using Prime31;
 using System;
 using System.Collections.Generic;
-using pellaNo.Backend;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
-using pellaNo.Story.Objects;
 using pellaNo.Social;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using pellaNo.Backend;
 using pellaNo.GameSystems;
 using pellaNo.Manager;
 using pellaNo.Social;

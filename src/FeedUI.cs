@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using pellaNo;
 using pellaNo.UI;
 
 public class FeedUI : UISceneScreen, gtScrollRectItemCreator
@@ -199,7 +200,7 @@ public class FeedUI : UISceneScreen, gtScrollRectItemCreator
                         // overflow. Its VariableTable flag then goes from 0 to 1 so later opens
                         // skip it.
                         if (post.PostTime <= gtTime.SecondsSince1970() && 
-                            (ulong)gtTime.SecondsSince1970() < ((ulong)post.PostTime + post.LifeTime) &&
+                            (ulong)gtTime.SecondsSince1970() < ((ulong)post.PostTime + (ulong)post.LifeTime) &&
                             vt.GetValue(post.Id) == 0)
                         {
                             vt.SetValue(post.Id, 1);

@@ -120,7 +120,7 @@ public class GachaScreen : UICanvasScreen, gtScrollRectItemCreator
 		{
 			// A box is listed if it is a Juicebox, or a group, kred or party box while the player
 			// is in a group or the box is pending. Either way it must be active or pending.
-			if (box.Type == GachaDataManager.GiftboxType.Juicebox ||
+			if (box.Type == GachaDataManager.GiftboxType.DailyBox ||
 				   ((box.Type == GachaDataManager.GiftboxType.GroupBox ||
 					 box.Type == GachaDataManager.GiftboxType.KredBox ||
 					 box.Type == GachaDataManager.GiftboxType.PartyBox) &&
@@ -172,7 +172,7 @@ public class GachaScreen : UICanvasScreen, gtScrollRectItemCreator
 		}
 		else
 		{
-			BottomHUD.UpdateOkButton();
+			BottomHUD.UpdateOkButton(false);
 
 			Shutdown();
 		}
@@ -251,7 +251,7 @@ public class GachaScreen : UICanvasScreen, gtScrollRectItemCreator
 		{
 			gachaManager.OnReturnToGame();
 		}
-		BottomHUD.UpdateOkButton();
+		BottomHUD.UpdateOkButton(false);
 		Shutdown();
 	}
 

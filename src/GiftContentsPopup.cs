@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using pellaNo.Rendering;
-using pellaNo.Events;
 
 /// <summary>
 /// Gift contents.
@@ -100,7 +99,7 @@ public class GiftContentsPopup : SimplePopup
             {
                foreach (var reward in rewards)
                {
-                  if (reward.RewardType == PromoReward.PromoRewardType.GIFTBOX)
+                  if (reward.RewardType == PromoRewardTypes.Giftbox)
                   {
                      giftboxes.Add(reward.StringValue1);
                   }

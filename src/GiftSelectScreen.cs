@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using pellaNo;
 using pellaNo.UI;
-using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using CustomLog;
 
 /// <summary>
 /// Screen flow: the player picks one of nine boxes, the prize is shown by GiftboxOpenUI, then the

@@ -1,9 +1,7 @@
 using UnityEngine;
-using DG.Tweening;
 using System.Collections;
 using pellaNo.UI;
 using pellaNo;
-using CustomLog;
 using UnityEngine.UI;
 
 /// <summary>

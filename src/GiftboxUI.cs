@@ -112,7 +112,7 @@ public class GiftboxUI : MonoBehaviour
 
 	private UIManager uiMan;
 
-	public void Init(string giftboxId, GachaManager gachaManager, GachaScreen.GiftboxSelectedDelegate callback, int listIndex)
+	public void Init(string giftboxId, GachaManager gachaManager, GachaScreen.GiftboxSelectedDelegate callback = null, int listIndex = 0)
 	{
 		this.giftboxId = giftboxId;
 		this.gachaManager = gachaManager;
@@ -159,7 +159,7 @@ public class GiftboxUI : MonoBehaviour
 			else
 			{
 				string backingImageName = string.Empty;
-				if (GameManager.Instance.GetGtComponent<Player>().Sex == PlayerSex.MALE)
+				if (GameManager.Instance.GetGtComponent<Player>().Sex == Player.SexType.boy)
 				{
 					backingImageName = gachaManager.Data.Giftboxes[giftboxId].GiftboxImageMale;
 				}

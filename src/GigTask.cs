@@ -1,6 +1,5 @@
 using System;
 
-using pellaNo.Core;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
 

@@ -1,10 +1,8 @@
 using pellaNo;
-using pellaNo.Core;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.Web;
 
-using P31.RestKit.Maps;
 
 using System;
 using System.Collections;
@@ -15,9 +13,6 @@ using MiniJSON;
 
 using UnityEngine;
 using UnityEngine.Serialization;
-using AWS.Core;
-using AWS.S3;
-using Chat;
 
 public class HeadshotStudio : gtComponent
 {

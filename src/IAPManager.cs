@@ -5,14 +5,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using gtLogger = pellaNo.Utilities.gtLogger;
-
 using gtTime = pellaNo.gtTime;
-using gtHelpers = pellaNo.gtHelpers;
 
-using gtCrittercism = Crittercism.CrittercismUnity;
-
-using PromoRewardTypes = PromoReward.PromoRewardTypes;
 
 public partial class IAPManager : pellaNo.IAP.gtIAP<IAPProduct>
 {
@@ -1185,7 +1179,7 @@ public partial class IAPManager : pellaNo.IAP.gtIAP<IAPProduct>
                             {
                                 if (!string.IsNullOrEmpty(line[lineIndex]))
                                 {
-                                    accentColor = pellaNo.gtHelpers.Colour_FromHexString(line[lineIndex]);
+                                    accentColor = gtHelpers.Colour_FromHexString(line[lineIndex]);
                                 }
                             }
                             lineIndex++;

@@ -3,12 +3,10 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using pellaNo;
 using pellaNo.Manager;
-using pellaNo.Extensions;
-using pellaNo.Menus;
 using pellaNo.Objects;
 using pellaNo.UI;
-using pellaNo.Sequencer;
 using pellaNo.IAP;
+using IAP = pellaNo.IAP;
 using Prime31;
 
 //SERIALIZED FIELDS

@@ -1,7 +1,6 @@
 using pellaNo;
 using pellaNo.GameSystems;
 using pellaNo.Manager;
-using pellaNo.Network.Rest;
 using pellaNo.Objects;
 using pellaNo.UI;
 using System;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using pellaNo;
-using pellaNo.Extensions;
 using pellaNo.UI;
 
 public class LayeredSprite : MonoBehaviour {

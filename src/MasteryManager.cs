@@ -6,8 +6,6 @@ using pellaNo.Utilities;
 using UnityEngine;
 using pellaNo.Manager;
 using pellaNo.Objects;
-using FyberLitJson;
-using gtEncryption;
 using pellaNo.Localization;
 
 /// <summary>

@@ -2,7 +2,6 @@ using pellaNo;
 using pellaNo.Web;
 using pellaNo.Objects;
 using pellaNo.Manager;
-using RestKit;
 
 
 public class MessagingManager : gtMessagingManager

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using pellaNo;
 using pellaNo.Manager;
 using pellaNo.Rendering;
-using pellaNo.Scenes;
 using pellaNo.Utilities;
 using pellaNo.GameSystems;
 using UnityEngine;
@@ -823,7 +822,7 @@ public class NPC
             bool hasChanges = saveDataMedium.Dirty;
             if (saveDataMedium.DoFinalize())
             {
-                GameManager.Instance.GetGtComponent<pellaNo.Manager.SaveGameManager>().RegisterSaveData(saveDataMedium, bucket, hasChanges);
+                GameManager.Instance.GetGtComponent<pellaNo.Manager.gtSaveGameManager>().RegisterSaveData(saveDataMedium, bucket, hasChanges);
                 return true;
             }
         }
@@ -839,7 +838,7 @@ public class NPC
             bool hasChanges = saveDataLow.Dirty;
             if (saveDataLow.DoFinalize())
             {
-                GameManager.Instance.GetGtComponent<pellaNo.Manager.SaveGameManager>().RegisterSaveData(saveDataLow, bucket, hasChanges);
+                GameManager.Instance.GetGtComponent<pellaNo.Manager.gtSaveGameManager>().RegisterSaveData(saveDataLow, bucket, hasChanges);
                 return true;
             }
         }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using pellaNo.Elements;
 using pellaNo.Utilities;
 using pellaNo.Objects;
 using System;
@@ -177,8 +176,8 @@ public class NavigationButton : gtNavigationButton
 		if (locked)
 		{
 			var lockReason = GameManager.Instance.GetGtComponent<ListManager>();
-			var lockTitle = lockReason.GetRandomItem(pellaNo.Utilities.gtHelpers.Hash("popup_text:location_lock_title"));
-			var lockMessage = lockReason.GetRandomItem(pellaNo.Utilities.gtHelpers.Hash("popup_text:location_lock"));
+			var lockTitle = lockReason.GetRandomItem(gtHelpers.Hash("popup_text:location_lock_title"));
+			var lockMessage = lockReason.GetRandomItem(gtHelpers.Hash("popup_text:location_lock"));
 			GameManager.Instance.GetGtComponent<PopupManager>().PopupSimple(lockTitle, lockMessage, "okay", null, "popup_lock", true, false);
 		}
 		else if (numOptions == 1)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using pellaNo.GameSystems;
 using pellaNo.Manager;
-using pellaNo.Managers;
 using UnityEngine;
 
 /// <summary>

@@ -7,7 +7,6 @@ using pellaNo.Utilities;
 using System.Collections.Generic;
 using pellaNo.Manager;
 using pellaNo.UI;
-using pellaNo.Elements;
 using pellaNo.GameSystems;
 
 /// <summary>

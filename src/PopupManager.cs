@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using pellaNo.Reflection;
 using pellaNo.Manager;
 using pellaNo.GameSystems;
 using pellaNo.Objects;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using FyberPlugin;
-using FyberLitJson;
 using pellaNo;
 using pellaNo.Utilities;
 using pellaNo.Objects;

@@ -237,7 +237,7 @@ public class Promo
 			    groupMan.JoinedGroup != null && 
 			    promoManager.GvgServer != null )
 			{
-				RemoteConstantManager remoteConstants = GameManager.Instance.GetGtComponent<NetworkManager>().RemoteConstantManager;
+				pellaNo.Web.gtRemoteConstantsManager remoteConstants = GameManager.Instance.GetGtComponent<NetworkManager>().RemoteConstantManager;
 				int minGroupSize = remoteConstants.Get< int >( "gvg_group_size", 2 );
 				
 				if( timeTillGvgMatch == uint.MaxValue && groupMan.JoinedGroup.Members != null && 
@@ -248,7 +248,7 @@ public class Promo
 						if( errorCode == GvgNetworkLayer.GvgServerErrorCode.GROUP_NOT_IN_EVENT )
 						{
 							promoManager.GvgServer.QueueGroup( GvgEventId, groupMan.JoinedGroup.Id, ( GvgNetworkLayer.GvgServerErrorCode errorCode2 ) => {
-								if( errorCode2 != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+								if( errorCode2 != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 								{
 									promoManager.GvgServer.HandleServerError( errorCode2 );
 									gtCrittercism.LogHandledException( string.Format( "Promo.StartPromo - QueueGroup returned: {0}", errorCode2.ToString() ) );
@@ -260,7 +260,7 @@ public class Promo
 							});
 						}
 						// if error, throw error.
-						else if( errorCode != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+						else if( errorCode != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 						{
 							promoManager.GvgServer.HandleServerError( errorCode );
 							gtCrittercism.LogHandledException( string.Format( "Promo.StartPromo - GetGroupStatus returned: {0}", errorCode.ToString() ) );
@@ -305,7 +305,7 @@ public class Promo
 					if( errorCode == GvgNetworkLayer.GvgServerErrorCode.GROUP_NOT_IN_EVENT )
 					{
 						promoManager.GvgServer.QueueGroup( GvgEventId, groupMan.JoinedGroup.Id, ( GvgNetworkLayer.GvgServerErrorCode errorCode2 ) => {
-							if( errorCode2 != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+							if( errorCode2 != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 							{
 								promoManager.GvgServer.HandleServerError( errorCode2 );
 								gtCrittercism.LogHandledException( string.Format( "Promo.UpdatePromo - QueueGroup returned: {0}", errorCode2.ToString() ) );
@@ -316,7 +316,7 @@ public class Promo
 						});
 					}
 					// if error, throw error.
-					else if( errorCode != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+					else if( errorCode != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 					{
 						promoManager.GvgServer.HandleServerError( errorCode );
 						gtCrittercism.LogHandledException( string.Format( "Promo.UpdatePromo - GetGroupStatus returned: {0}", errorCode.ToString() ) );
@@ -334,7 +334,7 @@ public class Promo
 				{
 					updateTimeElapsed = 0f;
 					promoManager.GvgServer.GetMatchLeaderboard( GvgEventId, groupMan.JoinedGroup.Id, ( GvgNetworkLayer.GvgServerErrorCode errorCode ) => {
-						if( errorCode != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+						if( errorCode != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 						{
 							promoManager.GvgServer.HandleServerError( errorCode );
 							gtCrittercism.LogHandledException( string.Format( "Promo.UpdatePromo - GetMatchLeaderboard returned: {0}", errorCode.ToString() ) );
@@ -362,7 +362,7 @@ public class Promo
 				{
 					varTable.SetValue( "gvg_started", 0 );
 					promoManager.GvgServer.GetMatchLeaderboard( GvgEventId, groupMan.JoinedGroup.Id, ( GvgNetworkLayer.GvgServerErrorCode errorCode ) => {
-						if( errorCode == GvgNetworkLayer.GvgServerErrorCode.NO_ERROR || errorCode == GvgNetworkLayer.GvgServerErrorCode.EVENT_EXPIRED )
+						if( errorCode == GvgNetworkLayer.GvgServerErrorCode.SUCCESS || errorCode == GvgNetworkLayer.GvgServerErrorCode.EVENT_EXPIRED )
 						{
 							promoManager.CompletePromo( this );
 							GiveGvgRewards( promoManager.GvgServer.LeaderboardData.Placement, promoManager.GvgServer.GetGroupPoints() );
@@ -645,7 +645,7 @@ public class Promo
 		return 0;
 	}
 
-	public bool GiveAllRewards( bool dropCurrency )
+	public bool GiveAllRewards( bool dropCurrency = true )
 	{
 		if( IsInGracePeriod )
 		{
@@ -768,7 +768,7 @@ public class Promo
 		if( groupMan.JoinedGroup != null && promoManager.GvgServer != null )
 		{
 			promoManager.GvgServer.GetMatchLeaderboard( GvgEventId, groupMan.JoinedGroup.Id, ( GvgNetworkLayer.GvgServerErrorCode errorCode ) => {
-				if( errorCode != GvgNetworkLayer.GvgServerErrorCode.NO_ERROR )
+				if( errorCode != GvgNetworkLayer.GvgServerErrorCode.SUCCESS )
 				{
 					promoManager.GvgServer.HandleServerError( errorCode );
 					gtCrittercism.LogHandledException( string.Format( "Promo.HandleGroupMatched - GetMatchLeaderboard returned: {0}", errorCode.ToString() ) );

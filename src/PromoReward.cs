@@ -82,7 +82,7 @@ public class PromoReward {
                 break;
             default:
                 // The message leaves out sticker, even though the switch accepts it.
-                pellaNo.gtLogger.LogError("manager", "Invalid Promo Reward Type: " + rewardTypeString + " Supported types are: currency, clothing, giftbox");
+                gtLogger.LogError("manager", "Invalid Promo Reward Type: " + rewardTypeString + " Supported types are: currency, clothing, giftbox");
             break;
         }
     }

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using pellaNo;
 using pellaNo.IO;
 using pellaNo.UI;
-using pellaNo.Level;
 using pellaNo.Manager;
 using pellaNo.Web;
 

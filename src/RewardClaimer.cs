@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using pellaNo;
 using pellaNo.Manager;
 using pellaNo.Objects;
+using IAP = pellaNo.IAP;
 
 public class ClaimableIAP : IClaimable
 {

@@ -8,7 +8,6 @@ using pellaNo.GameSystems;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.Rendering;
-using pellaNo.Tasks;
 
 /// <summary>
 /// Game-specific scene manager. It saves the last world scene and project, charges for air travel,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using P31.Models;
 
 using pellaNo;
 using pellaNo.Manager;

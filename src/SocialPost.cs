@@ -1,5 +1,3 @@
-using ObbeVel.API;
-using ObbeVel.Managers;
 using pellaNo;
 using pellaNo.Manager;
 using pellaNo.UI;

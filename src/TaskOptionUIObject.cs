@@ -1,5 +1,4 @@
 using pellaNo;
-using pellaNo.Data;
 using pellaNo.GameSystems;
 using pellaNo.UI;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using pellaNo;
 using pellaNo.GameSystems;
 using pellaNo.Manager;
 using pellaNo.Objects;

@@ -1,11 +1,8 @@
 using UnityEngine;
-using gtGame;
-using pellaNo.Utils;
 using pellaNo;
 using pellaNo.UI;
 using System.Collections.Generic;
 using pellaNo.GameSystems;
-using pellaNo.GameSystems.Store;
 
 /// <summary>
 /// Top bar view. It reads player values once in Awake, then follows changes through PlayerData and

@@ -10,13 +10,20 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>Runs the engine's frames; the host program and the tests call it. Not a Unity API.</summary>
-    public static class FrameDriver
+    public static partial class FrameDriver
     {
         /// <summary>Runs one frame of the given length in seconds.</summary>
         public static void Step(float deltaTime = 1f / 30f) { Engine.Step(deltaTime); }
         public static void Run(int frames, float deltaTime = 1f / 30f) { for (int i = 0; i < frames; i++) Engine.Step(deltaTime); }
         /// <summary>Destroys every object and clears the frame state, as loading a new empty scene with nothing kept would.</summary>
         public static void Reset() { Engine.Reset(); }
+        /// <summary>Makes a prefab: an asset object outside the scene whose components don't wake, for Instantiate to copy.</summary>
+        public static GameObject NewPrefab(string name)
+        {
+            var go = new GameObject(name, true);
+            go.isAsset = true;
+            return go;
+        }
         /// <summary>How many exceptions the game's code has thrown into the engine (the engine logs them and goes on).</summary>
         public static int ExceptionCount { get { return Engine.exceptionCount; } }
     }
@@ -252,9 +259,9 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
+    public partial class YieldInstruction { }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
@@ -271,36 +278,36 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed partial class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;
         internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
+    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
         internal readonly float seconds;
         internal float until;
         public WaitForSecondsRealtime(float time) { seconds = time; until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed partial class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
     }
-    public sealed class WaitWhile : CustomYieldInstruction
+    public sealed partial class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
@@ -315,7 +322,7 @@ namespace UnityEngine
         public bool allowSceneActivation { get; set; } = true;
     }
 
-    public static class Time
+    public static partial class Time
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         public static float time { get; private set; }

@@ -199,7 +199,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
-        internal bool awakened;
+        /// <summary>A prefab: an asset outside the scene, never awake, copied by Instantiate.</summary>
+        internal bool isAsset;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -212,7 +213,6 @@ namespace UnityEngine
             this.name = name;
             Transform t = new Transform();
             Attach(t);
-            awakened = !shell;
         }
 
         public GameObject gameObject { get { return this; } }
@@ -222,7 +222,7 @@ namespace UnityEngine
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
         {
-            get { return !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+            get { return !destroyed && !isAsset && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
         public bool isStatic { get; set; }
         public bool CompareTag(string t) { return tag == t; }

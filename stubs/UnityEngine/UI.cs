@@ -12,13 +12,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public abstract class UnityEventBase
+    public abstract partial class UnityEventBase
     {
         public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public partial class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
@@ -27,7 +27,7 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public partial class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
@@ -36,7 +36,7 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0) { foreach (var a in listeners.ToArray()) a(arg0); }
     }
     [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
+    public partial class UnityEvent<T0, T1> : UnityEventBase
     {
         readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
@@ -48,23 +48,23 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
+    public partial interface IEventSystemHandler { }
+    public partial interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public partial interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public partial interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public partial interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public partial interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public partial interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public partial interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public partial interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public partial interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+    public partial interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+    public partial interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+    public partial interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public partial interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public partial interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
 
-    public class UIBehaviour : MonoBehaviour
+    public partial class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
@@ -80,7 +80,7 @@ namespace UnityEngine.EventSystems
         public bool IsDestroyed() { return this == null; }
     }
 
-    public class BaseEventData
+    public partial class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { currentInputModule = null; }
         public object currentInputModule { get; }
@@ -90,7 +90,7 @@ namespace UnityEngine.EventSystems
         public void Reset() { used = false; }
     }
 
-    public struct RaycastResult
+    public partial struct RaycastResult
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
@@ -102,7 +102,7 @@ namespace UnityEngine.EventSystems
         public void Clear() { this = default(RaycastResult); }
     }
 
-    public class PointerEventData : BaseEventData
+    public partial class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
@@ -129,22 +129,22 @@ namespace UnityEngine.EventSystems
         public List<GameObject> hovered = new List<GameObject>();
     }
 
-    public abstract class BaseRaycaster : UIBehaviour
+    public abstract partial class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority { get { return int.MinValue; } }
         public virtual int renderOrderPriority { get { return int.MinValue; } }
     }
-    public class PhysicsRaycaster : BaseRaycaster
+    public partial class PhysicsRaycaster : BaseRaycaster
     {
         public override Camera eventCamera { get { return GetComponent<Camera>(); } }
         public LayerMask eventMask { get; set; }
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
-    public class Physics2DRaycaster : PhysicsRaycaster { }
+    public partial class Physics2DRaycaster : PhysicsRaycaster { }
 
-    public class EventSystem : UIBehaviour
+    public partial class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
@@ -166,11 +166,11 @@ namespace UnityEngine.EventSystems
 
     public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
 
-    public class EventTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public partial class EventTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+        [Serializable] public partial class TriggerEvent : Events.UnityEvent<BaseEventData> { }
         [Serializable]
-        public class Entry
+        public partial class Entry
         {
             public EventTriggerType eventID = EventTriggerType.PointerClick;
             public TriggerEvent callback = new TriggerEvent();
@@ -186,7 +186,7 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>Sends an event to the handlers on a target, as the engine's input module does; the host and tests use it.</summary>
-    public static class ExecuteEvents
+    public static partial class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -205,7 +205,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine
 {
-    public struct LayerMask
+    public partial struct LayerMask
     {
         public int value;
         public static implicit operator int(LayerMask m) { return m.value; }
@@ -219,7 +219,7 @@ namespace UnityEngine.UI
 {
     using UnityEngine.Events;
 
-    public class VertexHelper : IDisposable
+    public partial class VertexHelper : IDisposable
     {
         readonly List<UIVertex> verts = new List<UIVertex>();
         readonly List<int> indices = new List<int>();
@@ -234,7 +234,7 @@ namespace UnityEngine.UI
         public void FillMesh(Mesh mesh) { mesh.vertices = verts.Select(v => v.position).ToArray(); mesh.triangles = indices.ToArray(); }
         public void Dispose() { }
     }
-    public struct UIVertex
+    public partial struct UIVertex
     {
         public Vector3 position, normal;
         public Color32 color;
@@ -242,7 +242,7 @@ namespace UnityEngine.UI
         public static UIVertex simpleVert { get { return new UIVertex { color = new Color32(255, 255, 255, 255) }; } }
     }
 
-    public interface ILayoutElement
+    public partial interface ILayoutElement
     {
         void CalculateLayoutInputHorizontal();
         void CalculateLayoutInputVertical();
@@ -254,11 +254,11 @@ namespace UnityEngine.UI
         float flexibleHeight { get; }
         int layoutPriority { get; }
     }
-    public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
-    public interface ILayoutGroup : ILayoutController { }
-    public interface ILayoutSelfController : ILayoutController { }
+    public partial interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
+    public partial interface ILayoutGroup : ILayoutController { }
+    public partial interface ILayoutSelfController : ILayoutController { }
 
-    public abstract class Graphic : UIBehaviour
+    public abstract partial class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
         public virtual bool raycastTarget { get; set; } = true;
@@ -286,12 +286,12 @@ namespace UnityEngine.UI
     }
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
 
-    public abstract class MaskableGraphic : Graphic
+    public abstract partial class MaskableGraphic : Graphic
     {
         public bool maskable { get; set; } = true;
     }
 
-    public class Image : MaskableGraphic, ILayoutElement
+    public partial class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
@@ -327,7 +327,7 @@ namespace UnityEngine.UI
         public virtual int layoutPriority { get { return 0; } }
     }
 
-    public class RawImage : MaskableGraphic
+    public partial class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
         public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
@@ -337,7 +337,7 @@ namespace UnityEngine.UI
 
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
-    public class Text : MaskableGraphic, ILayoutElement
+    public partial class Text : MaskableGraphic, ILayoutElement
     {
         string value = "";
         public virtual string text { get { return value; } set { this.value = value ?? ""; } }
@@ -364,7 +364,7 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         public bool interactable { get; set; } = true;
@@ -385,7 +385,7 @@ namespace UnityEngine.UI
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
     }
-    public struct ColorBlock
+    public partial struct ColorBlock
     {
         public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
@@ -395,24 +395,24 @@ namespace UnityEngine.UI
         public float fadeDuration { get; set; }
         public static ColorBlock defaultColorBlock { get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.gray, colorMultiplier = 1, fadeDuration = 0.1f }; } }
     }
-    public struct SpriteState
+    public partial struct SpriteState
     {
         public Sprite highlightedSprite { get; set; }
         public Sprite pressedSprite { get; set; }
         public Sprite disabledSprite { get; set; }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        [Serializable] public partial class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
         public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
         public enum ToggleTransition { None, Fade }
         bool on;
         ToggleGroup groupValue;
@@ -439,7 +439,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
         public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
     }
-    public class ToggleGroup : UIBehaviour
+    public partial class ToggleGroup : UIBehaviour
     {
         readonly List<Toggle> toggles = new List<Toggle>();
         public bool allowSwitchOff { get; set; }
@@ -451,10 +451,10 @@ namespace UnityEngine.UI
         public void SetAllTogglesOff() { bool keep = allowSwitchOff; allowSwitchOff = true; foreach (Toggle t in toggles.ToArray()) t.isOn = false; allowSwitchOff = keep; }
     }
 
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
@@ -501,18 +501,18 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { DeactivateInputField(); }
     }
 
-    public class Scrollbar : Selectable
+    public partial class Scrollbar : Selectable
     {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
+        [Serializable] public partial class ScrollEvent : UnityEvent<float> { }
         float v;
         public float value { get { return v; } set { float c = Mathf.Clamp01(value); if (c == v) return; v = c; onValueChanged.Invoke(v); } }
         public float size { get; set; } = 0.2f;
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
     }
 
-    public class Slider : Selectable
+    public partial class Slider : Selectable
     {
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        [Serializable] public partial class SliderEvent : UnityEvent<float> { }
         float v;
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
@@ -526,9 +526,9 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
     }
 
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IInitializePotentialDragHandler, IScrollHandler
+    public partial class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IInitializePotentialDragHandler, IScrollHandler
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+        [Serializable] public partial class ScrollRectEvent : UnityEvent<Vector2> { }
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         Vector2 normalized = new Vector2(0, 1);
@@ -563,13 +563,13 @@ namespace UnityEngine.UI
         public virtual void Rebuild(CanvasUpdate executing) { }
     }
 
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class BaseMeshEffect : UIBehaviour { public virtual void ModifyMesh(VertexHelper vh) { } }
-    public class Shadow : BaseMeshEffect { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); }
-    public class Outline : Shadow { }
+    public partial class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
+    public partial class RectMask2D : UIBehaviour { }
+    public partial class BaseMeshEffect : UIBehaviour { public virtual void ModifyMesh(VertexHelper vh) { } }
+    public partial class Shadow : BaseMeshEffect { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); }
+    public partial class Outline : Shadow { }
 
-    public class LayoutElement : UIBehaviour, ILayoutElement
+    public partial class LayoutElement : UIBehaviour, ILayoutElement
     {
         public virtual bool ignoreLayout { get; set; }
         public virtual float minWidth { get; set; } = -1;
@@ -584,7 +584,7 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public class RectOffset
+    public partial class RectOffset
     {
         public int left, right, top, bottom;
         public RectOffset() { }
@@ -593,7 +593,7 @@ namespace UnityEngine.UI
         public int vertical { get { return top + bottom; } }
     }
 
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         public RectOffset padding { get; set; } = new RectOffset();
         public TextAnchor childAlignment { get; set; }
@@ -616,7 +616,7 @@ namespace UnityEngine.UI
         protected void SetDirty() { }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
         public bool childForceExpandWidth { get; set; } = true;
@@ -654,21 +654,21 @@ namespace UnityEngine.UI
         }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         public override void CalculateLayoutInputHorizontal() { CalcAlongAxis(0, false); }
         public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, false); }
         public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, false); }
         public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
     }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         public override void CalculateLayoutInputHorizontal() { CalcAlongAxis(0, true); }
         public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, true); }
         public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, true); }
         public override void SetLayoutVertical() { SetChildrenAlongAxis(1, true); }
     }
-    public class GridLayoutGroup : LayoutGroup
+    public partial class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
@@ -680,7 +680,7 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() { }
     }
 
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
+    public partial class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
         public FitMode horizontalFit { get; set; }
@@ -688,7 +688,7 @@ namespace UnityEngine.UI
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }
-    public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
+    public partial class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
         public AspectMode aspectMode { get; set; }
@@ -697,7 +697,7 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { }
     }
 
-    public class CanvasScaler : UIBehaviour
+    public partial class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
@@ -708,14 +708,14 @@ namespace UnityEngine.UI
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
     }
-    public class GraphicRaycaster : BaseRaycaster
+    public partial class GraphicRaycaster : BaseRaycaster
     {
         public bool ignoreReversedGraphics { get; set; } = true;
         public override Camera eventCamera { get { Canvas c = GetComponent<Canvas>(); return c != null && c.renderMode != RenderMode.ScreenSpaceOverlay ? c.worldCamera : null; } }
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 
-    public static class LayoutUtility
+    public static partial class LayoutUtility
     {
         static float Get(RectTransform rect, Func<ILayoutElement, float> pick, float fallback)
         {
@@ -739,7 +739,7 @@ namespace UnityEngine.UI
         public static float GetFlexibleWidth(RectTransform rect) { return Get(rect, e => e.flexibleWidth, 0); }
         public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0); }
     }
-    public static class LayoutRebuilder
+    public static partial class LayoutRebuilder
     {
         /// <summary>Runs the layout controllers under the rect once, children first.</summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
@@ -791,9 +791,9 @@ namespace TMPro
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16 }
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
 
-    public class TMP_FontAsset : Object { }
+    public partial class TMP_FontAsset : Object { }
 
-    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
+    public abstract partial class TMP_Text : MaskableGraphic, ILayoutElement
     {
         string value = "";
         public virtual string text { get { return value; } set { this.value = value ?? ""; } }
@@ -823,6 +823,6 @@ namespace TMPro
         public virtual void CalculateLayoutInputVertical() { }
         public Vector2 GetPreferredValues(string t) { return new Vector2(t.Length * fontSize * 0.5f, fontSize); }
     }
-    public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
+    public partial class TextMeshProUGUI : TMP_Text { }
+    public partial class TextMeshPro : TMP_Text { }
 }

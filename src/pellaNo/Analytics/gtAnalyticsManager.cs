@@ -1,15 +1,12 @@
 #region
 
 using System.Security.Cryptography;
-using pellaNo.Keychain;
 using pellaNo.Manager;
 using Zenmetor.Plugins.ZenmetorAnalytics;
 using Zenmetor.Plugins.AStats;
 using System.Collections.Generic;
 using UnityEngine;
 using pellaNo.IAP;
-using pellaNo.RESTClient;
-using pellaNo.XP;
 
 
 #if UNITY_IPHONE

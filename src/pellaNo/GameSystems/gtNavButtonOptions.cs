@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using pellaNo.Objects;
-using pellaNo.UI.Windows;
 using pellaNo.Manager;
 using pellaNo.Utilities;
 

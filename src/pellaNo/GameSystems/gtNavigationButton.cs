@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.UI;
-using pellaNo.UI.Windows;
 using pellaNo.Utilities;
 
 namespace pellaNo.GameSystems

@@ -1,4 +1,3 @@
-using pellaNo.File;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using MiniJSON;

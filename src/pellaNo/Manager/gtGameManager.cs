@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using Fyber;
-using pellaNo.Http;
 using pellaNo.IAP;
 using pellaNo.Objects;
 using pellaNo.Rendering;
@@ -13,7 +11,6 @@ using pellaNo.Utilities;
 using pellaNo.Web;
 using UnityEngine;
 using pellaNo.torveLio;
-using pellaNo.Sound.GtAudio;
 
 
 namespace pellaNo.Manager
@@ -786,7 +783,6 @@ namespace pellaNo.Manager
             {
                 gtTimer.Create();
                 gtTweener.Create();
-                AJavaTools.Init(this.gameObject);
                 androidStoreLink = CustomAndroidUtils.AndroidStoreLink;
                 CreateCoreComponents(); // Starts the components flow.
 

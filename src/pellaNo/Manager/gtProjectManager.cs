@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using MiniJSON;
-using LitJson;
 
 using pellaNo.Objects;
 using pellaNo.Utilities;

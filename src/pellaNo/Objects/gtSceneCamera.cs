@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using pellaNo.Utilities;
 using pellaNo.GameSystems;
-using pellaNo.Events;
 using pellaNo.Manager;
 using pellaNo.Rendering;
 using pellaNo.Objects;

@@ -5,7 +5,6 @@ using pellaNo.Manager;
 using pellaNo.Rendering;
 using pellaNo.Objects;
 using pellaNo.Utilities;
-using LZ4Sharp;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zenmetor.Plugins.ASocial.Facebook;
+using static Zenmetor.Plugins.ASocial.Facebook;
 using pellaNo.Objects;
 using Prime31;
 using UnityEngine;

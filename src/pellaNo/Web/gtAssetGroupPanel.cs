@@ -7,7 +7,6 @@ using pellaNo.UI;
 using pellaNo.Utilities;
 
 using System.Collections.Generic;
-using WaterBugBot;
 
 namespace pellaNo.Web {
     /// <summary>

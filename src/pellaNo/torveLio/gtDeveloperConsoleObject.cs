@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using pellaNo.UI;
 
-using pellaNo.Input;
 
 namespace pellaNo.torveLio
 {

@@ -1,0 +1,7 @@
+using pellaNo.Objects;
+namespace pellaNo.Manager
+{
+	public class gtNetworkManager : gtComponent
+	{
+	}
+}
