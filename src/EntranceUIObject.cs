@@ -1,4 +1,5 @@
 using pellaNo;
+using pellaNo.GameSystems;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.UI;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using pellaNo;
 using pellaNo.Manager;
+using eRes = gtErrorCode;
 
 public class ListManager : gtListManager
 {

@@ -27,6 +27,15 @@ public class Player : gtPlayer
 		Male = boy
 	}
 
+	/// <summary>
+	/// The sex as analytics reports it; the values match SexType's.
+	/// </summary>
+	public enum PlayerSex
+	{
+		Female = SexType.girl,
+		Male = SexType.boy
+	}
+
 	private const int currentSaveVersion = 1;
 	private const string saveDataId = "Player";
 	private const string customizationSaveDataId = "PlayerCustomization";

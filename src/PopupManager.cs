@@ -523,6 +523,26 @@ public class PopupManager : gtComponent
         popup.AdditionalData = additionalData;
     }
 
+    /// <summary>
+    /// A confirmation alert whose cancel button only closes it.
+    /// </summary>
+    public void PopupAlert(string title, string text, string positiveButtonText, string negativeButtonText,
+        Alert.AlertDelegate positiveButtonCallback)
+    {
+        PopupAlert(title, text, positiveButtonText, negativeButtonText, positiveButtonCallback, null);
+    }
+
+    /// <summary>
+    /// A confirmation alert; onCloseCallback runs when it is cancelled. A modal alert is shown at
+    /// once, a non-modal one waits until the UI is ready.
+    /// </summary>
+    public void PopupAlert(string title, string text, string positiveButtonText, string negativeButtonText,
+        Alert.AlertDelegate positiveButtonCallback, Alert.AlertDelegate onCloseCallback, bool modal)
+    {
+        PopupAlert(title, text, positiveButtonText, negativeButtonText, positiveButtonCallback, onCloseCallback,
+            "popup_generic", string.Empty, modal, false, 0);
+    }
+
     public void PopupSpendGems(int gemsCost, Alert.AlertDelegate positiveButtonCallback, Alert.AlertDelegate negativeButtonCallback)
     {
         // The title and body are random picks from the text lists. Because the "cost" variable is
@@ -748,6 +768,15 @@ public class PopupManager : gtComponent
         popup.Init(cost, costIsGems, buyDelegate, noDelegate);
     }
 
+
+    /// <summary>
+    /// The not-enough popup with the default text: onAccepted replaces the default "get more" action
+    /// when set, onClosed runs when the store opened from it closes.
+    /// </summary>
+    public void PopupNotEnoughCurrency(string currencyName, int amountNeeded, Action onAccepted, IAPScreen.IAPClosedDelegate onClosed)
+    {
+        PopupNotEnoughCurrency(currencyName, amountNeeded, string.Empty, null, onClosed, onAccepted);
+    }
 
     public void PopupNotEnoughCurrency(string currencyName, int amountNeeded, string customText = "", 
         NotEnoughPopup.NoThanksDelegate onClickCallback = null, IAPScreen.IAPClosedDelegate onIAPCloseCallback = null, Action onGetOverride = null)

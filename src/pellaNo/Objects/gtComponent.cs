@@ -11,6 +11,11 @@ namespace pellaNo.Objects
 		private readonly gtEventHandler eventHandler = new gtEventHandler();
 		private bool hadFirstPostFadeIn;
 
+		/// <summary>
+		/// Set once the game manager has run OnPostLoadInit on this component.
+		/// </summary>
+		protected bool postLoadInitDone;
+
 		public gtEventHandler EventHandler
 		{
 			get { return eventHandler; }
@@ -36,6 +41,7 @@ namespace pellaNo.Objects
 
 		public virtual void OnPostLoadInit()
 		{
+			postLoadInitDone = true;
 		}
 
 		public virtual void DestroyComponent()
@@ -46,6 +52,14 @@ namespace pellaNo.Objects
 		public virtual void OnDestroy()
 		{
 			EventHandler.Raise(new gtEvent(ObjectEventType.Destroyed, this));
+			SceneObjectDestroyed();
+		}
+
+		/// <summary>
+		/// Called once when the component is destroyed, after the Destroyed event has been raised.
+		/// </summary>
+		public virtual void SceneObjectDestroyed()
+		{
 		}
 
 		public virtual void OnPreSceneChange(gtLocationData sceneData)
