@@ -4,7 +4,7 @@ using pellaNo.Objects;
 using pellaNo.Manager;
 
 
-public class MessagingManager : gtMessagingManager
+public partial class MessagingManager : gtMessagingManager
 {
     /// <summary>
     /// Message type ids must match the server's values.

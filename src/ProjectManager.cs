@@ -670,7 +670,7 @@ public class ProjectManager : gtProjectManager
 		return false;
 	}
 		
-	public void StartDate(string locationName, NPC npcDate, ProjectDateData audDateData)
+	public void StartDate(string locationName, NPC npcDate, ProjectDateData audDateData = null)
 	{
 
 		gtProjectDefinition projectDef = null;

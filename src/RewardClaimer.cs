@@ -5,6 +5,7 @@ using pellaNo;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using IAP = pellaNo.IAP;
+using GameSystems = pellaNo.GameSystems;
 
 public class ClaimableIAP : IClaimable
 {

@@ -451,7 +451,7 @@ public class TaskManager : gtTaskManager
         }
     }
 
-    public override void StartCategory(TaskTypes categoryType, string sceneName, string category, int maxActiveTasks)
+    public override void StartCategory(TaskTypes categoryType, string sceneName, string category, int maxActiveTasks = int.MaxValue)
     {
         base.StartCategory(categoryType, sceneName, category, maxActiveTasks);
 

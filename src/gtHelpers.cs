@@ -762,17 +762,17 @@ public static class gtHelpers {
 		public static void ClearLogs()
 		{
 			// Does nothing if no developer console object is in the scene.
-			if( GameObject.FindObjectOfType<torveLio.gtDeveloperConsoleObject>() )
+			if( GameObject.FindObjectOfType<pellaNo.torveLio.gtDeveloperConsoleObject>() )
 			{
-				GameObject.FindObjectOfType<torveLio.gtDeveloperConsoleObject>().ClearCommands();
+				GameObject.FindObjectOfType<pellaNo.torveLio.gtDeveloperConsoleObject>().ClearCommands();
 			}
 		}
 
 		public static void FlushLogs()
 		{
-			if( GameObject.FindObjectOfType<torveLio.gtDeveloperConsoleObject>() )
+			if( GameObject.FindObjectOfType<pellaNo.torveLio.gtDeveloperConsoleObject>() )
 			{
-				GameObject.FindObjectOfType<torveLio.gtDeveloperConsoleObject>().DumpLogCommand();
+				GameObject.FindObjectOfType<pellaNo.torveLio.gtDeveloperConsoleObject>().DumpLogCommand();
 			}
 		}
 

@@ -18,6 +18,7 @@ public static class gtScreen
     TwoX,
     InBetween,
     Above2x,
+    Unknown,
   }
 
   public enum ScaleFixTypes

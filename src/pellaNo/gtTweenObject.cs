@@ -697,7 +697,7 @@ namespace pellaNo
     // @return gtTweenObject Itself
     // <param name="param name="tweenCb">The complete callback function</param>
     // <param name="param name="userData">(Optional) The user data</param>
-    public gtTweenObject WithCallback(TweenCallbackFunction tweenCb, object userData)
+    public gtTweenObject WithCallback(TweenCallbackFunction tweenCb, object userData = null)
     {
       // Only one completion callback is held; a second call replaces the first.
       tweenCallback = tweenCb;

@@ -13,8 +13,8 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    /// <summary>A download: started on construction, done when isDone turns true.</summary>
-    public partial class WWW : IDisposable
+    /// <summary>A download: started on construction, done when isDone turns true. A coroutine that yields it waits until then.</summary>
+    public partial class WWW : CustomYieldInstruction, IDisposable
     {
         /// <summary>The error of a request that cannot reach its server (Unity's wording).</summary>
         public const string CannotConnectError = "Cannot connect to destination host";
@@ -41,6 +41,7 @@ namespace UnityEngine
             Start(postData, headers);
         }
 
+        public override bool keepWaiting { get { return !isDone; } }
         public string url { get { return requestUrl; } }
         public bool isDone { get { lock (gate) return done; } }
         public float progress { get { return isDone ? 1f : 0f; } }

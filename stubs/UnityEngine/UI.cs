@@ -335,8 +335,6 @@ namespace UnityEngine.UI
         public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height); }
     }
 
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
     public partial class Text : MaskableGraphic, ILayoutElement
     {
         string value = "";
@@ -755,6 +753,8 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
@@ -811,7 +811,7 @@ namespace TMPro
         public float lineSpacing { get; set; }
         public int maxVisibleCharacters { get; set; } = 99999;
         public void SetText(string t) { text = t; }
-        public void ForceMeshUpdate() { }
+        public virtual void ForceMeshUpdate() { }
         public virtual float preferredWidth { get { return value.Length * fontSize * 0.5f; } }
         public virtual float preferredHeight { get { return (value.Count(c => c == '\n') + 1) * fontSize; } }
         public virtual float minWidth { get { return 0; } }

@@ -253,13 +253,13 @@ namespace pellaNo.IAP
 		public override void Purchase(T product)
 		{
 			gtLogger.LogError("iap", "Platform not supported by gtIAP. Please implement a platform specific gtIAPModule!");
-			statusChangeCallback(Status.Failed, null, null);
+			statusChangeCallback(Status.Failed, default(T), null);
 		}
 		
 		public override string GetFormattedPrice(T product)
 		{
 			gtLogger.LogError("iap", "Platform not supported by gtIAP. Please implement a platform specific gtIAPModule!");
-			statusChangeCallback(Status.Failed, null, null);
+			statusChangeCallback(Status.Failed, default(T), null);
 			// Callers get a placeholder string and a price of 0 instead of an exception.
 			return "UNSUPPORTED";
 		}
@@ -267,21 +267,21 @@ namespace pellaNo.IAP
 		public override double GetPriceValue(T product)
 		{
 			gtLogger.LogError("iap", "Platform not supported by gtIAP. Please implement a platform specific gtIAPModule!");
-			statusChangeCallback(Status.Failed, null, null);
+			statusChangeCallback(Status.Failed, default(T), null);
 			return 0.00;
 		}
 		
 		public override string GetCurrencyType(T product)
 		{
 			gtLogger.LogError("iap", "Platform not supported by gtIAP. Please implement a platform specific gtIAPModule!");
-			statusChangeCallback(Status.Failed, null, null);
+			statusChangeCallback(Status.Failed, default(T), null);
 			return "UNSUPPORTED";
 		}
 		
 		public override void RestorePurchases()
 		{
 			gtLogger.LogError("iap", "Platform not supported by gtIAP. Please implement a platform specific gtIAPModule!");
-			statusChangeCallback(Status.Failed, null, null);
+			statusChangeCallback(Status.Failed, default(T), null);
 		}
 		
 		public override void ValidateReceipt(string transactionId, string receipt, Status status)
@@ -347,7 +347,7 @@ namespace pellaNo.IAP
 
 		public override void RestorePurchases()
 		{
-			statusChangeCallback(Status.RestoreSuccess, null, null);
+			statusChangeCallback(Status.RestoreSuccess, default(T), null);
 		}
 		
 		public override void ValidateReceipt(string transactionId, string receipt, Status status)

@@ -7,6 +7,7 @@ namespace pellaNo.Manager
 	{
 		Incomplete,
 		Complete,
-		Failed
+		Failed,
+		NotStarted
 	}
 }

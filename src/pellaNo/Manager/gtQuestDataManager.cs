@@ -88,23 +88,7 @@ namespace pellaNo.Manager
 		public List<QuestGoalData> questGoals = new List<QuestGoalData>();
 	}
 
-	/// @enum pellaNo.Manager.GoalStatus
-	/// @brief An enumeration to know the status of a Goal.
-	[Serializable]
-	public enum GoalStatus
-	{
-		Incomplete = 0,
-		Complete
-	}
-
-	/// @enum pellaNo.Manager.VarChangeType
-	/// @brief An enumeration to know how a variable will be changed
-	[Serializable]
-	public enum VarChangeType
-	{
-		Set = 0,
-		Increment
-	}
+	// GoalStatus and VarChangeType stand in their own files (GoalStatus.cs, VarChangeType.cs).
 
 	/// @class pellaNo.Manager.ActiveGoal
 	/// @brief A class used to keep track of the state of a Goal for the player

@@ -21,6 +21,14 @@ namespace pellaNo.Objects
 			get { return eventHandler; }
 		}
 
+		/// <summary>
+		/// True once a scene has faded in since the game loaded.
+		/// </summary>
+		public bool HasFadedIn
+		{
+			get { return hadFirstPostFadeIn; }
+		}
+
 		public virtual void Awake()
 		{
 			OnAwake();

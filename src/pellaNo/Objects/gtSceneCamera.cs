@@ -633,7 +633,7 @@ namespace pellaNo.Objects
                 // example, a virtual height of 1080 gives 540, and a zoom of 150 gives 390.
                 CameraObj.orthographicSize = gtScreen.GetVirtualScreenSize().y / 2 - zoomValue;
             }
-            else if (gtScreen.GetScreenScale() == gtScreen.ScreenScales._1x)
+            else if (gtScreen.GetScreenScale() == gtScreen.ScreenScales.OneX)
             {
                 // Prevent dragging and scaffolding bleeding on to other screens
                 CameraObj.orthographicSize = Mathf.Max(540, gtScreen.Get1xMin().y / 2) - zoomValue; 

@@ -70,6 +70,19 @@ namespace pellaNo.Objects
 			}
 		}
 
+		/// <summary>
+		/// The object's rectangle in its local space, centred on its origin.
+		/// </summary>
+		public Rect Bounds { get; set; }
+
+		/// <summary>
+		/// True when the local point lies inside Bounds.
+		/// </summary>
+		public bool ContainsLocalPoint(Vector2 localPoint)
+		{
+			return Bounds.Contains(localPoint);
+		}
+
 		public gtMarker OnMarker
 		{
 			get { return onMarker; }
@@ -223,12 +236,10 @@ namespace pellaNo.Objects
 		/// </summary>
 		protected virtual void DrawDebug()
 		{
-			Renderer sceneRenderer = SceneRenderer;
-			if (sceneRenderer != null)
-			{
-				Gizmos.color = BoundsColour;
-				Gizmos.DrawWireCube(sceneRenderer.bounds.center, sceneRenderer.bounds.size);
-			}
+			Gizmos.color = BoundsColour;
+			Vector3 centre = transform.TransformPoint(new Vector3(Bounds.center.x, Bounds.center.y, 0f));
+			Vector3 size = Vector3.Scale(new Vector3(Bounds.width, Bounds.height, 0f), transform.lossyScale);
+			Gizmos.DrawWireCube(centre, size);
 		}
 
 		protected virtual void OnDrawGizmos()

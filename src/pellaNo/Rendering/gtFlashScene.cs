@@ -601,7 +601,7 @@ namespace pellaNo.Rendering
 		/// <param name="newSpriteName">The new sprite to put in this flashscene. Note, the sprite must be in the texture
 		/// atlas the current flash scene already uses. So you cannot replace a sprite with one from a different atlas.</param>
 		/// <param name="replaceAt">The sprite name on this flash scene to replace.</param>
-		public void ReplaceSprite(SpriteHeader newSprite, Color newCol, bool visible, int replaceAt = -1)
+		public void ReplaceSprite(SpriteHeader newSprite, Color newCol, bool visible = true, int replaceAt = -1)
 		{
 			//kind of lame, but we need to do this
 			if(newSprite.spriteType == SpriteInfo.SpriteType.Marker)

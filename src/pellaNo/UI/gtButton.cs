@@ -245,7 +245,7 @@ namespace pellaNo.UI
 		            if (spriteState.highlightedSprite != null)
 		            {
 		                spriteState.highlightedSprite = iconCache.GetIconFromCache(spriteState.highlightedSprite.name, true);
-		                if (transition == Transition.Sprite && spriteState.highlightedSprite == null)
+		                if (transition == Transition.SpriteSwap && spriteState.highlightedSprite == null)
 		                {
 		                    gtLogger.LogWarning("gui", "Missing 2x highlighted sprite for button object " + buildHierarchy + ".");
 		                }
@@ -254,7 +254,7 @@ namespace pellaNo.UI
 		            if (spriteState.pressedSprite != null)
 		            {
 		                spriteState.pressedSprite = iconCache.GetIconFromCache(spriteState.pressedSprite.name, true);
-		                if (transition == Transition.Sprite && spriteState.pressedSprite == null)
+		                if (transition == Transition.SpriteSwap && spriteState.pressedSprite == null)
 		                {
 		                    gtLogger.LogWarning("gui", "Missing 2x pressed sprite for button object " + buildHierarchy + ".");
 		                }
@@ -263,7 +263,7 @@ namespace pellaNo.UI
 		            if (spriteState.disabledSprite != null)
 		            {
 		                spriteState.disabledSprite = iconCache.GetIconFromCache(spriteState.disabledSprite.name, true);
-		                if (transition == Transition.Sprite && spriteState.disabledSprite == null)
+		                if (transition == Transition.SpriteSwap && spriteState.disabledSprite == null)
 		                {
 		                    gtLogger.LogWarning("gui", "Missing 2x disabled sprite for button object " + buildHierarchy + ".");
 		                }
