@@ -13,6 +13,14 @@ using pellaNo.Utilities;
 /// </summary>
 public class AnalyticsManager : gtAnalyticsManager
 {
+    /// <summary>
+    /// Categories of logged events.
+    /// </summary>
+    public enum EventCategory
+    {
+        ECO
+    }
+
     private const string VarTableDaySessionTimeKey = "next_day_session_event_time";
 
     [SerializeField]

@@ -177,7 +177,7 @@ public class BottomHUD : MonoBehaviour
             {
                 ContactsScreen screen = uiManager.CurrentUIScreen as ContactsScreen;
 
-                if (screen != null && screen.CurrentType != ContactsScreen.ContactsType.FriendList)
+                if (screen != null && screen.CurrentType != ContactsScreen.ScreenType.Normal)
                 {
                     useBlackOkButton = true;
                 }

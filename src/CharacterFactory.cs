@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using pellaNo;
-using pellaNo.Event;
 using pellaNo.Rendering;
 
 using UnityEngine;
@@ -11,7 +10,6 @@ using pellaNo.UI;
 using pellaNo.Manager;
 using pellaNo.Objects;
 using pellaNo.GameSystems;
-using pellaNo.Debugging;
 
 /// <summary>
 /// Places a character at a scene marker and manages its speech bubble, while keeping each NPC's
@@ -281,7 +279,7 @@ public class CharacterFactory : gtCharacterFactory
         AlwaysVisible = true;
         // "player" is the sentinel id that every other method compares against, ignoring case.
         NPCUniqueId = "player";
-        if (GameManager.Instance.GetGtComponent<Player>().Sex == Sex.BOY)
+        if (GameManager.Instance.GetGtComponent<Player>().Sex == Player.SexType.boy)
         {
             DisplayPrefab = gtFileManager.LoadResource<GameObject>(new AssetPath("Characters/", "boy"));
         }
@@ -749,7 +747,7 @@ public class CharacterFactory : gtCharacterFactory
             {
                 rtn = "professional_encounter";
             }
-            else if (npc.isRomanticContact() && npc.RelationshipStatus == RelationshipStatusType.DATING)
+            else if (npc.isRomanticContact() && npc.RelationshipStatus == gtCommon.RelationshipStatus.Dating)
             {
                 rtn = "dating_encounter";
             }

@@ -332,7 +332,7 @@ public class CustItem : MonoBehaviour
         // otherwise; sale prices and struck-out old prices are skipped.
         GiftingEngine gE = GameManager.Instance.GetGtComponent<GiftingEngine>();
         if (gE.IsActive) {
-            if (gE.CustCharType == CustomizationCharacter.CharacterType.Biker) {
+            if (gE.CustCharType == GiftingEngine.CharacterType.Friend) {
                 cost = custInfo.GiftSoftCost;
                 cost2 = custInfo.GiftHardCost;
             }

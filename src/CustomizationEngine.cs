@@ -378,7 +378,7 @@ public class CustomizationEngine : gtComponent
                         // if there is a gift going on and the gift recepient is a girl and the current store item is already unlocked
                         // dont allow it to be gifted. there are some colors like white and blonde and some hair that cant be recolored that
                         // the user should never be able to give.
-                        if (gifting.IsActive && gifting.CustCharType == GiftingEngine.CustomizationCharacterType.Polly &&
+                        if (gifting.IsActive && gifting.CustCharType == GiftingEngine.CharacterType.Friend &&
                                     handler.IsItemUnlocked(curItem.Name))
                         {
                             break;
@@ -481,7 +481,7 @@ public class CustomizationEngine : gtComponent
         return unpurchasedColourItems;
     }
 
-    public void EquipCustomization(CustomizationHandler handler, Customization customization, StoreItem storeItem, bool allowAllCusts)
+    public void EquipCustomization(CustomizationHandler handler, Customization customization, StoreItem storeItem, bool allowAllCusts = false)
     {
         if (handler == null || customization == null || storeItem == null)
         {

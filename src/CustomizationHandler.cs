@@ -478,7 +478,7 @@ public class CustomizationHandler
 				}
 
 				// log the sent gift
-				if(giftItems.Count > 0 && giftingEngine.CustCharType == GiftingEngine.CharacterType.Player)
+				if(giftItems.Count > 0 && giftingEngine.CustCharType == GiftingEngine.CharacterType.Friend)
 				{
 					Dictionary<string, object> eventData = new Dictionary<string, object>();
 					AnalyticsManager analyticsManager = GameManager.Instance.GetGtComponent<AnalyticsManager>();

@@ -3,6 +3,11 @@
 /// </summary>
 public partial class MessagingManager
 {
+    public enum MESSAGE : uint
+    {
+        VAR_TABLE = VarTableVarMsgType
+    }
+
     public static class MESSAGING_MESSAGE_TYPE
     {
         public const uint CURRENCY_GIFT = CurrencyGiftMsgType;

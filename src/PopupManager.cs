@@ -264,7 +264,7 @@ public class PopupManager : gtComponent
         
     }
 
-    public void PopupGreenLantern(string title, string message, string buttonText,
+    public void PopupGreenLantern(string title, string message, string buttonText = "ok",
         SimplePopup.PopupDelegate buttonCallback = null, string iconName = "popup_generic",
         bool showImmediate = true, bool forcedDelay = false)
     {
@@ -494,7 +494,7 @@ public class PopupManager : gtComponent
     /// <param name="negativeButtonCallback"> Callback for when the popup's negative button is clicked </param>
     /// <param name="iconName"> Name of sprite to use as the Alert Top-Left icon </param>
     public void PopupAlert(string title, string text, string positiveButtonText, string negativeButtonText, 
-        Alert.AlertDelegate positiveButtonCallback, Alert.AlertDelegate negativeButtonCallback, string iconName = "popup_generic", 
+        Alert.AlertDelegate positiveButtonCallback = null, Alert.AlertDelegate negativeButtonCallback = null, string iconName = "popup_generic", 
         string additionalData = "", bool showImmediate = true, bool forcedDelay = false, int acceptButtonCost = 0)
     {
         // The queued call passes forcedDelay as false. A replay from ShowPendingPopups therefore
@@ -524,15 +524,6 @@ public class PopupManager : gtComponent
     }
 
     /// <summary>
-    /// A confirmation alert whose cancel button only closes it.
-    /// </summary>
-    public void PopupAlert(string title, string text, string positiveButtonText, string negativeButtonText,
-        Alert.AlertDelegate positiveButtonCallback)
-    {
-        PopupAlert(title, text, positiveButtonText, negativeButtonText, positiveButtonCallback, null);
-    }
-
-    /// <summary>
     /// A confirmation alert; onCloseCallback runs when it is cancelled. A modal alert is shown at
     /// once, a non-modal one waits until the UI is ready.
     /// </summary>
@@ -543,7 +534,7 @@ public class PopupManager : gtComponent
             "popup_generic", string.Empty, modal, false, 0);
     }
 
-    public void PopupSpendGems(int gemsCost, Alert.AlertDelegate positiveButtonCallback, Alert.AlertDelegate negativeButtonCallback)
+    public void PopupSpendGems(int gemsCost, Alert.AlertDelegate positiveButtonCallback, Alert.AlertDelegate negativeButtonCallback = null)
     {
         // The title and body are random picks from the text lists. Because the "cost" variable is
         // shared, it is set just before the body is filled in.
@@ -567,7 +558,7 @@ public class PopupManager : gtComponent
     /// <param name="removeDoneCallback"> Callback for when the popup's "Remove or Done" button is clicked </param>
     /// <param name="keepLookingCallback"> Callback for when the popup's "Keep Looking" button is clicked </param>
     public void PopupUnpaidItems(string title, string text, UnpaidItemsPopup.UnpaidItemsDelegate buyNowCallback,
-        UnpaidItemsPopup.UnpaidItemsDelegate removeDoneCallback, UnpaidItemsPopup.UnpaidItemsDelegate keepLookingCallback)
+        UnpaidItemsPopup.UnpaidItemsDelegate removeDoneCallback, UnpaidItemsPopup.UnpaidItemsDelegate keepLookingCallback = null)
     {
         UnpaidItemsPopup popup = MakePopup(unpaidItemsPrefab) as UnpaidItemsPopup;
         popup.SetTitle(title);
@@ -612,7 +603,7 @@ public class PopupManager : gtComponent
     }
     
     public void PopupProjectComplete(string selfiePostMessage, SelfieSharePopup.SharePopupDelegate shareCompleteCallback,
-        SelfieSharePopup.SharePopupDelegate changeSelfieCallback, gtProjectManager.ProjectInstance projectInstance, 
+        SelfieSharePopup.SharePopupDelegate changeSelfieCallback = null, gtProjectManager.ProjectInstance projectInstance = null, 
                                      bool shouldOverrideSelfieScene = true, bool overlay = false)
     {
         // Project-complete popups are dropped, not queued, until the scene has faded in. The work
@@ -932,7 +923,7 @@ public class PopupManager : gtComponent
     /// <param name="saveGameInfos"> Found save games </param>
     /// <param name="OnUseSaved"> Callback for when the saved game is chosen </param>
     /// <param name="OnUseCurrent"> Callback for when the current game is chosen </param>
-    public void PopupSaveGameFound(gtSaveGameInfo[] saveGameInfos, bool deleteSavesOnUseCurrent,
+    public void PopupSaveGameFound(gtSaveGameInfo[] saveGameInfos, bool deleteSavesOnUseCurrent = true,
                                    SaveFoundPopup.SaveFoundButtonCallback OnUseSaved = null, 
                                    SaveFoundPopup.SaveFoundButtonCallback OnUseCurrent = null, 
                                    string socialAcctName = "")

@@ -130,7 +130,7 @@ public class SaveFoundPopup : Popup
     /// can restore the earlier screen exactly. Calling it twice without EndConfirm overwrites the
     /// snapshot with the confirm screen itself.
     /// </summary>
-    public void SetConfirm(SaveFoundButtonCallback OnButton1, string button1Text, string titleText, string bodyText, bool showCharacterPreview)
+    public void SetConfirm(SaveFoundButtonCallback OnButton1, string button1Text, string titleText, string bodyText, bool showCharacterPreview = false)
     {
         prevTitleText = this.titleText.text;
         prevBodyText = this.bodyText.text;

@@ -90,7 +90,7 @@ public class SelfieCache
         string selfieCachePath = null;
         // Player selfies persist and keep the whole PostImageURL as a relative path; others go to
         // the temp cache under just the file name.
-        if (post.PostType == SocialPostData.POST_TYPE_PLAYER)
+        if (post.PostType == SocialPostData.PostTypes.PlayerPost)
         {
             selfieCachePath = SelfieCache.GetPlayerSelfieSavePath() + post.PostImageURL;
         }
@@ -112,7 +112,7 @@ public class SelfieCache
         }
 
         // Sanity check the player is actually uploaded before dispatching.
-        if (post.PostType == SocialPostData.POST_TYPE_PLAYER
+        if (post.PostType == SocialPostData.PostTypes.PlayerPost
             && string.IsNullOrEmpty(post.Id))
         {
             gtLogger.LogError("selfie cache", "Player post not uploaded to server yet.");
@@ -249,7 +249,7 @@ public class SelfieCache
 
             // Save the file to disk.
             string filename = null;
-            if (post.PostType == SocialPostData.POST_TYPE_PLAYER)
+            if (post.PostType == SocialPostData.PostTypes.PlayerPost)
             {
                 filename = SelfieCache.GetPlayerSelfieSavePath() + post.PostImageURL;
             }

@@ -1132,7 +1132,7 @@ public class SelfieCustScreen : UISceneScreen
         }
 
         BottomHUD.BottomHubButtonPressed del = HandleNextButtonPressed;
-        BottomHUD.UpdateOkButton(true, text, onPressCallback: del);
+        BottomHUD.UpdateOkButton(true, text, buttonCallback: del);
     }
 
     private void UpdateOptionsList(SelfieCustDataSource.CustType type)

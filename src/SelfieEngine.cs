@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using pellaNo;
 using pellaNo.Objects;
+using pellaNo.Manager;
 using pellaNo.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

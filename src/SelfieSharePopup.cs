@@ -176,7 +176,7 @@ public class SelfieSharePopup : Popup
 		// The post uses the server's current TTL value as read at the moment of posting.
 		uint previousTtl = SocialNetworkLayer.ServerPostTTL;
 		
-		GameManager.Instance.GetGtComponent<SocialNetwork>().MakePlayerPost(fullPostMessage, FameReward, previousTtl, selfiePath);
+		GameManager.Instance.GetGtComponent<SocialNetwork>().MakePlayerPost(fullPostMessage, FameReward, previousTtl, selfiePath, false);
 	}
 	
 	public void HandleChangeSelfieButtonPressed()

@@ -11,6 +11,16 @@ using UnityEngine;
 public class StoreItem
 {
     /// <summary>
+    /// Values of Hidden: 0 shows the item; others hide it, Event until its event unlocks it.
+    /// </summary>
+    public enum Visibility
+    {
+        Visible = 0,
+        Hidden = 1,
+        Event = 2
+    }
+
+    /// <summary>
     /// Fallback ST2 and N values for third-party items; both are compile-time constants, so
     /// changing them needs a rebuild of every assembly that reads them.
     /// </summary>

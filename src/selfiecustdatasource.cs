@@ -79,8 +79,8 @@ public class SelfieCustDataSource : gtStaticComponent<SelfieCustDataSource> {
 		}
 	}
 
-	public bool TutChoseKylie { get { return(GameManager.Instance.GetGtComponent<VariableTable>().GetValue("tut_chose_kylie") == 1); } }
-	public bool TutChoseKendall { get { return(GameManager.Instance.GetGtComponent<VariableTable>().GetValue("tut_chose_kendall") == 1); } }
+	public bool TutChoseSyvania { get { return(GameManager.Instance.GetGtComponent<VariableTable>().GetValue("tut_chose_kylie") == 1); } }
+	public bool TutChoseDordania { get { return(GameManager.Instance.GetGtComponent<VariableTable>().GetValue("tut_chose_kendall") == 1); } }
 
 	private UIManager uiManager = null;
 	private SaveGameManager saveGameManager = null;

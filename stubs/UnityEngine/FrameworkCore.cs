@@ -383,6 +383,14 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawIcon(Vector3 center, string name) { }
+        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
+    }
+
+    public partial class Canvas
+    {
+        /// <summary>The order in which the canvas is drawn among the others: by its sorting order.</summary>
+        public int renderOrder { get { return sortingOrder; } }
     }
 
     public static partial class Profiler

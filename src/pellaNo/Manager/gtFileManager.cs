@@ -14,6 +14,10 @@ public class AssetPath
 	public string path;
 	public string fileName;
 	public string extension;
+	public AssetPath(string path, string fileName) : this(path, fileName, string.Empty)
+	{
+	}
+
 	public AssetPath(string path, string fileName, string extension)
 	{
 		this.path = path;

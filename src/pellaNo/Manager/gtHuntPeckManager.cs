@@ -46,8 +46,8 @@ namespace pellaNo.Manager
 
     public class gtHuntPeckManager : gtComponent
     {
-        protected const string MetaKey = "HuntManager";
-        protected const string HuntJsonKey = "hunts";
+        protected readonly string MetaKey = "HuntManager";
+        protected readonly string HuntJsonKey = "hunts";
 
         private List<gtHuntPeckDef> huntPeckDefs;
         private gtLocationData locationData;

@@ -958,7 +958,7 @@ namespace pellaNo.Manager
 		/// Loaded definition for one job file. Name is the file name and ProjectName is the JSON
 		/// "name". Type selects party, date or other behaviour.
 		/// </summary>
-		public class gtProjectDefinition
+		public class gtProjectDefinition : IProjectDefinition
 		{
 			private string name;                // Name of Project in GT.py format
 			private string projectName;         // Name of Project in DB
@@ -1028,6 +1028,22 @@ namespace pellaNo.Manager
 
 			public bool IsParty { get { return Type == "party"; } }
 			public bool IsDate { get { return Type == "date"; } }
+
+			/// <summary>
+			/// A collaborative project: its first "is_collab" variable is "yes".
+			/// </summary>
+			public bool IsCollab()
+			{
+				if (Variables == null) return false;
+				for (int i = 0; i < Variables.Count; i++)
+				{
+					if (Variables[i].Name == "is_collab")
+					{
+						return Variables[i].Value == "yes";
+					}
+				}
+				return false;
+			}
 		}
 
 		public class ProjectRole

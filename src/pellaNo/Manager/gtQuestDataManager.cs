@@ -786,7 +786,7 @@ namespace pellaNo.Manager
         /// @param dataHash The hashed integer used to validate the quest's Data, used only for categories that require it
         /// @param rangeOrCollectionValue The integer used to validate the quest's range for the Type
         /// @param secondaryOrRankValue The other integer used to validate the rarity
-        public void GoalProgressCheck(int typeId, int dataHash, int rangeOrCollectionValue = 0, int secondaryOrRankValue = 0)
+        public void GoalProgressCheck(int typeId, int dataHash = 0, int rangeOrCollectionValue = 0, int secondaryOrRankValue = 0)
 		{
 			// Walks from the back so listeners that remove the current quest during a callback do
 			// not shift quests not yet visited.

@@ -118,7 +118,7 @@ namespace pellaNo.Manager
         /// <param name="rewardType">Name based off the list we've set in the Unity Editor</param>
         /// <param name="amount">How much reward do we want to generate</param>
         /// <param name="extraData">If we need to append any extra data (such as giftbox type, is related to hashname)</param>
-        public virtual void AddDelayedReward(Vector2 position, string rewardType, int amount, string extraData)
+        public virtual void AddDelayedReward(Vector2 position, string rewardType, int amount, string extraData = "")
         {
             // The braces that follow are a plain block, not an object initializer; the fields are
             // assigned one by one.

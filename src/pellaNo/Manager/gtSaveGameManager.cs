@@ -237,7 +237,7 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
         isSavingOn = toggle;
     }
 
-    public bool TriggerSave(bool serverSave = true, bool singleFrame = false, bool ignoreDirty = false) {
+    public bool TriggerSave(bool serverSave = true, bool singleFrame = false, bool ignoreDirty = false, bool quiet = false) {
 
         if (IsSaveDisabled) {
             return false;
@@ -251,7 +251,7 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
                 && OnGameSaveMediumTriggered == null
                 && OnGameSaveLowTriggered == null) {
 
-                if (verbose) gtLogger.LogWarning("Save", "Failed to trigger a save...");
+                if (verbose && !quiet) gtLogger.LogWarning("Save", "Failed to trigger a save...");
                 return false;
             }
 

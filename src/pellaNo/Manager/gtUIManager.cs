@@ -17,6 +17,7 @@ namespace pellaNo.Manager
         /// </summary>
         public enum Priority
         {
+            None = -1,
             AlwaysOn = 0,
             ConcedePriority = 1,
             Low = 2,

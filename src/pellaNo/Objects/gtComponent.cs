@@ -106,14 +106,24 @@ namespace pellaNo.Objects
 	{
 		protected static T instance;
 
+		/// <summary>
+		/// The instance; found in the scene when its Awake did not register it (a subclass may override Awake).
+		/// </summary>
 		public static T Instance
 		{
-			get { return instance; }
+			get
+			{
+				if (instance == null)
+				{
+					instance = FindObjectOfType<T>();
+				}
+				return instance;
+			}
 		}
 
 		public static bool Exists()
 		{
-			return instance != null;
+			return Instance != null;
 		}
 
 		public override void Awake()

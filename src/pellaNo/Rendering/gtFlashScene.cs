@@ -176,7 +176,7 @@ namespace pellaNo.Rendering
 			}
 		}
 
-		private void Start()
+		public void Start()
 		{
 			InitFlashScene();
 		}
@@ -2260,7 +2260,7 @@ namespace pellaNo.Rendering
 			return null;
 		}
 
-		protected void Update()
+		public void Update()
 		{
 			if(sceneData == null)
 			{

@@ -22,6 +22,11 @@ namespace pellaNo.Web
             return this.consts.ContainsKey( key );
         }
 
+        public T Get<T>( string key )
+        {
+            return this.Get( key, default( T ) );
+        }
+
         public T Get<T>( string key, T defaultValue )
         {
             return ( this.consts.ContainsKey( key ) ? (T)this.consts[ key ] : defaultValue );

@@ -33,6 +33,27 @@ namespace pellaNo.Web
             Post
         }
 
+        /// <summary>
+        /// Whether a request could be sent, as Send reports it (made from its error code).
+        /// </summary>
+        public struct ErrorType
+        {
+            public static readonly ErrorType NoError = new ErrorType( gtErrorCode.Success );
+
+            private readonly gtErrorCode code;
+
+            public ErrorType( gtErrorCode code ) { this.code = code; }
+
+            public gtErrorCode Code { get { return this.code; } }
+
+            public static implicit operator ErrorType( gtErrorCode code ) { return new ErrorType( code ); }
+            public static bool operator ==( ErrorType a, ErrorType b ) { return a.code == b.code; }
+            public static bool operator !=( ErrorType a, ErrorType b ) { return a.code != b.code; }
+            public override bool Equals( object obj ) { return obj is ErrorType && ( (ErrorType)obj ).code == this.code; }
+            public override int GetHashCode() { return (int)this.code; }
+            public override string ToString() { return this.code.ToString(); }
+        }
+
         // delegates
         public delegate void CompletionCallback( gtResponse response );
         public delegate void ProgressCallback( gtRequest requestInProgress );
