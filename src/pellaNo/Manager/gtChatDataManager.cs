@@ -126,6 +126,11 @@ namespace pellaNo.Manager
             return GetChatNodeForEntity(string.Empty, string.Empty, string.Empty, type, 0, false);
         }
 
+        public ChatNodeData GetChatNodeForEntity(string locationName, string entityName, string anchorName)
+        {
+            return GetChatNodeForEntity(locationName, entityName, anchorName, string.Empty, 0, false);
+        }
+
         public ChatNodeData GetChatNodeForEntity(string locationName, string entityName, string anchorName, string type)
         {
             return GetChatNodeForEntity(locationName, entityName, anchorName, type, 0, false);

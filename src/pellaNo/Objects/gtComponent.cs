@@ -106,24 +106,14 @@ namespace pellaNo.Objects
 	{
 		protected static T instance;
 
-		/// <summary>
-		/// The instance; found in the scene when its Awake did not register it (a subclass may override Awake).
-		/// </summary>
 		public static T Instance
 		{
-			get
-			{
-				if (instance == null)
-				{
-					instance = FindObjectOfType<T>();
-				}
-				return instance;
-			}
+			get { return instance; }
 		}
 
 		public static bool Exists()
 		{
-			return Instance != null;
+			return instance != null;
 		}
 
 		public override void Awake()
