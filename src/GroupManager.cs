@@ -690,24 +690,12 @@ public class GroupManager : gtGroupManager
 		{
 			pending.Add(id);
 		}
-		Put(GroupKey, group);
-		Put(InviteTimesKey, TimesToSave(nextInviteTimes));
-		Put(RequestTimesKey, TimesToSave(nextRequestTimes));
-		Put(SendXpTimesKey, TimesToSave(nextSendXpTimes));
-		Put(PendingSendsKey, pending);
-		Put(CurrentXpKey, CurrentXp);
-	}
-
-	private void Put(string key, object value)
-	{
-		if (saveData.Data.ContainsKey(key))
-		{
-			saveData.UpdateInSave(key, value, false);
-		}
-		else
-		{
-			saveData.AddToSave(key, value);
-		}
+		saveData.UpdateInSave(GroupKey, group, true);
+		saveData.UpdateInSave(InviteTimesKey, TimesToSave(nextInviteTimes), true);
+		saveData.UpdateInSave(RequestTimesKey, TimesToSave(nextRequestTimes), true);
+		saveData.UpdateInSave(SendXpTimesKey, TimesToSave(nextSendXpTimes), true);
+		saveData.UpdateInSave(PendingSendsKey, pending, true);
+		saveData.UpdateInSave(CurrentXpKey, CurrentXp, true);
 	}
 
 	private void LoadSavedData(Dictionary<string, object> loaded)

@@ -671,21 +671,9 @@ public class PartyManager : gtComponent
 		{
 			lookup[kvp.Key] = kvp.Value;
 		}
-		Put("hosted_party", savedHostedPartyId);
-		Put("joined_party", savedJoinedPartyId);
-		Put("party_projects", lookup);
-	}
-
-	private void Put(string key, object value)
-	{
-		if (saveData.Data.ContainsKey(key))
-		{
-			saveData.UpdateInSave(key, value, false);
-		}
-		else
-		{
-			saveData.AddToSave(key, value);
-		}
+		saveData.UpdateInSave("hosted_party", savedHostedPartyId, true);
+		saveData.UpdateInSave("joined_party", savedJoinedPartyId, true);
+		saveData.UpdateInSave("party_projects", lookup, true);
 	}
 
 	private void LoadSavedData(Dictionary<string, object> loaded)

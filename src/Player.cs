@@ -784,30 +784,18 @@ public class Player : gtPlayer
 			messageIds.Add((long)id);
 		}
 
-		Put(ValuesKey, values);
-		Put(LevelKey, Data.CurrentLevel);
-		Put(NextEnergyKey, (long)Data.NextEnergyGainTime);
-		Put(SexKey, sex == SexType.boy ? "boy" : "girl");
-		Put(CurrencyMessageIdsKey, messageIds);
-		Put(NextOfferTimeKey, (long)nextOfferTime);
-		Put(EligibleRandomProjKey, eligableForRandomProj);
-		Put(TravelExpiryKey, (long)travelSubscriptionExpiry);
-		Put(TravelTrialUsedKey, travelTrialUsed);
-		Put(DatesWithBoysKey, datesWithBoys);
-		Put(DatesWithGirlsKey, datesWithGirls);
-		Put(BreakupDecisionsKey, numBreakupDecisions);
-	}
-
-	private void Put(string key, object value)
-	{
-		if (saveData.Data.ContainsKey(key))
-		{
-			saveData.UpdateInSave(key, value, false);
-		}
-		else
-		{
-			saveData.AddToSave(key, value);
-		}
+		saveData.UpdateInSave(ValuesKey, values, true);
+		saveData.UpdateInSave(LevelKey, Data.CurrentLevel, true);
+		saveData.UpdateInSave(NextEnergyKey, (long)Data.NextEnergyGainTime, true);
+		saveData.UpdateInSave(SexKey, sex == SexType.boy ? "boy" : "girl", true);
+		saveData.UpdateInSave(CurrencyMessageIdsKey, messageIds, true);
+		saveData.UpdateInSave(NextOfferTimeKey, (long)nextOfferTime, true);
+		saveData.UpdateInSave(EligibleRandomProjKey, eligableForRandomProj, true);
+		saveData.UpdateInSave(TravelExpiryKey, (long)travelSubscriptionExpiry, true);
+		saveData.UpdateInSave(TravelTrialUsedKey, travelTrialUsed, true);
+		saveData.UpdateInSave(DatesWithBoysKey, datesWithBoys, true);
+		saveData.UpdateInSave(DatesWithGirlsKey, datesWithGirls, true);
+		saveData.UpdateInSave(BreakupDecisionsKey, numBreakupDecisions, true);
 	}
 
 	/// <summary>

@@ -29,12 +29,14 @@ public class CustomAndroidUtils
 
     private Action imageShareCallback;
 
+    /// <summary>Starts the Android side: this bridge, and the platform sign-in wrapper that the game reaches through ASocial_Wrapper.Instance.</summary>
     public static void Init()
     {
         if (Instance == null)
         {
             Instance = new CustomAndroidUtils();
         }
+        ASocial_Wrapper.Init();
     }
 
     public static bool IsZenmetorDebug()

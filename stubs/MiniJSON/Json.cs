@@ -164,7 +164,7 @@ namespace MiniJSON
             builder.Append(double.IsNaN(number) || double.IsInfinity(number) ? "null" : text);
         }
 
-        private static void WriteString(StringBuilder builder, string text)
+        internal static void WriteString(StringBuilder builder, string text)
         {
             builder.Append('"');
             foreach (char c in text)

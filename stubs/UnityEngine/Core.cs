@@ -64,9 +64,17 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static void Quit() { Debug.Log("Application.Quit"); }
-        public static void LoadLevel(string name) { loadedLevelName = name; Debug.Log("Application.LoadLevel: " + name); }
-        public static void LoadLevel(int index) { loadedLevel = index; }
-        public static AsyncOperation LoadLevelAsync(string name) { LoadLevel(name); return new AsyncOperation(); }
+        /// <summary>Loads a scene now: the objects not kept on load go, the scene's objects come (FrameDriver.SceneBuilder).</summary>
+        public static void LoadLevel(string name) { Debug.Log("Application.LoadLevel: " + name); Engine.LoadScene(name); }
+        public static void LoadLevel(int index) { LoadLevel(index.ToString()); }
+        /// <summary>Loads a scene at the end of this frame; the operation is done from then on.</summary>
+        public static AsyncOperation LoadLevelAsync(string name)
+        {
+            Debug.Log("Application.LoadLevelAsync: " + name);
+            var op = new AsyncOperation { isDone = false };
+            Engine.Schedule(0f, () => { Engine.LoadScene(name); op.isDone = true; });
+            return op;
+        }
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback callback) { return false; }
     }

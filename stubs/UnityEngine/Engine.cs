@@ -24,6 +24,16 @@ namespace UnityEngine
             go.isAsset = true;
             return go;
         }
+        /// <summary>Quits as the engine does: OnApplicationQuit to every behaviour, PlayerPrefs written, then every object destroyed.</summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour mb in Engine.Behaviours())
+                if (!mb.destroyed && mb.isActiveAndEnabled) Engine.CallMessage(mb, "OnApplicationQuit", null);
+            PlayerPrefs.Save();
+            Engine.Reset();
+        }
+        /// <summary>Builds the objects of the scene of that name when it loads, as the engine does from the scene file (set by the host).</summary>
+        public static Action<string> SceneBuilder;
         /// <summary>How many exceptions the game's code has thrown into the engine (the engine logs them and goes on).</summary>
         public static int ExceptionCount { get { return Engine.exceptionCount; } }
     }
@@ -140,6 +150,20 @@ namespace UnityEngine
             c.MarkDestroyed();
         }
 
+        /// <summary>The objects not kept on load are destroyed, the new scene's objects built, then OnLevelWasLoaded is sent.</summary>
+        internal static void LoadScene(string name)
+        {
+            Object[] all;
+            lock (Object.live) all = Object.live.ToArray();
+            foreach (GameObject go in all.OfType<GameObject>())
+                if (go && !go.isAsset && !go.persistent && go.transform.parent == null) Object.DestroyImmediate(go);
+            Application.loadedLevelName = name;
+            Application.loadedLevel++;
+            FrameDriver.SceneBuilder?.Invoke(name);
+            foreach (MonoBehaviour mb in Behaviours())
+                if (!mb.destroyed && mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", Application.loadedLevel);
+        }
+
         internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
         internal static void Schedule(float delay, Action action)
         {
@@ -150,7 +174,7 @@ namespace UnityEngine
 
         // Frames -----------------------------------------------------------------------------------
 
-        static MonoBehaviour[] Behaviours()
+        internal static MonoBehaviour[] Behaviours()
         {
             lock (Object.live) return Object.live.OfType<MonoBehaviour>().ToArray();
         }

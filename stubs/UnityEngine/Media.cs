@@ -46,24 +46,78 @@ namespace UnityEngine
             return true;
         }
         public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
-        public byte[] EncodeToPNG() { return encoded ?? new byte[0]; }
+        /// <summary>The bytes it was loaded from, else its pixels as an RGBA PNG.</summary>
+        public byte[] EncodeToPNG() { return encoded ?? Png.Encode(width, height, pixels); }
         public byte[] EncodeToJPG() { return EncodeToPNG(); }
         public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
         public byte[] GetRawTextureData() { return encoded ?? new byte[0]; }
         public void LoadRawTextureData(byte[] data) { encoded = data; }
         public Color GetPixel(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : Color.clear; }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+        public void SetPixel(int x, int y, Color c) { encoded = null; if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public Color32[] GetPixels32() { return Array.ConvertAll(pixels, c => (Color32)c); }
-        public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public void SetPixels(Color[] colors) { encoded = null; Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
+        public bool Resize(int w, int h) { encoded = null; width = w; height = h; pixels = new Color[w * h]; return true; }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public void Compress(bool highQuality) { }
+    }
+
+    /// <summary>Writes pixels as a PNG file (8-bit RGBA, rows top first, as the format wants).</summary>
+    static class Png
+    {
+        static readonly uint[] crcTable = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 256), n =>
+        {
+            uint c = (uint)n;
+            for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+            return c;
+        }));
+
+        internal static byte[] Encode(int width, int height, Color[] pixels)
+        {
+            var raw = new System.IO.MemoryStream();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++)
+                {
+                    Color32 c = pixels[y * width + x];
+                    raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a);
+                }
+            }
+            var packed = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(packed, System.IO.Compression.CompressionLevel.Optimal, true)) raw.WriteTo(z);
+            var png = new System.IO.MemoryStream();
+            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            var header = new byte[13];
+            WriteInt(header, 0, width); WriteInt(header, 4, height);
+            header[8] = 8; header[9] = 6;
+            Chunk(png, "IHDR", header);
+            Chunk(png, "IDAT", packed.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void WriteInt(byte[] b, int at, int v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
+
+        static void Chunk(System.IO.Stream png, string type, byte[] data)
+        {
+            var head = new byte[8];
+            WriteInt(head, 0, data.Length);
+            for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
+            png.Write(head, 0, 8);
+            png.Write(data, 0, data.Length);
+            uint crc = 0xFFFFFFFFu;
+            for (int i = 4; i < 8; i++) crc = crcTable[(crc ^ head[i]) & 0xFF] ^ (crc >> 8);
+            foreach (byte b in data) crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            var tail = new byte[4];
+            WriteInt(tail, 0, (int)~crc);
+            png.Write(tail, 0, 4);
+        }
     }
 
     public partial class RenderTexture : Texture

@@ -63,7 +63,11 @@ namespace UnityEngine
         {
             Object[] all;
             lock (live) all = live.ToArray();
-            return all.Where(o => type.IsInstanceOfType(o) && !o.destroyed && IsActiveInScene(o)).ToArray();
+            // The array is of the type asked for, as the engine's is, so callers may cast it to that type's array.
+            Object[] found = all.Where(o => type.IsInstanceOfType(o) && !o.destroyed && IsActiveInScene(o)).ToArray();
+            var typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
         static bool IsActiveInScene(Object o)
         {
@@ -326,10 +330,12 @@ namespace UnityEngine
         internal override void OnDestroyObject()
         {
             bool wasActive = activeInHierarchy;
-            foreach (Transform child in transform.children.ToArray()) child.gameObject.OnDestroyObject();
+            Transform t = transform;
+            foreach (Transform child in t.children.ToArray()) child.gameObject.OnDestroyObject();
             foreach (Component c in components.ToArray().Reverse())
-                Engine.DestroyComponent(c, wasActive);
-            transform.SetParentRaw(null);
+                if (c != t) Engine.DestroyComponent(c, wasActive);
+            t.SetParentRaw(null);
+            t.MarkDestroyed();
             MarkDestroyed();
         }
     }
