@@ -274,7 +274,12 @@ public class HeadshotStudio : gtComponent
             loadedHeadshots.Remove(ids[i]);
         }
 
-        unloadHeadshotsCoroutine = StartCoroutine(DestroyTextures(texturesToDestroy));
+        // With nothing to destroy the coroutine ends inside StartCoroutine, and the handle kept here would block
+        // every later unload.
+        if (texturesToDestroy.Count > 0)
+        {
+            unloadHeadshotsCoroutine = StartCoroutine(DestroyTextures(texturesToDestroy));
+        }
     }
     
     public void GenerateHeadshot(NPC npc = null)

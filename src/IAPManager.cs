@@ -305,6 +305,7 @@ public partial class IAPManager : pellaNo.IAP.gtIAP<IAPProduct>
         saveGameMan.OnGameSaveHighestTriggered += OnSaveTrigger;
 
         base.OnPostLoadInit();
+        SetupReferences();
     }
 
     public void EnterIAPPurchaseMode(bool enter)

@@ -246,6 +246,7 @@ public class Player : gtPlayer
 			}
 
 			Data.OnValueChange += OnPlayerValueChanged;
+			Data.OnLevelPostPopup += OnLevelUpRewards;
 
 			if (sgm != null)
 			{
@@ -275,6 +276,7 @@ public class Player : gtPlayer
 		if (Data != null)
 		{
 			Data.OnValueChange -= OnPlayerValueChanged;
+			Data.OnLevelPostPopup -= OnLevelUpRewards;
 		}
 		base.OnDestroy();
 	}
@@ -750,6 +752,26 @@ public class Player : gtPlayer
 	{
 		VariableTable varTable = GameManager.Instance != null ? GameManager.Instance.GetGtComponent<VariableTable>() : null;
 		return varTable != null ? varTable.GetValue(key) : 0;
+	}
+
+	/// <summary>
+	/// Credits what the level-up popup showed once the player closes it: each reward of the new level, with the
+	/// energy refilled to the new level's most (the popup shows the refill as part of the energy reward).
+	/// </summary>
+	private void OnLevelUpRewards(List<gtPlayerData.LevelReward> rewards)
+	{
+		int missingEnergy = Math.Max(0, Data.CurrentLevelData.MaxEnergy - Data.Energy);
+		bool hasEnergy = false;
+		for (int i = 0; i < rewards.Count; i++)
+		{
+			bool isEnergy = rewards[i].rewardName == "energy";
+			hasEnergy |= isEnergy;
+			Data.AdjustValue(rewards[i].rewardName, rewards[i].rewardAmount + (isEnergy ? missingEnergy : 0), true);
+		}
+		if (!hasEnergy && missingEnergy > 0)
+		{
+			Data.AdjustValue("energy", missingEnergy, true);
+		}
 	}
 
 	private void OnPlayerValueChanged(string valueName, int newValue)

@@ -103,6 +103,43 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// What the engine's serializer makes of a new script object: no serialized field is null. Strings are empty,
+    /// arrays and lists empty, and serializable plain classes are created, their own fields filled in turn.
+    /// </summary>
+    static class Serializer
+    {
+        internal static void FillDefaults(object target) { FillDefaults(target, 0); }
+
+        static void FillDefaults(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(target) != null) continue;
+                    Type type = f.FieldType;
+                    if (type == typeof(string)) f.SetValue(target, "");
+                    else if (type.IsArray && type.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
+                    else if (depth < 7 && IsSerializableClass(type))
+                    {
+                        object value = Activator.CreateInstance(type, true);
+                        FillDefaults(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        static bool IsSerializableClass(Type type)
+        {
+            return type.IsClass && !type.IsAbstract && !type.IsGenericType && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
+                && type.IsDefined(typeof(SerializableAttribute), false)
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+        }
+    }
+
     /// <summary>Copies a whole object with its components and fields, as Instantiate does.</summary>
     static class Cloner
     {
@@ -245,6 +282,7 @@ namespace UnityEngine
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             if (type == typeof(RectTransform) && !(transform is RectTransform)) return transform.ReplaceWithRect();
             Component c = (Component)Activator.CreateInstance(type, true);
+            Serializer.FillDefaults(c);
             Attach(c);
             if (activeInHierarchy) Engine.Awaken(c, true);
             return c;
@@ -427,6 +465,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serializer.FillDefaults(so);
             Engine.CallMessage(so, "Awake", null);
             Engine.CallMessage(so, "OnEnable", null);
             return so;

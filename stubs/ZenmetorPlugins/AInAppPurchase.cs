@@ -36,8 +36,12 @@ namespace Zenmetor.Plugins.AInAppPurchase
         {
             Sku = sku;
             Type = type;
-            Data = data;
             OrderId = "desktop-order-" + (nextOrder++);
+            // As the store's receipt holds it: the purchase record (JSON) with the developer payload inside.
+            Data = System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                { "orderId", OrderId }, { "productId", sku }, { "purchaseToken", "desktop-token-" + OrderId }, { "developerPayload", data ?? string.Empty }
+            });
         }
 
         public string Sku { get; private set; }
