@@ -183,6 +183,8 @@ namespace UnityEngine
         {
             string key = type.FullName + ":" + path;
             if (cache.TryGetValue(key, out Object hit) && hit) return hit;
+            if (FrameDriver.Prefabs.TryGetValue(path, out GameObject prefab))
+                return type.IsAssignableFrom(typeof(GameObject)) ? prefab : typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
             string file = FindFile(path);
             if (file == null) return null;
             Object result = null;

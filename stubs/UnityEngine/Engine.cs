@@ -32,6 +32,8 @@ namespace UnityEngine
             PlayerPrefs.Save();
             Engine.Reset();
         }
+        /// <summary>The prefabs under Resources, by path (the host makes them, as the project's prefab files would): Resources.Load finds them.</summary>
+        public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
         /// <summary>Builds the objects of the scene of that name when it loads, as the engine does from the scene file (set by the host).</summary>
         public static Action<string> SceneBuilder;
         /// <summary>How many exceptions the game's code has thrown into the engine (the engine logs them and goes on).</summary>
