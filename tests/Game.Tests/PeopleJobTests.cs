@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using pellaNo.GameSystems;
+using pellaNo.Objects;
+using pellaNo.Rendering;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Setup for the people tests: a player created the way player select does, in the first location.</summary>
+    static class PeopleSetup
+    {
+        public static GameSession Playing()
+        {
+            var game = new GameSession();
+            var player = game.Get<Player>();
+            foreach (Player.SexType sex in new[] { Player.SexType.girl, Player.SexType.boy })
+            {
+                var avatar = new GameObject("Avatar").AddComponent<gtFlashScene>();
+                avatar.serializedCustomizations = new List<SerializedCust>();
+                player.CreateTempSexHandler(avatar, sex).SetCustomizationsForInit();
+            }
+            player.CommitPlayerSelected();
+            var scenes = game.Get<SceneManager>();
+            scenes.StartSceneTransition(scenes.GetDefaultScene());
+            game.Run(30);
+            return game;
+        }
+
+        /// <summary>The tray's item of that name, as the tray's prefab lists it (a blank item object).</summary>
+        public static void AddTrayItem(NotificationTray tray, string name)
+        {
+            var field = typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic);
+            var items = (List<NotificationTray.TrayItem>)field.GetValue(tray);
+            items.Add(new NotificationTray.TrayItem { Name = name, Prefab = FrameDriver.NewPrefab(name) });
+        }
+
+        /// <summary>Runs frames until the condition holds or some seconds have passed (the game's timers read the real clock).</summary>
+        public static bool RunUntil(Func<bool> condition, double seconds = 6)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed.TotalSeconds < seconds)
+            {
+                FrameDriver.Step();
+                System.Threading.Thread.Sleep(5);
+            }
+            return condition();
+        }
+
+        /// <summary>A stranger the player can meet (a generated NPC that may become a contact).</summary>
+        public static NPC Stranger(GameSession game)
+        {
+            return game.Get<NPCManager>().Unknown.First(n => n.AppearOnMostFollowed && !n.isVip);
+        }
+    }
+
+    /// <summary>Contacts: meeting an NPC adds a contact, kept in the save, with the new-contact notice.</summary>
+    public class PeopleContacts
+    {
+        [Fact]
+        public void MeetingAStrangerMakesAContactThatIsSavedAndAnnounced()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var npcs = game.Get<NPCManager>();
+                PeopleSetup.AddTrayItem(game.Get<NotificationTray>(), "new_contact");
+                NPC stranger = PeopleSetup.Stranger(game);
+                string id = stranger.UniqueId;
+
+                npcs.AddNPCtoContacts(stranger);
+
+                Assert.Contains(stranger, npcs.Contacts);
+                Assert.DoesNotContain(stranger, npcs.Unknown);
+                Assert.True(npcs.IsNPCinContacts(stranger));
+                Assert.True(game.Get<NotificationTray>().IsQueued("new_contact"));
+
+                game.Get<SaveGameManager>().TriggerSave(true, false, false);
+                game.Run(5);
+                game.Restart();
+                Assert.Contains(game.Get<NPCManager>().Contacts, n => n.UniqueId == id);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ContactsRefuseDuplicatesVipsAndHiddenNpcsAndRemovalFreesTheContact()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var npcs = game.Get<NPCManager>();
+                NPC stranger = PeopleSetup.Stranger(game);
+                npcs.AddNPCtoContacts(stranger);
+                npcs.AddNPCtoContacts(stranger);
+                Assert.Equal(1, npcs.Contacts.Count(n => n == stranger));
+
+                // An NPC not shown among the most followed (the sheet's agent) can't become a contact.
+                NPC hidden = npcs.AllNPCs.Values.First(n => !n.AppearOnMostFollowed);
+                npcs.AddNPCtoContacts(hidden);
+                Assert.DoesNotContain(hidden, npcs.Contacts);
+
+                Assert.True(npcs.RemoveNPCContact(stranger.UniqueId));
+                Assert.DoesNotContain(stranger, npcs.Contacts);
+                Assert.False(npcs.RemoveNPCContact(stranger.UniqueId));
+                // A removed contact (not a real friend) may be met again.
+                npcs.AddNPCtoContacts(stranger);
+                Assert.Contains(stranger, npcs.Contacts);
+            }
+        }
+    }
+
+    /// <summary>Fame and followers: the player's fame, its bounds, the followers and club it gives.</summary>
+    public class PeopleFame
+    {
+        [Fact]
+        public void FameGainedRaisesFollowersAndIsSaved()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var fame = game.Get<FameManager>();
+                double before = fame.GetPlayerFollowers();
+                double gained = fame.IncrementFame(fame.Clubs[1].Fame);
+
+                Assert.Equal(fame.Clubs[1].Fame, gained);
+                Assert.Equal(fame.Clubs[1].Fame, fame.PlayerFame);
+                Assert.Equal((int)fame.PlayerFame, game.Get<VariableTable>().GetValue("player_fame"));
+                Assert.True(fame.GetPlayerFollowers() > before);
+                Assert.Equal(fame.Clubs[1].ClubName, fame.GetPlayerClub().ClubName);
+
+                game.Get<SaveGameManager>().TriggerSave(true, false, false);
+                game.Run(5);
+                game.Restart();
+                Assert.Equal(fame.Clubs[1].Fame, game.Get<FameManager>().PlayerFame);
+            }
+        }
+
+        [Fact]
+        public void FameStaysBetweenZeroAndTheCap()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var fame = game.Get<FameManager>();
+                double applied = fame.IncrementFame(fame.FameCap * 3);
+                Assert.Equal(fame.FameCap, applied);
+                Assert.Equal(fame.FameCap, fame.PlayerFame);
+
+                applied = fame.IncrementFame(-fame.FameCap * 3);
+                Assert.Equal(-fame.FameCap, applied);
+                Assert.Equal(0, fame.PlayerFame);
+            }
+        }
+    }
+
+    /// <summary>The most-followed leaderboard: the player's rank among the shown NPCs by fame.</summary>
+    public class PeopleLeaderboard
+    {
+        static int ExpectedRank(GameSession game)
+        {
+            var fame = game.Get<FameManager>();
+            var npcs = game.Get<NPCManager>();
+            var player = game.Get<Player>();
+            string hiddenRival = player.Sex == Player.SexType.girl ? "rival_male" : "rival_female";
+            return npcs.Contacts.Concat(npcs.Unknown).Concat(npcs.MostFollowed)
+                .Count(n => n.AppearOnMostFollowed && n.UniqueId != hiddenRival && n.Fame > fame.PlayerFame);
+        }
+
+        [Fact]
+        public void GainingFameMovesThePlayerUpTheLeaderboard()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var fame = game.Get<FameManager>();
+                string me = game.Get<Player>().PlayerId;
+                fame.FameLeaderboard.RefreshLeaderboard();
+                int before = fame.FameLeaderboard.GetNPCRank(me);
+                Assert.Equal(ExpectedRank(game), before);
+
+                fame.IncrementFame(fame.Clubs[1].Fame + 500);
+
+                int after = fame.FameLeaderboard.GetNPCRank(me);
+                Assert.Equal(ExpectedRank(game), after);
+                Assert.True(after < before, "rank " + before + " -> " + after);
+                Assert.Equal(me, fame.FameLeaderboard.GetCharacterIdAtRank(after));
+            }
+        }
+    }
+
+    /// <summary>The social feed: the player's post in the "Me" feed, its fame paid, kept in the save.</summary>
+    public class PeopleFeed
+    {
+        [Fact]
+        public void APlayerPostShowsInTheFeedPaysItsFameAndIsSaved()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var social = game.Get<SocialNetwork>();
+                var fame = game.Get<FameManager>();
+                List<SocialPostData> shown = null;
+                social.OnGetPosts = posts => shown = posts;
+
+                social.MakePlayerPost("Hello fans", 100, 3600, null, true);
+                Assert.True(PeopleSetup.RunUntil(() => fame.PlayerFame > 0), "the post's fame was never paid");
+
+                social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
+                Assert.NotNull(shown);
+                Assert.Contains(shown, p => p.PostText == "Hello fans" && p.AuthorId == game.Get<Player>().PlayerId);
+                Assert.Equal(100, fame.PlayerFame);
+
+                game.Get<SaveGameManager>().TriggerSave(true, false, false);
+                game.Run(5);
+                game.Restart();
+                Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == "Hello fans");
+                Assert.Equal(100, game.Get<FameManager>().PlayerFame);
+            }
+        }
+    }
+
+    /// <summary>Notifications: reminders scheduled on the device as the player leaves, cleared on return, off when turned off.</summary>
+    public class PeopleNotifications
+    {
+        static int Scheduled(int from)
+        {
+            lock (Debug.History) return Debug.History.Skip(from).Count(l => l.StartsWith("ANM_Wrapper: notification in"));
+        }
+
+        [Fact]
+        public void LeavingTheGameSchedulesTheRemindersOnTheDevice()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                // The name the player types in the name popup, as it saves it.
+                game.Get<VariableTable>().SetString("player_name", "Ana");
+                int mark;
+                lock (Debug.History) mark = Debug.History.Count;
+                FrameDriver.Focus(false);
+                string comeback;
+                lock (Debug.History) comeback = Debug.History.Skip(mark).FirstOrDefault(l => l.Contains("We miss you"));
+                Assert.NotNull(comeback);
+                Assert.Contains("notification in " + 1440 * 60 + "s", comeback);
+                FrameDriver.Focus(true);
+            }
+        }
+
+        [Fact]
+        public void NoRemindersWhenTurnedOffOrForAnUnknownId()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                game.Get<VariableTable>().SetString("player_name", "Ana");
+                PlayerPrefs.SetInt("notifs_are_off", 1);
+                int mark;
+                lock (Debug.History) mark = Debug.History.Count;
+                game.Get<NotificationManager>().ScheduleManualNotification("no_such_notification", 60, "x");
+                FrameDriver.Focus(false);
+                Assert.Equal(0, Scheduled(mark));
+                FrameDriver.Focus(true);
+                PlayerPrefs.SetInt("notifs_are_off", 0);
+            }
+        }
+    }
+}
