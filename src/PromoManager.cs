@@ -1677,7 +1677,7 @@ public class PromoManager : gtComponent
 		
 		saveData.AddToSave(promosKey, this.savedPromoProgress);
 		saveData.AddToSave(lastAutoOpenTimeKey, this.lastAutoOpenTime);
-		saveData.AddToSave (eventsKey, this.savedEventProgress);
+		saveData.AddToSave (eventsKey, new List<string>(this.savedEventProgress));
 	}
 	
 	private bool LoadSavedData(Dictionary<string, object> loadedData)

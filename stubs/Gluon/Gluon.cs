@@ -203,7 +203,9 @@ namespace zenmetor.Gluon
             }
             loginType = LoginType.NONE;
             player = null;
-            Post(() => { if (disconnectCallback != null) disconnectCallback(DisconnectReason.ClientInitiated, string.Empty); });
+            // The client closed the connection itself: answers still queued for it never arrive, and no disconnect is
+            // reported back to it (the callback tells of a connection lost, which the game answers by logging in again).
+            pending.Clear();
         }
 
         /// <summary>

@@ -1,0 +1,148 @@
+using System;
+using System.Linq;
+using pellaNo.GameSystems;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    static class PlayerSelectScreen
+    {
+        /// <summary>Plays frames past the autosave interval (the save is written over a few frames).</summary>
+        public static void PlayPastAutosave(GameSession game)
+        {
+            FrameDriver.Run(20, 1f);
+        }
+    }
+
+    public class PlayerSaveLoadTests
+    {
+        [Fact]
+        public void NothingIsSavedWhileThePlayerIsStillOnPlayerSelect()
+        {
+            using (var game = new GameSession())
+            {
+                game.Get<VariableTable>().SetValue("gigs_done", 3);
+                PlayerSelectScreen.PlayPastAutosave(game);
+
+                game.Restart();
+
+                Assert.Equal("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("gigs_done"));
+            }
+        }
+    }
+
+    public class PlayerHeadshotTests
+    {
+        [Fact]
+        public void AHeadshotOnDiskIsLoadedSharedWhileHeldAndDroppedFromMemoryWhenReleased()
+        {
+            using (var game = new GameSession())
+            {
+                HeadshotStudio studio = game.Get<HeadshotStudio>();
+                string id = "friend42";
+                Assert.False(studio.HeadshotExists(id));
+                var png = new Texture2D(4, 4);
+                string folder = System.IO.Path.Combine(Application.temporaryCachePath + "/Headshots/");
+                System.IO.Directory.CreateDirectory(folder);
+                System.IO.File.WriteAllBytes(folder + "headshot_" + id + ".png", png.EncodeToPNG());
+                Assert.True(studio.HeadshotExists(id));
+
+                Texture2D first = null, second = null, afterRelease = null, none = new Texture2D(1, 1);
+                studio.LoadHeadshot(id, t => first = t);
+                studio.LoadHeadshot(id, t => second = t);
+                studio.LoadHeadshot(null, t => none = t);
+                Assert.NotNull(first);
+                Assert.Same(first, second);
+                Assert.Null(none);
+
+                studio.ReleaseHeadshot(first);
+                studio.UnloadUnusedHeadshots();
+                game.Run(2);
+                studio.LoadHeadshot(id, t => afterRelease = t);
+                Assert.Same(first, afterRelease);   // one holder is left: still shared
+
+                studio.ReleaseHeadshot(first);
+                studio.ReleaseHeadshot(first);
+                studio.UnloadUnusedHeadshots();
+                game.Run(3);
+                studio.LoadHeadshot(id, t => afterRelease = t);
+                Assert.NotNull(afterRelease);
+                Assert.NotSame(first, afterRelease);   // nobody held it: read again from disk
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+}
+
+namespace Game.Tests
+{
+    public class PlayerCreateJobTests
+    {
+        /// <summary>On player select, picks a sex with the screen's sex buttons and presses Start; plays until the next scene.</summary>
+        internal static void CreatePlayer(GameSession game, Player.SexType first, Player.SexType chosen)
+        {
+            game.Run(2);   // the screen's Start and the avatars' set-up
+            var select = UnityEngine.Object.FindObjectOfType<PlayerSelect>();
+            select.SexButtonClicked((int)first);
+            select.SexButtonClicked((int)chosen);
+            select.StartButtonClicked();
+            for (int i = 0; i < 300 && game.Scene == "PlayerSelect"; i++)
+                game.Run(1);
+        }
+
+        [Fact]
+        public void ChoosingGirlAndPressingStartCreatesTheGirlAndMovesOnToTheGamesFirstScene()
+        {
+            using (var game = new GameSession())
+            {
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("player_selected"));
+
+                CreatePlayer(game, Player.SexType.boy, Player.SexType.girl);
+
+                Player player = game.Get<Player>();
+                Assert.Equal(Player.SexType.girl, player.Sex);
+                Assert.NotNull(player.CustomizationHandler);
+                Assert.Equal(Player.SexType.girl, player.CustomizationHandler.Sex);
+                Assert.False(string.IsNullOrEmpty(player.PlayerId));
+                Assert.Equal(1, game.Get<VariableTable>().GetValue("player_selected"));
+                Assert.Equal(game.Get<SceneManager>().GetDefaultScene().UniqueId, game.Scene);
+                Assert.NotEqual("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+
+    public class PlayerSaveLoadJobTests
+    {
+        [Fact]
+        public void ACreatedPlayerIsSavedInTheFirstLocationAndFoundAgainAfterRestart()
+        {
+            using (var game = new GameSession())
+            {
+                PlayerCreateJobTests.CreatePlayer(game, Player.SexType.girl, Player.SexType.boy);
+                string location = game.Scene;
+                Assert.False(gtLocation.CurrentLocation.Data.isUIScreen);
+                string playerId = game.Get<Player>().PlayerId;
+
+                PlayerSelectScreen.PlayPastAutosave(game);
+                Assert.True(System.IO.Directory.Exists(pellaNo.Manager.gtSaveGameManager.SaveDirectory));
+                Assert.NotEmpty(System.IO.Directory.GetFiles(pellaNo.Manager.gtSaveGameManager.SaveDirectory, "*", System.IO.SearchOption.AllDirectories));
+
+                int logLines = Debug.History.Count;
+                game.Restart();
+
+                // The saved game is read back whole: no part of it fails to load.
+                Assert.DoesNotContain(Debug.History.Skip(logLines), line => line.Contains("handled exception"));
+                Player player = game.Get<Player>();
+                Assert.Equal(location, game.Scene);
+                Assert.Equal(Player.SexType.boy, player.Sex);
+                Assert.Equal(playerId, player.PlayerId);
+                Assert.NotNull(player.CustomizationHandler);
+                Assert.Equal(1, game.Get<VariableTable>().GetValue("player_selected"));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+}
