@@ -13,6 +13,7 @@ public class GiftingNetworkLayer {
     public delegate void GiftSendFailedCallback();
 
     private GiftSendSuccessfulCallback OnGiftSendSuccessful;
+    private GiftSendFailedCallback OnGiftSendFailed;
     private MessagingManager messagingManager;
     private GiftingEngine giftingEngine;
     private RewardClaimer rewardClaimer;
@@ -29,6 +30,7 @@ public class GiftingNetworkLayer {
         listMan = GameManager.Instance.GetGtComponent<ListManager>();
 
         this.OnGiftSendSuccessful = giftSendSuccessfulCallback;
+        this.OnGiftSendFailed = giftSendFailedCallback;
 
         if (messagingManager != null) {
             messagingManager.RegisterHandler((uint)GiftingMessageTypes.SendGiftMessageType.GiftTypeGiftItem, OnGiftReceived);
@@ -55,7 +57,13 @@ public class GiftingNetworkLayer {
     }
 
     private void OnSendMessage(gtResponse response) {
-        OnGiftSendSuccessful();
+        // A send the server did not take is reported as failed (the engine offers to try again).
+        if (response != null && response.Succeeded) {
+            OnGiftSendSuccessful();
+        }
+        else {
+            OnGiftSendFailed();
+        }
         gtLogger.Log("GiftingEngine", "Message send returned with code: {0}", response.StatusCode);
     }
 

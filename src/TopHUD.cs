@@ -195,7 +195,9 @@ public class TopHUD : MonoBehaviour
 
 		// No null check here, unlike playerDataReference, so this needs Start to have run and set
 		// groupManager.
-		groupManager.OnPlayerGroupXPChanged -= ValueChangeCallback;
+		// A HUD hidden before its first frame (during the tutorial) never ran Start.
+		if (groupManager != null)
+			groupManager.OnPlayerGroupXPChanged -= ValueChangeCallback;
 	}
 
 	/// <summary>

@@ -185,6 +185,7 @@ namespace UnityEngine
             if (cache.TryGetValue(key, out Object hit) && hit) return hit;
             if (FrameDriver.Prefabs.TryGetValue(path, out GameObject prefab))
                 return type.IsAssignableFrom(typeof(GameObject)) ? prefab : typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
+            if (FrameDriver.Assets.TryGetValue(path, out ScriptableObject asset) && asset && type.IsInstanceOfType(asset)) return asset;
             string file = FindFile(path);
             if (file == null) return null;
             Object result = null;

@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             Object[] all;
             lock (Object.live) all = Object.live.ToArray();
-            foreach (GameObject go in all.OfType<GameObject>().Where(g => g.transform.parent == null)) if (go) Object.DestroyImmediate(go);
+            foreach (GameObject go in all.OfType<GameObject>().Where(g => g.transform.parent == null).Reverse()) if (go) Object.DestroyImmediate(go);
             lock (Object.live) Object.live.RemoveAll(o => !(o is ScriptableObject));
             awoken.Clear(); started.Clear(); coroutines.Clear(); invokes.Clear(); timed.Clear(); destroyQueue.Clear();
             Time.Reset();

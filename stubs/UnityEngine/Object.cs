@@ -169,6 +169,8 @@ namespace UnityEngine
         static GameObject CloneShell(GameObject source, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
         {
             var copy = new GameObject(source.name, true);
+            // A UI object's copy keeps its RectTransform, so fields that hold it (or a child's) stay typed.
+            if (source.transform is RectTransform) copy.transform.ReplaceWithRect();
             copy.tag = source.tag;
             copy.layer = source.layer;
             map[source] = copy;
@@ -369,7 +371,8 @@ namespace UnityEngine
         {
             bool wasActive = activeInHierarchy;
             Transform t = transform;
-            foreach (Transform child in t.children.ToArray()) child.gameObject.OnDestroyObject();
+            // Torn down last-made first, so what was made later and leans on earlier parts goes before them.
+            foreach (Transform child in t.children.ToArray().Reverse()) child.gameObject.OnDestroyObject();
             foreach (Component c in components.ToArray().Reverse())
                 if (c != t) Engine.DestroyComponent(c, wasActive);
             t.SetParentRaw(null);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
 using UnityEngine;
@@ -54,6 +55,24 @@ namespace Game.Tests
         public void Run(int frames)
         {
             FrameDriver.Run(frames);
+        }
+
+        /// <summary>
+        /// Plays on (one-second frames) until the game's autosave has come round and the save it started is written
+        /// (the save manager spreads a large save over many frames).
+        /// </summary>
+        public void PlayPastAutosave()
+        {
+            var saves = Get<SaveGameManager>();
+            FieldInfo saving = typeof(pellaNo.Manager.gtSaveGameManager).GetField("isSaveReady", BindingFlags.Instance | BindingFlags.NonPublic);
+            bool started = false;
+            for (int i = 0; i < 600; i++)
+            {
+                FrameDriver.Step(1f);
+                if ((bool)saving.GetValue(saves)) started = true;
+                else if (started) return;
+            }
+            throw new InvalidOperationException("The autosave did not finish");
         }
 
         /// <summary>Quits the game as the player would, and starts it again on the same data folder.</summary>

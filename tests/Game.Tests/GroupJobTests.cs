@@ -76,7 +76,7 @@ namespace Game.Tests
                 return true;
             };
             saves.ToggleSaving(true);
-            FrameDriver.Run(20, 1f);
+            game.PlayPastAutosave();
             game.Restart();
             game.Run(10);
             return groupId;

@@ -6,15 +6,6 @@ using Xunit;
 
 namespace Game.Tests
 {
-    static class PlayerSelectScreen
-    {
-        /// <summary>Plays frames past the autosave interval (the save is written over a few frames).</summary>
-        public static void PlayPastAutosave(GameSession game)
-        {
-            FrameDriver.Run(20, 1f);
-        }
-    }
-
     public class PlayerSaveLoadTests
     {
         [Fact]
@@ -23,7 +14,7 @@ namespace Game.Tests
             using (var game = new GameSession())
             {
                 game.Get<VariableTable>().SetValue("gigs_done", 3);
-                PlayerSelectScreen.PlayPastAutosave(game);
+                FrameDriver.Run(20, 1f);   // past the autosave interval
 
                 game.Restart();
 
@@ -126,7 +117,7 @@ namespace Game.Tests
                 Assert.False(gtLocation.CurrentLocation.Data.isUIScreen);
                 string playerId = game.Get<Player>().PlayerId;
 
-                PlayerSelectScreen.PlayPastAutosave(game);
+                game.PlayPastAutosave();
                 Assert.True(System.IO.Directory.Exists(pellaNo.Manager.gtSaveGameManager.SaveDirectory));
                 Assert.NotEmpty(System.IO.Directory.GetFiles(pellaNo.Manager.gtSaveGameManager.SaveDirectory, "*", System.IO.SearchOption.AllDirectories));
 

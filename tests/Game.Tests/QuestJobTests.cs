@@ -77,6 +77,7 @@ namespace Game.Tests
                 Assert.Same(role, instance.ProjectRole);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, vars.GetValue(Plain));
                 Assert.Equal(1, vars.GetValue("num_professional"));
+                game.PlayPastAutosave();
                 Assert.Single(Saved(game, "ProjectInstances"));
 
                 PlaySetup.Travel(game, projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName);
@@ -84,6 +85,7 @@ namespace Game.Tests
                 var rewards = game.Get<RewardManager>();
                 rewards.OnTriggered("project", role.TargetPerformance / 2, "");
                 Assert.Equal(role.TargetPerformance / 2, instance.Progress);
+                game.PlayPastAutosave();
                 Assert.Equal(role.TargetPerformance / 2, Convert.ToInt32(Saved(game, "ProjectInstances")[0]["Progress"]));
                 Assert.Same(instance, Assert.Single(projects.ProjectInstances));
 

@@ -26,7 +26,7 @@ namespace Game.Tests
         void PlayUntilAutosave()
         {
             game.Get<SaveGameManager>().ToggleSaving(true);
-            FrameDriver.Run(20, 1f);
+            game.PlayPastAutosave();
         }
 
         /// <summary>Registers a save file in the highest bucket as the game's components do, and plays until it is saved.</summary>

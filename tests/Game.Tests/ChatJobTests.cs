@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using pellaNo.GameSystems;
+using pellaNo.Manager;
+using pellaNo.Objects;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    static class ChatSetup
+    {
+        /// <summary>
+        /// A character factory on a scene marker of the current location, as the location's scene holds it (a marker
+        /// object named after the anchor, the character prefab to display); returns it once it has started.
+        /// </summary>
+        public static CharacterFactory Factory(GameSession game, string markerName)
+        {
+            var marker = new GameObject(markerName);
+            marker.SetActive(false);
+            marker.transform.SetParent(gtLocation.CurrentLocation.transform, false);
+            var factory = marker.AddComponent<CharacterFactory>();
+            factory.DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
+            marker.SetActive(true);
+            game.Run(5);
+            return factory;
+        }
+
+        public static ChatWindow Bubble(CharacterFactory factory)
+        {
+            return factory.GetComponentsInChildren<ChatWindow>().FirstOrDefault();
+        }
+
+        public static List<ChatUIOption> Options(ChatWindow window)
+        {
+            return window.GetComponentsInChildren<ChatUIOption>().ToList();
+        }
+
+        public static string BubbleText(ChatWindow window)
+        {
+            return ((pellaNo.UI.gtUIText)typeof(ChatWindow).GetField("bubbleText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).text;
+        }
+
+        /// <summary>Taps an option button, as the player does once its open animation has run.</summary>
+        public static void Pick(GameSession game, ChatUIOption option)
+        {
+            game.Run(2);
+            Assert.True(option.OptionButton.gameObject.activeSelf);
+            option.OptionButton.onClick.Invoke();
+            game.Run(2);
+        }
+    }
+
+    /// <summary>NPC chat: a character's speech bubble plays the chat tree written for its place, its options apply their outcomes.</summary>
+    public class ChatNpc
+    {
+        const string Anchor = "_chat1_marker";
+        const string Tree = "chat_agent_hello";
+
+        [Fact]
+        public void OpeningTheChatShowsItsFirstPageAndAnOptionSetsItsVariableAndClosesIt()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                int exceptions = game.Exceptions;
+                ChatTreeData tree = gtChatDataManager.Instance.GetChatTree(Tree);
+                ChatNodeData root = tree.nodes[0];
+                QuestVarChangeData change = root.options[0].onSelectOutcome.outcomeVarChanges[0];
+
+                CharacterFactory factory = ChatSetup.Factory(game, Anchor);
+                Assert.Equal(root.entityName, factory.NPCUniqueId);
+                ChatWindow window = ChatSetup.Bubble(factory);
+                Assert.NotNull(window);
+                Assert.Equal(root.text[0], ChatSetup.BubbleText(window));
+
+                window.OnBubbleClick();
+                Assert.True(window.IsOpen);
+                Assert.Same(window, game.Get<QuestManager>().ActiveChat);
+                List<ChatUIOption> options = ChatSetup.Options(window);
+                Assert.Equal(root.options.Select(o => o.text), options.Select(o => o.OptionText.text));
+
+                ChatSetup.Pick(game, options[0]);
+                Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
+                Assert.False(window.IsOpen);
+                Assert.Null(game.Get<QuestManager>().ActiveChat);
+                Assert.Empty(ChatSetup.Options(window));
+                // Its requirement is no longer met: the character has nothing more to say.
+                Assert.Null(window.GetActiveChatNode());
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AnOptionWithANextChatMovesOnAndAnAnchorWithoutAChatShowsNoBubble()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                ChatNodeData root = gtChatDataManager.Instance.GetChatTree(Tree).nodes[0];
+                ChatNodeData next = root.options[1].targetNode;
+                QuestVarChangeData change = next.options[0].onSelectOutcome.outcomeVarChanges[0];
+
+                // No chat is written for this anchor: no bubble, and the character is not placed.
+                CharacterFactory empty = ChatSetup.Factory(game, "_chat2_marker");
+                Assert.Null(ChatSetup.Bubble(empty));
+                Assert.True(string.IsNullOrEmpty(empty.NPCUniqueId));
+
+                ChatWindow window = ChatSetup.Bubble(ChatSetup.Factory(game, Anchor));
+                window.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
+                Assert.True(window.IsOpen);
+                Assert.Equal(next.text[0], ChatSetup.BubbleText(window));
+                Assert.Equal(next.options[0].text, Assert.Single(ChatSetup.Options(window)).OptionText.text);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue(change.variableName));
+
+                ChatSetup.Pick(game, ChatSetup.Options(window)[0]);
+                Assert.False(window.IsOpen);
+                Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
+            }
+        }
+    }
+
+    /// <summary>Dates and costars: a romantic contact's date project, a professional's costar spot on a running project.</summary>
+    public class ChatDates
+    {
+        const string Date = "project_plain_date";
+
+        static NPC RomanticContact(GameSession game)
+        {
+            NPC npc = PeopleSetup.Stranger(game);
+            game.Get<NPCManager>().AddNPCtoContacts(npc);
+            npc.SetRelationshipType("non_professional");
+            return npc;
+        }
+
+        [Fact]
+        public void ADateWithARomanticContactStartsTheDateProjectWithThatNpc()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var projects = game.Get<ProjectManager>();
+                NPC npc = RomanticContact(game);
+                string scene = projects.GetProjectDefinition(Date).ProjectScenes[0].SceneName;
+
+                projects.StartDate(scene, npc);
+                var instance = Assert.Single(projects.ProjectInstances);
+                Assert.True(instance.IsDate);
+                Assert.Equal(Date, instance.ProjectDefinition.Name);
+                Assert.Equal(npc.UniqueId, instance.DateNpcId);
+                Assert.Equal(npc.UniqueId, instance.CostarNpcId);
+                Assert.True(projects.NPCAlreadyDate(npc.UniqueId));
+                Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, game.Get<VariableTable>().GetValue(Date));
+            }
+        }
+
+        [Fact]
+        public void NoDateWithAStrangerABrokenUpContactOrWhereNoDateIsWritten()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var projects = game.Get<ProjectManager>();
+                string scene = projects.GetProjectDefinition(Date).ProjectScenes[0].SceneName;
+                NPC stranger = PeopleSetup.Stranger(game);
+                projects.StartDate(scene, stranger);
+                Assert.Empty(projects.ProjectInstances);
+
+                NPC npc = RomanticContact(game);
+                npc.RelationshipStatus = gtCommon.RelationshipStatus.BrokenUp;
+                projects.StartDate(scene, npc);
+                Assert.Empty(projects.ProjectInstances);
+
+                npc.RelationshipStatus = gtCommon.RelationshipStatus.None;
+                projects.StartDate("home", npc);
+                Assert.Empty(projects.ProjectInstances);
+                Assert.False(projects.NPCAlreadyDate(npc.UniqueId));
+            }
+        }
+
+        [Fact]
+        public void ACostarSetOnARunningProjectIsThatNpc()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var projects = game.Get<ProjectManager>();
+                var instance = projects.StartProject("project_plain_shoot");
+                Assert.NotNull(instance);
+                NPC npc = PeopleSetup.Stranger(game);
+                game.Get<NPCManager>().AddNPCtoContacts(npc);
+                Assert.False(projects.NPCAlreadyCostar(npc.UniqueId));
+
+                projects.SetProjectCostarNpc(instance, npc.UniqueId);
+                Assert.Equal(npc.UniqueId, instance.CostarNpcId);
+                Assert.True(projects.NPCAlreadyCostar(npc.UniqueId));
+            }
+        }
+    }
+}

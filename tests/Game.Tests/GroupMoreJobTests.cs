@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using pellaNo;
+using pellaNo.GameSystems;
+using pellaNo.Manager;
+using pellaNo.Objects;
+using pellaNo.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The krew (group) popup as the group tab opens it to create a krew, and what the player types into it.</summary>
+    static class GroupMoreCreate
+    {
+        /// <summary>Opens the create popup as GroupTab.OnCreateInviteButton does on the pre-group page, and lets it open.</summary>
+        public static GroupPopup Open(GameSession game)
+        {
+            var lists = game.Get<ListManager>();
+            string title = lists.GetRandomItem(gtHelpers.Hash("group_popup_text:create_group_title"));
+            game.Get<PopupManager>().PopupGroup(title, GroupPopup.PopupType.Create, string.Empty, string.Empty, string.Empty,
+                lists.GetRandomItem(gtHelpers.Hash("group_popup_text:create_group")), groups => { }, string.Empty, true, () => { });
+            game.Run(5);
+            return UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+        }
+
+        /// <summary>Taps a keyboard text field of the popup and types the text (what the keyboard's polling sets), then done.</summary>
+        public static void Type(GroupPopup popup, string field, string text)
+        {
+            var keyboardText = popup.GetComponentsInChildren<SelectableKeyboardText>(true).First(k => k.gameObject.name == field);
+            keyboardText.OnPointerClick(new PointerEventData(null));
+            Assert.True(keyboardText.IsKeyboardActive());
+            keyboardText.Text = text;
+        }
+
+        public static string[] SimpleTitles()
+        {
+            return UnityEngine.Object.FindObjectsOfType<SimplePopup>().Select(p => TitleOf(p)).ToArray();
+        }
+
+        static string TitleOf(Component popup)
+        {
+            var field = popup.GetType().GetField("title", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            return ((gtUIText)field.GetValue(popup)).text;
+        }
+
+        public static string ListItem(GameSession game, string list)
+        {
+            return game.Get<ListManager>().GetRandomItem(gtHelpers.Hash(list));
+        }
+    }
+
+    /// <summary>Creating a krew through the group popup: the name rules, and the create request while the server can't be reached.</summary>
+    public class GroupMoreKrewCreate
+    {
+        [Fact]
+        public void AValidKrewNameSendsTheCreateWhichFailsWithoutTheServerShowingTheErrorAndSpendingNothing()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                var groups = game.Get<GroupManager>();
+                var data = game.Get<Player>().Data;
+                data.SetValue("cash", groups.GroupCreateCashCost + 100);
+                data.SetValue("gems", groups.GroupCreateGemsCost + 10);
+                int cash = data.GetValue("cash"), gems = data.GetValue("gems");
+
+                GroupPopup popup = GroupMoreCreate.Open(game);
+                GroupMoreCreate.Type(popup, "NameKeyboardText", "Star Krew");
+                GroupMoreCreate.Type(popup, "SloganKeyboardText", "we shine");
+                int alerts = GroupSetup.Popups<Alert>();
+                popup.OnSubmitButton();
+                game.Run(5);
+
+                // The confirmation names the krew; confirming it sends the create request.
+                Alert confirm = UnityEngine.Object.FindObjectsOfType<Alert>().Last();
+                Assert.Equal(alerts + 1, GroupSetup.Popups<Alert>());
+                Assert.Equal("Start the public krew Star Krew?", ((gtUIText)typeof(Alert).GetField("text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(confirm)).text);
+                int popups = GroupSetup.Popups<SimplePopup>();
+                confirm.HandlePositiveButtonPressed();
+                Assert.True(GroupRun.Until(game, () => GroupSetup.Popups<SimplePopup>() > popups));
+
+                Assert.Null(groups.JoinedGroup);
+                Assert.Equal(cash, data.GetValue("cash"));
+                Assert.Equal(gems, data.GetValue("gems"));
+                Assert.Equal(0, game.Exceptions);
+
+                // Closing the error reopens the popup with what the player typed.
+                int groupPopups = GroupSetup.Popups<GroupPopup>();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
+                game.Run(10);
+                Assert.Equal(groupPopups + 1, GroupSetup.Popups<GroupPopup>());
+                GroupPopup reopened = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+                Assert.Equal("Star Krew", reopened.GetComponentsInChildren<SelectableKeyboardText>(true).First(k => k.gameObject.name == "NameKeyboardText").Text);
+            }
+        }
+
+        [Fact]
+        public void ATooShortOrProfaneKrewNameIsRefusedBeforeAnyRequest()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                var groups = game.Get<GroupManager>();
+                game.Get<Player>().Data.SetValue("cash", groups.GroupCreateCashCost + 100);
+                string tooShort = new string('a', groups.MinPopupTextLength - 1);
+                string profane = "my darn krew";
+                Assert.True(gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(profane));
+
+                var refusals = new List<string>();
+                foreach (string name in new[] { tooShort, profane })
+                {
+                    GroupPopup popup = GroupMoreCreate.Open(game);
+                    GroupMoreCreate.Type(popup, "NameKeyboardText", name);
+                    int alerts = GroupSetup.Popups<Alert>();
+                    string[] before = GroupMoreCreate.SimpleTitles();
+                    popup.OnSubmitButton();
+                    game.Run(5);
+                    Assert.Equal(alerts, GroupSetup.Popups<Alert>());
+                    refusals.Add(GroupMoreCreate.SimpleTitles().Except(before).Single());
+                }
+
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:error_length_title"), refusals[0]);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:error_profanity_title"), refusals[1]);
+                Assert.Null(groups.JoinedGroup);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheCashForAKrewTheMissingCurrencyPopupShowsInsteadOfTheConfirmation()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                var groups = game.Get<GroupManager>();
+                var data = game.Get<Player>().Data;
+                Assert.True(groups.GroupCreateCashCost > 0);
+                data.SetValue("cash", groups.GroupCreateCashCost - 1);
+
+                GroupPopup popup = GroupMoreCreate.Open(game);
+                GroupMoreCreate.Type(popup, "NameKeyboardText", "Star Krew");
+                int alerts = GroupSetup.Popups<Alert>(), notEnough = GroupSetup.Popups<NotEnoughPopup>() + GroupSetup.Popups<CVAPopup>();
+                popup.OnSubmitButton();
+                game.Run(5);
+
+                // The missing-currency popup: the CVA offer where one is set up for the currency, else the not-enough popup.
+                Assert.Equal(notEnough + 1, GroupSetup.Popups<NotEnoughPopup>() + GroupSetup.Popups<CVAPopup>());
+                Assert.Equal(alerts, GroupSetup.Popups<Alert>());
+                Assert.Equal(groups.GroupCreateCashCost - 1, data.GetValue("cash"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Crossover with the sister game (KK:H): its player id and this game's are shared through app groups (files under
+    /// the data folder); the offers are on only when the server's remote setting crossover_enabled says so.
+    /// </summary>
+    public class GroupMoreCrossover
+    {
+        static string Const(string name)
+        {
+            return (string)typeof(CrossoverManager).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetRawConstantValue();
+        }
+
+        /// <summary>The crossover as this game sets it up (CrossoverManager.AddAllCrossovers), or as the sister game sets up its side.</summary>
+        static gtCrossGameData Side(bool thisGame)
+        {
+            string mine = thisGame ? Const("KNK_PlayerIdAppGroupKey") : Const("KKH_PlayerIdAppGroupKey");
+            string other = thisGame ? Const("KKH_PlayerIdAppGroupKey") : Const("KNK_PlayerIdAppGroupKey");
+            return new gtCrossGameData(CrossoverManager.CrossoverGame_KKH, Const("KKH_AppGroup_Solbetix"), Const("KKH_AppGroup_Zenmetor"), mine,
+                Const("KKH_Url"), other, Const("KKH_DeeplinkUrl"), Const("KKH_DeeplinkUrlRemoteConst"), Const("KKH_StoreUrl"), Const("KKH_StoreUrlRemoteConst"));
+        }
+
+        [Fact]
+        public void EachGameReadsThePlayerIdTheOtherLeftInTheSharedAppGroupAndWithoutTheOtherServiceGetsNoVars()
+        {
+            using (var game = GroupSetup.InLocation())
+            {
+                gtCrossGameData here = Side(true), sister = Side(false);
+                Assert.Equal(gtCrossGameData.NoPlayerId, here.OtherPlayerId);
+                bool? noId = null;
+                here.GetAllVars((id, ok) => noId = ok);
+                Assert.False(noId);
+
+                sister.SavePlayerIdToSharedData("kkh-player-7");
+                here.SavePlayerIdToSharedData(game.Get<Player>().PlayerId);
+                Assert.Equal("kkh-player-7", here.OtherPlayerId);
+                Assert.Equal(game.Get<Player>().PlayerId, sister.OtherPlayerId);
+                Assert.True(File.Exists(Path.Combine(game.DataFolder, "app_groups", Const("KKH_AppGroup_Solbetix") + ".txt")));
+
+                bool? fetched = null;
+                here.GetAllVars((id, ok) => fetched = ok);
+                Assert.True(GroupRun.Until(game, () => fetched != null));
+                Assert.False(fetched);
+                Assert.Null(here.GetVar("promo_shown"));
+            }
+        }
+
+        [Fact]
+        public void WithCrossoverOffTheSharedIdIsNeitherWrittenNorReadAndNoRewardIsOffered()
+        {
+            using (var game = GroupSetup.InLocation())
+            {
+                var crossover = game.Get<CrossoverManager>();
+                Assert.True(crossover.IsDisabled());
+                Side(false).SavePlayerIdToSharedData("kkh-player-7");
+                int popups = GroupSetup.Popups<SimplePopup>();
+
+                GroupSetup.Travel(game, "downtown");
+                crossover.Initialize();
+                crossover.LaunchKKH();
+                game.Run(10);
+
+                Assert.Equal("0", crossover.GetKKHGameId());
+                Assert.Null(crossover.GetCrossoverVar(CrossoverManager.CrossoverGame_KKH, "promo_shown"));
+                Assert.False(crossover.HasReceivedVars());
+                Assert.Equal(gtCrossGameData.NoPlayerId, Side(false).OtherPlayerId);
+                Assert.Equal(popups, GroupSetup.Popups<SimplePopup>());
+                Assert.NotEqual(1, game.Get<VariableTable>().GetValue(CrossoverManager.AwardedKKHRewardsKey));
+            }
+        }
+    }
+
+    /// <summary>Group vs group (GvG) events: the krew's queue, status and match leaderboard requests to the game server.</summary>
+    public class GroupMoreGvg
+    {
+        [Fact]
+        public void WithoutTheServerAGvgStatusOrLeaderboardRequestReportsAnErrorAndChangesNothing()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                string groupId = GroupSetup.SaveInKrewAndRestart(game);
+                Assert.Equal(groupId, game.Get<GroupManager>().JoinedGroup.Id);
+                var gvg = new GvgNetworkLayer();
+                bool queued = false, matched = false, board = false;
+                gvg.OnGroupQueued += t => queued = true;
+                gvg.OnGroupMatched += () => matched = true;
+                gvg.OnLeaderboardResponse += d => board = true;
+
+                var answers = new List<GvgNetworkLayer.GvgServerErrorCode>();
+                gvg.GetGroupStatus("gvg-1", groupId, answers.Add);
+                gvg.QueueGroup("gvg-1", groupId, answers.Add);
+                gvg.GetMatchLeaderboard("gvg-1", groupId, answers.Add);
+                Assert.True(GroupRun.Until(game, () => answers.Count == 3));
+
+                Assert.All(answers, a => Assert.Equal(GvgNetworkLayer.GvgServerErrorCode.UNKNOWN, a));
+                Assert.False(queued || matched || board || gvg.IsFinalWave);
+                Assert.Equal(0, gvg.LeaderboardData.Placement);
+                Assert.Equal(0, gvg.GetGroupPoints());
+            }
+        }
+
+        [Fact]
+        public void AGvgRequestWithoutAnEventOrAKrewIsNotSent()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                var gvg = new GvgNetworkLayer();
+                var answers = new List<GvgNetworkLayer.GvgServerErrorCode>();
+                int requests = GroupSetup.Popups<pellaNo.Web.gtRequest>();
+                gvg.GetGroupStatus(string.Empty, "krew-1", answers.Add);
+                gvg.QueueGroup("gvg-1", null, answers.Add);
+                gvg.GetMatchLeaderboard(null, "krew-1", answers.Add);
+                Assert.Equal(requests, GroupSetup.Popups<pellaNo.Web.gtRequest>());
+                game.Run(60);
+                Assert.Empty(answers);
+            }
+        }
+    }
+}

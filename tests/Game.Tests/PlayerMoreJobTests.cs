@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using pellaNo.GameSystems;
+using pellaNo.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The options screen: its settings panel's sound toggle.</summary>
+    public class PlayerMoreOptionsTests
+    {
+        /// <summary>The options screen as its prefab holds it: its panels, callouts and the settings' sound toggle (wired to SoundToggle).</summary>
+        static OptionsScreen OpenOptions(GameSession game)
+        {
+            var screenObject = new GameObject("Options");
+            screenObject.SetActive(false);
+            screenObject.AddComponent<gtCanvas>();
+            var screen = screenObject.AddComponent<OptionsScreen>();
+            foreach (string panel in new[] { "options", "settings", "help", "about", "optionsCallout", "helpCallout", "backButton" })
+                PlaySetup.SetField(screen, panel, PlaySetup.Child<RectTransform>(screen, panel).gameObject);
+            var sound = PlaySetup.Child<gtToggle>(screen, "SoundToggle");
+            sound.onValueChanged.AddListener(on => screen.SoundToggle());
+            PlaySetup.SetField(screen, "soundToggle", sound);
+            screenObject.SetActive(true);
+            game.Run(2);
+            screen.SwitchOptionButton((int)OptionsScreen.OptionsStates.Settings);
+            return screen;
+        }
+
+        static gtToggle SoundToggleOf(OptionsScreen screen)
+        {
+            return screen.GetComponentsInChildren<gtToggle>(true).First(t => t.name == "SoundToggle");
+        }
+
+        [Fact]
+        public void TurningSoundOffInSettingsMutesTheAudioAndStaysOffAfterRestart()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                OptionsScreen screen = OpenOptions(game);
+                Assert.True(SoundToggleOf(screen).isOn);
+                Assert.False(game.Get<AudioManager>().IsMuted());
+
+                SoundToggleOf(screen).isOn = false;
+                Assert.True(game.Get<AudioManager>().IsMuted());
+                Assert.Equal(1, PlayerPrefs.GetInt("sound_is_off"));
+                Assert.Equal(0, game.Exceptions);
+
+                game.Restart();
+                Assert.True(game.Get<AudioManager>().IsMuted());
+                screen = OpenOptions(game);
+                Assert.False(SoundToggleOf(screen).isOn);
+
+                SoundToggleOf(screen).isOn = true;
+                Assert.False(game.Get<AudioManager>().IsMuted());
+                game.Restart();
+                Assert.False(game.Get<AudioManager>().IsMuted());
+            }
+        }
+    }
+
+    /// <summary>Selfies: the picture taken is saved as an image in the save folder and the player's post in the feed finds it.</summary>
+    public class PlayerMoreSelfieTests
+    {
+        [Fact]
+        public void ATakenSelfieIsSavedAsAPngAndThePlayersPostLoadsItWithoutTheServer()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                SelfieEngine engine = game.Get<SelfieEngine>();
+                byte[] png; string fileName, selfieId;
+                // As the selfie share popup does when the player posts it.
+                engine.GenerateTextureData(out png, out fileName, out selfieId);
+
+                Assert.NotNull(fileName);
+                string path = SelfieCache.GetPlayerSelfieSavePath() + fileName;
+                Assert.StartsWith(Application.persistentDataPath, path);
+                Assert.True(File.Exists(path));
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(path).Take(4).ToArray());
+
+                var social = game.Get<SocialNetwork>();
+                social.MakePlayerPost("My selfie", 10, 3600, fileName, false);
+                // As the feed screen does: its handler gets the player's posts.
+                System.Collections.Generic.List<SocialPostData> shown = null;
+                social.OnGetPosts = posts => shown = posts;
+                social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
+                SocialPostData post = shown.First(p => p.PostText == "My selfie");
+                Texture loaded = null;
+                social.LoadSelfie(post, t => loaded = t);
+
+                Assert.NotNull(loaded);
+                Assert.Equal(engine.SelfieTexture.width, loaded.width);
+                Assert.Equal(engine.SelfieTexture.height, loaded.height);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+
+    /// <summary>The player's headshot, made with the selfie engine's headshot rig when the player's record is saved with an upper-body change.</summary>
+    public class PlayerMoreHeadshotTests
+    {
+        [Fact]
+        public void ACreatedPlayerGetsAHeadshotImageThatTheStudioLoads()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var player = game.Get<Player>();
+                var studio = game.Get<HeadshotStudio>();
+                for (int i = 0; i < 60 && !studio.HeadshotExists(player.PlayerId); i++)
+                    game.Run(1);
+                Assert.True(studio.HeadshotExists(player.PlayerId));
+
+                // A new outfit's upper body (as the customization screen's close does) makes it again.
+                string path = System.IO.Directory.GetFiles(Application.temporaryCachePath, "*" + player.PlayerId + "*", SearchOption.AllDirectories).Single();
+                File.Delete(path);
+                player.SaveFriendRecord(true);
+                for (int i = 0; i < 60 && !studio.HeadshotExists(player.PlayerId); i++)
+                    game.Run(1);
+
+                Assert.True(File.Exists(path));
+                Texture2D headshot = null;
+                studio.LoadHeadshot(player.PlayerId, t => headshot = t);
+                Assert.NotNull(headshot);
+                Assert.True(headshot.width > 1);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+}

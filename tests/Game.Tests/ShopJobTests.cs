@@ -1,0 +1,335 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using pellaNo.Web;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Shop helpers: the game's clock, the gift box screen's buy button on a box, and the data the game read.</summary>
+    static class ShopSetup
+    {
+        /// <summary>
+        /// The game's clock is its server's time (gtTime.SecondsSince1970: the time the server's update check last
+        /// answered, plus the time since). No server answers here, so before a game that has reached its server once
+        /// the clock reads about 0 and nothing timed (events, sales, offers) runs. This sets the time as the update
+        /// check's answer does (gtTime.SetServerTime) and puts the clock back when disposed, for the tests after.
+        /// </summary>
+        public static System.IDisposable ServerClock()
+        {
+            pellaNo.gtTime.SetServerTime((uint)System.DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            return new ClockReset();
+        }
+
+        sealed class ClockReset : System.IDisposable
+        {
+            public void Dispose()
+            {
+                typeof(pellaNo.gtTime).GetField("serverTimeFromServer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0u);
+                pellaNo.gtTime.lastServerTimeFromServer = 0;
+            }
+        }
+
+        /// <summary>A gift box card of the gacha screen for one box, with the managers its Init hands it.</summary>
+        public static GiftboxUI BoxCard(GameSession game, string giftboxId)
+        {
+            var card = new GameObject("GiftboxUI").AddComponent<GiftboxUI>();
+            PlaySetup.SetField(card, "giftboxId", giftboxId);
+            PlaySetup.SetField(card, "gachaManager", game.Get<GachaManager>());
+            PlaySetup.SetField(card, "popupMan", game.Get<PopupManager>());
+            PlaySetup.SetField(card, "listMan", game.Get<ListManager>());
+            PlaySetup.SetField(card, "uiMan", game.Get<UIManager>());
+            return card;
+        }
+
+        /// <summary>The pick the gift select screen makes when the player taps a box: the weights of the items not ignored, then the draw.</summary>
+        public static GachaDataManager.GiftboxItem Draw(GachaManager gacha, string giftboxId)
+        {
+            Queue<string> prioritized = gacha.GetPrioritizedItems(giftboxId);
+            int threshold;
+            bool complete = gacha.IsGiftboxProgressComplete(giftboxId, out threshold);
+            int total = gacha.Data.Giftboxes[giftboxId].GiftboxItems.Values
+                .Where(i => !gacha.IsItemIgnored(i, complete) && i.RewardPriority == 0).Sum(i => i.Weight);
+            string used = string.Empty;
+            return gacha.GetRandomGift(giftboxId, 0, ref total, ref prioritized, ref used);
+        }
+
+        /// <summary>The tray's event progress notice, as the tray's prefab lists it: an EventPopIn with its texts and bars.</summary>
+        public static void AddEventProgressItem(NotificationTray tray)
+        {
+            GameObject prefab = FrameDriver.NewPrefab("EventProgress");
+            prefab.AddComponent<Canvas>();
+            var popIn = prefab.AddComponent<EventPopIn>();
+            foreach (string name in new[] { "rewardImage", "progressBar" })
+                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtImage>(popIn, name));
+            foreach (string name in new[] { "progressText", "eventText" })
+                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtUIText>(popIn, name));
+            PlaySetup.SetField(popIn, "currencyIcons", new Sprite[3]);
+            var items = (List<NotificationTray.TrayItem>)typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
+            items.Add(new NotificationTray.TrayItem { Name = "EventProgress", Prefab = prefab });
+        }
+
+        public static int SaleMinLevel(GameSession game, string type)
+        {
+            var sales = (IList)typeof(SaleManager).GetField("activeSales", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<SaleManager>());
+            return sales.Cast<SaleManager.ActiveSaleData>().First(s => s.Category.ToString().ToLower() == type).MinLevel;
+        }
+    }
+
+    /// <summary>Promos: the event running now (PromoManager/eventTimingCsv, GameContent/LocalPromos) and its rewards.</summary>
+    public class ShopPromoTests
+    {
+        [Fact]
+        public void SpendingGemsInTheRunningEventEarnsItsRewardAtItsCostAndTheProgressIsKept()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.InLocation())
+            {
+                ShopSetup.AddEventProgressItem(game.Get<NotificationTray>());
+                var promos = game.Get<PromoManager>();
+                Promo promo = promos.GetActiveEventPromo();
+                Assert.NotNull(promo);
+                Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
+                PromoReward reward = promo.Rewards[0];
+                var data = game.Get<Player>().Data;
+                data.IncrementValue("gems", reward.Cost + 10);
+                Assert.Equal(0, promo.CurrentEventProgress); // gaining gems is no progress
+                int cash = data.GetValue("cash");
+
+                data.AdjustValue("gems", -(reward.Cost - 1));
+                game.Run(5);
+                Assert.Equal(reward.Cost - 1, promo.CurrentEventProgress);
+                Assert.NotNull(Object.FindObjectOfType<EventPopIn>()); // the progress notice in the tray
+                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
+
+                data.AdjustValue("gems", -1);
+                game.Run(5);
+                Assert.Equal(reward.Cost, promo.CurrentEventProgress);
+                Assert.NotNull(Object.FindObjectOfType<GiftContentsPopup>());
+                // The reward drops on screen; the player collects it.
+                game.Get<RewardManager>().TriggerAllRewards();
+                game.Run(5);
+                Assert.Equal(cash + reward.Amount, data.GetValue(reward.StringValue1));
+                Assert.Equal(0, game.Exceptions);
+
+                game.Restart();
+                Assert.Equal(reward.Cost, game.Get<PromoManager>().GetActiveEventPromo().CurrentEventProgress);
+            }
+        }
+
+        [Fact]
+        public void ARewardCostingMoreThanTheProgressIsRefused()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.InLocation())
+            {
+                var promos = game.Get<PromoManager>();
+                Promo promo = promos.GetActiveEventPromo();
+                PromoReward reward = promo.Rewards[0];
+                var data = game.Get<Player>().Data;
+                int cash = data.GetValue(reward.StringValue1);
+                Assert.False(promos.GivePromoReward(reward, false, promo.PromoType, reward.Cost - 1, promo.PromoID));
+                Assert.Equal(cash, data.GetValue(reward.StringValue1));
+                Assert.True(promos.GivePromoReward(reward, false, promo.PromoType, reward.Cost, promo.PromoID));
+                Assert.Equal(cash + reward.Amount, data.GetValue(reward.StringValue1));
+            }
+        }
+    }
+
+    /// <summary>Special offers (PromoManager/offersCsv, GameContent/Offers): an offer starts when the player reaches its level.</summary>
+    public class ShopSpecialOfferTests
+    {
+        [Fact]
+        public void AnOfferStartsAtItsLevelForItsDurationAndStaysActiveAfterARestart()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.InLocation())
+            {
+                var promos = game.Get<PromoManager>();
+                SpecialOffer offer = promos.Offers["shop_offer"];
+                uint duration = offer.Data.StartTime; // before it starts, the offer's start holds its length
+                var data = game.Get<Player>().Data;
+                Assert.True(data.CurrentLevel < offer.Data.LevelReq);
+                game.Run(5);
+                Assert.False(offer.IsActive);
+                Assert.False(promos.IsPromoActive("shop_offer"));
+
+                data.SetCurrentLevel(offer.Data.LevelReq);
+                game.Run(5);
+                Assert.True(offer.IsActive);
+                Assert.True(promos.IsPromoActive("shop_offer"));
+                Assert.True(promos.HasActiveOffer());
+                uint end = offer.Data.EndTime;
+                Assert.Equal(duration, end - offer.Data.StartTime);
+                Assert.Equal(0, game.Exceptions);
+
+                game.Get<SaveGameManager>().TriggerSave(true, false, false);
+                game.Run(2);
+                game.Restart();
+                SpecialOffer again = game.Get<PromoManager>().Offers["shop_offer"];
+                Assert.True(again.IsActive);
+                Assert.Equal(end, again.Data.EndTime);
+            }
+        }
+    }
+
+    /// <summary>Gacha: a gift box bought for gems on the gacha screen and opened (GachaManager, GiftboxUI, GiftSelectScreen's draw).</summary>
+    public class ShopGachaTests
+    {
+        [Fact]
+        public void BuyingAGiftboxSpendsItsCostAndOpeningItGrantsAnItemFromItsTable()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.InLocation())
+            {
+                var gacha = game.Get<GachaManager>();
+                var box = gacha.Data.Giftboxes["shop_box"];
+                var data = game.Get<Player>().Data;
+                Assert.False(game.Get<SaleManager>().GetSaleActive("giftbox"));
+                data.IncrementValue("gems", box.OpenCost + 3);
+                int gems = data.GetValue("gems"), cash = data.GetValue("cash");
+
+                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                game.Run(2);
+                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Run(5);
+                Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
+                Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
+
+                GachaDataManager.GiftboxItem item = ShopSetup.Draw(gacha, "shop_box");
+                Assert.Same(box.GiftboxItems[item.ItemId], item);
+                gacha.ProgressGift(item);
+                game.Run(2);
+                Assert.Equal(GachaDataManager.ItemType.Cash, item.ItemType); // the only item with weight
+                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
+                Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box"));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void WithoutEnoughGemsTheBoxIsRefusedWithTheNotEnoughOffer()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var gacha = game.Get<GachaManager>();
+                var data = game.Get<Player>().Data;
+                data.SetValue("gems", gacha.Data.Giftboxes["shop_box"].OpenCost - 1);
+
+                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                game.Run(2);
+                Assert.Null(Object.FindObjectOfType<Alert>());
+                Assert.Equal(gacha.Data.Giftboxes["shop_box"].OpenCost - 1, data.GetValue("gems"));
+                Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box"));
+                if (game.Get<PopupManager>().cvaPopupManager.IsActiveForCurrency("gems"))
+                    Assert.NotNull(Object.FindObjectOfType<CVAPopup>());
+                else
+                    Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
+            }
+        }
+    }
+
+    /// <summary>Sales (SaleManager/activeSaleData): the gift box sale prices boxes at their sale cost from its level on.</summary>
+    public class ShopSaleTests
+    {
+        [Fact]
+        public void TheGiftboxSaleChargesTheSalePriceFromItsMinimumLevel()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.InLocation())
+            {
+                var sales = game.Get<SaleManager>();
+                var box = game.Get<GachaManager>().Data.Giftboxes["shop_box"];
+                var data = game.Get<Player>().Data;
+                int minLevel = ShopSetup.SaleMinLevel(game, "giftbox");
+                Assert.True(data.CurrentLevel < minLevel);
+                Assert.False(sales.GetSaleActive("giftbox"));
+
+                data.SetCurrentLevel(minLevel);
+                Assert.True(sales.GetSaleActive("giftbox"));
+                data.IncrementValue("gems", box.OpenCost);
+                int gems = data.GetValue("gems");
+                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                game.Run(2);
+                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Run(5);
+                Assert.True(box.SaleOpenCost > 0 && box.SaleOpenCost < box.OpenCost);
+                Assert.Equal(gems - box.SaleOpenCost, data.GetValue("gems"));
+                Assert.Equal(1, game.Get<GachaManager>().PendingGiftboxes["shop_box"]);
+            }
+        }
+    }
+
+    /// <summary>Gifting: currency gifts that arrive as messages (GiftingNetworkLayer, GiftingEngine, RewardClaimer).</summary>
+    public class ShopGiftingTests
+    {
+        static void Deliver(GameSession game, uint id, string hash, int type, int amount)
+        {
+            var message = gtMessage.CreateFromDict(new Dictionary<string, object>
+            {
+                { "from_uuid", "fyber" }, { "msg_type", (uint)GiftingMessageTypes.SendGiftMessageType.GiftTypeGiftItem },
+                { "hash", hash }, { "ts", 0.0 }, { "sender_ver", "1" }, { "id", id },
+                { "msg_data", new Dictionary<string, object> { { "type", type }, { "val", amount }, { "msg", "A gift" } } }
+            });
+            var handlers = (IDictionary)typeof(gtMessagingManager).GetField("handlers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<MessagingManager>());
+            ((gtMessagingManager.MessageHandler)handlers[(uint)GiftingMessageTypes.SendGiftMessageType.GiftTypeGiftItem])(new List<gtMessage> { message });
+            game.Run(3);
+        }
+
+        [Fact]
+        public void ACurrencyGiftIsCreditedOnceEvenWhenItsMessageArrivesTwice()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var data = game.Get<Player>().Data;
+                int cash = data.GetValue("cash");
+                Deliver(game, 77, "gift-hash-77", 0, 40);
+                SimplePopup popup = Object.FindObjectOfType<SimplePopup>();
+                Assert.NotNull(popup);
+                popup.HandleButtonPressed();
+                game.Run(3);
+                game.Get<RewardManager>().TriggerAllRewards();
+                game.Run(3);
+                Assert.Equal(cash + 40, data.GetValue("cash"));
+
+                Deliver(game, 77, "gift-hash-77", 0, 40);
+                Assert.Null(Object.FindObjectOfType<SimplePopup>());
+                game.Get<RewardManager>().TriggerAllRewards();
+                game.Run(3);
+                Assert.Equal(cash + 40, data.GetValue("cash"));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AGiftToAFriendThatTheServerNeverGetsReportsTheFailureAndUnlocksNothing()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var gifting = game.Get<GiftingEngine>();
+                var player = game.Get<Player>();
+                StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l).First(i => !player.CustomizationHandler.IsItemUnlocked(i.Name));
+                bool done = false;
+                gifting.OnGiftSent = () => done = true;
+                // As the customization screen does when the player gifts a friend the chosen clothes.
+                gifting.CustCharType = GiftingEngine.CharacterType.Friend;
+                gifting.CustFriend = new Friend("friend-1", "Fran", "fran", 0, 1, null, 0, Player.SexType.girl, 0, 0);
+                gifting.SendGiftedItems(new[] { item.Name }, new Dictionary<string, string>(), new Dictionary<string, string>());
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<Alert>() != null || Object.FindObjectOfType<SimplePopup>() != null));
+                game.Run(3);
+
+                // The server can't be reached: the "try again / cancel" alert, not the "sent" popup.
+                Assert.Null(Object.FindObjectOfType<SimplePopup>());
+                Alert alert = Object.FindObjectOfType<Alert>();
+                Assert.NotNull(alert);
+                alert.HandleNegativeButtonPressed();
+                game.Run(3);
+                Assert.True(done);
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(item.Name));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+}
