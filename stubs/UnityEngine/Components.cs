@@ -127,6 +127,15 @@ namespace UnityEngine
 
     public partial class RuntimeAnimatorController : Object { }
 
+    /// <summary>
+    /// An animator controller as a prefab holds it: the state each trigger leads to. Its clips take no time, so the
+    /// animator settles in that state when the trigger is set (a popup's "open" leads to "open_idle").
+    /// </summary>
+    public class TriggerStateController : RuntimeAnimatorController
+    {
+        public readonly Dictionary<string, string> StateAfterTrigger = new Dictionary<string, string>();
+    }
+
     public partial struct AnimatorStateInfo
     {
         internal string stateName;
@@ -143,7 +152,13 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
-        public void SetTrigger(string name) { parameters[name] = true; OnTriggerSet(name); }
+        /// <summary>With a TriggerStateController, the animator settles in the state the trigger leads to.</summary>
+        public void SetTrigger(string name)
+        {
+            parameters[name] = true;
+            if (runtimeAnimatorController is TriggerStateController controller && controller.StateAfterTrigger.TryGetValue(name, out string next))
+                state = next;
+        }
         public void ResetTrigger(string name) { parameters[name] = false; }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }

@@ -34,6 +34,17 @@ namespace UnityEngine
         }
         /// <summary>The prefabs under Resources, by path (the host makes them, as the project's prefab files would): Resources.Load finds them.</summary>
         public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+        /// <summary>
+        /// The script object assets under Resources (a ScriptableObject's .asset file, with its fields as the editor
+        /// saved them), by path: Resources.Load finds them. The host makes them, as it makes the prefabs.
+        /// </summary>
+        public static readonly Dictionary<string, ScriptableObject> Assets = new Dictionary<string, ScriptableObject>();
+        /// <summary>The app loses or regains focus (the player leaves or returns): OnApplicationFocus to every active behaviour, as the engine sends it.</summary>
+        public static void Focus(bool gainFocus)
+        {
+            foreach (MonoBehaviour mb in Engine.Behaviours())
+                if (!mb.destroyed && mb.isActiveAndEnabled) Engine.CallMessage(mb, "OnApplicationFocus", gainFocus);
+        }
         /// <summary>Builds the objects of the scene of that name when it loads, as the engine does from the scene file (set by the host).</summary>
         public static Action<string> SceneBuilder;
         /// <summary>How many exceptions the game's code has thrown into the engine (the engine logs them and goes on).</summary>

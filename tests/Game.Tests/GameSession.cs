@@ -58,6 +58,30 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// On player select, picks a sex with the screen's sex buttons (the other first, so the switch really runs) and
+        /// presses Start, as the player does; plays until the game has moved on to its first location.
+        /// </summary>
+        public void CreatePlayer(Player.SexType sex = Player.SexType.girl)
+        {
+            Run(2);   // the screen's Start and the avatars' set-up
+            var select = UnityEngine.Object.FindObjectOfType<PlayerSelect>();
+            select.SexButtonClicked((int)(sex == Player.SexType.girl ? Player.SexType.boy : Player.SexType.girl));
+            select.SexButtonClicked((int)sex);
+            select.StartButtonClicked();
+            for (int i = 0; i < 300 && Scene == "PlayerSelect"; i++)
+                Run(1);
+            Run(30);
+        }
+
+        /// <summary>Travels to the location of that id and lets the scene come in.</summary>
+        public void Travel(string locationId)
+        {
+            var scenes = Get<SceneManager>();
+            scenes.StartSceneTransition(scenes.GetLocationDataFromLocationId(locationId));
+            Run(30);
+        }
+
+        /// <summary>
         /// Plays on (one-second frames) until the game's autosave has come round and the save it started is written
         /// (the save manager spreads a large save over many frames).
         /// </summary>
@@ -73,6 +97,19 @@ namespace Game.Tests
                 else if (started) return;
             }
             throw new InvalidOperationException("The autosave did not finish");
+        }
+
+        /// <summary>Registers a save file in the highest bucket as the game's components do; the next save writes it.</summary>
+        public void RegisterSave(SaveFile file)
+        {
+            SaveGameManager saves = Get<SaveGameManager>();
+            saves.OnGameSaveHighestTriggered += bucket =>
+            {
+                bool dirty = file.Dirty;
+                file.DoFinalize();
+                saves.RegisterSaveData(file, bucket, dirty);
+                return true;
+            };
         }
 
         /// <summary>Quits the game as the player would, and starts it again on the same data folder.</summary>

@@ -22,26 +22,14 @@ namespace Game.Tests
         public static GameSession InLocation(int level = 1)
         {
             var game = new GameSession();
-            var player = game.Get<Player>();
-            foreach (Player.SexType sex in new[] { Player.SexType.girl, Player.SexType.boy })
-            {
-                var avatar = new GameObject("Avatar").AddComponent<gtFlashScene>();
-                avatar.serializedCustomizations = new List<SerializedCust>();
-                player.CreateTempSexHandler(avatar, sex).SetCustomizationsForInit();
-            }
-            player.CommitPlayerSelected();
-            var scenes = game.Get<SceneManager>();
-            scenes.StartSceneTransition(scenes.GetDefaultScene());
-            game.Run(30);
-            if (level > 1) player.Data.CurrentLevel = level;
+            game.CreatePlayer();
+            if (level > 1) game.Get<Player>().Data.CurrentLevel = level;
             return game;
         }
 
         public static void Travel(GameSession game, string locationId)
         {
-            var scenes = game.Get<SceneManager>();
-            scenes.StartSceneTransition(scenes.GetLocationDataFromLocationId(locationId));
-            game.Run(30);
+            game.Travel(locationId);
         }
 
         /// <summary>A krew as the server (and the group manager's save) describes it: the player leads, one friend.</summary>
@@ -67,15 +55,8 @@ namespace Game.Tests
             string groupId = "krew-" + Guid.NewGuid().ToString("N");
             var file = new SaveFile(new SaveMetaData("GroupManager", 1));
             file.AddToSave("group", Krew(game.Get<Player>().PlayerId, groupId));
-            SaveGameManager saves = game.Get<SaveGameManager>();
-            saves.OnGameSaveHighestTriggered += bucket =>
-            {
-                bool dirty = file.Dirty;
-                file.DoFinalize();
-                saves.RegisterSaveData(file, bucket, dirty);
-                return true;
-            };
-            saves.ToggleSaving(true);
+            game.RegisterSave(file);
+            game.Get<SaveGameManager>().ToggleSaving(true);
             game.PlayPastAutosave();
             game.Restart();
             game.Run(10);

@@ -16,17 +16,7 @@ namespace Game.Tests
         public static GameSession Playing()
         {
             var game = new GameSession();
-            var player = game.Get<Player>();
-            foreach (Player.SexType sex in new[] { Player.SexType.girl, Player.SexType.boy })
-            {
-                var avatar = new GameObject("Avatar").AddComponent<gtFlashScene>();
-                avatar.serializedCustomizations = new List<SerializedCust>();
-                player.CreateTempSexHandler(avatar, sex).SetCustomizationsForInit();
-            }
-            player.CommitPlayerSelected();
-            var scenes = game.Get<SceneManager>();
-            scenes.StartSceneTransition(scenes.GetDefaultScene());
-            game.Run(30);
+            game.CreatePlayer();
             return game;
         }
 

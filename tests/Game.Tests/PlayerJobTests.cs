@@ -71,18 +71,6 @@ namespace Game.Tests
 {
     public class PlayerCreateJobTests
     {
-        /// <summary>On player select, picks a sex with the screen's sex buttons and presses Start; plays until the next scene.</summary>
-        internal static void CreatePlayer(GameSession game, Player.SexType first, Player.SexType chosen)
-        {
-            game.Run(2);   // the screen's Start and the avatars' set-up
-            var select = UnityEngine.Object.FindObjectOfType<PlayerSelect>();
-            select.SexButtonClicked((int)first);
-            select.SexButtonClicked((int)chosen);
-            select.StartButtonClicked();
-            for (int i = 0; i < 300 && game.Scene == "PlayerSelect"; i++)
-                game.Run(1);
-        }
-
         [Fact]
         public void ChoosingGirlAndPressingStartCreatesTheGirlAndMovesOnToTheGamesFirstScene()
         {
@@ -90,7 +78,7 @@ namespace Game.Tests
             {
                 Assert.Equal(0, game.Get<VariableTable>().GetValue("player_selected"));
 
-                CreatePlayer(game, Player.SexType.boy, Player.SexType.girl);
+                game.CreatePlayer(Player.SexType.girl);
 
                 Player player = game.Get<Player>();
                 Assert.Equal(Player.SexType.girl, player.Sex);
@@ -112,7 +100,7 @@ namespace Game.Tests
         {
             using (var game = new GameSession())
             {
-                PlayerCreateJobTests.CreatePlayer(game, Player.SexType.girl, Player.SexType.boy);
+                game.CreatePlayer(Player.SexType.boy);
                 string location = game.Scene;
                 Assert.False(gtLocation.CurrentLocation.Data.isUIScreen);
                 string playerId = game.Get<Player>().PlayerId;

@@ -34,14 +34,7 @@ namespace Game.Tests
         {
             var file = new SaveFile(new SaveMetaData(SaveId, 1));
             foreach (var pair in values) file.AddToSave(pair.Key, pair.Value);
-            SaveGameManager saves = game.Get<SaveGameManager>();
-            saves.OnGameSaveHighestTriggered += bucket =>
-            {
-                bool dirty = file.Dirty;
-                file.DoFinalize();
-                saves.RegisterSaveData(file, bucket, dirty);
-                return true;
-            };
+            game.RegisterSave(file);
             PlayUntilAutosave();
         }
 
