@@ -114,7 +114,13 @@ public class PetOption : MonoBehaviour
 
 		if (progressCallback != null)
 		{
+			int clicks = optionData.TotalClicks;
 			progressCallback(optionData);
+			// Not progressed (its cost can't be paid: the task shows the not-enough popup): the button does nothing more.
+			if (optionData.TotalClicks == clicks)
+			{
+				return;
+			}
 		}
 
 		if (pressedCallback != null)

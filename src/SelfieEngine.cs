@@ -636,7 +636,16 @@ public class SelfieEngine : gtStaticComponent<SelfieEngine>
 		CharacterFactory sceneAvatar = player != null ? player.Avatar : null;
 
 		factory.UpdateFactoryWithPlayer();
-		factory.UpdateAvatarCustomizations();
+		// A just placed character has no scene data until its scene starts: the outfit goes in as it starts (as PlacedCharacter does).
+		pellaNo.Rendering.gtFlashScene shown = factory.DisplayedCharacter != null ? factory.DisplayedCharacter.GetComponent<pellaNo.Rendering.gtFlashScene>() : null;
+		if (shown != null && !shown.Initialized && player != null && player.CustomizationHandler != null)
+		{
+			CustomizationHandler.SetCustomizationsForInit(shown, player.CustomizationHandler.EquippedCustomizations, player.CustomizationHandler.EquippedColours);
+		}
+		else
+		{
+			factory.UpdateAvatarCustomizations();
+		}
 
 		if (player != null)
 		{

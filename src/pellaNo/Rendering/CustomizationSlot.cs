@@ -231,6 +231,9 @@ namespace pellaNo.Rendering
             // scene without default sprites
             if ( flashScene.GetSceneData().defaultSprites.Length == 0 )
             {
+                // SelectedCust counts from 1 here too (0: nothing chosen), as SelectCustomization sets it.
+                if ( currCustIndex-- <= 0 )
+                    return;
                 if ( loadedCB != null )
                 {
                     foreach ( SpriteHeader sprite in customizations[ currCustIndex ].sprites )

@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using pellaNo.GameSystems;
+using pellaNo.Manager;
+using pellaNo.UI;
+using UnityEngine.EventSystems;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Setup shared by the home tests: a player who owns the home (its owned variable), back home.</summary>
+    static class HomeSetup
+    {
+        public static GameSession OwnedHome()
+        {
+            var game = PlaySetup.InLocation();
+            game.Get<VariableTable>().SetValue("home_owned", 1);
+            PlaySetup.Travel(game, "downtown");
+            PlaySetup.Travel(game, "home");
+            return game;
+        }
+
+        public static object GetField(object target, string name)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        /// <summary>The live option button (of the options canvas) for a furniture def, or the buy/place button.</summary>
+        static FurnitureOption Option(Func<FurnitureOption, bool> match)
+        {
+            return UnityEngine.Object.FindObjectsOfType<FurnitureOption>().Single(o => (bool)GetField(o, "initialized") && match(o));
+        }
+
+        /// <summary>Taps the furniture task at its marker, picks the def from its list, then taps the buy/place button.</summary>
+        public static void BuyOrPlace(GameSession game, string furnitureId)
+        {
+            var clickable = UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId));
+            clickable.OnClick();
+            game.Run(30);
+            Option(o => GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)GetField(o, "optionText")).text == d.Name).OnClick();
+            game.Run(30);
+            Option(o => GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)GetField(o, "optionText")).text != d.Name).OnClick();
+            game.Run(30);
+        }
+    }
+
+    /// <summary>Furniture: an owned item is placed at its marker in the owned home and stays there; an unowned one must be paid for.</summary>
+    public class HomeFurniture
+    {
+        [Fact]
+        public void PlacingAnOwnedItemPutsItAtItsMarkerFreeAndItIsThereAfterARestart()
+        {
+            using (var game = HomeSetup.OwnedHome())
+            {
+                int exceptions = game.Exceptions;
+                var furniture = game.Get<FurnitureManager>();
+                FurnitureDef def = furniture.GetFurnitureDef("sofa_01");
+                furniture.PurchaseFurniture("sofa_01"); // bought in the store
+                var data = game.Get<Player>().Data;
+                int cash = data.GetValue("cash");
+
+                HomeSetup.BuyOrPlace(game, "sofa_01");
+                Assert.True(furniture.IsFurniturePlaced("sofa_01"));
+                Assert.Equal(cash, data.GetValue("cash"));
+                Assert.Equal(def.PlacementMarker, furniture.GetFurnitureObj("sofa_01").transform.parent.name);
+                Assert.Equal(exceptions, game.Exceptions);
+
+                game.PlayPastAutosave();
+                game.Restart();
+                Assert.Equal("home", game.Scene);
+                furniture = game.Get<FurnitureManager>();
+                Assert.True(furniture.IsFurniturePlaced("sofa_01"));
+                Assert.Equal(def.PlacementMarker, furniture.GetFurnitureObj("sofa_01").transform.parent.name);
+            }
+        }
+
+        [Fact]
+        public void AnUnownedItemWithoutTheCashIsNotPlacedAndTheCashOfferShows()
+        {
+            using (var game = HomeSetup.OwnedHome())
+            {
+                int exceptions = game.Exceptions;
+                var furniture = game.Get<FurnitureManager>();
+                var data = game.Get<Player>().Data;
+                data.SetValue("cash", furniture.GetFurnitureDef("sofa_01").SoftCost - 1);
+                int cash = data.GetValue("cash");
+
+                HomeSetup.BuyOrPlace(game, "sofa_01");
+                Assert.False(furniture.IsFurniturePurchased("sofa_01"));
+                Assert.Null(furniture.GetFurnitureObj("sofa_01"));
+                Assert.Equal(cash, data.GetValue("cash"));
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CVAPopup>());
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+
+    /// <summary>Hunt and peck: the hidden item in a location pays its reward once, and its cooldown is kept in the save.</summary>
+    public class HomeHuntPeck
+    {
+        /// <summary>A tap on the hunt item that the hunt placed at its marker (its click trigger).</summary>
+        static void Tap(HuntPeck hunt)
+        {
+            var item = (Component)HomeSetup.GetField(hunt, "huntFlashScene");
+            item.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        [Fact]
+        public void FindingTheHiddenItemPaysOnceAndTheCooldownIsSaved()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                PlaySetup.Travel(game, "downtown");
+                int exceptions = game.Exceptions;
+                var hunt = UnityEngine.Object.FindObjectsOfType<HuntPeck>().Single(h => h.name == "hunt_coin");
+                var def = (gtHuntPeckDef)HomeSetup.GetField(hunt, "def");
+                Assert.NotNull(def);
+                var data = game.Get<Player>().Data;
+                int cash = data.GetValue("cash");
+
+                Tap(hunt);
+                TasksSetup.CollectDrops(game);
+                int paid = data.GetValue("cash") - cash;
+                Assert.InRange(paid, def.CashMin, def.CashMax);
+
+                Tap(hunt); // found again before the cooldown: nothing
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(cash + paid, data.GetValue("cash"));
+                Assert.Equal(exceptions, game.Exceptions);
+
+                game.PlayPastAutosave();
+                game.Restart();
+                Assert.Equal("downtown", game.Scene);
+                game.Run(30);
+                data = game.Get<Player>().Data;
+                Assert.Equal(cash + paid, data.GetValue("cash"));
+                Tap(UnityEngine.Object.FindObjectsOfType<HuntPeck>().Single(h => h.name == "hunt_coin"));
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(cash + paid, data.GetValue("cash"));
+            }
+        }
+    }
+
+    /// <summary>Pets: a hungry (sad) pet is fed through its food bowl's feed option, which costs the option's price.</summary>
+    public class HomePets
+    {
+        /// <summary>A home with the dog owned and placed (as its gem purchase does), gone hungry: its feed time has passed.</summary>
+        static GameSession HungryDog()
+        {
+            var game = HomeSetup.OwnedHome();
+            var furniture = game.Get<FurnitureManager>();
+            furniture.PurchaseFurniture("dog_01");
+            furniture.PlaceFurniture(furniture.GetFurnitureDef("dog_01"));
+            game.Run(5);
+            furniture.PetHandler.PetFeedCooldowns["dog_01"] = (int)pellaNo.gtTime.SecondsSince1970() - 1;
+            game.Run(5);
+            return game;
+        }
+
+        /// <summary>Taps the food bowl and then its feed option; returns the option's data.</summary>
+        static gtTaskOption Feed(GameSession game)
+        {
+            UnityEngine.Object.FindObjectOfType<FoodBowl>().OnClick();
+            game.Run(30);
+            var option = UnityEngine.Object.FindObjectsOfType<PetOption>().Single(o => o.OptionData != null && o.OptionData.Text == "feed");
+            option.OnClick();
+            game.Run(30);
+            return option.OptionData;
+        }
+
+        [Fact]
+        public void FeedingAHungryPetMakesItHappyForItsCooldownAndIsKeptAfterARestart()
+        {
+            using (var game = HungryDog())
+            {
+                int exceptions = game.Exceptions;
+                var pets = game.Get<FurnitureManager>().PetHandler;
+                var vars = game.Get<VariableTable>();
+                Assert.Contains("dog_01", pets.SadPets);
+                Assert.Equal(0, vars.GetValue("dog_01_fed"));
+                var data = game.Get<Player>().Data;
+                data.SetValue("cash", 100);
+                int cash = data.GetValue("cash");
+
+                gtTaskOption feed = Feed(game);
+                Assert.Equal(cash - TasksSetup.Cost(feed, "cash"), data.GetValue("cash"));
+                Assert.DoesNotContain("dog_01", pets.SadPets);
+                Assert.Equal(1, vars.GetValue("dog_01_fed"));
+                Assert.True(pets.PetFeedCooldowns["dog_01"] > pellaNo.gtTime.SecondsSince1970());
+                Assert.Equal(exceptions, game.Exceptions);
+
+                game.PlayPastAutosave();
+                game.Restart();
+                pets = game.Get<FurnitureManager>().PetHandler;
+                Assert.DoesNotContain("dog_01", pets.SadPets);
+                Assert.True(pets.PetFeedCooldowns["dog_01"] > pellaNo.gtTime.SecondsSince1970());
+            }
+        }
+
+        [Fact]
+        public void WithoutTheFeedPriceThePetStaysHungry()
+        {
+            using (var game = HungryDog())
+            {
+                var pets = game.Get<FurnitureManager>().PetHandler;
+                var data = game.Get<Player>().Data;
+                data.SetValue("cash", 0);
+
+                Feed(game);
+                Assert.Equal(0, data.GetValue("cash"));
+                Assert.Contains("dog_01", pets.SadPets);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("dog_01_fed"));
+                Assert.True(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>() != null || UnityEngine.Object.FindObjectOfType<CVAPopup>() != null);
+            }
+        }
+    }
+}
