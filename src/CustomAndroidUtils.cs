@@ -1,9 +1,7 @@
-// Stand-in for the game's Android utility bridge (CustomAndroidUtils): device facts, the Android
-// activity's pause/resume hooks, sharing, clipboard and store links. This machine is a plain
-// desktop: not a debug device, no 2x assets, no APK, no store link and no extra asset groups; the
-// device country comes from the machine's region; native screens are only logged. A share
-// callback is kept until CallImageShareCallback runs it once. This folder is compiled into the
-// game's assembly because SocialLoginPopup is the game's SaveFoundPopup.
+// The game's Android utility bridge: device facts, the activity's pause/resume hooks, sharing, clipboard and store
+// links. On a desktop it answers as a plain device: not a debug device, no 2x assets, no APK, no store link and no
+// extra asset groups; the device country comes from the machine's region; native screens are only logged. A share
+// callback is kept until CallImageShareCallback runs it once.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
