@@ -209,3 +209,33 @@ namespace Game.Tests
         }
     }
 }
+
+namespace Game.Tests
+{
+    /// <summary>Uploads to S3 (headshots, selfies, saves): sent from the file, kept as pending until sent.</summary>
+    public class UploadTests
+    {
+        [Fact]
+        public void AFileIsSentUnderItsKeyAndAFailedUploadIsSentOnTheNextLaunch()
+        {
+            using (var game = new GameSession())
+            {
+                string sent = Path.Combine(game.DataFolder, "headshot.png"), later = Path.Combine(game.DataFolder, "selfie.png");
+                File.WriteAllBytes(sent, new byte[] { 1, 2, 3 });
+                var results = new List<bool>();
+
+                game.Get<AWSManager>().UploadFile("headshots", "player/1x", sent, results.Add);
+                game.Get<AWSManager>().UploadFile("selfies", "player/selfie", later, results.Add);
+
+                Assert.Equal(new[] { true, false }, results);
+                var s3 = new AWS.S3.S3Client(new AWS.Core.CognitoCredentials("test"));
+                Assert.Equal(new byte[] { 1, 2, 3 }, s3.GetObject("headshots", "player/1x"));
+                Assert.Null(s3.GetObject("selfies", "player/selfie"));
+
+                File.WriteAllBytes(later, new byte[] { 4, 5 });
+                game.Restart();
+                Assert.Equal(new byte[] { 4, 5 }, s3.GetObject("selfies", "player/selfie"));
+            }
+        }
+    }
+}

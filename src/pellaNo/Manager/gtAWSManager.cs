@@ -21,16 +21,53 @@ namespace pellaNo.Manager
 			this.UploadPendingUploads();
 		}
 
+		private AWS.S3.S3Client s3Client;
+
 		public void Initialize()
 		{
+			s3Client = new AWS.S3.S3Client( new AWS.Core.CognitoCredentials( AWSIdentityPoolID ) );
 		}
 
+		/// <summary>
+		/// Sends the file's bytes to the bucket under the key. It is kept as pending until the upload succeeds, so a
+		/// failed one is sent again on the next launch.
+		/// </summary>
 		public void UploadFile( string targetBucket, string targetKey, string filePath, UploadCompleteCallback callback = null, bool saveToPending = true ) 
 		{
+			if( saveToPending )
+			{
+				AddPendingUpload( targetBucket, targetKey, filePath );
+			}
+			if( s3Client == null || !System.IO.File.Exists( filePath ) )
+			{
+				if( callback != null ) { callback( false ); }
+				return;
+			}
+			s3Client.PutObject( targetBucket, targetKey, System.IO.File.ReadAllBytes( filePath ), success =>
+			{
+				if( success )
+				{
+					RemovePendingUpload( targetKey );
+				}
+				if( callback != null ) { callback( success ); }
+			} );
 		}
 		
+		/// <summary>
+		/// Sends again every upload that was kept as pending (see AddPendingUpload for how they are stored).
+		/// </summary>
 		void UploadPendingUploads()
 		{
+			string escapedPendingKeys = PlayerPrefs.GetString( AWSPlayerPrefsKey );
+			if( string.IsNullOrEmpty( escapedPendingKeys ) ) { return; }
+			foreach( string escapedKey in escapedPendingKeys.Split( ',' ) )
+			{
+				string escapedValue = PlayerPrefs.GetString( escapedKey );
+				if( string.IsNullOrEmpty( escapedKey ) || string.IsNullOrEmpty( escapedValue ) ) { continue; }
+				string[] bucketAndPath = WWW.UnEscapeURL( escapedValue ).Split( new string[]{ "#%#" }, System.StringSplitOptions.None );
+				if( bucketAndPath.Length != 2 ) { continue; }
+				UploadFile( bucketAndPath[0], WWW.UnEscapeURL( escapedKey ), bucketAndPath[1], null, false );
+			}
 		}
 		
 		/// <summary>
