@@ -994,7 +994,7 @@ namespace pellaNo.Manager
 				isRandomlyAssigned = pDef.IsRandomlyAssigned;
 				variables = new List<ProjectVar>(pDef.Variables);
 				projectScenes = new List<ProjectScene>(pDef.ProjectScenes);
-				SelfieCusts = pDef.SelfieCusts != null ? new Dictionary<string, List<string>>(pDef.SelfieCusts) : null;
+				SelfieCusts = new Dictionary<string, List<string>>(pDef.SelfieCusts);
 				questLineId = pDef.QuestLineId;
 				projectId = pDef.ProjectId;
 				FiveStarVarName = pDef.FiveStarVarName;
