@@ -193,9 +193,8 @@ public class TopHUD : MonoBehaviour
 			playerDataReference.OnLevelPostPopup -= OnPlayerLevel;
 		}
 
-		// No null check here, unlike playerDataReference, so this needs Start to have run and set
+		// A HUD hidden before its first frame (during the tutorial) never ran Start, which sets
 		// groupManager.
-		// A HUD hidden before its first frame (during the tutorial) never ran Start.
 		if (groupManager != null)
 			groupManager.OnPlayerGroupXPChanged -= ValueChangeCallback;
 	}
