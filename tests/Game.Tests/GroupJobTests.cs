@@ -27,11 +27,6 @@ namespace Game.Tests
             return game;
         }
 
-        public static void Travel(GameSession game, string locationId)
-        {
-            game.Travel(locationId);
-        }
-
         /// <summary>A krew as the server (and the group manager's save) describes it: the player leads, one friend.</summary>
         public static Dictionary<string, object> Krew(string playerId, string groupId)
         {
@@ -252,7 +247,7 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation(5))
             {
-                GroupSetup.Travel(game, "home");
+                game.Travel("home");
                 Assert.Equal("home", game.Scene);
                 var homes = game.Get<HomeManager>();
                 var home = homes.GetPlayerHomeData("home");
@@ -276,7 +271,7 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation(5))
             {
-                GroupSetup.Travel(game, "downtown");
+                game.Travel("downtown");
                 Assert.Null(game.Get<HomeManager>().GetPlayerHomeData(game.Scene));
                 int popups = GroupSetup.Popups<SimplePopup>();
                 game.Get<PartyManager>().StartParty();

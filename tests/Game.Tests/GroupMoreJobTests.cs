@@ -207,7 +207,7 @@ namespace Game.Tests
                 Side(false).SavePlayerIdToSharedData("kkh-player-7");
                 int popups = GroupSetup.Popups<SimplePopup>();
 
-                GroupSetup.Travel(game, "downtown");
+                game.Travel("downtown");
                 crossover.Initialize();
                 crossover.LaunchKKH();
                 game.Run(10);

@@ -17,25 +17,15 @@ namespace Game.Tests
         {
             var game = PlaySetup.InLocation();
             game.Get<VariableTable>().SetValue("home_owned", 1);
-            PlaySetup.Travel(game, "downtown");
-            PlaySetup.Travel(game, "home");
+            game.Travel("downtown");
+            game.Travel("home");
             return game;
-        }
-
-        public static object GetField(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         /// <summary>The live option button (of the options canvas) for a furniture def, or the buy/place button.</summary>
         static FurnitureOption Option(Func<FurnitureOption, bool> match)
         {
-            return UnityEngine.Object.FindObjectsOfType<FurnitureOption>().Single(o => (bool)GetField(o, "initialized") && match(o));
+            return UnityEngine.Object.FindObjectsOfType<FurnitureOption>().Single(o => (bool)PlaySetup.GetField(o, "initialized") && match(o));
         }
 
         /// <summary>Taps the furniture task at its marker, picks the def from its list, then taps the buy/place button.</summary>
@@ -44,9 +34,9 @@ namespace Game.Tests
             var clickable = UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId));
             clickable.OnClick();
             game.Run(30);
-            Option(o => GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)GetField(o, "optionText")).text == d.Name).OnClick();
+            Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text == d.Name).OnClick();
             game.Run(30);
-            Option(o => GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)GetField(o, "optionText")).text != d.Name).OnClick();
+            Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text != d.Name).OnClick();
             game.Run(30);
         }
     }
@@ -108,7 +98,7 @@ namespace Game.Tests
         /// <summary>A tap on the hunt item that the hunt placed at its marker (its click trigger).</summary>
         static void Tap(HuntPeck hunt)
         {
-            var item = (Component)HomeSetup.GetField(hunt, "huntFlashScene");
+            var item = (Component)PlaySetup.GetField(hunt, "huntFlashScene");
             item.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
         }
 
@@ -117,10 +107,10 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
-                PlaySetup.Travel(game, "downtown");
+                game.Travel("downtown");
                 int exceptions = game.Exceptions;
                 var hunt = UnityEngine.Object.FindObjectsOfType<HuntPeck>().Single(h => h.name == "hunt_coin");
-                var def = (gtHuntPeckDef)HomeSetup.GetField(hunt, "def");
+                var def = (gtHuntPeckDef)PlaySetup.GetField(hunt, "def");
                 Assert.NotNull(def);
                 var data = game.Get<Player>().Data;
                 int cash = data.GetValue("cash");

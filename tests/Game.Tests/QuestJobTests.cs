@@ -80,7 +80,7 @@ namespace Game.Tests
                 game.PlayPastAutosave();
                 Assert.Single(Saved(game, "ProjectInstances"));
 
-                PlaySetup.Travel(game, projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName);
+                game.Travel(projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName);
                 Assert.Same(instance, projects.CurrentActiveProject);
                 var rewards = game.Get<RewardManager>();
                 rewards.OnTriggered("project", role.TargetPerformance / 2, "");
@@ -151,7 +151,7 @@ namespace Game.Tests
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
                 Assert.Same(active, quests.CurrentQuest);
 
-                PlaySetup.Travel(game, goal.hashData[0]);
+                game.Travel(goal.hashData[0]);
                 Assert.True(active.goalsComplete);
                 Assert.Equal(GoalStatus.Complete, active.activeGoals[0].currentStatus);
                 Assert.Equal(0, game.Get<VariableTable>().GetValue(done.variableName));
@@ -178,7 +178,7 @@ namespace Game.Tests
                 quests.Data.StartQuest(Quest);
                 quests.Data.StartQuest(Quest);
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
-                PlaySetup.Travel(game, "uptown");
+                game.Travel("uptown");
                 Assert.False(active.goalsComplete);
                 Assert.Equal(0, active.activeGoals[0].progressCount);
 

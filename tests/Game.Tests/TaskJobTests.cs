@@ -14,7 +14,7 @@ namespace Game.Tests
         {
             var game = PlaySetup.InLocation();
             game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
-            PlaySetup.Travel(game, "downtown");
+            game.Travel("downtown");
             return game;
         }
 
@@ -132,7 +132,7 @@ namespace Game.Tests
                 Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<RewardObject>().Count(r => r.RewardType == "gems" && r.Value == 1));
                 Assert.Equal(gems, data.GetValue("gems"));
                 // Leaving collects every drop on screen; the next location is still reached.
-                PlaySetup.Travel(game, "home");
+                game.Travel("home");
                 Assert.Equal("home", game.Scene);
                 Assert.Equal(gems + 3, data.GetValue("gems"));
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<RewardObject>());
