@@ -125,7 +125,6 @@ public class ChatManager : gtComponent
     {
         base.OnPostLoadInit();
 
-        gluonChat = GetComponent<gtGluonChat>();
         groupManger = GameManager.Instance.GetGtComponent<GroupManager>();
         player = GameManager.Instance.GetGtComponent<Player>();
         Server = new ChatNetworkLayer(this, player, HandleOnSelfiePost, HandleOnSelfieGet);

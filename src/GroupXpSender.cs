@@ -18,7 +18,7 @@ public class GroupXpSender
 
 	public GroupXpSender(string senderId, int xpAmount, uint sentTime)
 	{
-		this.senderId = senderId ?? string.Empty;
+		this.senderId = senderId;
 		this.xpAmount = xpAmount;
 		this.sentTime = sentTime;
 	}

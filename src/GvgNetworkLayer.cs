@@ -98,9 +98,9 @@ public class GvgNetworkLayer
         GroupManager groupManager = GameManager.Instance.GetGtComponent<GroupManager>();
         if (groupManager.JoinedGroup != null)
         {
-            // MatchedGroups is null for a default GvgLeaderboardData, before any leaderboard has
-            // been parsed (an EVENT_EXPIRED answer pays rewards without one).
-            if (LeaderboardData.MatchedGroups != null && LeaderboardData.MatchedGroups.Count > 0)
+            // Throws if MatchedGroups is null, which is the case for a default GvgLeaderboardData
+            // before any leaderboard has been parsed.
+            if (LeaderboardData.MatchedGroups.Count > 0)
             {
                 foreach (KeyValuePair<string, MatchedGroup> pair in LeaderboardData.MatchedGroups)
                 {

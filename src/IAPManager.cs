@@ -305,7 +305,6 @@ public partial class IAPManager : pellaNo.IAP.gtIAP<IAPProduct>
         saveGameMan.OnGameSaveHighestTriggered += OnSaveTrigger;
 
         base.OnPostLoadInit();
-        SetupReferences();
     }
 
     public void EnterIAPPurchaseMode(bool enter)

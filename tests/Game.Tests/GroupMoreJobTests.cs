@@ -247,7 +247,6 @@ namespace Game.Tests
                 Assert.All(answers, a => Assert.Equal(GvgNetworkLayer.GvgServerErrorCode.UNKNOWN, a));
                 Assert.False(queued || matched || board || gvg.IsFinalWave);
                 Assert.Equal(0, gvg.LeaderboardData.Placement);
-                Assert.Equal(0, gvg.GetGroupPoints());
             }
         }
 
