@@ -118,7 +118,7 @@ public class GachaScreen : UICanvasScreen, gtScrollRectItemCreator
 		// Cycle through all items, add proper items to lists
 		foreach (GachaDataManager.Giftbox box in gachaManager.Data.Giftboxes.Values)
 		{
-			// A box is listed if it is a Juicebox, or a group, kred or party box while the player
+			// A box is listed if it is a daily box, or a group, kred or party box while the player
 			// is in a group or the box is pending. Either way it must be active or pending.
 			if (box.Type == GachaDataManager.GiftboxType.DailyBox ||
 				   ((box.Type == GachaDataManager.GiftboxType.GroupBox ||

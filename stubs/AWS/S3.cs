@@ -29,11 +29,5 @@ namespace AWS.S3
             if (stored) lock (objects) objects[bucket + "/" + key] = (byte[])data.Clone();
             if (done != null) done(stored);
         }
-
-        /// <summary>The bytes stored under the bucket and key, or null.</summary>
-        public byte[] GetObject(string bucket, string key)
-        {
-            lock (objects) return objects.TryGetValue(bucket + "/" + key, out byte[] data) ? data : null;
-        }
     }
 }

@@ -64,6 +64,9 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static void Quit() { Debug.Log("Application.Quit"); }
+        /// <summary>Raised when the player quits, after OnApplicationQuit (FrameDriver.Quit).</summary>
+        public static event Action quitting;
+        internal static void RaiseQuitting() { if (quitting != null) quitting(); }
         /// <summary>Loads a scene now: the objects not kept on load go, the scene's objects come (FrameDriver.SceneBuilder).</summary>
         public static void LoadLevel(string name) { Debug.Log("Application.LoadLevel: " + name); Engine.LoadScene(name); }
         public static void LoadLevel(int index) { LoadLevel(index.ToString()); }

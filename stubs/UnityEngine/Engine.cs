@@ -29,6 +29,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in Engine.Behaviours())
                 if (!mb.destroyed && mb.isActiveAndEnabled) Engine.CallMessage(mb, "OnApplicationQuit", null);
+            Application.RaiseQuitting();
             PlayerPrefs.Save();
             Engine.Reset();
         }

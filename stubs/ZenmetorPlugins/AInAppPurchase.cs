@@ -98,6 +98,16 @@ namespace Zenmetor.Plugins.AInAppPurchase
 
         private static bool payNextPurchase;
 
+        /// <summary>What a session paid for ends with it: the receipts and the pay-next flag are cleared when the game quits.</summary>
+        static AInAppPurchase()
+        {
+            Application.quitting += () =>
+            {
+                ownedReceipts.Clear();
+                payNextPurchase = false;
+            };
+        }
+
         public static event EventHandler<ConnectionStatusChangedEventArgs> ConnectionStatusChanged;
 
         public static event EventHandler<ReceiptReceivedEventArgs> PurchaseCancelled;

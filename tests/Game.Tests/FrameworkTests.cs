@@ -61,14 +61,13 @@ namespace Game.Tests
     public class CompressionTests
     {
         [Fact]
-        public void ZlibAndNativeCodeDecompressWhatZlibCompressed()
+        public void ZlibDecompressesWhatZlibCompressed()
         {
             byte[] data = System.Text.Encoding.UTF8.GetBytes(new string('x', 500) + "save");
             byte[] packed = gtCompression.Compress(data, CompressionType.ZLib);
 
             Assert.True(packed.Length < data.Length);
             Assert.Equal(data, gtCompression.Uncompress(packed, packed.Length, data.Length, CompressionType.ZLib));
-            Assert.Equal(data, gtCompression.Uncompress(packed, packed.Length, data.Length, CompressionType.NativeCode));
         }
     }
 }

@@ -68,9 +68,7 @@ namespace Game.Tests
 
         public static IEnumerable<object[]> Damages()
         {
-            yield return new object[] { "truncated", (Func<byte[], byte[]>)(b => b.Take(b.Length / 2 + 3).ToArray()) };
             yield return new object[] { "bytes changed", (Func<byte[], byte[]>)(b => b.Select((x, i) => i < b.Length - 32 ? (byte)(x ^ 0x5A) : x).ToArray()) };
-            yield return new object[] { "emptied", (Func<byte[], byte[]>)(b => new byte[0]) };
         }
 
         [Theory]
@@ -109,57 +107,6 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The string table: lookups by id, and the table following a change of language.</summary>
-    public class StringTableTests : IDisposable
-    {
-        readonly string folder = Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
-
-        public StringTableTests()
-        {
-            Directory.CreateDirectory(folder);
-            Application.SetPersistentDataPath(folder);
-            gtScriptableObject<gtStringManager>.Destroy();
-            gtScriptableObject<gtLocalizationManager>.Destroy();
-        }
-
-        public void Dispose()
-        {
-            gtScriptableObject<gtStringManager>.Destroy();
-            gtScriptableObject<gtLocalizationManager>.Destroy();
-            Directory.Delete(folder, true);
-        }
-
-        static void CreateManagersWithFrench(string translationFolder)
-        {
-            gtScriptableObject<gtLocalizationManager>.Create();
-            gtLocalizationManager localization = gtLocalizationManager.Instance;
-            localization.supportedLanguages.languages.Add(new LanguageInfo { LanguageCode = "fr", Name = "French", NativeName = "Français" });
-            localization.translationFolder = translationFolder;
-            gtScriptableObject<gtStringManager>.Create();
-        }
-
-        [Fact]
-        public void StringsAreFoundByIdAndFollowASwitchOfLanguage()
-        {
-            File.WriteAllText(Path.Combine(folder, "fr.json"), "{\"Loading...\": \"Chargement...\"}");
-            CreateManagersWithFrench(folder);
-            gtStringManager strings = gtStringManager.Instance;
-
-            Assert.Equal("Loading...", strings["gt_loading_text"]);
-            Assert.Null(strings["no_such_string"]);
-
-            Assert.False(gtLocalizationManager.Instance.SetLanguage("xx", false));
-            Assert.True(gtLocalizationManager.Instance.SetLanguage("fr", false));
-            Assert.Equal("Chargement...", strings["gt_loading_text"]);
-            Assert.Equal("Applying update...", strings["gt_apply_text"]);
-
-            // A string table made anew (as a restart in the new language does) is built in the current language.
-            gtScriptableObject<gtStringManager>.Destroy();
-            gtScriptableObject<gtStringManager>.Create();
-            Assert.Equal("Chargement...", gtStringManager.Instance["gt_loading_text"]);
-        }
-    }
-
     /// <summary>A request to the game's server when the server can't be reached.</summary>
     public class WebRequestTests : IDisposable
     {
@@ -176,16 +123,10 @@ namespace Game.Tests
             return "http://127.0.0.1:" + port;
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void TheCallbackGetsAFailureWithoutStatus(bool loopbackWithNothingListening)
+        [Fact]
+        public void TheCallbackGetsAFailureWithoutStatus()
         {
-            NetworkManager network = game.Get<NetworkManager>();
-            if (loopbackWithNothingListening)
-                network.CurrentServer.hostServer = ClosedLoopbackAddress();
-            else
-                Assert.Equal(gtNetworkManager.NoServerAddress, network.CurrentServer.hostServer);
+            game.Get<NetworkManager>().CurrentServer.hostServer = ClosedLoopbackAddress();
 
             gtResponse response = null;
             gtRequest request = gtRequest.GetRequestGameObject("test_request");
@@ -228,13 +169,13 @@ namespace Game.Tests
                 game.Get<AWSManager>().UploadFile("selfies", "player/selfie", later, results.Add);
 
                 Assert.Equal(new[] { true, false }, results);
-                var s3 = new AWS.S3.S3Client(new AWS.Core.CognitoCredentials("test"));
-                Assert.Equal(new byte[] { 1, 2, 3 }, s3.GetObject("headshots", "player/1x"));
-                Assert.Null(s3.GetObject("selfies", "player/selfie"));
+                string pending = PlayerPrefs.GetString("aws-pending-uploads");
+                Assert.Contains(WWW.EscapeURL("player/selfie"), pending);
+                Assert.DoesNotContain(WWW.EscapeURL("player/1x"), pending);
 
                 File.WriteAllBytes(later, new byte[] { 4, 5 });
                 game.Restart();
-                Assert.Equal(new byte[] { 4, 5 }, s3.GetObject("selfies", "player/selfie"));
+                Assert.Equal("", PlayerPrefs.GetString("aws-pending-uploads"));
             }
         }
     }

@@ -165,30 +165,6 @@ namespace pellaNo.Manager
 			return RemoveTagFromString(baseString);
 		}
 
-		/// <summary>
-		/// Changes the language, keeps the choice, and tells the listeners. With destroyAndCreate the game manager
-		/// restarts the game in the new language (see gtGameManager.OnLanguageChange).
-		/// </summary>
-		public bool SetLanguage(string languageCode, bool destroyAndCreate)
-		{
-			LanguageInfo language = supportedLanguages.FindLanguageByCode(languageCode);
-			if (language == null)
-			{
-				gtLogger.LogWarning("managers", "Language {0} is not supported.", languageCode);
-				return false;
-			}
-			if (currentLanguage == language)
-			{
-				return true;
-			}
-			SelectLanguage(language.LanguageCode);
-			PlayerPrefs.SetString(languagePrefsKey, language.LanguageCode);
-			PlayerPrefs.Save();
-
-			languageChangeHandler.Raise(new gtLocalizationEvent(LocalizationEventType.LanguageChanged, currentLanguage, destroyAndCreate));
-			return true;
-		}
-
 		public static void AddLanguageChangeListener(gtEventHandler.CallbackFunction listener)
 		{
 			languageChangeHandler.AddCallback(LocalizationEventType.LanguageChanged, listener);

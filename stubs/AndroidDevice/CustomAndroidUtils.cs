@@ -1,5 +1,5 @@
-// The game's Android utility bridge: device facts, the activity's pause/resume hooks, sharing, clipboard and store
-// links. On a desktop it answers as a plain device: not a debug device, no 2x assets, no APK, no store link and no
+// A plain stand-in for the device: the game's Android utility bridge (device facts, the activity's pause/resume hooks, sharing, clipboard and store
+// links), compiled into the game's assembly. On a desktop it answers as a plain device: not a debug device, no 2x assets, no APK, no store link and no
 // extra asset groups; the device country comes from the machine's region; native screens are only logged. A share
 // callback is kept until CallImageShareCallback runs it once.
 using System;

@@ -1,5 +1,0 @@
-// The Amazon GameCircle variant of the social wrapper. ASocial_Wrapper.Init picks it only for an Amazon build; it
-// keeps the base wrapper's answers.
-public class ASocial_Amazon_Wrapper : ASocial_Wrapper
-{
-}
