@@ -1,0 +1,30 @@
+using System.Linq;
+using pellaNo.Manager;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The shell from the start: the notification tray, the HUDs, the Options screen, travel buttons.</summary>
+    public class ShellJobTests
+    {
+        [Fact]
+        public void AStartedQuestShowsItsGoalInTheTrayAndItsCloseButtonTakesItAway()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var quests = game.Get<QuestManager>();
+                quests.Data.StartQuest("Go Downtown");
+                game.Run(5);
+                var notice = UnityEngine.Object.FindObjectsOfType<GoalNotification>().Single();
+                Assert.True(notice.gameObject.activeInHierarchy);
+                Assert.Equal(game.Get<VariableTable>().FillInString(quests.Data.GetQuests().Find(q => q.questName == "Go Downtown").questGoals[0].goalName), notice.goalText.text);
+                notice.CloseAndSuspendGoalNotif();
+                game.Run(5);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<GoalNotification>());
+                GoalNotification.NotifSuspended = false; // a static: the next test's game starts without it
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+}
