@@ -413,9 +413,6 @@ public class FurnitureManager : gtComponent
 
 			gtFlashScene flashScene = furnitureObj.GetComponent<gtFlashScene>();
 
-			// A second FurnitureItem is added at line 629, so a fresh object ends with two;
-			// GetComponent at line 643 returns the first, which then gets the def while
-			// optionsPrefab and optionsHandler are set on the second.
 			furnitureObj.AddComponent<FurnitureItem>();
 
 			flashScene.AttachToMarker(marker, flashScene.FindMarkerByName("_placement_marker"), true);
@@ -423,7 +420,7 @@ public class FurnitureManager : gtComponent
 
 		}
 
-        FurnitureItem item = furnitureObj.AddComponent<FurnitureItem>();
+        FurnitureItem item = furnitureObj.GetComponent<FurnitureItem>();
         item.optionsPrefab = optionsPrefab;
         item.optionsHandler = GameManager.Instance.GetGtComponent<UIManager>().GetUIObject("bottom_options_canvas").GetComponent<OptionsHandler>();
 

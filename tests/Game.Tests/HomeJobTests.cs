@@ -10,14 +10,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Setup shared by the home tests: a player who owns the home (its owned variable), back home.</summary>
+    /// <summary>Setup shared by the home tests: a player who owns the home through the first quest, back home.</summary>
     static class HomeSetup
     {
+        /// <summary>The first quest started (as the agent's chat TODO event does), its goal met downtown and its popup collected.</summary>
         public static GameSession OwnedHome()
         {
-            var game = PlaySetup.InLocation();
-            game.Get<VariableTable>().SetValue("home_owned", 1);
+            var game = QuestsSetup.InLocation(); // with the tray's goal items
+            game.Get<QuestManager>().Data.StartQuest("Go Downtown");
             game.Travel("downtown");
+            UnityEngine.Object.FindObjectOfType<GoalCompletePopup>().HandleButtonPressed();
+            game.Run(10);
             game.Travel("home");
             return game;
         }
@@ -28,11 +31,13 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<FurnitureOption>().Single(o => (bool)PlaySetup.GetField(o, "initialized") && match(o));
         }
 
-        /// <summary>Taps the furniture task at its marker, picks the def from its list, then taps the buy/place button.</summary>
-        public static void BuyOrPlace(GameSession game, string furnitureId)
+        /// <summary>Taps the furniture task at its marker (or the placed item given), picks the def from its list, then taps the buy/place button.</summary>
+        public static void BuyOrPlace(GameSession game, string furnitureId, GameObject placed = null)
         {
-            var clickable = UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId));
-            clickable.OnClick();
+            if (placed != null)
+                ExecuteEvents.Execute(placed, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            else
+                UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId)).OnClick();
             game.Run(30);
             Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text == d.Name).OnClick();
             game.Run(30);
@@ -41,33 +46,35 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Furniture: an owned item is placed at its marker in the owned home and stays there; an unowned one must be paid for.</summary>
+    /// <summary>Furniture: bought with cash in the home the first quest gave, placed at its marker, switched back by tapping the placed item.</summary>
     public class HomeFurniture
     {
         [Fact]
-        public void PlacingAnOwnedItemPutsItAtItsMarkerFreeAndItIsThereAfterARestart()
+        public void BoughtItemsArePlacedAtTheirMarkerAndTappingThePlacedOneSwitchesBackFreeAndIsKept()
         {
             using (var game = HomeSetup.OwnedHome())
             {
                 int exceptions = game.Exceptions;
                 var furniture = game.Get<FurnitureManager>();
-                FurnitureDef def = furniture.GetFurnitureDef("sofa_01");
-                furniture.PurchaseFurniture("sofa_01"); // bought in the store
                 var data = game.Get<Player>().Data;
-                int cash = data.GetValue("cash");
-
+                data.SetValue("cash", furniture.GetFurnitureDef("sofa_01").SoftCost + furniture.GetFurnitureDef("sofa_02").SoftCost);
                 HomeSetup.BuyOrPlace(game, "sofa_01");
+                HomeSetup.BuyOrPlace(game, "sofa_02");
+                Assert.True(furniture.IsFurniturePlaced("sofa_02"));
+                Assert.Equal(0, data.GetValue("cash"));
+
+                HomeSetup.BuyOrPlace(game, "sofa_01", furniture.GetFurnitureObj("sofa_02"));
                 Assert.True(furniture.IsFurniturePlaced("sofa_01"));
-                Assert.Equal(cash, data.GetValue("cash"));
-                Assert.Equal(def.PlacementMarker, furniture.GetFurnitureObj("sofa_01").transform.parent.name);
+                Assert.False(furniture.IsFurniturePlaced("sofa_02"));
+                Assert.Equal(0, data.GetValue("cash"));
+                Assert.Equal(furniture.GetFurnitureDef("sofa_01").PlacementMarker, furniture.GetFurnitureObj("sofa_01").transform.parent.name);
                 Assert.Equal(exceptions, game.Exceptions);
 
                 game.PlayPastAutosave();
                 game.Restart();
                 Assert.Equal("home", game.Scene);
-                furniture = game.Get<FurnitureManager>();
-                Assert.True(furniture.IsFurniturePlaced("sofa_01"));
-                Assert.Equal(def.PlacementMarker, furniture.GetFurnitureObj("sofa_01").transform.parent.name);
+                Assert.True(game.Get<FurnitureManager>().IsFurniturePlaced("sofa_01"));
+                Assert.True(game.Get<FurnitureManager>().GetFurnitureObj("sofa_01").activeSelf);
             }
         }
 
@@ -208,6 +215,35 @@ namespace Game.Tests
                 Assert.Contains("dog_01", pets.SadPets);
                 Assert.Equal(0, game.Get<VariableTable>().GetValue("dog_01_fed"));
                 Assert.True(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>() != null || UnityEngine.Object.FindObjectOfType<CVAPopup>() != null);
+            }
+        }
+    }
+    /// <summary>NPC homes: a romantic and a professional contact each get an NPC home, and a visit goes there.</summary>
+    public class HomeNpcVisit
+    {
+        [Fact]
+        public void EachKindOfContactHasAnNpcHomeAndAVisitGoesThereAsThatNpcsHome()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var npcs = game.Get<NPCManager>();
+                var homes = game.Get<HomeManager>();
+                NPC romantic = PeopleSetup.Stranger(game);
+                npcs.AddNPCtoContacts(romantic);
+                romantic.SetRelationshipType("non_professional");
+                NPC professional = PeopleSetup.Stranger(game);
+                npcs.AddNPCtoContacts(professional);
+                professional.SetRelationshipType(NPC.IndustryMasteryId);
+                Assert.True(homes.SceneIsNPCHome(romantic.HomeLocationId));
+                Assert.False(homes.IsOwnableHome(romantic.HomeLocationId));
+                Assert.Equal(romantic.HomeLocationId, professional.HomeLocationId);
+
+                // What the entrance list's "<name>'s place" option does when tapped.
+                homes.GoToNpcHomeScene(professional, game.Get<SceneManager>().GetLocationDataFromLocationId(professional.HomeLocationId));
+                game.Run(30);
+                Assert.Equal(professional.HomeLocationId, game.Scene);
+                Assert.Equal(professional.UniqueId, game.Get<VariableTable>().GetString("npc_home"));
+                Assert.Equal(0, game.Exceptions);
             }
         }
     }
