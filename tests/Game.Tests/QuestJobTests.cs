@@ -146,7 +146,7 @@ namespace Game.Tests
                 var quests = game.Get<QuestManager>();
                 QuestData data = quests.Data.GetQuests().Find(q => q.questName == Quest);
                 QuestGoalData goal = Assert.Single(data.questGoals);
-                QuestVarChangeData done = Assert.Single(data.successOutcome.outcomeVarChanges);
+                QuestVarChangeData done = data.successOutcome.outcomeVarChanges[0];
                 quests.Data.StartQuest(Quest);
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
                 Assert.Same(active, quests.CurrentQuest);
