@@ -218,6 +218,7 @@ namespace Game.Tests
             }
         }
     }
+
     /// <summary>NPC homes: a romantic and a professional contact each get an NPC home, and a visit goes there.</summary>
     public class HomeNpcVisit
     {
@@ -234,6 +235,7 @@ namespace Game.Tests
                 NPC professional = PeopleSetup.Stranger(game);
                 npcs.AddNPCtoContacts(professional);
                 professional.SetRelationshipType(NPC.IndustryMasteryId);
+                Assert.True(romantic.isRomanticContact() && professional.isProfessionalContact());
                 Assert.True(homes.SceneIsNPCHome(romantic.HomeLocationId));
                 Assert.False(homes.IsOwnableHome(romantic.HomeLocationId));
                 Assert.Equal(romantic.HomeLocationId, professional.HomeLocationId);
