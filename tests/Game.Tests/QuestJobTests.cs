@@ -49,67 +49,57 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Projects: started by the game's start_project event, progressed in their scene, completed at their role's target.</summary>
+    /// <summary>Projects: started from the agent's chat, its task done in its scene, completed at its role's target.</summary>
     public class QuestsProjects
     {
         const string Plain = "project_plain_shoot";
 
-        static List<Dictionary<string, object>> Saved(GameSession game, string list)
+        /// <summary>Taps the home agent's bubble and its "Any work for me?" option, as the player does.</summary>
+        public static void TalkToAgent(GameSession game)
         {
-            var save = (Dictionary<string, object>)game.Get<SaveGameManager>().GetSaveData("ProjectManager");
-            var items = new List<Dictionary<string, object>>();
-            foreach (object o in (System.Collections.IEnumerable)save[list]) items.Add((Dictionary<string, object>)o);
-            return items;
+            ChatWindow window = ChatSetup.Bubble(ChatSetup.Factory(game, "_chat1_marker"));
+            window.OnBubbleClick();
+            ChatSetup.Pick(game, ChatSetup.Options(window)[2]);
         }
 
         [Fact]
-        public void AProjectStartedByItsEventProgressesInItsSceneAndCompletesAtItsTargetWithItsRewardsSaved()
+        public void AProjectStartedFromAChatIsDoneByItsTaskAndItsCompletePopupPaysThePlayer()
         {
             using (var game = QuestsSetup.InLocation())
             {
                 int exceptions = game.Exceptions;
                 var projects = game.Get<ProjectManager>();
                 var vars = game.Get<VariableTable>();
-                GameManager.Instance.HandledGameEvent("start_project", new List<object> { Plain });
-                game.Run(5);
+                var data = game.Get<Player>().Data;
+                vars.SetValue("kk_tutorial_done", 1);
+                TalkToAgent(game);
                 var instance = Assert.Single(projects.ProjectInstances);
-                var role = projects.GetProjectRole(projects.GetProjectDefinition(Plain).RoleName);
-                Assert.Same(role, instance.ProjectRole);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, vars.GetValue(Plain));
-                Assert.Equal(1, vars.GetValue("num_professional"));
-                game.PlayPastAutosave();
-                Assert.Single(Saved(game, "ProjectInstances"));
 
                 game.Travel(projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName);
                 Assert.Same(instance, projects.CurrentActiveProject);
-                var rewards = game.Get<RewardManager>();
-                rewards.OnTriggered("project", role.TargetPerformance / 2, "");
-                Assert.Equal(role.TargetPerformance / 2, instance.Progress);
-                game.PlayPastAutosave();
-                Assert.Equal(role.TargetPerformance / 2, Convert.ToInt32(Saved(game, "ProjectInstances")[0]["Progress"]));
-                Assert.Same(instance, Assert.Single(projects.ProjectInstances));
-
-                // Overshooting the target clamps to it and ends the project: five stars.
-                rewards.OnTriggered("project", role.TargetPerformance, "");
-                game.Run(5);
+                data.Energy = 10;
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(instance.ProjectRole.TargetPerformance, instance.Progress);
                 Assert.Empty(projects.ProjectInstances);
-                Assert.Null(projects.CurrentActiveProject);
-                Assert.Equal(role.TargetPerformance, instance.Progress);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.Completed, vars.GetValue(Plain));
-                Assert.Equal(0, vars.GetValue("num_professional"));
-                Assert.Equal(1, vars.GetValue("xplatform_total_projects_completed"));
-                // The role's rewards, rolled in their ranges at full performance.
-                var paid = projects.GetRewardsForProject(instance);
-                foreach (var reward in role.ProjectRewards)
-                    Assert.InRange(paid[reward.Name], (int)reward.Min, (int)reward.Max);
+
+                // The complete popup; its button pays the role's rewards once the scene has come in again.
+                var popup = UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>();
+                Assert.NotNull(popup);
+                int cash = data.GetValue("cash");
+                popup.HandleButtonPressed();
+                game.Run(60);
+                TasksSetup.CollectDrops(game);
+                int paid = data.GetValue("cash") - cash;
+                var reward = instance.ProjectRole.ProjectRewards.Find(r => r.Name == "cash");
+                Assert.InRange(paid, (int)reward.Min, (int)reward.Max);
                 Assert.Equal(exceptions, game.Exceptions);
 
                 game.Restart();
                 Assert.Equal((int)gtProjectManager.ProjectVariable.Completed, game.Get<VariableTable>().GetValue(Plain));
-                Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
-                var completed = Assert.Single(Saved(game, "CompletedProjects"));
-                Assert.Equal(Plain, completed["DefinitionName"]);
-                Assert.Equal(role.TargetPerformance, Convert.ToInt32(completed["Progress"]));
+                Assert.Equal(cash + paid, game.Get<Player>().Data.GetValue("cash"));
             }
         }
 
@@ -138,34 +128,45 @@ namespace Game.Tests
         const string Quest = "Go Downtown";
 
         [Fact]
-        public void AQuestsLocationGoalCompletesOnArrivalAndCollectingItAppliesItsOutcomeAndLeavesTheSave()
+        public void AQuestStartedFromAChatShowsOnTheQuestScreenAndItsGoalMetByPlayPaysOnceThroughItsPopup()
         {
             using (var game = QuestsSetup.InLocation())
             {
                 int exceptions = game.Exceptions;
                 var quests = game.Get<QuestManager>();
-                QuestData data = quests.Data.GetQuests().Find(q => q.questName == Quest);
-                QuestGoalData goal = Assert.Single(data.questGoals);
-                QuestVarChangeData done = Assert.Single(data.successOutcome.outcomeVarChanges);
-                quests.Data.StartQuest(Quest);
+                var data = game.Get<Player>().Data;
+                QuestData quest = quests.Data.GetQuests().Find(q => q.questName == Quest);
+                QuestsProjects.TalkToAgent(game);
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
-                Assert.Same(active, quests.CurrentQuest);
 
-                game.Travel(goal.hashData[0]);
+                // The Quest screen (as the goals button opens it) lists the quest with its goal and reward.
+                game.Get<UIManager>().OpenScreen("Quest");
+                game.Run(10);
+                var screen = UnityEngine.Object.FindObjectOfType<QuestScreenUI>();
+                var row = Assert.Single(UnityEngine.Object.FindObjectsOfType<QuestItemUI>());
+                Assert.Equal(Quest, row.QuestName.text);
+                Assert.Equal(quest.questGoals[0].goalName, Assert.Single(row.GetComponentsInChildren<GoalItemUI>()).GoalName.text);
+                Assert.Equal("+25", Assert.Single(row.GetComponentsInChildren<RewardUIItem>()).RewardText);
+                screen.OnBackButton();
+                game.Run(30);
+
+                int cash = data.GetValue("cash");
+                game.Travel(quest.questGoals[0].hashData[0]);
                 Assert.True(active.goalsComplete);
-                Assert.Equal(GoalStatus.Complete, active.activeGoals[0].currentStatus);
-                Assert.Equal(0, game.Get<VariableTable>().GetValue(done.variableName));
                 var popup = UnityEngine.Object.FindObjectOfType<GoalCompletePopup>();
                 Assert.NotNull(popup);
                 popup.HandleButtonPressed();
                 game.Run(10);
+                TasksSetup.CollectDrops(game);
                 Assert.Empty(quests.Data.GetActiveQuests());
-                Assert.Equal(done.variableValue, game.Get<VariableTable>().GetValue(done.variableName));
+                Assert.Equal(cash + quest.successOutcome.outcomeRewards[0].rewardAmount, data.GetValue("cash"));
+                // Once: coming back shows no popup and pays nothing more.
+                game.Travel("home");
+                game.Travel(quest.questGoals[0].hashData[0]);
+                TasksSetup.CollectDrops(game);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<GoalCompletePopup>());
+                Assert.Equal(cash + quest.successOutcome.outcomeRewards[0].rewardAmount, data.GetValue("cash"));
                 Assert.Equal(exceptions, game.Exceptions);
-
-                game.Restart();
-                Assert.Empty(game.Get<QuestManager>().Data.GetActiveQuests());
-                Assert.Equal(done.variableValue, game.Get<VariableTable>().GetValue(done.variableName));
             }
         }
 

@@ -1,0 +1,78 @@
+// The play area's prefabs and scene parts: the Quest screen (goals and mastery tabs) with its row prefabs, the mastery
+// and project complete popups, the project task button, and a task object at each marker of an active project's task file.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void RegisterPlay()
+    {
+        // The mastery popup; the project and date complete popups (a selfie share popup with its five star rating).
+        SceneReferences[(typeof(PopupManager), "masteryPopupPrefab")] = owner => PopupPrefab(typeof(MasteryPopup));
+        SceneReferences[(typeof(PopupManager), "projectCompletePrefab")] = owner => PopupPrefab(typeof(ProjectCompletePopup));
+        SceneReferences[(typeof(PopupManager), "dateCompletePrefab")] = owner => PopupPrefab(typeof(ProjectCompletePopup));
+        SceneReferences[(typeof(ProjectCompletePopup), "starsUI")] = SceneReferences[(typeof(ProjectNoPostPopup), "starsUI")];
+        // The reward row that the popups' reward lists copy (Resources/RewardUIItem).
+        FrameDriver.Prefabs[RewardDisplayer.TemplateResourcePath] = ItemPrefab(typeof(RewardUIItem)).gameObject;
+        // The task manager's task button at a project task's marker.
+        SceneReferences[(typeof(pellaNo.Manager.gtTaskManager), "ProjectTaskPrefab")] = owner => PopupPrefab(typeof(TaskUIObject));
+
+        // The Quest screen's rows: a quest (its animator's selection, its goal and reward rows) and a mastery.
+        SceneReferences[(typeof(QuestScreenUI), "QuestItemPrefab")] = owner =>
+            {
+                Component item = ItemPrefab(typeof(QuestItemUI));
+                item.gameObject.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
+                return item;
+            };
+        SceneReferences[(typeof(QuestItemUI), "GoalItemUIPrefab")] = owner => ItemPrefab(typeof(GoalItemUI));
+        SceneReferences[(typeof(QuestItemUI), "RewardItemPrefab")] = owner => ItemPrefab(typeof(RewardUIItem));
+        SceneReferences[(typeof(QuestScreenUI), "AchievementPrefab")] = owner => ItemPrefab(typeof(AchievementItemUI));
+        SceneReferences[(typeof(AchievementItemUI), "RewardItemPrefab")] = owner => ItemPrefab(typeof(RewardUIItem));
+        // The mastery tab's list: a scroll rect with its content, whose rows the screen itself creates.
+        SceneReferences[(typeof(QuestScreenUI), "masteryScroller")] = owner =>
+            {
+                GameObject scrollerObject = NewChild(owner, "masteryScroller");
+                scrollerObject.AddComponent<RectTransform>();
+                var scroller = scrollerObject.AddComponent<gtScrollRect>();
+                scroller.content = NewChild(scroller, "Content").AddComponent<RectTransform>();
+                scroller.ItemCreator = owner.gameObject;
+                return scroller;
+            };
+        Component quest = CanvasScreenPrefab("Quest", typeof(QuestScreenUI));
+        // The mastery tab's button is a toggle.
+        ((GameObject)typeof(QuestScreenUI).GetField("AchievementButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(quest)).AddComponent<pellaNo.UI.gtToggle>();
+
+        // A task object at each marker that the task file of an active project in this location names.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            var projects = GameManager.Instance ? GameManager.Instance.GetGtComponent<ProjectManager>() : null;
+            if (data == null || data.isUIScreen || projects == null || projects.ProjectInstances == null) return;
+            foreach (var scene in projects.ProjectInstances.SelectMany(p => p.ProjectDefinition.ProjectScenes).Where(s => s.SceneName == data.UniqueId))
+            {
+                var taskFile = Resources.Load<TextAsset>("GameContent/Tasks/" + scene.TaskCategory.CategoryId);
+                var tasks = taskFile != null ? MiniJSON.Json.Deserialize(taskFile.text) as Dictionary<string, object> : null;
+                if (tasks == null) continue;
+                foreach (Dictionary<string, object> task in tasks.Values.OfType<Dictionary<string, object>>())
+                {
+                    if (GameObject.Find((string)task["marker_name"]) != null) continue;
+                    var marker = new GameObject((string)task["marker_name"]);
+                    marker.AddComponent<pellaNo.Objects.gtMarker>();
+                    marker.AddComponent<Task>();
+                }
+            }
+        });
+    }
+
+    /// <summary>A list row prefab (laid out by its rect): its script with a child for each of its parts, and the row prefabs it makes.</summary>
+    static Component ItemPrefab(System.Type type)
+    {
+        GameObject prefab = FrameDriver.NewPrefab(type.Name);
+        prefab.AddComponent<RectTransform>();
+        Component item = prefab.AddComponent(type);
+        WireParts(item, 0);
+        FillSerializedFields(item);
+        return item;
+    }
+}
