@@ -28,13 +28,19 @@ public static partial class Program
             };
         SceneReferences[(typeof(QuestItemUI), "GoalItemUIPrefab")] = owner => ItemPrefab(typeof(GoalItemUI));
         SceneReferences[(typeof(QuestItemUI), "RewardItemPrefab")] = owner => ItemPrefab(typeof(RewardUIItem));
-        SceneReferences[(typeof(QuestScreenUI), "AchievementPrefab")] = owner => ItemPrefab(typeof(AchievementItemUI));
+        // A mastery row's plate (laid out at its size, its description's text below).
+        SceneReferences[(typeof(QuestScreenUI), "AchievementPrefab")] = owner =>
+            {
+                var item = (AchievementItemUI)ItemPrefab(typeof(AchievementItemUI));
+                item.BasePlateSize = new Vector2(600f, 120f);
+                return item;
+            };
         SceneReferences[(typeof(AchievementItemUI), "RewardItemPrefab")] = owner => ItemPrefab(typeof(RewardUIItem));
-        // The mastery tab's list: a scroll rect with its content, whose rows the screen itself creates.
+        // The mastery tab's list: a scroll rect (its view's size) with its content, whose rows the screen itself creates.
         SceneReferences[(typeof(QuestScreenUI), "masteryScroller")] = owner =>
             {
                 GameObject scrollerObject = NewChild(owner, "masteryScroller");
-                scrollerObject.AddComponent<RectTransform>();
+                scrollerObject.AddComponent<RectTransform>().sizeDelta = new Vector2(600f, 900f);
                 var scroller = scrollerObject.AddComponent<gtScrollRect>();
                 scroller.content = NewChild(scroller, "Content").AddComponent<RectTransform>();
                 scroller.ItemCreator = owner.gameObject;

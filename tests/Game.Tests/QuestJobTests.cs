@@ -11,8 +11,9 @@ namespace Game.Tests
     static class QuestsSetup
     {
         /// <summary>
-        /// A player in the home location (PlaySetup.InLocation) with the notification tray's items that quests and projects
-        /// queue, as the tray's prefab lists them: the goal notices and the running project's progress bar.
+        /// A player in the home location (PlaySetup.InLocation) with the notification tray's items that quests, projects and
+        /// masteries queue, as the tray's prefab lists them: the goal notices, the running project's progress bar and the
+        /// mastery progress notice.
         /// </summary>
         public static GameSession InLocation()
         {
@@ -21,10 +22,11 @@ namespace Game.Tests
             AddTrayItem<GoalNotification>(tray, "goal");
             AddTrayItem<GoalNotification>(tray, "goal_complete");
             AddTrayItem<ProjectProgressUI>(tray, "project_5star");
+            AddTrayItem<MasteryNotification>(tray, "MasteryProgress");
             return game;
         }
 
-        /// <summary>A tray item prefab with its script and a child for each of its texts and containers (no art).</summary>
+        /// <summary>A tray item prefab with its script and a child for each of its texts, images and containers (no art).</summary>
         static void AddTrayItem<T>(NotificationTray tray, string name) where T : MonoBehaviour
         {
             GameObject prefab = FrameDriver.NewPrefab(name);
@@ -34,8 +36,8 @@ namespace Game.Tests
             {
                 if (f.FieldType == typeof(GameObject))
                     f.SetValue(script, Child(prefab, f.Name));
-                else if (f.FieldType == typeof(pellaNo.UI.gtUIText))
-                    f.SetValue(script, Child(prefab, f.Name).AddComponent<pellaNo.UI.gtUIText>());
+                else if (f.FieldType.Namespace == "pellaNo.UI")
+                    f.SetValue(script, Child(prefab, f.Name).AddComponent(f.FieldType));
             }
             var items = (List<NotificationTray.TrayItem>)typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
             items.Add(new NotificationTray.TrayItem { Name = name, Prefab = prefab });

@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         public static GameSession Downtown()
         {
-            var game = PlaySetup.InLocation();
+            var game = QuestsSetup.InLocation();
             game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
             game.Travel("downtown");
             return game;
@@ -168,6 +168,44 @@ namespace Game.Tests
 
                 game.Restart();
                 Assert.Equal(1, game.Get<MasteryManager>().GetMasterPoints(masteryId));
+            }
+        }
+
+        [Fact]
+        public void ReachingAMasteryLevelByTasksShowsItsPopupWhoseButtonPaysTheLevelAndShowsItOnTheQuestScreen()
+        {
+            using (var game = TasksSetup.Downtown())
+            {
+                int exceptions = game.Exceptions;
+                var mastery = game.Get<MasteryManager>();
+                var data = game.Get<Player>().Data;
+                Task task = TasksSetup.TaskAt("cafe_task_marker");
+                string masteryId = task.Definition.TaskOptions[0].Mastery;
+                MasteryManager.MasteryLevel level = mastery.GetMasteryLevelInfo(masteryId, 1);
+                game.Get<VariableTable>().SetValue("allow_achievements", 1);
+                data.Energy = (level.threshold + 1) * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy");
+
+                for (int i = 0; i < level.threshold; i++)
+                    TasksSetup.TapTaskOption(game, task);
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(1, mastery.GetMasteryLevel(masteryId));
+                var popup = UnityEngine.Object.FindObjectOfType<MasteryPopup>();
+                Assert.NotNull(popup);
+                int cash = data.GetValue("cash"), xp = data.XP;
+
+                // "Show Me" pays the level's rewards and opens the Quest screen on its mastery tab.
+                popup.HandleShowButtonPressed();
+                game.Run(10);
+                var row = UnityEngine.Object.FindObjectsOfType<AchievementItemUI>().Single(r => r.AchievementName.text == mastery.Masteries[masteryId].name);
+                Assert.Equal(mastery.GetMasteryLevelInfo(masteryId, 2).description, row.AchievementDescription.text);
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(cash + level.rewards.Find(r => r.Name == "cash").Amount, data.GetValue("cash"));
+                Assert.Equal(xp + level.rewards.Find(r => r.Name == "xp").Amount, data.XP);
+                Assert.Equal(exceptions, game.Exceptions);
+
+                // Paid once: the next fade-in shows no popup for it.
+                game.Travel("home");
+                Assert.Null(UnityEngine.Object.FindObjectOfType<MasteryPopup>());
             }
         }
     }
