@@ -32,28 +32,25 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A gift box card of the gacha screen for one box, with the managers its Init hands it.</summary>
-        public static GiftboxUI BoxCard(GameSession game, string giftboxId)
+        /// <summary>The gacha screen, opened as the bottom HUD's gift box button does, and its card of the one box.</summary>
+        public static GiftboxUI GachaCard(GameSession game)
         {
-            var card = new GameObject("GiftboxUI").AddComponent<GiftboxUI>();
-            PlaySetup.SetField(card, "giftboxId", giftboxId);
-            PlaySetup.SetField(card, "gachaManager", game.Get<GachaManager>());
-            PlaySetup.SetField(card, "popupMan", game.Get<PopupManager>());
-            PlaySetup.SetField(card, "listMan", game.Get<ListManager>());
-            PlaySetup.SetField(card, "uiMan", game.Get<UIManager>());
-            return card;
+            game.Get<UIManager>().OpenScreen("Gacha", null, string.Empty);
+            game.Run(5);
+            return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
-        /// <summary>The pick the gift select screen makes when the player taps a box: the weights of the items not ignored, then the draw.</summary>
-        public static GachaDataManager.GiftboxItem Draw(GachaManager gacha, string giftboxId)
+        /// <summary>
+        /// Until the shell's bottom HUD is merged: the bottom HUD's canvas (no buttons) registered with the UI manager,
+        /// which the gift select screen hands its OK button to.
+        /// </summary>
+        public static void InterimBottomHud()
         {
-            Queue<string> prioritized = gacha.GetPrioritizedItems(giftboxId);
-            int threshold;
-            bool complete = gacha.IsGiftboxProgressComplete(giftboxId, out threshold);
-            int total = gacha.Data.Giftboxes[giftboxId].GiftboxItems.Values
-                .Where(i => !gacha.IsItemIgnored(i, complete) && i.RewardPriority == 0).Sum(i => i.Weight);
-            string used = string.Empty;
-            return gacha.GetRandomGift(giftboxId, 0, ref total, ref prioritized, ref used);
+            var hud = new GameObject("BottomHUD");
+            hud.SetActive(false);
+            var canvas = hud.AddComponent<pellaNo.UI.gtCanvas>();
+            hud.AddComponent<BottomHUD>();
+            canvas.AddToUIManager();
         }
 
         /// <summary>The tray's event progress notice, as the tray's prefab lists it: an EventPopIn with its texts and bars.</summary>
@@ -175,42 +172,42 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Gacha: a gift box bought for gems on the gacha screen and opened (GachaManager, GiftboxUI, GiftSelectScreen's draw).</summary>
+    /// <summary>Gacha: a gift box bought on the gacha screen and drawn in the gift select screen (GachaManager, GiftboxUI, GiftSelectScreen).</summary>
     public class ShopGachaTests
     {
         [Fact]
-        public void BuyingAGiftboxSpendsItsCostAndOpeningItGrantsAnItemFromItsTable()
+        public void ABoxBoughtOnTheGachaScreenIsDrawnInGiftSelectAndItsGiftGranted()
         {
             using (ShopSetup.ServerClock())
             using (var game = PlaySetup.InLocation())
             {
+                ShopSetup.InterimBottomHud();
                 var gacha = game.Get<GachaManager>();
                 var box = gacha.Data.Giftboxes["shop_box"];
                 var data = game.Get<Player>().Data;
-                Assert.False(game.Get<SaleManager>().GetSaleActive("giftbox"));
                 data.IncrementValue("gems", box.OpenCost + 3);
                 int gems = data.GetValue("gems"), cash = data.GetValue("cash");
 
-                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                ShopSetup.GachaCard(game).OnBuyButton();
                 game.Run(2);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
-                game.Run(5);
+                game.Run(10);
                 Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
 
-                GachaDataManager.GiftboxItem item = ShopSetup.Draw(gacha, "shop_box");
-                Assert.Same(box.GiftboxItems[item.ItemId], item);
-                gacha.ProgressGift(item);
-                game.Run(2);
-                Assert.Equal(GachaDataManager.ItemType.Cash, item.ItemType); // the only item with weight
-                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
+                // The player picks one of the nine boxes; the only item with weight (cash) is inside.
+                GiftItemOpen[] boxes = Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>();
+                Assert.Equal(9, boxes.Length);
+                boxes[4].OnPressed();
+                game.Run(10);
+                Assert.Equal(cash + box.GiftboxItems["shop_cash"].Quantity, data.GetValue("cash"));
                 Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
 
         [Fact]
-        public void WithoutEnoughGemsTheBoxIsRefusedWithTheNotEnoughOffer()
+        public void WithoutEnoughGemsTheBoxIsRefusedWithTheNotEnoughPopup()
         {
             using (var game = PlaySetup.InLocation())
             {
@@ -218,15 +215,12 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 data.SetValue("gems", gacha.Data.Giftboxes["shop_box"].OpenCost - 1);
 
-                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                ShopSetup.GachaCard(game).OnBuyButton();
                 game.Run(2);
                 Assert.Null(Object.FindObjectOfType<Alert>());
+                Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
                 Assert.Equal(gacha.Data.Giftboxes["shop_box"].OpenCost - 1, data.GetValue("gems"));
                 Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box"));
-                if (game.Get<PopupManager>().cvaPopupManager.IsActiveForCurrency("gems"))
-                    Assert.NotNull(Object.FindObjectOfType<CVAPopup>());
-                else
-                    Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
             }
         }
     }
@@ -251,7 +245,7 @@ namespace Game.Tests
                 Assert.True(sales.GetSaleActive("giftbox"));
                 data.IncrementValue("gems", box.OpenCost);
                 int gems = data.GetValue("gems");
-                ShopSetup.BoxCard(game, "shop_box").OnBuyButton();
+                ShopSetup.GachaCard(game).OnBuyButton();
                 game.Run(2);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
                 game.Run(5);

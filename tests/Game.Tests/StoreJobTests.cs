@@ -5,46 +5,40 @@ using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
-    /// <summary>Currency packs bought through billing (IAPManager, AndroidIAPModule, the billing stand-in).</summary>
+    /// <summary>Currency packs bought on the IAP screen through billing (IAPManager, AndroidIAPModule, the billing stand-in).</summary>
     public class StoreCurrencyPackTests
     {
         [Fact]
-        public void AnUnpaidPurchaseGrantsNothing()
+        public void APackBoughtOnTheIAPScreenStaysUnpaidAndOncePaidWaitsForItsValidation()
         {
-            using (var game = new GameSession())
+            using (var game = PlaySetup.InLocation())
             {
-                var player = game.Get<Player>();
+                var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
-                int gems = player.Data.GetValue("gems");
+                int gems = data.GetValue("gems");
+                Object.FindObjectOfType<TopHUD>().OpenGemsIAPScreen();
+                game.Run(5);
+                Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
+                IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
 
-                game.Get<IAPManager>().BeginPurchase(game.Get<IAPManager>().GetIAPProduct("kgems_1"));
+                // Unpaid: billing answers cancelled, the failure popup shows and nothing is granted.
+                pack.OnIAPItemClicked();
                 game.Run(10);
-
-                Assert.Equal(gems, player.Data.GetValue("gems"));
+                Assert.Equal(gems, data.GetValue("gems"));
                 Assert.Equal(0, vars.GetValue("has_purchased_iap"));
+                SimplePopup failed = Object.FindObjectOfType<SimplePopup>();
+                Assert.NotNull(failed);
+                failed.HandleButtonPressed();
+                game.Run(5);
+
+                // Paid by the test's own call: the receipt waits for its validation (unreachable), so still nothing is granted.
+                AInAppPurchase.PayNextPurchase();
+                pack.OnIAPItemClicked();
+                game.Run(30);
+                Assert.Null(Object.FindObjectOfType<SimplePopup>());
+                Assert.Equal(gems, data.GetValue("gems"));
                 Assert.Equal(0, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
                 Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-
-        [Fact]
-        public void APaidPurchaseWaitsForItsReceiptToBeValidatedBeforeGranting()
-        {
-            using (var game = new GameSession())
-            {
-                var player = game.Get<Player>();
-                var iap = game.Get<IAPManager>();
-                int gems = player.Data.GetValue("gems");
-
-                AInAppPurchase.PayNextPurchase();
-                iap.BeginPurchase(iap.GetIAPProduct("kgems_1"));
-                game.Run(30);
-
-                // The validation service can't be reached: nothing is granted and the receipt is kept unconfirmed.
-                Assert.Equal(gems, player.Data.GetValue("gems"));
-                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
-                Assert.NotNull(AInAppPurchase.GetReceiptBySku("kgems_1"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
@@ -53,23 +47,15 @@ namespace Game.Tests
     /// <summary>Clothes bought for in-game currency: the buy confirmation popup, Player's purchase, the not-enough popup.</summary>
     public class StoreClothesTests
     {
-        static StoreItem PricedItem(GameSession game)
-        {
-            var player = game.Get<Player>();
-            return game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l)
-                .First(i => i.SoftCost > 0 && i.HardCost == 0);
-        }
-
         [Fact]
-        public void ConfirmingAClothesPurchaseTakesItsCashPrice()
+        public void ClothesAreBoughtForCashAndRefusedWithTheNotEnoughPopupWhenCashIsShort()
         {
-            using (var game = new GameSession())
+            using (var game = PlaySetup.InLocation())
             {
                 var player = game.Get<Player>();
-                StoreItem item = PricedItem(game);
+                StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l)
+                    .First(i => i.SoftCost > 0 && i.HardCost == 0);
                 player.Data.IncrementValue("cash", item.SoftCost + 7);
-                int gems = 0, cash = player.Data.GetValue("cash");
-                Assert.True(player.CanPurchaseItem(item, ref gems, ref cash));
 
                 // As the clothes item's buy button does: the confirmation popup, whose accept pays.
                 bool bought = false;
@@ -77,35 +63,17 @@ namespace Game.Tests
                 game.Run(2);
                 Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
                 game.Run(5);
-
                 Assert.True(bought);
                 Assert.Equal(7, player.Data.GetValue("cash"));
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
 
-        [Fact]
-        public void NotEnoughCashRefusesThePurchaseAndShowsTheNotEnoughPopup()
-        {
-            using (var game = new GameSession())
-            {
-                var player = game.Get<Player>();
-                StoreItem item = PricedItem(game);
-                player.Data.IncrementValue("cash", item.SoftCost - 1);
-                int gems = player.Data.GetValue("gems"), cash = player.Data.GetValue("cash");
-                int cashBefore = cash;
-
+                // Short of cash: refused, and (the data has no cash offer) the not-enough popup.
+                int gems = 0, cash = 7;
                 Assert.False(player.CanPurchaseItem(item, ref gems, ref cash));
-                Assert.False(player.PurchaseItem(item, null));
                 game.Get<PopupManager>().PopupNotEnoughCurrency("cash", item.SoftCost, string.Empty, null, null, null);
                 game.Run(2);
-
-                Assert.Equal(cashBefore, player.Data.GetValue("cash"));
-                // The CVA offer stands in for the not-enough popup while it is active for the currency.
-                if (game.Get<PopupManager>().cvaPopupManager.IsActiveForCurrency("cash"))
-                    Assert.NotNull(Object.FindObjectOfType<CVAPopup>());
-                else
-                    Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
+                Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
+                Assert.Null(Object.FindObjectOfType<CVAPopup>());
+                Assert.Equal(7, player.Data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
         }

@@ -1,0 +1,101 @@
+// The store's part of the host: the IAP, promo, gacha and gift select screens with the parts and item prefabs their
+// prefabs wire, and the store's popups.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void RegisterStore()
+    {
+        // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per filter type.
+        SceneReferences[(typeof(IAPScreen), "iapItemPrefab")] = owner => PopupPrefab(typeof(IAPItem));
+        Component iap = CanvasScreenPrefab("IAP", typeof(IAPScreen));
+        GameObject curves = (GameObject)StoreField(iap, "listAnimationCurves");
+        foreach (string id in new[] { "list_open", "list_close" })
+        {
+            var tween = curves.AddComponent<TweenPositionVectors>();
+            tween.Identifier = id;
+            tween.enabled = false;
+        }
+        var toggles = new pellaNo.UI.gtToggle[System.Enum.GetValues(typeof(IAPScreen.FilterType)).Length];
+        for (int i = 0; i < toggles.Length; i++) toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();
+        StoreField(iap, "filterToggles", toggles);
+
+        // The promo screen: its progress bar, placed character, GvG parts, item prefabs and the fill images it tints (none).
+        SceneReferences[(typeof(PromoScreen), "clothingItemPrefab")] = owner => PopupPrefab(typeof(ClothingItem));
+        SceneReferences[(typeof(PromoScreen), "contentsItemPrefab")] = SceneReferences[(typeof(GiftContentsPopup), "contentsItemPrefab")];
+        SceneReferences[(typeof(PromoScreen), "giftboxItemPrefab")] = owner => GiftboxCardPrefab();
+        Component promos = CanvasScreenPrefab("Promos", typeof(PromoScreen));
+        WireParts(promos, 1);
+        StoreField(promos, "fillImages", new List<pellaNo.UI.gtImage>());
+
+        // The gacha screen: its gift box card prefab, listed by its scroller, and the placed character.
+        SceneReferences[(typeof(GachaScreen), "giftboxPrefab")] = owner => GiftboxCardPrefab();
+        Component gacha = CanvasScreenPrefab("Gacha", typeof(GachaScreen));
+        StoreField(gacha, "scroller", ScrollerPart(gacha));
+        WireParts(gacha, 1);
+
+        // The gift select screen: the gift box prefab (nine in the box) and the opened gift's canvas.
+        SceneReferences[(typeof(GiftSelectScreen), "giftItemPrefab")] = owner => GiftItemOpenPrefab();
+        SceneReferences[(typeof(GiftboxOpenUI), "giftItem")] = owner => GiftItemOpenPrefab();
+        SceneReferences[(typeof(GiftSelectScreen), "giftboxOpenPrefab")] = owner =>
+        {
+            Component open = PopupPrefab(typeof(GiftboxOpenUI));
+            WireParts(open, 1);
+            return open;
+        };
+        CanvasScreenPrefab("GiftSelect", typeof(GiftSelectScreen));
+
+        // The store's popups: unpaid items, a received gift (the same popup), free offers and an event's reward.
+        SceneReferences[(typeof(PopupManager), "unpaidItemsPrefab")] = owner => PopupPrefab(typeof(UnpaidItemsPopup));
+        SceneReferences[(typeof(PopupManager), "giftReceivedPrefab")] = owner => PopupPrefab(typeof(UnpaidItemsPopup));
+        SceneReferences[(typeof(PopupManager), "freeOffersPrefab")] = owner => PopupPrefab(typeof(FreeOffersPopup));
+        SceneReferences[(typeof(PopupManager), "eventRewardPopupPrefab")] = owner => PopupPrefab(typeof(EventRewardPopup));
+        SceneReferences[(typeof(EventRewardPopup), "contentsItemPrefab")] = SceneReferences[(typeof(GiftContentsPopup), "contentsItemPrefab")];
+    }
+
+    /// <summary>A gift box card (gacha list, promo) laid out by its rect.</summary>
+    static Component GiftboxCardPrefab()
+    {
+        Component card = PopupPrefab(typeof(GiftboxUI));
+        card.gameObject.AddComponent<RectTransform>();
+        return card;
+    }
+
+    /// <summary>A gift box of the gift select screen: its box animation (a flash scene with blank art) opens to its idle state.</summary>
+    static Component GiftItemOpenPrefab()
+    {
+        Component item = PopupPrefab(typeof(GiftItemOpen));
+        item.gameObject.AddComponent<pellaNo.UI.gtButton>();
+        pellaNo.Rendering.gtFlashScene box = RewardTriggerPrefab();
+        box.transform.SetParent(item.transform, false);
+        var controller = (TriggerStateController)box.GetComponent<Animator>().runtimeAnimatorController;
+        foreach (string trigger in new[] { "Tier1Open", "Tier2Open", "Tier3Open" }) controller.StateAfterTrigger[trigger] = "tier_1_ambient";
+        StoreField(item, "giftboxAnimator", box.GetComponent<Animator>());
+        return item;
+    }
+
+    /// <summary>A screen's list scroller: its view rect, content rect and the screen as the creator of its items.</summary>
+    static gtScrollRect ScrollerPart(Component screen)
+    {
+        GameObject view = NewChild(screen, "Scroller");
+        view.SetActive(false);
+        view.AddComponent<RectTransform>();
+        var scroller = view.AddComponent<gtScrollRect>();
+        scroller.content = NewChild(scroller, "Content").AddComponent<RectTransform>();
+        scroller.ItemCreator = screen.gameObject;
+        view.SetActive(true);
+        return scroller;
+    }
+
+    /// <summary>A serialized field of a store prefab part (read, or set when a value is given).</summary>
+    static object StoreField(Component owner, string name, object value = null)
+    {
+        FieldInfo field = null;
+        for (System.Type t = owner.GetType(); field == null && t != null; t = t.BaseType)
+            field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+        if (value != null) field.SetValue(owner, value);
+        return field.GetValue(owner);
+    }
+}
