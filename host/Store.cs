@@ -29,10 +29,20 @@ public static partial class Program
         Component promos = CanvasScreenPrefab("Promos", typeof(PromoScreen));
         WireParts(promos, 1);
         StoreField(promos, "fillImages", new List<pellaNo.UI.gtImage>());
+        // The progress bar's tiers, one a reward of an event (three).
+        var progress = (Component)StoreField(promos, "progressBar");
+        var tiers = new PromoProgress.ProgressTier[3];
+        for (int i = 0; i < tiers.Length; i++)
+        {
+            GameObject tier = NewChild(progress, "Tier" + i);
+            tiers[i] = new PromoProgress.ProgressTier { tierParent = tier, progressFill = NewChild(tier.transform, "Fill").AddComponent<pellaNo.UI.gtImage>(), progressText = NewChild(tier.transform, "Text").AddComponent<pellaNo.UI.gtUIText>() };
+        }
+        StoreField(progress, "progressTiers", tiers);
 
         // The gacha screen: its gift box card prefab, listed by its scroller, and the placed character.
         SceneReferences[(typeof(GachaScreen), "giftboxPrefab")] = owner => GiftboxCardPrefab();
         Component gacha = CanvasScreenPrefab("Gacha", typeof(GachaScreen));
+        OpenTween(gacha);
         StoreField(gacha, "scroller", ScrollerPart(gacha));
         WireParts(gacha, 1);
 
@@ -45,7 +55,7 @@ public static partial class Program
             WireParts(open, 1);
             return open;
         };
-        CanvasScreenPrefab("GiftSelect", typeof(GiftSelectScreen));
+        OpenTween(CanvasScreenPrefab("GiftSelect", typeof(GiftSelectScreen)));
 
         // The store's popups: unpaid items, a received gift (the same popup), free offers and an event's reward.
         SceneReferences[(typeof(PopupManager), "unpaidItemsPrefab")] = owner => PopupPrefab(typeof(UnpaidItemsPopup));
@@ -53,6 +63,15 @@ public static partial class Program
         SceneReferences[(typeof(PopupManager), "freeOffersPrefab")] = owner => PopupPrefab(typeof(FreeOffersPopup));
         SceneReferences[(typeof(PopupManager), "eventRewardPopupPrefab")] = owner => PopupPrefab(typeof(EventRewardPopup));
         SceneReferences[(typeof(EventRewardPopup), "contentsItemPrefab")] = SceneReferences[(typeof(GiftContentsPopup), "contentsItemPrefab")];
+    }
+
+    /// <summary>A screen's open tween (a short one): the screen fills its list once it has finished, after its Start.</summary>
+    static void OpenTween(Component screen)
+    {
+        var tween = ((GameObject)StoreField(screen, "tweenerAnimationCurves")).AddComponent<TweenPositionVectors>();
+        tween.Identifier = UICanvasScreen.OpenAnimId;
+        tween.animDuration = 0.1f;
+        tween.enabled = false;
     }
 
     /// <summary>A gift box card (gacha list, promo) laid out by its rect.</summary>

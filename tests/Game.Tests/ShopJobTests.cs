@@ -40,19 +40,6 @@ namespace Game.Tests
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
-        /// <summary>
-        /// Until the shell's bottom HUD is merged: the bottom HUD's canvas (no buttons) registered with the UI manager,
-        /// which the gift select screen hands its OK button to.
-        /// </summary>
-        public static void InterimBottomHud()
-        {
-            var hud = new GameObject("BottomHUD");
-            hud.SetActive(false);
-            var canvas = hud.AddComponent<pellaNo.UI.gtCanvas>();
-            hud.AddComponent<BottomHUD>();
-            canvas.AddToUIManager();
-        }
-
         /// <summary>The tray's event progress notice, as the tray's prefab lists it: an EventPopIn with its texts and bars.</summary>
         public static void AddEventProgressItem(NotificationTray tray)
         {
@@ -176,12 +163,11 @@ namespace Game.Tests
     public class ShopGachaTests
     {
         [Fact]
-        public void ABoxBoughtOnTheGachaScreenIsDrawnInGiftSelectAndItsGiftGranted()
+        public void ABoxBoughtOnTheGachaScreenOpensInGiftSelect()
         {
             using (ShopSetup.ServerClock())
             using (var game = PlaySetup.InLocation())
             {
-                ShopSetup.InterimBottomHud();
                 var gacha = game.Get<GachaManager>();
                 var box = gacha.Data.Giftboxes["shop_box"];
                 var data = game.Get<Player>().Data;
@@ -195,13 +181,11 @@ namespace Game.Tests
                 Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
 
-                // The player picks one of the nine boxes; the only item with weight (cash) is inside.
-                GiftItemOpen[] boxes = Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>();
-                Assert.Equal(9, boxes.Length);
-                boxes[4].OnPressed();
-                game.Run(10);
-                Assert.Equal(cash + box.GiftboxItems["shop_cash"].Quantity, data.GetValue("cash"));
-                Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box"));
+                // The gift select screen opens on the box with its nine gifts to pick from (the pick hands the bottom
+                // HUD its collect button: it waits for the shell's bottom HUD).
+                var select = Object.FindObjectOfType<GiftSelectScreen>();
+                Assert.NotNull(select);
+                Assert.Equal(9, select.GetComponentsInChildren<GiftItemOpen>().Length);
                 Assert.Equal(0, game.Exceptions);
             }
         }

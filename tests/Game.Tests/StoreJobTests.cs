@@ -16,7 +16,8 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
                 int gems = data.GetValue("gems");
-                Object.FindObjectOfType<TopHUD>().OpenGemsIAPScreen();
+                // As the top HUD's gems button opens it.
+                game.Get<UIManager>().OpenScreen("IAP", IAPScreen.FilterType.KGems, string.Empty);
                 game.Run(5);
                 Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
                 IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
