@@ -72,7 +72,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnUnownedItemWithoutTheCashIsNotPlacedAndTheCashOfferShows()
+        public void AnUnownedItemWithoutTheCashIsNotPlacedAndTheNotEnoughPopupShows()
         {
             using (var game = HomeSetup.OwnedHome())
             {
@@ -86,7 +86,7 @@ namespace Game.Tests
                 Assert.False(furniture.IsFurniturePurchased("sofa_01"));
                 Assert.Null(furniture.GetFurnitureObj("sofa_01"));
                 Assert.Equal(cash, data.GetValue("cash"));
-                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CVAPopup>());
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>());
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }
