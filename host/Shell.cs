@@ -27,8 +27,30 @@ public static partial class Program
         ("new_customization", null, NotificationTray.QueueType.Notification)
     };
 
+    /// <summary>The variable that unlocks the bottom HUD's buttons (the tutorial's end).</summary>
+    const string HudButtonsUnlock = "kk_tutorial_done";
+
     static partial void RegisterShell()
     {
+        // The HUD prefabs that the UI manager loads under each scene's HUD node: the bottom HUD (its screen buttons,
+        // with the goals and giftbox buttons' own scripts), the followers HUD and the krew chat HUD.
+        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(BottomHUD), hud =>
+        {
+            foreach (var button in new[] { ("goalsButton", typeof(GoalsButton)), ("giftboxButton", typeof(GiftboxButton)) })
+            {
+                Component part = NewChild(hud, button.Item1).AddComponent(button.Item2);
+                WireParts(part, 0);
+                typeof(BottomHUD).GetField(button.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hud, part);
+            }
+        }) });
+        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(FollowersHUD), null) });
+        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(ChatHUD), null) });
+        // Each scene past player select holds the HUD node that the HUD prefabs load under.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            if (sceneName != "PlayerSelect") new GameObject("HudLayer");
+        });
+
         PrefabSetups.Add(component =>
         {
             if (!(component is NotificationTray)) return;
@@ -36,6 +58,21 @@ public static partial class Program
             foreach (var item in TrayItems)
                 items.Add(new NotificationTray.TrayItem { Name = item.Name, Prefab = TrayItemPrefab(item.Name, item.Script), QueueType = item.Queue, Priority = item.Name == "LocationNotif" ? 0 : 1 });
         });
+    }
+
+    /// <summary>
+    /// A HUD's canvas prefab: its script and parts as PopupPrefab wires them, the parts the script set up first (set
+    /// up, may be null), then the game's own scripts it holds with their parts; its screen buttons unlock at the
+    /// tutorial's end.
+    /// </summary>
+    static pellaNo.UI.gtCanvas HudPrefab(Type type, Action<Component> setUp)
+    {
+        Component hud = PopupPrefab(type);
+        if (setUp != null) setUp(hud);
+        WireParts(hud, 1);
+        foreach (BottomHUDButton button in hud.GetComponentsInChildren<BottomHUDButton>(true))
+            typeof(BottomHUDButton).GetField("lockVariableName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(button, HudButtonsUnlock);
+        return hud.GetComponent<pellaNo.UI.gtCanvas>();
     }
 
     /// <summary>A tray item's prefab: drawn on the tray's canvas, its script with its texts, images and parts.</summary>

@@ -26,5 +26,28 @@ namespace Game.Tests
                 Assert.Equal(0, game.Exceptions);
             }
         }
+
+        [Fact]
+        public void AfterTheTutorialTheNextStartShowsTheHudsWithTheFollowersAndTheGoalsButtonCountsTheActiveQuests()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                Assert.False(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
+                game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);   // the tutorial's last step
+                game.Get<QuestManager>().Data.StartQuest("Go Downtown");
+                game.Restart();
+                game.Run(30);
+                var ui = game.Get<UIManager>();
+                Assert.True(ui.GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
+                var goals = ui.GetUIObjectComponent<BottomHUD>().GetComponentInChildren<GoalsButton>();
+                Assert.False(goals.IsLocked);
+                Assert.Equal("1", ((pellaNo.UI.gtUIText)PlaySetup.GetField(goals, "calloutText")).text);
+                var followers = ui.GetUIObjectComponent<FollowersHUD>();
+                Assert.True(followers.gameObject.activeInHierarchy);
+                Assert.Equal(gtHelpers.FormatNumber((long)game.Get<FameManager>().GetPlayerFollowers()), followers.followersCountText.text);
+                Assert.NotNull(ui.GetUIObjectComponent<ChatHUD>());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
     }
 }
