@@ -45,6 +45,13 @@ public static partial class Program
         }) });
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(FollowersHUD), null) });
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(ChatHUD), null) });
+        // The Options screen (opened by the top HUD's options button): its panels, and its settings' toggles calling
+        // the screen's handlers.
+        Component options = CanvasScreenPrefab("Options", typeof(OptionsScreen));
+        var calls = options.gameObject.AddComponent<ToggleCalls>();
+        calls.Target = (MonoBehaviour)options;
+        calls.Handlers = new[] { "SoundToggle", "NotificationToggle", "GoalPreviewToggle" };
+        calls.Toggles = new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)typeof(OptionsScreen).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options)).ToArray();
         // Each scene past player select holds the HUD node that the HUD prefabs load under.
         SceneParts.Add((location, data, sceneName) =>
         {
@@ -99,5 +106,22 @@ public class ClipEnds : MonoBehaviour
                 animator.Play(clip.Value);
                 return;
             }
+    }
+}
+
+/// <summary>A prefab's toggles' persistent calls, as the editor saves them: once awake, each toggle calls its handler on the prefab's script.</summary>
+public class ToggleCalls : MonoBehaviour
+{
+    public UnityEngine.UI.Toggle[] Toggles;
+    public string[] Handlers;
+    public MonoBehaviour Target;
+
+    void Awake()
+    {
+        for (int i = 0; i < Toggles.Length; i++)
+        {
+            MethodInfo handler = Target.GetType().GetMethod(Handlers[i]);
+            Toggles[i].onValueChanged.AddListener(on => handler.Invoke(Target, null));
+        }
     }
 }

@@ -11,27 +11,20 @@ namespace Game.Tests
     /// <summary>The options screen: its settings panel's sound toggle.</summary>
     public class PlayerMoreOptionsTests
     {
-        /// <summary>The options screen as its prefab holds it: its panels, callouts and the settings' sound toggle (wired to SoundToggle).</summary>
+        /// <summary>Opens the options screen with the top HUD's options button and goes to its settings panel, as the player does.</summary>
         static OptionsScreen OpenOptions(GameSession game)
         {
-            var screenObject = new GameObject("Options");
-            screenObject.SetActive(false);
-            screenObject.AddComponent<gtCanvas>();
-            var screen = screenObject.AddComponent<OptionsScreen>();
-            foreach (string panel in new[] { "options", "settings", "help", "about", "optionsCallout", "helpCallout", "backButton" })
-                PlaySetup.SetField(screen, panel, PlaySetup.Child<RectTransform>(screen, panel).gameObject);
-            var sound = PlaySetup.Child<gtToggle>(screen, "SoundToggle");
-            sound.onValueChanged.AddListener(on => screen.SoundToggle());
-            PlaySetup.SetField(screen, "soundToggle", sound);
-            screenObject.SetActive(true);
             game.Run(2);
+            game.Get<UIManager>().GetUIObjectComponent<TopHUD>().ToggleOptions();
+            game.Run(5);
+            var screen = Assert.IsType<OptionsScreen>(game.Get<UIManager>().CurrentUIScreen);
             screen.SwitchOptionButton((int)OptionsScreen.OptionsStates.Settings);
             return screen;
         }
 
         static gtToggle SoundToggleOf(OptionsScreen screen)
         {
-            return screen.GetComponentsInChildren<gtToggle>(true).First(t => t.name == "SoundToggle");
+            return (gtToggle)PlaySetup.GetField(screen, "soundToggle");
         }
 
         [Fact]
@@ -39,6 +32,8 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
+                // The tutorial's step that shows the top HUD (hidden before it).
+                GameManager.Instance.HandledGameEvent("show_top_hud", new System.Collections.Generic.List<object>());
                 OptionsScreen screen = OpenOptions(game);
                 Assert.True(SoundToggleOf(screen).isOn);
                 Assert.False(game.Get<AudioManager>().IsMuted());
@@ -46,6 +41,11 @@ namespace Game.Tests
                 SoundToggleOf(screen).isOn = false;
                 Assert.True(game.Get<AudioManager>().IsMuted());
                 Assert.Equal(1, PlayerPrefs.GetInt("sound_is_off"));
+                // The options button again closes the screen.
+                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().ToggleOptions();
+                game.Run(5);
+                Assert.Null(game.Get<UIManager>().CurrentUIScreen);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<OptionsScreen>());
                 Assert.Equal(0, game.Exceptions);
 
                 game.Restart();
