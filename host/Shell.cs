@@ -52,6 +52,27 @@ public static partial class Program
         calls.Target = (MonoBehaviour)options;
         calls.Handlers = new[] { "SoundToggle", "NotificationToggle", "GoalPreviewToggle" };
         calls.Toggles = new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)typeof(OptionsScreen).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options)).ToArray();
+        // The travel button canvas that each entrance marker's placer loads (Resources/Prefabs/UI), with its entrance
+        // list's option prefabs.
+        FrameDriver.Prefabs["Prefabs/UI/navigation_button_canvas-dev"] = NavigationButtonPrefab();
+        // A location's entrance markers (entrances.csv), each with its travel button placer; the air travel scene's
+        // animator, whose clip ends by calling AirTravel.FinishedAnimation.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            if (sceneName == "AirTravel")
+            {
+                location.gameObject.AddComponent<Animator>();
+                location.gameObject.AddComponent<ClipEndEvent>().Function = "FinishedAnimation";
+            }
+            if (data == null || data.isUIScreen) return;
+            foreach (string marker in CsvRows("GameContent/Locations/entrances").Where(r => r[0] == data.UniqueId).Select(r => r[1]).Distinct())
+            {
+                var markerObject = new GameObject(marker) { tag = "Marker" };
+                markerObject.transform.SetParent(location.mainScene.transform, false);
+                markerObject.AddComponent<pellaNo.Objects.gtMarker>();
+                markerObject.AddComponent<NavigationButtonPlacer>();
+            }
+        });
         // Each scene past player select holds the HUD node that the HUD prefabs load under.
         SceneParts.Add((location, data, sceneName) =>
         {
@@ -80,6 +101,20 @@ public static partial class Program
         foreach (BottomHUDButton button in hud.GetComponentsInChildren<BottomHUDButton>(true))
             typeof(BottomHUDButton).GetField("lockVariableName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(button, HudButtonsUnlock);
         return hud.GetComponent<pellaNo.UI.gtCanvas>();
+    }
+
+    /// <summary>The travel button's canvas prefab: a canvas holding the button (its animator, icon, colour, selector and backing images).</summary>
+    static GameObject NavigationButtonPrefab()
+    {
+        GameObject prefab = FrameDriver.NewPrefab("navigation_button_canvas-dev");
+        prefab.AddComponent<Canvas>();
+        GameObject buttonObject = NewChild(prefab.transform, "nav_button");
+        buttonObject.AddComponent<Animator>();
+        var button = buttonObject.AddComponent<NavigationButton>();
+        WireParts(button, 0);
+        button.EntranceObjectPrefab = (EntranceUIObject)OptionPrefab(typeof(EntranceUIObject));
+        button.MoreBackOptionPrefab = (EntranceMoreOption)OptionPrefab(typeof(EntranceMoreOption));
+        return prefab;
     }
 
     /// <summary>A tray item's prefab: drawn on the tray's canvas, its script with its texts, images and parts.</summary>
@@ -123,5 +158,22 @@ public class ToggleCalls : MonoBehaviour
             MethodInfo handler = Target.GetType().GetMethod(Handlers[i]);
             Toggles[i].onValueChanged.AddListener(on => handler.Invoke(Target, null));
         }
+    }
+}
+
+/// <summary>An animator's clip with an event at its end, as the engine plays it: once the clip has played, the event calls its function on the object's scripts.</summary>
+public class ClipEndEvent : MonoBehaviour
+{
+    public float Length = 3f;
+    public string Function;
+    float played;
+
+    void Update()
+    {
+        played += Time.deltaTime;
+        if (played < Length || Function == null) return;
+        string function = Function;
+        Function = null;
+        SendMessage(function);
     }
 }
