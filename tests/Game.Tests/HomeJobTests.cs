@@ -16,7 +16,7 @@ namespace Game.Tests
         /// <summary>The first quest started (as the agent's chat TODO event does), its goal met downtown and its popup collected.</summary>
         public static GameSession OwnedHome()
         {
-            var game = QuestsSetup.InLocation(); // with the tray's goal items
+            var game = PlaySetup.InLocation(); // with the tray's goal items
             game.Get<QuestManager>().Data.StartQuest("Go Downtown");
             game.Travel("downtown");
             UnityEngine.Object.FindObjectOfType<GoalCompletePopup>().HandleButtonPressed();

@@ -8,49 +8,6 @@ using Xunit;
 
 namespace Game.Tests
 {
-    static class QuestsSetup
-    {
-        /// <summary>
-        /// A player in the home location (PlaySetup.InLocation) with the notification tray's items that quests, projects and
-        /// masteries queue, as the tray's prefab lists them: the goal notices, the running project's progress bar and the
-        /// mastery progress notice.
-        /// </summary>
-        public static GameSession InLocation()
-        {
-            var game = PlaySetup.InLocation();
-            var tray = game.Get<NotificationTray>();
-            AddTrayItem<GoalNotification>(tray, "goal");
-            AddTrayItem<GoalNotification>(tray, "goal_complete");
-            AddTrayItem<ProjectProgressUI>(tray, "project_5star");
-            AddTrayItem<MasteryNotification>(tray, "MasteryProgress");
-            return game;
-        }
-
-        /// <summary>A tray item prefab with its script and a child for each of its texts, images and containers (no art).</summary>
-        static void AddTrayItem<T>(NotificationTray tray, string name) where T : MonoBehaviour
-        {
-            GameObject prefab = FrameDriver.NewPrefab(name);
-            prefab.AddComponent<Canvas>(); // drawn on the tray's canvas
-            T script = prefab.AddComponent<T>();
-            foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (f.FieldType == typeof(GameObject))
-                    f.SetValue(script, Child(prefab, f.Name));
-                else if (f.FieldType.Namespace == "pellaNo.UI")
-                    f.SetValue(script, Child(prefab, f.Name).AddComponent(f.FieldType));
-            }
-            var items = (List<NotificationTray.TrayItem>)typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
-            items.Add(new NotificationTray.TrayItem { Name = name, Prefab = prefab });
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-    }
-
     /// <summary>Projects: started from the agent's chat, its task done in its scene, completed at its role's target.</summary>
     public class QuestsProjects
     {
@@ -67,7 +24,7 @@ namespace Game.Tests
         [Fact]
         public void AProjectStartedFromAChatIsDoneByItsTaskAndItsCompletePopupPaysThePlayer()
         {
-            using (var game = QuestsSetup.InLocation())
+            using (var game = PlaySetup.InLocation())
             {
                 int exceptions = game.Exceptions;
                 var projects = game.Get<ProjectManager>();
@@ -108,7 +65,7 @@ namespace Game.Tests
         [Fact]
         public void AnUnknownProjectRefusesToStartAndNoOfferIsMadeWithoutThreeProjectsToOffer()
         {
-            using (var game = QuestsSetup.InLocation())
+            using (var game = PlaySetup.InLocation())
             {
                 var projects = game.Get<ProjectManager>();
                 var vars = game.Get<VariableTable>();
@@ -132,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void AQuestStartedFromAChatShowsOnTheQuestScreenAndItsGoalMetByPlayPaysOnceThroughItsPopup()
         {
-            using (var game = QuestsSetup.InLocation())
+            using (var game = PlaySetup.InLocation())
             {
                 int exceptions = game.Exceptions;
                 var quests = game.Get<QuestManager>();
@@ -175,7 +132,7 @@ namespace Game.Tests
         [Fact]
         public void AGoalIgnoresOtherPlacesAQuestStartsOnceAndItsSavedGoalStillCompletesAfterARestart()
         {
-            using (var game = QuestsSetup.InLocation())
+            using (var game = PlaySetup.InLocation())
             {
                 var quests = game.Get<QuestManager>();
                 quests.Data.StartQuest(Quest);

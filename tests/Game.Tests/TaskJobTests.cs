@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         public static GameSession Downtown()
         {
-            var game = QuestsSetup.InLocation();
+            var game = PlaySetup.InLocation();
             game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
             game.Travel("downtown");
             return game;
