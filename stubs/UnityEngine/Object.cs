@@ -277,11 +277,15 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        // The types whose required components are being added (requirements may require each other).
+        readonly HashSet<Type> requiring = new HashSet<Type>();
         public Component AddComponent(Type type)
         {
+            requiring.Add(type);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed != null && GetComponent(needed) == null && !requiring.Contains(needed)) AddComponent(needed);
+            requiring.Remove(type);
             if (type == typeof(RectTransform) && !(transform is RectTransform)) return transform.ReplaceWithRect();
             Component c = (Component)Activator.CreateInstance(type, true);
             Serializer.FillDefaults(c);

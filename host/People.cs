@@ -1,0 +1,86 @@
+// The people area's prefabs and scene parts: the Contacts and MostFollowed screens, a character at each chat anchor,
+// the Feed and Selfie scenes' screens.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using pellaNo.UI;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void RegisterPeople()
+    {
+        // The Contacts screen: its contact list (contact item prefab, scroll rect), the placed character of the contact
+        // selected, and the group tab.
+        var contacts = PeopleScreenPrefab(UIManager.CONTACTS_SCREEN, typeof(ContactsScreen));
+        SetField(contacts, "contactUIPrefab", ListItemPrefab("ContactItem", typeof(BaseContactUIItem), typeof(ContactUI)).GetComponent<BaseContactUIItem>());
+        SetField(contacts, "gtScrollRect", ScrollRectPart(contacts, "ScrollRect"));
+        SetField(contacts, "placedCharacter", PlacedCharacterPart(contacts));
+        GameObject groupTab = NewChild(contacts, "GroupTab");
+        SetField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
+        WireParts(groupTab.GetComponent<GroupTab>(), 0);
+        SetField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
+        // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
+        contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
+    }
+
+    /// <summary>A people canvas screen's prefab, with its open animation (a short slide in, still at its place) on the object that holds its animations.</summary>
+    static Component PeopleScreenPrefab(string screenName, Type type)
+    {
+        Component screen = CanvasScreenPrefab(screenName, type);
+        var open = screen.transform.Find("tweenerAnimationCurves").gameObject.AddComponent<TweenPositionVectors>();
+        open.Identifier = UICanvasScreen.OpenAnimId;
+        open.animDuration = 0.25f;
+        open.enabled = false;
+        return screen;
+    }
+
+    /// <summary>A list item prefab: its rect, its scripts, and their UI parts as children.</summary>
+    static GameObject ListItemPrefab(string name, params Type[] scripts)
+    {
+        GameObject item = FrameDriver.NewPrefab(name);
+        item.AddComponent<RectTransform>();
+        foreach (Type script in scripts)
+            item.AddComponent(script);
+        // Its scripts and the ones they require.
+        foreach (MonoBehaviour script in item.GetComponents<MonoBehaviour>())
+            WireParts(script, 0);
+        return item;
+    }
+
+    /// <summary>A screen's list: a scroll rect whose items the screen creates, with its content rect.</summary>
+    static gtScrollRect ScrollRectPart(Component screen, string name)
+    {
+        GameObject list = NewChild(screen, name);
+        list.SetActive(false);
+        list.AddComponent<RectTransform>();
+        var scroll = list.AddComponent<gtScrollRect>();
+        scroll.ItemCreator = screen.gameObject;
+        GameObject content = NewChild(scroll, "Content");
+        scroll.content = content.AddComponent<RectTransform>();
+        list.SetActive(true);
+        return scroll;
+    }
+
+    /// <summary>A screen's placed character: a character factory on its own marker.</summary>
+    static PlacedCharacter PlacedCharacterPart(Component screen)
+    {
+        GameObject marker = NewChild(screen, "PlacedCharacter");
+        marker.AddComponent<pellaNo.Objects.gtMarker>();
+        var placed = marker.AddComponent<PlacedCharacter>();
+        FillSerializedFields(placed);
+        return placed;
+    }
+
+    /// <summary>Sets a serialized field of a prefab's script (declared on it or a base), as the prefab wires it.</summary>
+    static void SetField(object target, string name, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null) { field.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+}

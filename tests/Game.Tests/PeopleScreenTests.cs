@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using pellaNo.GameSystems;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    static class ScreenSetup
+    {
+        /// <summary>Opens a screen as the HUD's button does and lets it come in; returns the screen's script.</summary>
+        public static T Open<T>(GameSession game, string screen, object data = null) where T : Component
+        {
+            game.Get<UIManager>().OpenScreen(screen, data);
+            game.Run(10);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+    }
+
+    /// <summary>The Contacts screen: the player's contacts listed, a date started from it.</summary>
+    public class PeopleContactsScreen
+    {
+        [Fact]
+        public void AContactMetIsListedOnTheContactsScreen()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                int exceptions = game.Exceptions;
+                NPC npc = PeopleSetup.Stranger(game);
+                game.Get<NPCManager>().AddNPCtoContacts(npc);
+
+                var screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                Assert.NotNull(screen);
+                Assert.Equal(ContactsScreen.ScreenTab.Contacts, screen.CurrentTab);
+                var item = Assert.Single(screen.GtScrollRect.content.GetComponentsInChildren<BaseContactUIItem>());
+                Assert.Equal(npc.UniqueId, item.FriendID);
+                Assert.Equal(npc.FirstName + " " + npc.LastName, item.ContactName);
+                Assert.Equal(npc.UniqueId, screen.SelectedId);
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+}
