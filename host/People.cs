@@ -46,6 +46,9 @@ public static partial class Program
         // Its scripts and the ones they require.
         foreach (MonoBehaviour script in item.GetComponents<MonoBehaviour>())
             WireParts(script, 0);
+        // Its parts are UI objects, laid out by their rects.
+        foreach (Transform part in item.transform)
+            part.gameObject.AddComponent<RectTransform>();
         return item;
     }
 
