@@ -21,6 +21,21 @@ public static partial class Program
         SetField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
         WireParts(groupTab.GetComponent<GroupTab>(), 0);
         SetField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
+        // A character (its factory on a marker named after the anchor) at the anchor of each chat written for the scene's
+        // location, as the location's scene holds it.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            if (data == null) return;
+            foreach (TextAsset file in Resources.LoadAll<TextAsset>("GameContent/Quests"))
+            {
+                var chat = (MiniJSON.Json.Deserialize(file.text) as Dictionary<string, object>)?.GetValueOrDefault("chat") as Dictionary<string, object>;
+                if (chat == null || (string)chat["location"] != data.UniqueId || location.transform.Find((string)chat["anchor"]) != null) continue;
+                GameObject marker = NewChild(location, (string)chat["anchor"]);
+                marker.SetActive(false);
+                marker.AddComponent<CharacterFactory>().DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
+                marker.SetActive(true);
+            }
+        });
         // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
     }

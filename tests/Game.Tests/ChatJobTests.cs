@@ -28,6 +28,13 @@ namespace Game.Tests
             return factory;
         }
 
+        /// <summary>The character the location's scene holds at that chat anchor, once it has started.</summary>
+        public static CharacterFactory Placed(GameSession game, string markerName)
+        {
+            game.Run(5);
+            return gtLocation.CurrentLocation.transform.Find(markerName).GetComponent<CharacterFactory>();
+        }
+
         public static ChatWindow Bubble(CharacterFactory factory)
         {
             return factory.GetComponentsInChildren<ChatWindow>().FirstOrDefault();
@@ -69,7 +76,7 @@ namespace Game.Tests
                 ChatNodeData root = tree.nodes[0];
                 QuestVarChangeData change = root.options[0].onSelectOutcome.outcomeVarChanges[0];
 
-                CharacterFactory factory = ChatSetup.Factory(game, Anchor);
+                CharacterFactory factory = ChatSetup.Placed(game, Anchor);
                 Assert.Equal(root.entityName, factory.NPCUniqueId);
                 ChatWindow window = ChatSetup.Bubble(factory);
                 Assert.NotNull(window);
@@ -100,13 +107,15 @@ namespace Game.Tests
                 ChatNodeData root = gtChatDataManager.Instance.GetChatTree(Tree).nodes[0];
                 ChatNodeData next = root.options[1].targetNode;
                 QuestVarChangeData change = next.options[0].onSelectOutcome.outcomeVarChanges[0];
+                // Enough energy for the last option's cost.
+                game.Get<Player>().Data.Energy = next.options[0].costs[0].costValue;
 
                 // No chat is written for this anchor: no bubble, and the character is not placed.
                 CharacterFactory empty = ChatSetup.Factory(game, "_chat2_marker");
                 Assert.Null(ChatSetup.Bubble(empty));
                 Assert.True(string.IsNullOrEmpty(empty.NPCUniqueId));
 
-                ChatWindow window = ChatSetup.Bubble(ChatSetup.Factory(game, Anchor));
+                ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
                 window.OnBubbleClick();
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
                 Assert.True(window.IsOpen);
@@ -117,6 +126,31 @@ namespace Game.Tests
                 ChatSetup.Pick(game, ChatSetup.Options(window)[0]);
                 Assert.False(window.IsOpen);
                 Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
+            }
+        }
+
+        [Fact]
+        public void AnOptionCostingMoreEnergyThanThePlayerHasIsRefusedWithTheNotEnoughPopup()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                ChatOptionData costly = gtChatDataManager.Instance.GetChatTree(Tree).nodes[0].options[1].targetNode.options[0];
+                ChatCostItem cost = Assert.Single(costly.costs);
+                var data = game.Get<Player>().Data;
+                data.Energy = cost.costValue - 1;
+
+                ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
+                window.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
+                ChatUIOption option = Assert.Single(ChatSetup.Options(window));
+                Assert.Equal(cost.costValue.ToString(), option.energyBacking.costText.text);
+                ChatSetup.Pick(game, option);
+
+                // The not-enough (or energy offer) popup, which closes the chat as every popup does.
+                Assert.True(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>() != null || UnityEngine.Object.FindObjectOfType<CVAPopup>() != null);
+                Assert.False(window.IsOpen);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("chat_agent_hello_done"));
+                Assert.Equal(cost.costValue - 1, data.Energy);
             }
         }
     }
