@@ -21,6 +21,19 @@ public static partial class Program
         SetField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
         WireParts(groupTab.GetComponent<GroupTab>(), 0);
         SetField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
+        // The MostFollowed screen: its two list item prefabs (a contact's row; a club or rank threshold with its collect
+        // button), its list and the placed character.
+        var mostFollowed = PeopleScreenPrefab(UIManager.MOST_FOLLOWED_SCREEN, typeof(MostFollowedScreen));
+        foreach (string item in new[] { "mostFollowedItemPrefab", "mostFollowedCollectItemPrefab" })
+        {
+            GameObject row = ListItemPrefab(item, typeof(MFBaseUI), typeof(MFContactUI), typeof(MFClubUI), typeof(MFRankUI));
+            // The contact backing's and the selection circle's images, coloured for the player, a rival or a friend.
+            row.GetComponent<MFContactUI>().contactBacking.AddComponent<gtImage>();
+            row.transform.Find("selectCircle").gameObject.AddComponent<gtImage>();
+            SetField(mostFollowed, item, row.GetComponent<MFBaseUI>());
+        }
+        SetField(mostFollowed, "scroller", ScrollRectPart(mostFollowed, "Scroller"));
+        SetField(mostFollowed, "placedCharacter", PlacedCharacterPart(mostFollowed));
         // A character (its factory on a marker named after the anchor) at the anchor of each chat written for the scene's
         // location, as the location's scene holds it.
         SceneParts.Add((location, data, sceneName) =>
@@ -72,7 +85,8 @@ public static partial class Program
     {
         GameObject list = NewChild(screen, name);
         list.SetActive(false);
-        list.AddComponent<RectTransform>();
+        // The screen's height, as the editor lays the list out on a phone screen.
+        list.AddComponent<RectTransform>().sizeDelta = new Vector2(640, 1136);
         var scroll = list.AddComponent<gtScrollRect>();
         scroll.ItemCreator = screen.gameObject;
         GameObject content = NewChild(scroll, "Content");

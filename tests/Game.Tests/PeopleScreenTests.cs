@@ -69,4 +69,29 @@ namespace Game.Tests
             }
         }
     }
+
+    /// <summary>The MostFollowed screen: the player's followers and rank among the most followed.</summary>
+    public class PeopleMostFollowedScreen
+    {
+        [Fact]
+        public void FameGainedShowsThePlayerWithMoreFollowersOnMostFollowed()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                int exceptions = game.Exceptions;
+                // The name the player types in the name popup, as it saves it.
+                game.Get<VariableTable>().SetString("player_name", "Ana");
+                var fame = game.Get<FameManager>();
+                fame.IncrementFame(fame.Clubs[1].Fame);
+
+                // As the followers HUD opens it.
+                var screen = ScreenSetup.Open<MostFollowedScreen>(game, UIManager.MOST_FOLLOWED_SCREEN);
+                Assert.NotNull(screen);
+                MFContactUI me = screen.GetComponentsInChildren<MFContactUI>().FirstOrDefault(c => c.FriendId == game.Get<Player>().PlayerId);
+                Assert.NotNull(me);
+                Assert.Equal(fame.GetPlayerFollowers().ToString("N0"), me.transform.Find("followersText").GetComponent<pellaNo.UI.gtUIText>().text);
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
 }
