@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using pellaNo.GameSystems;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    static class ScreenSetup
+    {
+        /// <summary>Opens a screen as the HUD's button does and lets it come in; returns the screen's script.</summary>
+        public static T Open<T>(GameSession game, string screen, object data = null) where T : Component
+        {
+            game.Get<UIManager>().OpenScreen(screen, data);
+            game.Run(10);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+    }
+
+    /// <summary>The Contacts screen: the player's contacts listed, a date started from it.</summary>
+    public class PeopleContactsScreen
+    {
+        [Fact]
+        public void AContactMetIsListedOnTheContactsScreen()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                int exceptions = game.Exceptions;
+                NPC npc = PeopleSetup.Stranger(game);
+                game.Get<NPCManager>().AddNPCtoContacts(npc);
+
+                var screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                Assert.NotNull(screen);
+                Assert.Equal(ContactsScreen.ScreenTab.Contacts, screen.CurrentTab);
+                var item = Assert.Single(screen.GtScrollRect.content.GetComponentsInChildren<BaseContactUIItem>());
+                Assert.Equal(npc.UniqueId, item.FriendID);
+                Assert.Equal(npc.FirstName + " " + npc.LastName, item.ContactName);
+                Assert.Equal(npc.UniqueId, screen.SelectedId);
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ADateCalledFromContactsStartsTheDateAuditionHere()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                int exceptions = game.Exceptions;
+                NPC npc = PeopleSetup.Stranger(game);
+                game.Get<NPCManager>().AddNPCtoContacts(npc);
+                // A romantic contact, dating (as a chat's set_relationship_status sets it).
+                npc.SetRelationshipType("non_professional");
+                npc.RelationshipStatus = 1;
+
+                // As the scene's add-date button opens it.
+                var screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN, ContactsScreen.DATE_SCREEN_TYPE);
+                Assert.Equal(ContactsScreen.ScreenType.AddDate, screen.CurrentType);
+                Assert.Equal(npc.UniqueId, screen.SelectedId);
+                screen.GiftButtonClicked();
+                game.Run(30);
+
+                ProjectManager.ProjectDefinition audition = game.Get<ProjectManager>().GetAuditionProjectForScene(game.Scene);
+                Assert.NotNull(audition);
+                Assert.True(audition.IsDate);
+                Assert.Equal(npc.UniqueId, audition.DateNpc);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+
+    /// <summary>The MostFollowed screen: the player's followers and rank among the most followed.</summary>
+    public class PeopleMostFollowedScreen
+    {
+        [Fact]
+        public void FameGainedShowsThePlayerWithMoreFollowersOnMostFollowed()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                int exceptions = game.Exceptions;
+                // The name the player types in the name popup, as it saves it.
+                game.Get<VariableTable>().SetString("player_name", "Ana");
+                var fame = game.Get<FameManager>();
+                fame.IncrementFame(fame.Clubs[1].Fame);
+
+                // As the followers HUD opens it.
+                var screen = ScreenSetup.Open<MostFollowedScreen>(game, UIManager.MOST_FOLLOWED_SCREEN);
+                Assert.NotNull(screen);
+                MFContactUI me = screen.GetComponentsInChildren<MFContactUI>().FirstOrDefault(c => c.FriendId == game.Get<Player>().PlayerId);
+                Assert.NotNull(me);
+                Assert.Equal(fame.GetPlayerFollowers().ToString("N0"), me.transform.Find("followersText").GetComponent<pellaNo.UI.gtUIText>().text);
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+}
