@@ -20,14 +20,6 @@ namespace Game.Tests
             return game;
         }
 
-        /// <summary>The tray's item of that name, as the tray's prefab lists it (a blank item object).</summary>
-        public static void AddTrayItem(NotificationTray tray, string name)
-        {
-            var field = typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic);
-            var items = (List<NotificationTray.TrayItem>)field.GetValue(tray);
-            items.Add(new NotificationTray.TrayItem { Name = name, Prefab = FrameDriver.NewPrefab(name) });
-        }
-
         /// <summary>Runs frames until the condition holds or some seconds have passed (the game's timers read the real clock).</summary>
         public static bool RunUntil(Func<bool> condition, double seconds = 6)
         {
@@ -56,7 +48,6 @@ namespace Game.Tests
             using (var game = PeopleSetup.Playing())
             {
                 var npcs = game.Get<NPCManager>();
-                PeopleSetup.AddTrayItem(game.Get<NotificationTray>(), "new_contact");
                 NPC stranger = PeopleSetup.Stranger(game);
                 string id = stranger.UniqueId;
 
