@@ -200,8 +200,10 @@ namespace Game.Tests
         [Fact]
         public void WithCrossoverOffTheSharedIdIsNeitherWrittenNorReadAndNoRewardIsOffered()
         {
-            using (var game = GroupSetup.InLocation())
+            using (var game = new GameSession())
             {
+                game.Get<NetworkManager>().RemoteConstantManager.Set("crossover_enabled", 0);   // the server's switch, off
+                game.CreatePlayer();
                 var crossover = game.Get<CrossoverManager>();
                 Assert.True(crossover.IsDisabled());
                 Side(false).SavePlayerIdToSharedData("kkh-player-7");

@@ -176,16 +176,11 @@ namespace Game.Tests
             return "http://127.0.0.1:" + port;
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void TheCallbackGetsAFailureWithoutStatus(bool loopbackWithNothingListening)
+        [Fact]
+        public void TheCallbackGetsAFailureWithoutStatus()
         {
             NetworkManager network = game.Get<NetworkManager>();
-            if (loopbackWithNothingListening)
-                network.CurrentServer.hostServer = ClosedLoopbackAddress();
-            else
-                Assert.Equal(gtNetworkManager.NoServerAddress, network.CurrentServer.hostServer);
+            network.CurrentServer.hostServer = ClosedLoopbackAddress();
 
             gtResponse response = null;
             gtRequest request = gtRequest.GetRequestGameObject("test_request");

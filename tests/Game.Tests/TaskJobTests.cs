@@ -154,7 +154,7 @@ namespace Game.Tests
                 string masteryId = task.Definition.TaskOptions[0].Mastery;
                 Assert.True(mastery.Masteries.ContainsKey(masteryId));
                 Assert.Equal(0, game.Get<VariableTable>().GetValue("allow_achievements"));
-                game.Get<Player>().Data.Energy = 2 * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy");
+                game.Get<Player>().Data.Energy = 2 * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy") + 1;   // not run out: an empty energy bar opens the energy offer over the task
 
                 TasksSetup.TapTaskOption(game, task);
                 Assert.True(task.Definition.TaskOptions[0].IsOptionComplete());

@@ -31,8 +31,6 @@ namespace pellaNo.Manager
 
 		/// <summary>Endpoint of the soft update check; the app version is appended.</summary>
 		public const string Endpoint_UpdateCheck = "/assets/check";
-		/// <summary>Where requests go when no server address is set: nowhere, so they fail as when the server can't be reached.</summary>
-		public const string NoServerAddress = "http://no-server.invalid";
 
 		public ServerInfo debugServer = new ServerInfo();
 		public ServerInfo liveServer = new ServerInfo();
@@ -44,7 +42,6 @@ namespace pellaNo.Manager
 		private readonly gtRemoteConstantsManager remoteConstants = new gtRemoteConstantsManager();
 		private readonly gtAssetUpdater updater = new gtAssetUpdater();
 		private bool isCheckingForUpdates;
-		private bool hasUpdateServer = true;
 
 		public gtRemoteConstantsManager RemoteConstantManager
 		{
@@ -59,27 +56,6 @@ namespace pellaNo.Manager
 		public bool IsCheckingForUpdates
 		{
 			get { return isCheckingForUpdates; }
-		}
-
-		/// <summary>
-		/// False when no server address was set: requests then fail as when the server can't be reached, and the soft
-		/// update check finds nothing to update.
-		/// </summary>
-		public bool HasServer
-		{
-			get { return hasUpdateServer; }
-		}
-
-		protected override void OnAwake()
-		{
-			base.OnAwake();
-			ServerInfo server = CurrentServer;
-			if (server != null && string.IsNullOrEmpty(server.hostServer))
-			{
-				gtLogger.LogWarning("web", "No server address set: requests will fail as when the server can't be reached.");
-				server.hostServer = NoServerAddress;
-				hasUpdateServer = false;
-			}
 		}
 
 		/// <summary>
@@ -137,23 +113,13 @@ namespace pellaNo.Manager
 		/// <summary>
 		/// Asks the server which assets this version of the game needs. The callback gets whether the server answered,
 		/// how many bundles and videos are still to download, the server's update title and message, and its whole
-		/// answer. Returns false when the request could not be sent (or a check is already running). Without a server
-		/// address the check succeeds at once with nothing to download.
+		/// answer. Returns false when the request could not be sent (or a check is already running).
 		/// </summary>
 		public bool CheckForUpdates(UpdateCheckCallback callback)
 		{
 			if (isCheckingForUpdates)
 			{
 				return false;
-			}
-			if (!hasUpdateServer || string.IsNullOrEmpty(CurrentServer.hostServer))
-			{
-				// Without an update server there is nothing to update from: the check succeeds with no assets.
-				gtLogger.LogWarning("web", "No server address set; no soft updates to check for.");
-				updater.ReadAssetLists(null);
-				isCheckingForUpdates = true;
-				StartCoroutine(ReportNoUpdates(callback));
-				return true;
 			}
 
 			gtRequest request = gtRequest.GetRequestGameObject("update_check");
@@ -220,19 +186,6 @@ namespace pellaNo.Manager
 			if (callback != null)
 			{
 				callback(true, numAssets, title, message, answer);
-			}
-		}
-
-		/// <summary>
-		/// Answers a check without an update server on the next frame, as a request's answer would come.
-		/// </summary>
-		private IEnumerator ReportNoUpdates(UpdateCheckCallback callback)
-		{
-			yield return null;
-			isCheckingForUpdates = false;
-			if (callback != null)
-			{
-				callback(true, 0, string.Empty, string.Empty, null);
 			}
 		}
 
