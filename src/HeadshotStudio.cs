@@ -13,6 +13,8 @@ using MiniJSON;
 
 using UnityEngine;
 using UnityEngine.Serialization;
+using AWS.Core;
+using AWS.S3;
 
 public class HeadshotStudio : gtComponent
 {
