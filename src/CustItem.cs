@@ -328,7 +328,7 @@ public class CustItem : MonoBehaviour
         int oldCost = 0;
         int oldCost2 = 0;
 
-        // While gifting is active, the gift price is used for Biker characters and the NPC price
+        // While gifting is active, the gift price is used for Friend characters and the NPC price
         // otherwise; sale prices and struck-out old prices are skipped.
         GiftingEngine gE = GameManager.Instance.GetGtComponent<GiftingEngine>();
         if (gE.IsActive) {

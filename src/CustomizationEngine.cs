@@ -375,7 +375,7 @@ public class CustomizationEngine : gtComponent
 
                         // This is a hack, but a safe hack. Rather than have three almost identical lists
                         // the store items are filtered here.
-                        // if there is a gift going on and the gift recepient is a girl and the current store item is already unlocked
+                        // if there is a gift going on and the gift recepient is a friend and the current store item is already unlocked
                         // dont allow it to be gifted. there are some colors like white and blonde and some hair that cant be recolored that
                         // the user should never be able to give.
                         if (gifting.IsActive && gifting.CustCharType == GiftingEngine.CharacterType.Friend &&
