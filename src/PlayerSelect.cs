@@ -266,6 +266,7 @@ public class PlayerSelect : MonoBehaviour
 		}
 		else
 		{
+			CustomAndroidUtils.SocialLoginPopup = socialLoginPopup;
 			ASocial_Wrapper.Instance.SignIn();
 		}
 	}

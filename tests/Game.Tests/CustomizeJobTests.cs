@@ -8,107 +8,116 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Character customization: the wardrobe's items of a category, equipping, paying for what is worn, saving.</summary>
+    /// <summary>Character customization through the Customization scene's screen: equipping, paying, OK and back.</summary>
     public class CustomizeWardrobeTests
     {
-        /// <summary>As the customization screen opens: the player's character placed, its handler on that scene, editing begun.</summary>
-        static CustomizationHandler OpenWardrobe(GameSession game)
+        /// <summary>Opens the wardrobe as the game's openers do and lets its scene come in; returns its screen.</summary>
+        internal static CustScreen OpenWardrobe(GameSession game, object data = null)
         {
-            var placed = new GameObject("placedCharacter").AddComponent<PlacedCharacter>();
+            game.Get<UIManager>().OpenScreen(UIManager.CUSTOMIZATION_SCREEN, data);
+            game.Run(30);
+            return UnityEngine.Object.FindObjectOfType<CustScreen>();
+        }
+
+        /// <summary>Taps a category tab, then the item's cell in the list.</summary>
+        static void TapItem(GameSession game, CustScreen screen, string category, string item)
+        {
+            screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            System.Console.WriteLine("DBG " + string.Join("|", Debug.History.Where(l => l.Contains("rror") || l.Contains("xception") || l.Contains("   at ")).TakeLast(40)));
+            System.Console.WriteLine("DBG items " + string.Join(",", UnityEngine.Object.FindObjectsOfType<CustItem>().Select(c => c.name + ":" + c.gameObject.activeInHierarchy + ":" + (c.CustInfo == null ? "-" : c.CustInfo.Name))));
+            UnityEngine.Object.FindObjectsOfType<CustItem>().First(c => c.gameObject.activeInHierarchy && c.CustInfo != null && c.CustInfo.Name == item).OnClicked();
             game.Run(2);
-            placed.PlacePlayerCharacter(true);
-            CustomizationHandler handler = game.Get<Player>().CustomizationHandler;
-            handler.FlashScene = placed.FlashScene;
-            handler.StartEditing();
-            return handler;
         }
 
-        /// <summary>As the screen's item button does (CustItemSelected): the item's customization equipped.</summary>
-        static void Equip(CustomizationEngine engine, CustomizationHandler handler, StoreItem item)
+        /// <summary>The screen's OK (the bottom HUD's OK button), then the buy (true) or cancel button of the spend popup it opens.</summary>
+        static void OkThenBuy(GameSession game, CustScreen screen, bool buy)
         {
-            engine.EquipCustomization(handler, handler.FlashSceneData.GetCustomization(item.Name), item);
-        }
-
-        [Fact]
-        public void EquippingAnOwnedItemChangesTheOutfitAndTheOutfitIsSavedAcrossRestart()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                List<StoreItem> tops = engine.GetEquippableStoreItems(handler, "tops", false);
-                Assert.Equal(engine.GetStoreItems(handler.Sex)["tops"].Select(i => i.Name), tops.Select(i => i.Name));
-                StoreItem owned = tops.First(i => handler.IsItemUnlocked(i.Name));
-                string slot = handler.FlashSceneData.GetCustomization(owned.Name).slot;
-                Assert.NotEqual(owned.Name, handler.EquippedCustomizations[slot]);
-
-                Equip(engine, handler, owned);
-                Assert.Equal(owned.Name, handler.EquippedCustomizations[slot]);
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));   // nothing to pay: the screen's OK closes it
-                handler.EndEditing(false);                                 // as the screen's FinishEditing does
-
-                game.PlayPastAutosave();
-                game.Restart();
-                Assert.Equal(owned.Name, game.Get<Player>().CustomizationHandler.EquippedCustomizations[slot]);
-                Assert.Equal(0, game.Exceptions);
-            }
+            screen.OnOkClicked();
+            game.Run(5);
+            var popup = UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last();
+            if (buy) popup.HandleButtonPressed(); else popup.HandleCancelPressed();
+            game.Run(30);
         }
 
         [Fact]
-        public void AnItemAboveTheStartLevelIsLockedAndUnpaidUntilBoughtAndIsRefusedWithoutTheCash()
+        public void AnItemTriedOnIsRefusedWithoutTheCashThenBoughtAndTheGameGoesBackToTheLocation()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var engine = game.Get<CustomizationEngine>();
+                string location = game.Scene;
                 var player = game.Get<Player>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                StoreItem locked = engine.GetStoreItems(handler.Sex).Values.SelectMany(l => l)
-                    .First(i => i.Level > player.Data.CurrentLevel && i.SoftCost > 0 && i.HardCost == 0);
-                Assert.False(handler.IsItemUnlocked(locked.Name));
-                Assert.DoesNotContain(locked.Name, engine.GetEquippableStoreItems(handler, locked.CategoryId, false)
-                    .Where(i => handler.IsItemUnlocked(i.Name)).Select(i => i.Name));
+                player.Data.CurrentLevel = 2;
+                CustScreen screen = OpenWardrobe(game);
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+                StoreItem top = game.Get<CustomizationEngine>().GetStoreItem(Player.SexType.girl, "girl_top_02");
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(top.Name));
 
-                // Tried on, it is worn but unpaid: the screen's OK asks to buy it before leaving.
-                Equip(engine, handler, locked);
-                Assert.Equal(new[] { locked.Name }, engine.GetUnpurchasedStoreItems(handler).Select(i => i.Name));
+                TapItem(game, screen, "tops", top.Name);
+                Assert.Equal(top.Name, player.CustomizationHandler.EquippedCustomizations["tops"]);
+                Assert.True(screen.CustColourPicker.IsOpen);
 
-                // Buy now (OnBuyNow) without enough cash: refused, nothing paid, still locked.
-                player.Data.IncrementValue("cash", locked.SoftCost - 1 - player.Data.GetValue("cash"));
-                Assert.False(player.PurchaseItem(locked, handler));
-                Assert.Equal(locked.SoftCost - 1, player.Data.GetValue("cash"));
-                Assert.False(handler.IsItemUnlocked(locked.Name));
+                // Without the cash: the not-enough popup, nothing paid, the screen stays.
+                player.Data.IncrementValue("cash", top.SoftCost - 1 - player.Data.GetValue("cash"));
+                OkThenBuy(game, screen, true);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>());
+                Assert.Equal(top.SoftCost - 1, player.Data.GetValue("cash"));
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(top.Name));
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
 
-                // With enough cash: paid, unlocked, nothing left unpaid, and the outfit kept.
+                // With it: paid, unlocked, and back in the location, which stays the place the game resumes at.
                 player.Data.IncrementValue("cash", 1);
-                Assert.True(player.PurchaseItem(locked, handler));
+                OkThenBuy(game, screen, true);
                 Assert.Equal(0, player.Data.GetValue("cash"));
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));
-                handler.EndEditing(false);
+                Assert.True(player.CustomizationHandler.IsItemUnlocked(top.Name));
+                Assert.Equal(location, game.Scene);
 
                 game.PlayPastAutosave();
                 game.Restart();
-                CustomizationHandler saved = game.Get<Player>().CustomizationHandler;
-                Assert.True(saved.IsItemUnlocked(locked.Name));
-                Assert.Contains(locked.Name, saved.EquippedCustomizations.Values);
+                Assert.Equal(location, game.Scene);
+                Assert.Equal(top.Name, game.Get<Player>().CustomizationHandler.EquippedCustomizations["tops"]);
                 Assert.Equal(0, game.Exceptions);
             }
         }
 
         [Fact]
-        public void LeavingTheWardrobeWithoutSavingPutsTheOldOutfitBack()
+        public void LeavingWithoutPayingPutsTheOldOutfitBack()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                var before = new Dictionary<string, string>(handler.EquippedCustomizations);
-                StoreItem owned = engine.GetEquippableStoreItems(handler, "tops", false).First(i => handler.IsItemUnlocked(i.Name));
-                Equip(engine, handler, owned);
-                Assert.Contains(owned.Name, handler.EquippedCustomizations.Values);
+                game.Get<Player>().Data.CurrentLevel = 2;
+                var handler = game.Get<Player>().CustomizationHandler;
+                string before = handler.EquippedCustomizations["tops"];
+                CustScreen screen = OpenWardrobe(game);
+                TapItem(game, screen, "tops", "girl_top_02");
 
-                handler.EndEditing(true);   // "remove & exit" (RemoveAndExit: FinishEditing(true))
-                Assert.Equal(before, handler.EquippedCustomizations);
+                OkThenBuy(game, screen, false);                                        // not buying: the "remove & exit" alert
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Run(30);
+                Assert.Equal(before, handler.EquippedCustomizations["tops"]);
+                Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void TheWardrobeFromPlayerSelectGoesBackToPlayerSelectAndSavesNothing()
+        {
+            using (var game = new GameSession())
+            {
+                game.Run(2);
+                UnityEngine.Object.FindObjectOfType<PlayerSelect>().KustomizeButtonClicked();
+                game.Run(30);
+                CustScreen screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+
+                screen.AndroidClose();   // back
+                game.Run(30);
+                Assert.Equal("PlayerSelect", game.Scene);
+                game.Get<VariableTable>().SetValue("gigs_done", 3);
+                FrameDriver.Run(20, 1f);   // past the autosave interval
+                game.Restart();
+                Assert.Equal("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("gigs_done"));
             }
         }
     }

@@ -58,10 +58,10 @@ namespace pellaNo.Objects
 		public int distance = int.MaxValue;
 
 		/// <summary>
-		/// A location that is not in the table: its id and scene are the asset name.
+		/// A scene screen that is not in the table (Customization, Selfie, Feed): its id and scene are the asset name.
 		/// </summary>
 		public gtLocationData(string uniqueId, string assetFileName)
-			: this(uniqueId, assetFileName, uniqueId, false)
+			: this(uniqueId, assetFileName, uniqueId, true)
 		{
 		}
 

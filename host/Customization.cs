@@ -1,0 +1,124 @@
+// The customization area: the Customization scene's screen (CustScreen) with its parts, and the found-save popup of
+// player select.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void RegisterCustomization()
+    {
+        // The customization scene holds its screen.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            if (sceneName == UIManager.CUSTOMIZATION_SCREEN) CustomizationScreen();
+        });
+        // The popup that offers a found save, and player select's sign-in choice, with its character preview.
+        SceneReferences[(typeof(PopupManager), "saveFoundPrefab")] = owner =>
+        {
+            Component popup = PopupPrefab(typeof(SaveFoundPopup));
+            SetPartField(popup, "characterPreview", CharacterDisplay<PlacedCharacter>(popup, "CharacterPreview"));
+            return popup;
+        };
+    }
+
+    /// <summary>
+    /// The customization scene's screen: its canvas and menu animator, a tab per store item category (in the store
+    /// file's order), the scroll list of item cells (two items a row), the colour picker with its swatch prefab, and the
+    /// placed character; when the screen has shut down, the scene goes back to where the game resumes (player select
+    /// or the last location), as the scene's close does.
+    /// </summary>
+    static void CustomizationScreen()
+    {
+        var screenObject = new GameObject("CustScreen");
+        screenObject.SetActive(false);
+        screenObject.AddComponent<pellaNo.UI.gtCanvas>();
+        screenObject.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
+        var screen = screenObject.AddComponent<CustScreen>();
+        SetPartField(screen, "placedCharacter", CharacterDisplay<PlacedCharacter>(screen, "PlacedCharacter"));
+
+        screen.CustomizationTypes = CsvRows("Scene/CustomizationEngine/StoreItemsGirlCSV").Concat(CsvRows("Scene/CustomizationEngine/StoreItemsBoyCSV"))
+            .Where(r => r.Length > 5).Select(r => r[0]).Distinct().Select(category =>
+            {
+                GameObject tab = NewChild(screen, category);
+                var toggle = tab.AddComponent<UnityEngine.UI.Toggle>();
+                var type = tab.AddComponent<CustType>();
+                SetPartField(type, "tabToggle", toggle);
+                SetPartField(type, "categoryId", category);
+                WireParts(type, 0);
+                toggle.onValueChanged.AddListener(on => type.ToggleSelected());
+                return type;
+            }).ToList();
+
+        screen.CustItemSetPrefab = CustCellsPrefab("cust_item_set");
+        screen.CustItemFeaturedSetPrefab = CustCellsPrefab("cust_featured_item_set");
+        screen.FeaturedHeaderPrefab = FrameDriver.NewPrefab("cust_featured_header");
+        screen.FeaturedHeaderPrefab.AddComponent<RectTransform>();
+
+        GameObject list = NewChild(screen, "ScrollRect");
+        list.AddComponent<RectTransform>();
+        screen.ScrollRect = list.AddComponent<gtScrollRect>();
+        screen.ScrollRect.ItemCreator = screenObject;
+        screen.ScrollRect.content = NewChild(screen.ScrollRect, "Content").AddComponent<RectTransform>();
+
+        screen.CustColourPicker = NewChild(screen, "CustColourPicker").AddComponent<CustColourPicker>();
+        screen.CustColourPicker.ColourContainer = NewChild(screen.CustColourPicker, "ColourContainer");
+        screen.CustColourPicker.ColourPrefab = FrameDriver.NewPrefab("CustColour").AddComponent<CustColour>();
+        WireParts(screen.CustColourPicker.ColourPrefab, 0);
+
+        WireParts(screen, 0);
+        screen.PurchaseOnlyToggle.onValueChanged.AddListener(on => screen.ToggleViewOnlyPurchased());
+
+        var ui = GameManager.Instance.GetGtComponent<UIManager>();
+        UIManager.ScreenChangeDelegate closed = null;
+        closed = name =>
+        {
+            if (screen == null) ui.OnUIScreenChanged -= closed;
+            else if (string.IsNullOrEmpty(name) && screen.OpenCanvasScreenName == null && ui.CurrentUIScreen == null)
+            {
+                ui.OnUIScreenChanged -= closed;
+                GameManager.Instance.LoadLastSaveLocation();
+            }
+        };
+        ui.OnUIScreenChanged += closed;
+        screenObject.SetActive(true);
+    }
+
+    /// <summary>A row prefab of the item list: a cells set of two item cells, each with its icon and parts.</summary>
+    static CellsSet CustCellsPrefab(string name)
+    {
+        GameObject row = FrameDriver.NewPrefab(name);
+        row.AddComponent<RectTransform>();
+        var cells = row.AddComponent<CellsSet>();
+        SetPartField(cells, "items", Enumerable.Range(0, 2).Select(i =>
+        {
+            GameObject cell = NewChild(cells, "CustItem" + i);
+            WireParts(cell.AddComponent<CustItem>(), 0);
+            WireParts(cell.AddComponent<CustItemIcon>(), 1);
+            return cell;
+        }).ToArray());
+        return cells;
+    }
+
+    /// <summary>A character display of a scene or prefab (a character factory at its placement marker), wired as the scene does.</summary>
+    static T CharacterDisplay<T>(Component owner, string name) where T : Component
+    {
+        GameObject display = NewChild(owner, name);
+        display.AddComponent<pellaNo.Objects.gtMarker>();
+        var factory = display.AddComponent<T>();
+        FillSerializedFields(factory);
+        return factory;
+    }
+
+    /// <summary>Sets a serialized field (public or private) of a scene or prefab object.</summary>
+    static void SetPartField(object owner, string field, object value)
+    {
+        for (Type t = owner.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null) { info.SetValue(owner, value); return; }
+        }
+        throw new MissingFieldException(owner.GetType().Name, field);
+    }
+}
