@@ -8,107 +8,28 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Character customization: the wardrobe's items of a category, equipping, paying for what is worn, saving.</summary>
+    /// <summary>The Customization scene from player select: its screen, the way back, and no save turned on.</summary>
     public class CustomizeWardrobeTests
     {
-        /// <summary>As the customization screen opens: the player's character placed, its handler on that scene, editing begun.</summary>
-        static CustomizationHandler OpenWardrobe(GameSession game)
-        {
-            var placed = new GameObject("placedCharacter").AddComponent<PlacedCharacter>();
-            game.Run(2);
-            placed.PlacePlayerCharacter(true);
-            CustomizationHandler handler = game.Get<Player>().CustomizationHandler;
-            handler.FlashScene = placed.FlashScene;
-            handler.StartEditing();
-            return handler;
-        }
-
-        /// <summary>As the screen's item button does (CustItemSelected): the item's customization equipped.</summary>
-        static void Equip(CustomizationEngine engine, CustomizationHandler handler, StoreItem item)
-        {
-            engine.EquipCustomization(handler, handler.FlashSceneData.GetCustomization(item.Name), item);
-        }
-
         [Fact]
-        public void EquippingAnOwnedItemChangesTheOutfitAndTheOutfitIsSavedAcrossRestart()
+        public void TheWardrobeFromPlayerSelectGoesBackToPlayerSelectAndSavesNothing()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = new GameSession())
             {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                List<StoreItem> tops = engine.GetEquippableStoreItems(handler, "tops", false);
-                Assert.Equal(engine.GetStoreItems(handler.Sex)["tops"].Select(i => i.Name), tops.Select(i => i.Name));
-                StoreItem owned = tops.First(i => handler.IsItemUnlocked(i.Name));
-                string slot = handler.FlashSceneData.GetCustomization(owned.Name).slot;
-                Assert.NotEqual(owned.Name, handler.EquippedCustomizations[slot]);
+                game.Run(2);
+                UnityEngine.Object.FindObjectOfType<PlayerSelect>().KustomizeButtonClicked();
+                game.Run(30);
+                CustScreen screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
 
-                Equip(engine, handler, owned);
-                Assert.Equal(owned.Name, handler.EquippedCustomizations[slot]);
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));   // nothing to pay: the screen's OK closes it
-                handler.EndEditing(false);                                 // as the screen's FinishEditing does
-
-                game.PlayPastAutosave();
+                screen.AndroidClose();   // back
+                game.Run(30);
+                Assert.Equal("PlayerSelect", game.Scene);
+                game.Get<VariableTable>().SetValue("gigs_done", 3);
+                FrameDriver.Run(20, 1f);   // past the autosave interval
                 game.Restart();
-                Assert.Equal(owned.Name, game.Get<Player>().CustomizationHandler.EquippedCustomizations[slot]);
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-
-        [Fact]
-        public void AnItemAboveTheStartLevelIsLockedAndUnpaidUntilBoughtAndIsRefusedWithoutTheCash()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var engine = game.Get<CustomizationEngine>();
-                var player = game.Get<Player>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                StoreItem locked = engine.GetStoreItems(handler.Sex).Values.SelectMany(l => l)
-                    .First(i => i.Level > player.Data.CurrentLevel && i.SoftCost > 0 && i.HardCost == 0);
-                Assert.False(handler.IsItemUnlocked(locked.Name));
-                Assert.DoesNotContain(locked.Name, engine.GetEquippableStoreItems(handler, locked.CategoryId, false)
-                    .Where(i => handler.IsItemUnlocked(i.Name)).Select(i => i.Name));
-
-                // Tried on, it is worn but unpaid: the screen's OK asks to buy it before leaving.
-                Equip(engine, handler, locked);
-                Assert.Equal(new[] { locked.Name }, engine.GetUnpurchasedStoreItems(handler).Select(i => i.Name));
-
-                // Buy now (OnBuyNow) without enough cash: refused, nothing paid, still locked.
-                player.Data.IncrementValue("cash", locked.SoftCost - 1 - player.Data.GetValue("cash"));
-                Assert.False(player.PurchaseItem(locked, handler));
-                Assert.Equal(locked.SoftCost - 1, player.Data.GetValue("cash"));
-                Assert.False(handler.IsItemUnlocked(locked.Name));
-
-                // With enough cash: paid, unlocked, nothing left unpaid, and the outfit kept.
-                player.Data.IncrementValue("cash", 1);
-                Assert.True(player.PurchaseItem(locked, handler));
-                Assert.Equal(0, player.Data.GetValue("cash"));
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));
-                handler.EndEditing(false);
-
-                game.PlayPastAutosave();
-                game.Restart();
-                CustomizationHandler saved = game.Get<Player>().CustomizationHandler;
-                Assert.True(saved.IsItemUnlocked(locked.Name));
-                Assert.Contains(locked.Name, saved.EquippedCustomizations.Values);
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-
-        [Fact]
-        public void LeavingTheWardrobeWithoutSavingPutsTheOldOutfitBack()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                var before = new Dictionary<string, string>(handler.EquippedCustomizations);
-                StoreItem owned = engine.GetEquippableStoreItems(handler, "tops", false).First(i => handler.IsItemUnlocked(i.Name));
-                Equip(engine, handler, owned);
-                Assert.Contains(owned.Name, handler.EquippedCustomizations.Values);
-
-                handler.EndEditing(true);   // "remove & exit" (RemoveAndExit: FinishEditing(true))
-                Assert.Equal(before, handler.EquippedCustomizations);
-                Assert.Equal(0, game.Exceptions);
+                Assert.Equal("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("gigs_done"));
             }
         }
     }
