@@ -85,7 +85,7 @@ public static partial class Program
         screenObject.SetActive(true);
     }
 
-    /// <summary>A row prefab of the item list: a cells set of two item cells, each with its icon and parts.</summary>
+    /// <summary>A row prefab of the item list: a cells set of two item cells, each with its icon and parts (the cooldown text in its timer group).</summary>
     static CellsSet CustCellsPrefab(string name)
     {
         GameObject row = FrameDriver.NewPrefab(name);
@@ -94,7 +94,12 @@ public static partial class Program
         SetPartField(cells, "items", Enumerable.Range(0, 2).Select(i =>
         {
             GameObject cell = NewChild(cells, "CustItem" + i);
-            WireParts(cell.AddComponent<CustItem>(), 0);
+            var item = cell.AddComponent<CustItem>();
+            // The party cooldown text sits in its own timer group, which the cell shows and hides.
+            GameObject timer = NewChild(item, "CooldownTimer");
+            SetPartField(item, "cooldownTimerText", NewChild(timer.transform, "cooldownTimerText").AddComponent<pellaNo.UI.gtUIText>());
+            timer.SetActive(false);
+            WireParts(item, 0);
             WireParts(cell.AddComponent<CustItemIcon>(), 1);
             return cell;
         }).ToArray());
