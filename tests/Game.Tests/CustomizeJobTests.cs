@@ -8,9 +8,119 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The Customization scene from player select: its screen, the way back, and no save turned on.</summary>
+    /// <summary>Character customization through the Customization scene's screen: equipping, buying, OK and back.</summary>
     public class CustomizeWardrobeTests
     {
+        /// <summary>Opens the wardrobe as the game's openers do, lets its scene come in and taps the category's tab.</summary>
+        static CustScreen OpenWardrobe(GameSession game, string category)
+        {
+            game.Get<UIManager>().OpenScreen(UIManager.CUSTOMIZATION_SCREEN, null);
+            game.Run(30);
+            var screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+            screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            game.Run(2);
+            return screen;
+        }
+
+        /// <summary>The item's cell in the list.</summary>
+        static CustItem Cell(string item)
+        {
+            return UnityEngine.Object.FindObjectsOfType<CustItem>().Single(c => c.CustInfo.Name == item);
+        }
+
+        /// <summary>Taps the item's cell in the list.</summary>
+        static void TapItem(GameSession game, string item)
+        {
+            Cell(item).OnClicked();
+            game.Run(2);
+        }
+
+        /// <summary>Taps the buy button that the selected, unpaid item's cell shows.</summary>
+        static void TapBuy(GameSession game, string item)
+        {
+            Assert.True(Cell(item).BuyButton.activeSelf);
+            Cell(item).OnBuyButtonClicked();
+            game.Run(2);
+        }
+
+        [Fact]
+        public void EquippingAnOwnedItemChangesTheOutfitAndIsKeptAfterOkAndARestart()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                string location = game.Scene;
+                var handler = game.Get<Player>().CustomizationHandler;
+                CustScreen screen = OpenWardrobe(game, "hair");
+                string other = new[] { "girl_hair_01", "girl_hair_02" }.First(h => h != handler.EquippedCustomizations["hair"]);
+                TapItem(game, other);
+                Assert.Equal(other, handler.EquippedCustomizations["hair"]);
+
+                screen.OnOkClicked();   // nothing to pay: back to the location
+                game.Run(30);
+                Assert.Equal(location, game.Scene);
+                game.PlayPastAutosave();
+                game.Restart();
+                Assert.Equal(location, game.Scene);
+                Assert.Equal(other, game.Get<Player>().CustomizationHandler.EquippedCustomizations["hair"]);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AnItemIsBoughtWithCashThroughItsConfirmPopupAndRefusedWithoutEnough()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var player = game.Get<Player>();
+                player.Data.CurrentLevel = 2;
+                OpenWardrobe(game, "tops");
+                StoreItem top = game.Get<CustomizationEngine>().GetStoreItem(Player.SexType.girl, "girl_top_02");
+                TapItem(game, top.Name);   // tried on
+                Assert.Equal(top.Name, player.CustomizationHandler.EquippedCustomizations["tops"]);
+
+                // Its buy button without the cash: the not-enough popup, nothing paid.
+                player.Data.IncrementValue("cash", top.SoftCost - 1 - player.Data.GetValue("cash"));
+                TapBuy(game, top.Name);
+                UnityEngine.Object.FindObjectOfType<NotEnoughPopup>().OnCloseButton();
+                game.Run(5);
+                Assert.Equal(top.SoftCost - 1, player.Data.GetValue("cash"));
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(top.Name));
+
+                // With it: the buy confirm popup's accept pays and unlocks it.
+                player.Data.IncrementValue("cash", 1);
+                TapBuy(game, top.Name);
+                UnityEngine.Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
+                game.Run(5);
+                Assert.Equal(0, player.Data.GetValue("cash"));
+                Assert.True(player.CustomizationHandler.IsItemUnlocked(top.Name));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void LeavingWithoutPayingPutsTheOldOutfitBack()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                game.Get<Player>().Data.CurrentLevel = 2;
+                var handler = game.Get<Player>().CustomizationHandler;
+                string before = handler.EquippedCustomizations["tops"];
+                CustScreen screen = OpenWardrobe(game, "tops");
+                TapItem(game, "girl_top_02");
+                Assert.NotEqual(before, handler.EquippedCustomizations["tops"]);
+
+                screen.OnOkClicked();   // unpaid: the spend popup; not buying leads to the "remove & exit" alert
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last().HandleCancelPressed();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Run(30);
+                Assert.Equal(before, handler.EquippedCustomizations["tops"]);
+                Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
         [Fact]
         public void TheWardrobeFromPlayerSelectGoesBackToPlayerSelectAndSavesNothing()
         {
