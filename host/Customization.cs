@@ -26,8 +26,7 @@ public static partial class Program
     /// <summary>
     /// The customization scene's screen: its canvas and menu animator, a tab per store item category (in the store
     /// file's order), the scroll list of item cells (two items a row), the colour picker with its swatch prefab, and the
-    /// placed character; when the screen has shut down, the scene goes back to where the game resumes (player select
-    /// or the last location), as the scene's close does.
+    /// placed character.
     /// </summary>
     static void CustomizationScreen()
     {
@@ -69,19 +68,6 @@ public static partial class Program
 
         WireParts(screen, 0);
         screen.PurchaseOnlyToggle.onValueChanged.AddListener(on => screen.ToggleViewOnlyPurchased());
-
-        var ui = GameManager.Instance.GetGtComponent<UIManager>();
-        UIManager.ScreenChangeDelegate closed = null;
-        closed = name =>
-        {
-            if (screen == null) ui.OnUIScreenChanged -= closed;
-            else if (string.IsNullOrEmpty(name) && screen.OpenCanvasScreenName == null && ui.CurrentUIScreen == null)
-            {
-                ui.OnUIScreenChanged -= closed;
-                GameManager.Instance.LoadLastSaveLocation();
-            }
-        };
-        ui.OnUIScreenChanged += closed;
         screenObject.SetActive(true);
     }
 

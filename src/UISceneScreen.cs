@@ -43,10 +43,19 @@ public abstract class UISceneScreen : gtUIScreen
 		}
 	}
 
+	/// <summary>
+	/// Shuts the screen down; with no other screen opening next, the game leaves the screen's scene for the place it
+	/// resumes at (player select, or the last location).
+	/// </summary>
 	protected override void Shutdown()
 	{
+		bool leavingScene = PostShutdownCallback == null;
 		StopListening();
 		base.Shutdown();
+		if (leavingScene)
+		{
+			GameManager.Instance.LoadLastSaveLocation();
+		}
 	}
 
 	private void StopListening()
