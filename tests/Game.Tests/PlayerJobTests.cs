@@ -124,4 +124,52 @@ namespace Game.Tests
             }
         }
     }
+
+    /// <summary>Player select's "use a saved game": the found-save popup and the sign-ins it offers, which the stand-ins refuse.</summary>
+    public class PlayerFoundSaveJobTests
+    {
+        /// <summary>On player select, taps "use save": the found-save popup asks which account to sign in with.</summary>
+        static SaveFoundPopup OpenFoundSave(GameSession game)
+        {
+            game.Run(2);
+            UnityEngine.Object.FindObjectOfType<PlayerSelect>().UseSaveButtonClicked();
+            game.Run(5);
+            return UnityEngine.Object.FindObjectOfType<SaveFoundPopup>();
+        }
+
+        [Fact]
+        public void AFacebookSignInThatIsRefusedClosesTheFoundSavePopupAndItsOkOffersItAgain()
+        {
+            using (var game = new GameSession())
+            {
+                SaveFoundPopup popup = OpenFoundSave(game);
+                Assert.Equal("Login to Facebook", ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "button1Text")).text);
+
+                popup.Button1Clicked();
+                game.Run(30);
+                Assert.True(popup == null);
+                UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();   // the refusal's "ok"
+                game.Run(30);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SaveFoundPopup>());
+                Assert.Equal("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AnAndroidSignInThatIsRefusedClosesTheFoundSavePopup()
+        {
+            using (var game = new GameSession())
+            {
+                SaveFoundPopup popup = OpenFoundSave(game);
+                Assert.Equal("Login to Google Play", ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "button2Text")).text);
+
+                popup.Button2Clicked();
+                game.Run(30);
+                Assert.True(popup == null);
+                Assert.Null(CustomAndroidUtils.SocialLoginPopup);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
 }
