@@ -8,107 +8,138 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Character customization: the wardrobe's items of a category, equipping, paying for what is worn, saving.</summary>
+    /// <summary>Character customization through the Customization scene's screen: equipping, buying, OK and back.</summary>
     public class CustomizeWardrobeTests
     {
-        /// <summary>As the customization screen opens: the player's character placed, its handler on that scene, editing begun.</summary>
-        static CustomizationHandler OpenWardrobe(GameSession game)
+        /// <summary>Opens the wardrobe as the game's openers do, lets its scene come in and taps the category's tab.</summary>
+        static CustScreen OpenWardrobe(GameSession game, string category)
         {
-            var placed = new GameObject("placedCharacter").AddComponent<PlacedCharacter>();
+            game.Get<UIManager>().OpenScreen(UIManager.CUSTOMIZATION_SCREEN, null);
+            game.Run(30);
+            var screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+            screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
             game.Run(2);
-            placed.PlacePlayerCharacter(true);
-            CustomizationHandler handler = game.Get<Player>().CustomizationHandler;
-            handler.FlashScene = placed.FlashScene;
-            handler.StartEditing();
-            return handler;
+            return screen;
         }
 
-        /// <summary>As the screen's item button does (CustItemSelected): the item's customization equipped.</summary>
-        static void Equip(CustomizationEngine engine, CustomizationHandler handler, StoreItem item)
+        /// <summary>The item's cell in the list.</summary>
+        static CustItem Cell(string item)
         {
-            engine.EquipCustomization(handler, handler.FlashSceneData.GetCustomization(item.Name), item);
+            return UnityEngine.Object.FindObjectsOfType<CustItem>().Single(c => c.CustInfo.Name == item);
+        }
+
+        /// <summary>Taps the item's cell in the list.</summary>
+        static void TapItem(GameSession game, string item)
+        {
+            Cell(item).OnClicked();
+            game.Run(2);
+        }
+
+        /// <summary>Taps the buy button that the selected, unpaid item's cell shows.</summary>
+        static void TapBuy(GameSession game, string item)
+        {
+            Assert.True(Cell(item).BuyButton.activeSelf);
+            Cell(item).OnBuyButtonClicked();
+            game.Run(2);
         }
 
         [Fact]
-        public void EquippingAnOwnedItemChangesTheOutfitAndTheOutfitIsSavedAcrossRestart()
+        public void EquippingAnOwnedItemChangesTheOutfitAndIsKeptAfterOkAndARestart()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                List<StoreItem> tops = engine.GetEquippableStoreItems(handler, "tops", false);
-                Assert.Equal(engine.GetStoreItems(handler.Sex)["tops"].Select(i => i.Name), tops.Select(i => i.Name));
-                StoreItem owned = tops.First(i => handler.IsItemUnlocked(i.Name));
-                string slot = handler.FlashSceneData.GetCustomization(owned.Name).slot;
-                Assert.NotEqual(owned.Name, handler.EquippedCustomizations[slot]);
+                string location = game.Scene;
+                var handler = game.Get<Player>().CustomizationHandler;
+                CustScreen screen = OpenWardrobe(game, "hair");
+                string other = new[] { "girl_hair_01", "girl_hair_02" }.First(h => h != handler.EquippedCustomizations["hair"]);
+                TapItem(game, other);
+                Assert.Equal(other, handler.EquippedCustomizations["hair"]);
 
-                Equip(engine, handler, owned);
-                Assert.Equal(owned.Name, handler.EquippedCustomizations[slot]);
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));   // nothing to pay: the screen's OK closes it
-                handler.EndEditing(false);                                 // as the screen's FinishEditing does
-
+                screen.OnOkClicked();   // nothing to pay: back to the location
+                game.Run(30);
+                Assert.Equal(location, game.Scene);
                 game.PlayPastAutosave();
                 game.Restart();
-                Assert.Equal(owned.Name, game.Get<Player>().CustomizationHandler.EquippedCustomizations[slot]);
+                Assert.Equal(location, game.Scene);
+                Assert.Equal(other, game.Get<Player>().CustomizationHandler.EquippedCustomizations["hair"]);
                 Assert.Equal(0, game.Exceptions);
             }
         }
 
         [Fact]
-        public void AnItemAboveTheStartLevelIsLockedAndUnpaidUntilBoughtAndIsRefusedWithoutTheCash()
+        public void AnItemIsBoughtWithCashThroughItsConfirmPopupAndRefusedWithoutEnough()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var engine = game.Get<CustomizationEngine>();
                 var player = game.Get<Player>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                StoreItem locked = engine.GetStoreItems(handler.Sex).Values.SelectMany(l => l)
-                    .First(i => i.Level > player.Data.CurrentLevel && i.SoftCost > 0 && i.HardCost == 0);
-                Assert.False(handler.IsItemUnlocked(locked.Name));
-                Assert.DoesNotContain(locked.Name, engine.GetEquippableStoreItems(handler, locked.CategoryId, false)
-                    .Where(i => handler.IsItemUnlocked(i.Name)).Select(i => i.Name));
+                player.Data.CurrentLevel = 2;
+                OpenWardrobe(game, "tops");
+                StoreItem top = game.Get<CustomizationEngine>().GetStoreItem(Player.SexType.girl, "girl_top_02");
+                TapItem(game, top.Name);   // tried on
+                Assert.Equal(top.Name, player.CustomizationHandler.EquippedCustomizations["tops"]);
 
-                // Tried on, it is worn but unpaid: the screen's OK asks to buy it before leaving.
-                Equip(engine, handler, locked);
-                Assert.Equal(new[] { locked.Name }, engine.GetUnpurchasedStoreItems(handler).Select(i => i.Name));
+                // Its buy button without the cash: the not-enough popup, nothing paid.
+                player.Data.IncrementValue("cash", top.SoftCost - 1 - player.Data.GetValue("cash"));
+                TapBuy(game, top.Name);
+                UnityEngine.Object.FindObjectOfType<NotEnoughPopup>().OnCloseButton();
+                game.Run(5);
+                Assert.Equal(top.SoftCost - 1, player.Data.GetValue("cash"));
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(top.Name));
 
-                // Buy now (OnBuyNow) without enough cash: refused, nothing paid, still locked.
-                player.Data.IncrementValue("cash", locked.SoftCost - 1 - player.Data.GetValue("cash"));
-                Assert.False(player.PurchaseItem(locked, handler));
-                Assert.Equal(locked.SoftCost - 1, player.Data.GetValue("cash"));
-                Assert.False(handler.IsItemUnlocked(locked.Name));
-
-                // With enough cash: paid, unlocked, nothing left unpaid, and the outfit kept.
+                // With it: the buy confirm popup's accept pays and unlocks it.
                 player.Data.IncrementValue("cash", 1);
-                Assert.True(player.PurchaseItem(locked, handler));
+                TapBuy(game, top.Name);
+                UnityEngine.Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
+                game.Run(5);
                 Assert.Equal(0, player.Data.GetValue("cash"));
-                Assert.Empty(engine.GetUnpurchasedStoreItems(handler));
-                handler.EndEditing(false);
-
-                game.PlayPastAutosave();
-                game.Restart();
-                CustomizationHandler saved = game.Get<Player>().CustomizationHandler;
-                Assert.True(saved.IsItemUnlocked(locked.Name));
-                Assert.Contains(locked.Name, saved.EquippedCustomizations.Values);
+                Assert.True(player.CustomizationHandler.IsItemUnlocked(top.Name));
                 Assert.Equal(0, game.Exceptions);
             }
         }
 
         [Fact]
-        public void LeavingTheWardrobeWithoutSavingPutsTheOldOutfitBack()
+        public void LeavingWithoutPayingPutsTheOldOutfitBack()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var engine = game.Get<CustomizationEngine>();
-                CustomizationHandler handler = OpenWardrobe(game);
-                var before = new Dictionary<string, string>(handler.EquippedCustomizations);
-                StoreItem owned = engine.GetEquippableStoreItems(handler, "tops", false).First(i => handler.IsItemUnlocked(i.Name));
-                Equip(engine, handler, owned);
-                Assert.Contains(owned.Name, handler.EquippedCustomizations.Values);
+                game.Get<Player>().Data.CurrentLevel = 2;
+                var handler = game.Get<Player>().CustomizationHandler;
+                string before = handler.EquippedCustomizations["tops"];
+                CustScreen screen = OpenWardrobe(game, "tops");
+                TapItem(game, "girl_top_02");
+                Assert.NotEqual(before, handler.EquippedCustomizations["tops"]);
 
-                handler.EndEditing(true);   // "remove & exit" (RemoveAndExit: FinishEditing(true))
-                Assert.Equal(before, handler.EquippedCustomizations);
+                screen.OnOkClicked();   // unpaid: the spend popup; not buying leads to the "remove & exit" alert
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last().HandleCancelPressed();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Run(30);
+                Assert.Equal(before, handler.EquippedCustomizations["tops"]);
+                Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void TheWardrobeFromPlayerSelectGoesBackToPlayerSelectAndSavesNothing()
+        {
+            using (var game = new GameSession())
+            {
+                game.Run(2);
+                UnityEngine.Object.FindObjectOfType<PlayerSelect>().KustomizeButtonClicked();
+                game.Run(30);
+                CustScreen screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+
+                screen.AndroidClose();   // back
+                game.Run(30);
+                Assert.Equal("PlayerSelect", game.Scene);
+                game.Get<VariableTable>().SetValue("gigs_done", 3);
+                FrameDriver.Run(20, 1f);   // past the autosave interval
+                game.Restart();
+                Assert.Equal("PlayerSelect", game.Scene);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("gigs_done"));
             }
         }
     }
