@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using pellaNo.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Program
 {
@@ -49,8 +50,119 @@ public static partial class Program
                 marker.SetActive(true);
             }
         });
+        // The Feed and Selfie scenes' screens; the selfie share popup that posts a selfie to the feed.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            if (sceneName == UIManager.FEED_SCREEN) FeedScreen(location);
+            if (sceneName == UIManager.SELFIE_SCREEN) SelfieScreen(location);
+        });
+        SceneReferences[(typeof(PopupManager), "selfiePrefab")] = owner => WithFont(PopupPrefab(typeof(SelfieSharePopup)));
         // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
+    }
+
+    /// <summary>
+    /// The Feed scene's screen on its canvas: its parts, its post list (a scroll rect whose items the screen creates),
+    /// its open tween, and its three post prefabs (text, image and video posts).
+    /// </summary>
+    static void FeedScreen(Location location)
+    {
+        GameObject screen = NewChild(location, "FeedUI");
+        screen.SetActive(false);
+        screen.AddComponent<pellaNo.UI.gtCanvas>();
+        var feed = screen.AddComponent<FeedUI>();
+        WireParts(feed, 0);
+        gtScrollRect scroller = ScrollRectPart(feed, "FeedScroller");
+        SetField(feed, "feedScroller", scroller);
+        // Its status texts are laid out in the list by their rects.
+        foreach (string text in new[] { "noFeedText", "refreshText", "moreText" })
+            screen.transform.Find(text).gameObject.AddComponent<RectTransform>();
+        GameObject container = screen.transform.Find("feedContainer").gameObject;
+        container.SetActive(false);
+        var tween = container.AddComponent<TweenPositionTransforms>();
+        tween.FromTrans = NewChild(tween, "From").transform;
+        tween.ToTrans = NewChild(tween, "To").transform;
+        tween.enabled = false;
+        container.SetActive(true);
+        SetField(feed, "feedTween", tween);
+        foreach (string post in new[] { "postPrefab", "imagePostPrefab", "videoPostPrefab" })
+            SetField(feed, post, WithFont(SocialPostPrefab(post)));
+        screen.SetActive(true);
+    }
+
+    /// <summary>A feed post's prefab: its layouts, like button, image, follower ticker and project stars.</summary>
+    static SocialPost SocialPostPrefab(string name)
+    {
+        GameObject item = ListItemPrefab(name, typeof(SocialPost), typeof(VerticalLayoutGroup));
+        var post = item.GetComponent<SocialPost>();
+        item.transform.Find("postLayout").gameObject.AddComponent<VerticalLayoutGroup>();
+        SetField(post, "titleLayout", NewChild(post, "titleLayout").AddComponent<VerticalLayoutGroup>());
+        ((Component)typeof(SocialPost).GetField("selfieImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post)).gameObject.AddComponent<LayoutElement>();
+        var ticker = NewChild(post, "valueTicker").AddComponent<ValueTicker>();
+        WireParts(ticker, 0);
+        SetField(post, "valueTicker", ticker);
+        var stars = NewChild(post, "projectStars").AddComponent<ProjectFinalStarsUI>();
+        for (int i = 0; i < 5; i++) stars.stars.Add(NewChild(stars, "Star" + i).AddComponent<pellaNo.UI.gtImage>());
+        SetField(post, "projectStars", stars);
+        return post;
+    }
+
+    /// <summary>
+    /// The Selfie scene's screen on its canvas: the preview (with its touch events), a button per selfie category, the
+    /// option, krew VIP and NPC emotion lists with their cell prefabs, the caption field and the lists' animator.
+    /// </summary>
+    static void SelfieScreen(Location location)
+    {
+        GameObject screen = NewChild(location, "SelfieCustScreen");
+        screen.SetActive(false);
+        screen.AddComponent<pellaNo.UI.gtCanvas>();
+        var selfie = screen.AddComponent<SelfieCustScreen>();
+        WireParts(selfie, 0);
+        screen.transform.Find("selfiePreview").gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        SetField(selfie, "categoryButtons", Enum.GetNames(typeof(SelfieCustDataSource.CustType)).Select(category =>
+        {
+            var button = NewChild(selfie, category).AddComponent<pellaNo.UI.gtToggle>();
+            WireParts(button.gameObject.AddComponent<SelfieCustCategoryCell>(), 0);
+            return button;
+        }).ToArray());
+        foreach (string list in new[] { "optionsItemCreator", "krewVipItemCreator", "npcEmotionsItemCreator" })
+        {
+            GameObject creatorObject = NewChild(selfie, list);
+            creatorObject.SetActive(false);
+            var creator = creatorObject.AddComponent<SelfieCustListItemCreator>();
+            SetField(creator, "scrollRect", ScrollRectPart(creator, "ScrollRect"));
+            SetField(creator, "cellPrefab", ListItemPrefab(list + "Cell", typeof(SelfieCustOptionCell)));
+            creatorObject.SetActive(true);
+            SetField(selfie, list, creator);
+        }
+        // The option and krew VIP cells' parents, each in its list's panel.
+        foreach (string parent in new[] { "optionCellsParent", "krewVipCellsParent" })
+            SetField(selfie, parent, NewChild(NewChild(selfie, parent + "Panel").transform, parent).AddComponent<RectTransform>());
+        SetField(selfie, "textField", WithFont(TMPKeyboardTextField(selfie, "textField")));
+        GameObject lists = NewChild(selfie, "contentListAnimator");
+        lists.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
+        SetField(selfie, "contentListAnimator", lists.AddComponent<MecanimController>());
+        screen.SetActive(true);
+    }
+    /// <summary>A keyboard text field (TMP text, placeholder) of a screen, hidden until its stage shows it.</summary>
+    static SelectableTMPKeyboardText TMPKeyboardTextField(Component owner, string name)
+    {
+        GameObject field = NewChild(owner, name);
+        field.SetActive(false);
+        var keyboardText = field.AddComponent<SelectableTMPKeyboardText>();
+        WireParts(keyboardText, 0);
+        return keyboardText;
+    }
+
+    /// <summary>The font asset of the game's TMP texts (no glyphs drawn here).</summary>
+    static readonly TMPro.TMP_FontAsset TextFont = new TMPro.TMP_FontAsset { name = "main" };
+
+    /// <summary>A prefab's TMP texts with the font asset the editor assigns them.</summary>
+    static T WithFont<T>(T prefab) where T : Component
+    {
+        foreach (pellaNo.UI.gtTMPUIText text in prefab.GetComponentsInChildren<pellaNo.UI.gtTMPUIText>(true))
+            text.font = TextFont;
+        return prefab;
     }
 
     /// <summary>A people canvas screen's prefab, with its open animation (a short slide in, still at its place) on the object that holds its animations.</summary>
