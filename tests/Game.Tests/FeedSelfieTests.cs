@@ -32,7 +32,50 @@ namespace Game.Tests
 
                 var feed = Object.FindObjectOfType<FeedUI>();
                 Assert.Equal(UIManager.FEED_SCREEN, ui.CurrentUIScreenName);
-                Assert.Contains(feed.GetComponentsInChildren<SocialPost>(), p => p.PostData.PostText == "Beach day" && p.PostData.PostImageURL != null);
+                SocialPost post = feed.GetComponentsInChildren<SocialPost>().Single(p => p.PostData.PostText == "Beach day");
+                // Its picture is the selfie saved as an image in the save folder.
+                Assert.True(System.IO.File.Exists(SelfieCache.GetPlayerSelfieSavePath() + post.PostData.PostImageURL));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+        /// <summary>An NPC's post, as a quest's post event makes it: announced in the tray with its author's headshot.</summary>
+        static SocialPostNotification PostByAgent(GameSession game)
+        {
+            game.Get<SocialNetwork>().MakeNPCPost("agent1", "On set today", 3600, 10, false);
+            game.Run(60);
+            return Object.FindObjectsOfType<SocialPostNotification>().Single();
+        }
+
+        [Fact]
+        public void AnNPCsHeadshotIsMadeForTheNoticeOfItsPost()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var notice = PostByAgent(game);
+
+                Assert.True(game.Get<HeadshotStudio>().HeadshotExists("agent1"));
+                var headshot = (UnityEngine.UI.RawImage)PlaySetup.GetField(notice, "headshot");
+                Assert.True(headshot.gameObject.activeSelf);
+                Assert.True(headshot.texture.width > 1);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AnNPCsPostNoticeOpensTheFeedWithThePostWhichThePlayerLikes()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                PostByAgent(game).HandleNotificationClicked();
+                game.Run(120);
+
+                var post = Object.FindObjectOfType<FeedUI>().GetComponentsInChildren<SocialPost>().Single(p => p.PostData.AuthorId == "agent1");
+                Assert.Equal("On set today", post.PostData.PostText);
+                post.OnClickLike();
+                // A game post's like is taken at once: the like button stays on and can't be pressed again.
+                var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
+                Assert.True(like.isOn);
+                Assert.False(like.interactable);
                 Assert.Equal(0, game.Exceptions);
             }
         }

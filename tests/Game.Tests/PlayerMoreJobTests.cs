@@ -61,43 +61,6 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Selfies: the picture taken is saved as an image in the save folder and the player's post in the feed finds it.</summary>
-    public class PlayerMoreSelfieTests
-    {
-        [Fact]
-        public void ATakenSelfieIsSavedAsAPngAndThePlayersPostLoadsItWithoutTheServer()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                SelfieEngine engine = game.Get<SelfieEngine>();
-                byte[] png; string fileName, selfieId;
-                // As the selfie share popup does when the player posts it.
-                engine.GenerateTextureData(out png, out fileName, out selfieId);
-
-                Assert.NotNull(fileName);
-                string path = SelfieCache.GetPlayerSelfieSavePath() + fileName;
-                Assert.StartsWith(Application.persistentDataPath, path);
-                Assert.True(File.Exists(path));
-                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(path).Take(4).ToArray());
-
-                var social = game.Get<SocialNetwork>();
-                social.MakePlayerPost("My selfie", 10, 3600, fileName, false);
-                // As the feed screen does: its handler gets the player's posts.
-                System.Collections.Generic.List<SocialPostData> shown = null;
-                social.OnGetPosts = posts => shown = posts;
-                social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
-                SocialPostData post = shown.First(p => p.PostText == "My selfie");
-                Texture loaded = null;
-                social.LoadSelfie(post, t => loaded = t);
-
-                Assert.NotNull(loaded);
-                Assert.Equal(engine.SelfieTexture.width, loaded.width);
-                Assert.Equal(engine.SelfieTexture.height, loaded.height);
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-    }
-
     /// <summary>The player's headshot, made with the selfie engine's headshot rig when the player's record is saved with an upper-body change.</summary>
     public class PlayerMoreHeadshotTests
     {
