@@ -22,6 +22,23 @@ public static partial class Program
         for (int i = 0; i < toggles.Length; i++) toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();
         StoreField(iap, "filterToggles", toggles);
 
+        // The promo screen: its progress bar, placed character, GvG parts, item prefabs and the fill images it tints (none).
+        SceneReferences[(typeof(PromoScreen), "clothingItemPrefab")] = owner => PopupPrefab(typeof(ClothingItem));
+        SceneReferences[(typeof(PromoScreen), "contentsItemPrefab")] = SceneReferences[(typeof(GiftContentsPopup), "contentsItemPrefab")];
+        SceneReferences[(typeof(PromoScreen), "giftboxItemPrefab")] = owner => GiftboxCardPrefab();
+        Component promos = CanvasScreenPrefab("Promos", typeof(PromoScreen));
+        WireParts(promos, 1);
+        StoreField(promos, "fillImages", new List<pellaNo.UI.gtImage>());
+        // The progress bar's tiers, one a reward of an event (three).
+        var progress = (Component)StoreField(promos, "progressBar");
+        var tiers = new PromoProgress.ProgressTier[3];
+        for (int i = 0; i < tiers.Length; i++)
+        {
+            GameObject tier = NewChild(progress, "Tier" + i);
+            tiers[i] = new PromoProgress.ProgressTier { tierParent = tier, progressFill = NewChild(tier.transform, "Fill").AddComponent<pellaNo.UI.gtImage>(), progressText = NewChild(tier.transform, "Text").AddComponent<pellaNo.UI.gtUIText>() };
+        }
+        StoreField(progress, "progressTiers", tiers);
+
         // The gacha screen: its gift box card prefab, listed by its scroller, and the placed character.
         SceneReferences[(typeof(GachaScreen), "giftboxPrefab")] = owner => GiftboxCardPrefab();
         Component gacha = CanvasScreenPrefab("Gacha", typeof(GachaScreen));

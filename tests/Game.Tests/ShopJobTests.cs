@@ -40,21 +40,6 @@ namespace Game.Tests
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
-        /// <summary>The tray's event progress notice, as the tray's prefab lists it: an EventPopIn with its texts and bars.</summary>
-        public static void AddEventProgressItem(NotificationTray tray)
-        {
-            GameObject prefab = FrameDriver.NewPrefab("EventProgress");
-            prefab.AddComponent<Canvas>();
-            var popIn = prefab.AddComponent<EventPopIn>();
-            foreach (string name in new[] { "rewardImage", "progressBar" })
-                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtImage>(popIn, name));
-            foreach (string name in new[] { "progressText", "eventText" })
-                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtUIText>(popIn, name));
-            PlaySetup.SetField(popIn, "currencyIcons", new Sprite[3]);
-            var items = (List<NotificationTray.TrayItem>)typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
-            items.Add(new NotificationTray.TrayItem { Name = "EventProgress", Prefab = prefab });
-        }
-
         public static int SaleMinLevel(GameSession game, string type)
         {
             var sales = (IList)typeof(SaleManager).GetField("activeSales", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<SaleManager>());
@@ -71,10 +56,15 @@ namespace Game.Tests
             using (ShopSetup.ServerClock())
             using (var game = PlaySetup.InLocation())
             {
-                ShopSetup.AddEventProgressItem(game.Get<NotificationTray>());
+                // The event's screen opened on arrival (the bottom HUD is hidden in the tutorial): the back key closes
+                // it, and it stays closed (its open delay).
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
-                Assert.NotNull(promo);
+                Assert.Equal(promo.PromoID, Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoID);
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(5);
+                Assert.Null(game.Get<UIManager>().CurrentUIScreen);
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
                 PromoReward reward = promo.Rewards[0];
                 var data = game.Get<Player>().Data;
