@@ -171,11 +171,19 @@ namespace Game.Tests
                 Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
 
-                // The gift select screen opens on the box with its nine gifts to pick from (the pick hands the bottom
-                // HUD its collect button: it waits for the shell's bottom HUD).
+                // The gift select screen opens on the box with its nine gifts; the one picked (the box's cash, the only
+                // item drawn) is the player's, the box is no longer pending, and the bottom HUD's Collect shows the rest.
                 var select = Object.FindObjectOfType<GiftSelectScreen>();
-                Assert.NotNull(select);
-                Assert.Equal(9, select.GetComponentsInChildren<GiftItemOpen>().Length);
+                GiftItemOpen[] gifts = select.GetComponentsInChildren<GiftItemOpen>();
+                Assert.Equal(9, gifts.Length);
+                gifts[4].OnPressed();
+                game.Run(10);
+                var item = box.GiftboxItems["shop_cash"];
+                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
+                Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box") && gacha.PendingGiftboxes["shop_box"] > 0);
+                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                game.Run(90);
+                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
