@@ -16,8 +16,10 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
                 int gems = data.GetValue("gems");
-                // As the top HUD's gems button opens it.
-                game.Get<UIManager>().OpenScreen("IAP", IAPScreen.FilterType.KGems, string.Empty);
+                // The tutorial's step that shows the top HUD; its gems button opens the screen.
+                GameManager.Instance.HandledGameEvent("show_top_hud", new System.Collections.Generic.List<object>());
+                game.Run(2);
+                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().OpenGemsIAPScreen();
                 game.Run(5);
                 Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
                 IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
