@@ -40,21 +40,6 @@ namespace Game.Tests
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
-        /// <summary>The tray's event progress notice, as the tray's prefab lists it: an EventPopIn with its texts and bars.</summary>
-        public static void AddEventProgressItem(NotificationTray tray)
-        {
-            GameObject prefab = FrameDriver.NewPrefab("EventProgress");
-            prefab.AddComponent<Canvas>();
-            var popIn = prefab.AddComponent<EventPopIn>();
-            foreach (string name in new[] { "rewardImage", "progressBar" })
-                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtImage>(popIn, name));
-            foreach (string name in new[] { "progressText", "eventText" })
-                PlaySetup.SetField(popIn, name, PlaySetup.Child<pellaNo.UI.gtUIText>(popIn, name));
-            PlaySetup.SetField(popIn, "currencyIcons", new Sprite[3]);
-            var items = (List<NotificationTray.TrayItem>)typeof(NotificationTray).GetField("trayItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
-            items.Add(new NotificationTray.TrayItem { Name = "EventProgress", Prefab = prefab });
-        }
-
         public static int SaleMinLevel(GameSession game, string type)
         {
             var sales = (IList)typeof(SaleManager).GetField("activeSales", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<SaleManager>());
@@ -71,10 +56,15 @@ namespace Game.Tests
             using (ShopSetup.ServerClock())
             using (var game = PlaySetup.InLocation())
             {
-                ShopSetup.AddEventProgressItem(game.Get<NotificationTray>());
+                // The event's screen opened on arrival (the bottom HUD is hidden in the tutorial): the back key closes
+                // it, and it stays closed (its open delay).
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
-                Assert.NotNull(promo);
+                Assert.Equal(promo.PromoID, Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoID);
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(5);
+                Assert.Null(game.Get<UIManager>().CurrentUIScreen);
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
                 PromoReward reward = promo.Rewards[0];
                 var data = game.Get<Player>().Data;
@@ -181,11 +171,19 @@ namespace Game.Tests
                 Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
 
-                // The gift select screen opens on the box with its nine gifts to pick from (the pick hands the bottom
-                // HUD its collect button: it waits for the shell's bottom HUD).
+                // The gift select screen opens on the box with its nine gifts; the one picked (the box's cash, the only
+                // item drawn) is the player's, the box is no longer pending, and the bottom HUD's Collect shows the rest.
                 var select = Object.FindObjectOfType<GiftSelectScreen>();
-                Assert.NotNull(select);
-                Assert.Equal(9, select.GetComponentsInChildren<GiftItemOpen>().Length);
+                GiftItemOpen[] gifts = select.GetComponentsInChildren<GiftItemOpen>();
+                Assert.Equal(9, gifts.Length);
+                gifts[4].OnPressed();
+                game.Run(10);
+                var item = box.GiftboxItems["shop_cash"];
+                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
+                Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box") && gacha.PendingGiftboxes["shop_box"] > 0);
+                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                game.Run(90);
+                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
