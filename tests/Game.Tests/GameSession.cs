@@ -37,6 +37,8 @@ namespace Game.Tests
         void Start()
         {
             Application.SetPersistentDataPath(DataFolder);
+            // A start is a new process: no popup of the last one is open (the popup's static flag).
+            typeof(Popup).GetField("popupIsActive", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Manager = Program.StartGame();
             FramesToFirstScene = Program.RunUntilFirstScene(Manager, 600);
         }
