@@ -319,8 +319,7 @@ public class PartyManager : gtComponent
 			if (error == PartyNetworkLayer.PartyServerErrorCode.SUCCESS && hostedParty != null)
 			{
 				StartPartyProject(hostedParty, true);
-				int cooldown = homeData.PartyCooldown > 0 ? homeData.PartyCooldown : partyDuration;
-				homeManager.StartPartyCooldown(homeId, gtTime.SecondsSince1970() + (uint)cooldown);
+				homeManager.StartPartyCooldown(homeId, gtTime.SecondsSince1970());
 				if (!string.IsNullOrEmpty(homeData.ActivePartyVar))
 				{
 					GameManager.Instance.GetGtComponent<VariableTable>().SetValue(homeData.ActivePartyVar, 1);
