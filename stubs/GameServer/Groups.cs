@@ -58,8 +58,8 @@ namespace GameServer
             Route("/group_leave/", call => Member(call, (krew, player, other) =>
             {
                 Members(krew).RemoveAll(m => Id(m) == player);
-                if (Members(krew).Count == 0) krews.Remove((string)krew["group_id"]);
-                else if ((string)krew["leader_id"] == player) krew["leader_id"] = Id(Members(krew)[0]);
+                // The next member leads; an empty krew stays, without a leader, for the next to join.
+                if ((string)krew["leader_id"] == player) krew["leader_id"] = Members(krew).Count > 0 ? Id(Members(krew)[0]) : string.Empty;
                 return Answer.Json(new Dictionary<string, object> { { "result", new Dictionary<string, object>() } });
             }));
             Route("/group_settings/", call => Leader(call, (krew, player, other) =>
@@ -301,6 +301,7 @@ namespace GameServer
         static void AddMember(Dictionary<string, object> krew, string player)
         {
             Members(krew).Add(new Dictionary<string, object> { { "id", player }, { "joined", Now() }, { "xp", 0 }, { "senders", new List<object>() } });
+            if ((string)krew["leader_id"] == string.Empty) krew["leader_id"] = player;
             List(krew, "requests").Remove(player);
             List(krew, "invitations").RemoveAll(i => Id(i) == player);
         }

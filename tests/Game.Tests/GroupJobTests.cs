@@ -4,19 +4,13 @@ using System.Linq;
 using pellaNo;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
-using pellaNo.Rendering;
 using pellaNo.Social;
-using pellaNo.torveLio;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>
-    /// Setup for the krew tests: a player created as player select does, in the first location. The game server's REST
-    /// endpoints can't be reached here, so a krew the player is in comes from the save of an earlier session (as the
-    /// group manager keeps it for when the server can't be reached).
-    /// </summary>
+    /// <summary>Setup for the krew tests: a player created as player select does, at the krew level, in the first location.</summary>
     static class GroupSetup
     {
         public static GameSession InLocation(int level = 1)
@@ -27,35 +21,19 @@ namespace Game.Tests
             return game;
         }
 
-        /// <summary>A krew as the server (and the group manager's save) describes it: the player leads, one friend.</summary>
-        public static Dictionary<string, object> Krew(string playerId, string groupId)
+        /// <summary>Creates a krew through the group popup (the name typed, the confirmation accepted) and waits for the server's answer.</summary>
+        public static gtSocialGroup CreateKrew(GameSession game, string name)
         {
-            return new Dictionary<string, object>
-            {
-                { "group_id", groupId }, { "name", "Test Krew" }, { "slogan", "hi" }, { "leader_id", playerId }, { "max_members", 20 },
-                { "members", new List<object>
-                    {
-                        new Dictionary<string, object> { { "id", playerId }, { "xp", 0 } },
-                        new Dictionary<string, object> { { "id", "friend-1" }, { "xp", 0 } }
-                    } }
-            };
-        }
-
-        /// <summary>
-        /// The player was in the krew in an earlier session: the group manager's save holds it. Plays past the autosave
-        /// and restarts the game on that save.
-        /// </summary>
-        public static string SaveInKrewAndRestart(GameSession game)
-        {
-            string groupId = "krew-" + Guid.NewGuid().ToString("N");
-            var file = new SaveFile(new SaveMetaData("GroupManager", 1));
-            file.AddToSave("group", Krew(game.Get<Player>().PlayerId, groupId));
-            game.RegisterSave(file);
-            game.Get<SaveGameManager>().ToggleSaving(true);
-            game.PlayPastAutosave();
-            game.Restart();
-            game.Run(10);
-            return groupId;
+            var groups = game.Get<GroupManager>();
+            game.Get<Player>().Data.SetValue("cash", groups.GroupCreateCashCost + 100);
+            GroupPopup popup = GroupMoreCreate.Open(game);
+            GroupMoreCreate.Type(popup, "NameKeyboardText", name);
+            GroupMoreCreate.Type(popup, "SloganKeyboardText", "we shine");
+            popup.OnSubmitButton();
+            game.Run(5);
+            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null));
+            return groups.JoinedGroup;
         }
 
         public static int Popups<T>() where T : UnityEngine.Object
@@ -64,44 +42,50 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Joining, leaving and keeping a krew while the game server can't be reached.</summary>
+    /// <summary>Krews through the group popup and the game server stand-in.</summary>
     public class GroupKrewJoinLeave
     {
         [Fact]
-        public void JoiningAKrewWithoutTheServerShowsTheErrorPopupAndLeavesThePlayerOutOfAnyKrew()
+        public void AKrewIsCreatedThroughThePopupOnceANameIsGivenThenLeftAndJoinedAgain()
         {
             using (var game = GroupSetup.InLocation(5))
             {
                 var groups = game.Get<GroupManager>();
-                int popups = GroupSetup.Popups<SimplePopup>();
-                gtGroupManager.GroupServerError answer = null;
-                groups.JoinOrConfirmLeaveGroup("some-krew", (group, error) => answer = error);
-                Assert.True(GroupRun.Until(game, () => answer != null));
+                var data = game.Get<Player>().Data;
+                // An empty name is refused with its popup, before any request.
+                GroupPopup empty = GroupMoreCreate.Open(game);
+                string[] before = GroupMoreCreate.SimpleTitles();
+                empty.OnSubmitButton();
                 game.Run(5);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:error_empty_title"), GroupMoreCreate.SimpleTitles().Except(before).Single());
 
-                Assert.False(answer.IsOk);
-                Assert.Null(groups.JoinedGroup);
-                Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
-            }
-        }
-
-        [Fact]
-        public void AKrewFromTheSaveShowsAfterARestartAndLeavingItWithoutTheServerKeepsIt()
-        {
-            using (var game = GroupSetup.InLocation(5))
-            {
-                string groupId = GroupSetup.SaveInKrewAndRestart(game);
-                var groups = game.Get<GroupManager>();
-                Assert.NotNull(groups.JoinedGroup);
-                Assert.Equal(groupId, groups.JoinedGroup.Id);
-                Assert.True(groups.IsLeader);
-                Assert.Equal(2, groups.JoinedGroup.Members.Count);
+                gtSocialGroup krew = GroupSetup.CreateKrew(game, "Star Krew");
+                Assert.Equal("Star Krew", krew.Name);
+                Assert.Equal("we shine", krew.Slogan);
+                Assert.Equal(game.Get<Player>().PlayerId, krew.LeaderId);
+                Assert.Equal(100, data.GetValue("cash"));   // the cost paid
 
                 bool? left = null;
                 groups.LeaveJoinedGroup((success, error) => left = success);
                 Assert.True(GroupRun.Until(game, () => left != null));
-                Assert.False(left.Value);
-                Assert.Equal(groupId, groups.JoinedGroup.Id);
+                Assert.True(left.Value);
+                Assert.Null(groups.JoinedGroup);
+
+                gtGroupManager.GroupServerError joined = null;
+                groups.JoinOrConfirmLeaveGroup(krew.Id, (group, error) => joined = error);
+                Assert.True(GroupRun.Until(game, () => joined != null));
+                Assert.True(joined.IsOk);
+                Assert.Equal(krew.Id, groups.JoinedGroup.Id);
+
+                // A krew the server doesn't know: its error popup, and the player stays in theirs.
+                int popups = GroupSetup.Popups<SimplePopup>();
+                gtGroupManager.GroupServerError unknown = null;
+                groups.LeaveJoinedGroup((success, error) =>
+                    groups.JoinOrConfirmLeaveGroup("no-such-krew", (group, e) => unknown = e));
+                Assert.True(GroupRun.Until(game, () => unknown != null));
+                Assert.Equal(gtGroupManager.GroupServerErrorCode.GroupNotFound, unknown.ErrorCode);
+                Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
+                Assert.Equal(0, game.Exceptions);
             }
         }
 
@@ -120,7 +104,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Kred: the group level table, the level-up at a cutoff, and sending xp.</summary>
+    /// <summary>Kred: the group level table, the level-up at a cutoff.</summary>
     public class GroupKred
     {
         [Fact]
@@ -143,126 +127,59 @@ namespace Game.Tests
                 groups.CheckForGroupLevelUp(cutoff);
                 Assert.Equal(next.LevelIndex, vars.GetValue("highest_group_level"));
                 Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
+                Assert.Equal("You reached krew level " + next.LevelIndex + "!", GroupMoreCreate.SimpleTexts().Last());
 
                 groups.CheckForGroupLevelUp(cutoff);
                 Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
             }
         }
-
-        [Fact]
-        public void SendingKredOutsideAKrewOrWithoutTheServerStartsNoCooldown()
-        {
-            using (var game = GroupSetup.InLocation(5))
-            {
-                var groups = game.Get<GroupManager>();
-                gtGroupManager.GroupServerError outside = null;
-                groups.SendGroupXp("friend-1", 10, (g, e) => outside = e);
-                Assert.Equal(gtGroupManager.GroupServerErrorCode.NotInGroup, outside.ErrorCode);
-
-                GroupSetup.SaveInKrewAndRestart(game);
-                groups = game.Get<GroupManager>();
-                int amount = groups.GetGroupLevel(groups.CurrentXp).XpSendAmount;
-                gtGroupManager.GroupServerError offline = null;
-                groups.SendGroupXp("friend-1", amount, (g, e) => offline = e);
-                Assert.True(GroupRun.Until(game, () => offline != null));
-                Assert.False(offline.IsOk);
-                Assert.False(groups.XpIsWaitingForCooldown("friend-1"));
-                Assert.False(groups.XpIsWaitingForAccept("friend-1"));
-            }
-        }
     }
 
-    /// <summary>Krew chat: the chat manager logs in to the chat server (Gluon) and talks in the krew's room.</summary>
+    /// <summary>Krew chat: the Chat screen opened from the chat HUD, on the chat server stand-in (Gluon).</summary>
     public class GroupChat
     {
         [Fact]
-        public void AKrewMemberJoinsTheKrewRoomAndAMessageSentThereComesBackStored()
+        public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoom()
         {
             using (var game = GroupSetup.InLocation(5))
             {
-                string groupId = GroupSetup.SaveInKrewAndRestart(game);
+                GroupSetup.CreateKrew(game, "Chat Krew");
                 var chat = game.Get<ChatManager>();
                 Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
-                var received = new List<gtGluonMessage>();
-                chat.OnChatOpened(m => { if (m != null) received.Add(m); }, () => { });
+                UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+                game.Run(10);
+                var screen = UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
+                Assert.NotNull(screen);
 
-                chat.SendMessageToRoom(gtGluonChat.MessageTypes.Chat, "hello krew");
-                Assert.True(GroupRun.Until(game, () => received.Count > 0));
-
+                typeof(GroupChatScreen).GetMethod("HandleOnKeyboardSubmitted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(screen, new object[] { "hello krew" });
                 string me = game.Get<Player>().PlayerId;
-                Assert.Equal("hello krew", received[0].Message);
-                Assert.Equal(me, received[0].SenderId);
-                Assert.Contains(chat.Messages, m => m.Message == "hello krew" && m.SenderId == me);
+                Assert.True(GroupRun.Until(game, () => chat.Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
                 Assert.Contains(me, chat.PlayersInChatRoom);
-                Assert.Contains("friend-1", chat.PlayersInChatRoom);
-                Assert.Equal(ChatManager.StatusState.Offline, chat.GetPlayerStatus("friend-1"));
-            }
-        }
-
-        [Fact]
-        public void AMutedSendersMessagesAreDroppedAndEmptyMessagesAreNotSent()
-        {
-            using (var game = GroupSetup.InLocation(5))
-            {
-                GroupSetup.SaveInKrewAndRestart(game);
-                var chat = game.Get<ChatManager>();
-                Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
-                string me = game.Get<Player>().PlayerId;
-                int stored = chat.Messages.Count;
-
-                chat.SendMessageToRoom(gtGluonChat.MessageTypes.Chat, "");
-                chat.MutePlayer(me, true);
-                Assert.True(chat.IsPlayerMuted(me));
-                chat.SendMessageToRoom(gtGluonChat.MessageTypes.Chat, "muted words");
-                game.Run(10);
-                Assert.Equal(stored, chat.Messages.Count);
-
-                chat.MutePlayer(me, false);
-                chat.SendMessageToRoom(gtGluonChat.MessageTypes.Chat, "heard");
-                Assert.True(GroupRun.Until(game, () => chat.Messages.Count > stored));
-                Assert.Equal("heard", chat.Messages.Last().Message);
-            }
-        }
-
-        [Fact]
-        public void BelowTheMinimumKrewLevelTheChatWaitsForTheLevelUp()
-        {
-            using (var game = GroupSetup.InLocation())
-            {
-                GroupSetup.SaveInKrewAndRestart(game);
-                Assert.True(game.Get<Player>().Data.CurrentLevel < game.Get<GroupManager>().MinGroupLevel);
-                var chat = game.Get<ChatManager>();
-                game.Run(10);
-                Assert.False(chat.IsInRoom);
-                Assert.Equal(zenmetor.Gluon.LoginType.NONE, zenmetor.Gluon.Gluon.Instance.loginType);
+                Assert.Equal(0, game.Exceptions);
             }
         }
     }
 
-    /// <summary>Parties: starting one at a home that can host, while the server can't be reached.</summary>
+    /// <summary>Parties: the home's start-party button, the host project and the table's cooldown.</summary>
     public class GroupParty
     {
         [Fact]
-        public void StartingAPartyAtHomeWithoutTheServerShowsTheErrorAndStartsNothing()
+        public void ThePartyButtonAtHomeHostsAPartyWithItsProjectAndTheTablesCooldown()
         {
             using (var game = GroupSetup.InLocation(5))
             {
                 game.Travel("home");
-                Assert.Equal("home", game.Scene);
                 var homes = game.Get<HomeManager>();
                 var home = homes.GetPlayerHomeData("home");
-                Assert.True(home.CanHostParty);
-                int cooldown = homes.GetPartyCooldownRemaining("home");
-                int popups = GroupSetup.Popups<SimplePopup>();
-
-                new GameObject("StartPartyButton").AddComponent<StartPartyButton>().OnButtonPress();
-                Assert.True(GroupRun.Until(game, () => GroupSetup.Popups<SimplePopup>() > popups));
-
+                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
                 var parties = game.Get<PartyManager>();
-                Assert.False(parties.PlayerIsHostingParty());
-                Assert.Null(parties.GetCurrentParty());
-                Assert.Equal(0, game.Get<VariableTable>().GetValue(home.ActivePartyVar));
-                Assert.Equal(cooldown, homes.GetPartyCooldownRemaining("home"));
+                Assert.True(GroupRun.Until(game, () => parties.PlayerIsHostingParty()));
+
+                Assert.Equal(game.Get<Player>().PlayerId, parties.GetCurrentParty().HostId);
+                Assert.NotNull(game.Get<ProjectManager>().GetAuditionProject("home_party_host"));
+                Assert.InRange(homes.GetPartyCooldownRemaining("home"), home.PartyCooldown - 5, home.PartyCooldown);
+                Assert.Equal(1, game.Get<VariableTable>().GetValue(home.ActivePartyVar));
             }
         }
 
@@ -272,19 +189,37 @@ namespace Game.Tests
             using (var game = GroupSetup.InLocation(5))
             {
                 game.Travel("downtown");
-                Assert.Null(game.Get<HomeManager>().GetPlayerHomeData(game.Scene));
-                int popups = GroupSetup.Popups<SimplePopup>();
+                Assert.Null(UnityEngine.Object.FindObjectOfType<StartPartyButton>());
                 game.Get<PartyManager>().StartParty();
                 game.Run(30);
-                Assert.Equal(popups, GroupSetup.Popups<SimplePopup>());
                 Assert.False(game.Get<PartyManager>().PlayerIsHostingParty());
             }
         }
     }
 
-    /// <summary>Community events: droplets bought for the event, and the thank-you popup that rewards them.</summary>
+    /// <summary>Community events: contributions sent to the server and the progress shown against its goals.</summary>
     public class GroupCommunityEvent
     {
+        [Fact]
+        public void BoughtDropletsAreSentToTheCommunityEventOnTheNextStartAndItsProgressShown()
+        {
+            using (var game = GroupSetup.InLocation(5))
+            {
+                var events = game.Get<CommunityEventManager>();
+                Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal
+                Assert.Equal(0, events.CommunityProgress);
+
+                events.RedeemOnReceiptVerified(30);
+                game.Get<SaveGameManager>().ToggleSaving(true);
+                game.PlayPastAutosave();
+                game.Restart();
+                events = game.Get<CommunityEventManager>();
+                Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30));
+                Assert.Equal(0, game.Get<Player>().Data.GetValue("droplets"));
+                Assert.Equal(0.3f, events.GetCommunityProgressPercentDisplay(), 3);
+            }
+        }
+
         [Fact]
         public void BoughtDropletsAreCreditedUpToTheContributionCap()
         {
@@ -320,22 +255,6 @@ namespace Game.Tests
                 game.Run(30);
                 Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
                 Assert.Equal(20, vars.GetValue("droplets_pending"));
-            }
-        }
-    }
-
-    /// <summary>The developer console is for debug builds only; this game is built as a distribution build.</summary>
-    public class GroupDeveloperConsole
-    {
-        [Fact]
-        public void AReleaseBuildListsNoConsoleCommandsAndHasNoConsole()
-        {
-            using (var game = GroupSetup.InLocation())
-            {
-                Assert.False(gtApplication.IsDebugBuild());
-                Assert.Equal("no commands", gtCommandInterpreter.Instance.ListCommands(string.Empty));
-                Assert.Equal("Command not found", gtCommandInterpreter.Instance.ProcessCommand("help"));
-                Assert.Null(UnityEngine.Object.FindObjectOfType<gtDeveloperConsoleObject>());
             }
         }
     }

@@ -41,9 +41,14 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<SimplePopup>().Select(p => TitleOf(p)).ToArray();
         }
 
-        static string TitleOf(Component popup)
+        public static string[] SimpleTexts()
         {
-            var field = popup.GetType().GetField("title", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            return UnityEngine.Object.FindObjectsOfType<SimplePopup>().Select(p => TitleOf(p, "message")).ToArray();
+        }
+
+        static string TitleOf(Component popup, string part = "title")
+        {
+            var field = popup.GetType().GetField(part, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             return ((gtUIText)field.GetValue(popup)).text;
         }
 
@@ -53,51 +58,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Creating a krew through the group popup: the name rules, and the create request while the server can't be reached.</summary>
+    /// <summary>Creating a krew through the group popup: the name rules and the cost.</summary>
     public class GroupMoreKrewCreate
     {
-        [Fact]
-        public void AValidKrewNameSendsTheCreateWhichFailsWithoutTheServerShowingTheErrorAndSpendingNothing()
-        {
-            using (var game = GroupSetup.InLocation(5))
-            {
-                var groups = game.Get<GroupManager>();
-                var data = game.Get<Player>().Data;
-                data.SetValue("cash", groups.GroupCreateCashCost + 100);
-                data.SetValue("gems", groups.GroupCreateGemsCost + 10);
-                int cash = data.GetValue("cash"), gems = data.GetValue("gems");
-
-                GroupPopup popup = GroupMoreCreate.Open(game);
-                GroupMoreCreate.Type(popup, "NameKeyboardText", "Star Krew");
-                GroupMoreCreate.Type(popup, "SloganKeyboardText", "we shine");
-                int alerts = GroupSetup.Popups<Alert>();
-                popup.OnSubmitButton();
-                game.Run(5);
-
-                // The confirmation names the krew; confirming it sends the create request.
-                Alert confirm = UnityEngine.Object.FindObjectsOfType<Alert>().Last();
-                Assert.Equal(alerts + 1, GroupSetup.Popups<Alert>());
-                Assert.Equal("Start the public krew Star Krew?", ((gtUIText)typeof(Alert).GetField("text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(confirm)).text);
-                int popups = GroupSetup.Popups<SimplePopup>();
-                confirm.HandlePositiveButtonPressed();
-                Assert.True(GroupRun.Until(game, () => GroupSetup.Popups<SimplePopup>() > popups));
-
-                Assert.Null(groups.JoinedGroup);
-                Assert.Equal(cash, data.GetValue("cash"));
-                Assert.Equal(gems, data.GetValue("gems"));
-                Assert.Equal(0, game.Exceptions);
-
-                // Closing the error reopens the popup with what the player typed.
-                int groupPopups = GroupSetup.Popups<GroupPopup>();
-                game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
-                game.Run(10);
-                Assert.Equal(groupPopups + 1, GroupSetup.Popups<GroupPopup>());
-                GroupPopup reopened = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
-                Assert.Equal("Star Krew", reopened.GetComponentsInChildren<SelectableKeyboardText>(true).First(k => k.gameObject.name == "NameKeyboardText").Text);
-            }
-        }
-
         [Fact]
         public void ATooShortOrProfaneKrewNameIsRefusedBeforeAnyRequest()
         {
@@ -224,31 +187,36 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Group vs group (GvG) events: the krew's queue, status and match leaderboard requests to the game server.</summary>
+    /// <summary>Group vs group (GvG) events: the krew's queue and match leaderboard on the game server stand-in.</summary>
     public class GroupMoreGvg
     {
         [Fact]
-        public void WithoutTheServerAGvgStatusOrLeaderboardRequestReportsAnErrorAndChangesNothing()
+        public void AKrewIsQueuedForTheRunningGvgEventAndItsPartyPointsGiveItsPlacement()
         {
             using (var game = GroupSetup.InLocation(5))
             {
-                string groupId = GroupSetup.SaveInKrewAndRestart(game);
-                Assert.Equal(groupId, game.Get<GroupManager>().JoinedGroup.Id);
-                var gvg = new GvgNetworkLayer();
-                bool queued = false, matched = false, board = false;
-                gvg.OnGroupQueued += t => queued = true;
-                gvg.OnGroupMatched += () => matched = true;
-                gvg.OnLeaderboardResponse += d => board = true;
+                var promos = game.Get<PromoManager>();
+                Assert.True(GroupRun.Until(game, () => promos.GetActiveEventPromo() != null && promos.GvgServer != null));
+                Promo gvg = promos.GetActiveEventPromo();
+                Assert.Equal(PromoEventTypes.Gvg, gvg.PromoEventType);
+                uint? queued = null;
+                promos.GvgServer.OnGroupQueued += t => queued = t;
+                gtSocialGroup krew = GroupSetup.CreateKrew(game, "Clash Krew");
+                Assert.True(GroupRun.Until(game, () => queued != null));   // the promo queues the new krew
 
+                // A party hosted during the event earns the krew its points.
+                game.Travel("home");
+                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
+                System.Threading.Thread.Sleep(1100);   // the server's matchmaking wait
                 var answers = new List<GvgNetworkLayer.GvgServerErrorCode>();
-                gvg.GetGroupStatus("gvg-1", groupId, answers.Add);
-                gvg.QueueGroup("gvg-1", groupId, answers.Add);
-                gvg.GetMatchLeaderboard("gvg-1", groupId, answers.Add);
-                Assert.True(GroupRun.Until(game, () => answers.Count == 3));
+                promos.GvgServer.GetMatchLeaderboard(gvg.GvgEventId, krew.Id, answers.Add);
+                Assert.True(GroupRun.Until(game, () => answers.Count == 1));
 
-                Assert.All(answers, a => Assert.Equal(GvgNetworkLayer.GvgServerErrorCode.UNKNOWN, a));
-                Assert.False(queued || matched || board || gvg.IsFinalWave);
-                Assert.Equal(0, gvg.LeaderboardData.Placement);
+                Assert.Equal(GvgNetworkLayer.GvgServerErrorCode.SUCCESS, answers[0]);
+                Assert.Equal(1, promos.GvgServer.LeaderboardData.Placement);
+                Assert.Equal("1st", promos.GvgServer.GetPlacementString());
+                Assert.True(promos.GvgServer.GetGroupPoints() > 0);
             }
         }
 

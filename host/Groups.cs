@@ -1,0 +1,36 @@
+// The groups area's prefabs and scene parts: the krew Chat screen (its message and avatar lists, keyboard text) and the
+// start-party button that a home able to host a party holds.
+using pellaNo.UI;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void RegisterGroups()
+    {
+        // The Chat screen: the message list (a bubble prefab for members and one for the player, the load-more
+        // button), the avatar list (the chat avatar prefab), the keyboard text the player types into.
+        Component chat = CanvasScreenPrefab(UIManager.GROUP_CHAT_SCREEN, typeof(GroupChatScreen));
+        SetField(chat, "inputField", KeyboardTextField(chat, "inputField"));
+        var messages = NewChild(chat, "chatScrollRect").AddComponent<MessageScroller>();
+        messages.gameObject.AddComponent<RectTransform>();
+        SetField(messages, "scroller", ScrollRectPart(messages, "Scroller"));
+        SetField(messages, "loadMoreButtonPrefab", ListItemPrefab("LoadMoreButton"));
+        SetField(messages, "memberBubblePrefab", ListItemPrefab("MemberBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
+        SetField(messages, "playerBubblePrefab", ListItemPrefab("PlayerBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
+        SetField(chat, "chatScrollRect", messages);
+        var avatars = NewChild(chat, "avatarScrollRect").AddComponent<AvatarScroller>();
+        SetField(avatars, "scroller", ScrollRectPart(avatars, "Scroller"));
+        SetField(avatars, "avatarPrefab", ListItemPrefab("ChatAvatar", typeof(ChatAvatar)).GetComponent<ChatAvatar>());
+        SetField(chat, "avatarScrollRect", avatars);
+        WireParts(chat, 1);
+
+        // A home that can host a party holds the start-party button.
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            HomeManager homes = data != null && GameManager.Instance != null ? GameManager.Instance.GetGtComponent<HomeManager>() : null;
+            HomeManager.PlayerHomeData home = homes != null ? homes.GetPlayerHomeData(data.UniqueId) : null;
+            if (home != null && home.CanHostParty)
+                NewChild(location, "StartPartyButton").AddComponent<StartPartyButton>();
+        });
+    }
+}
