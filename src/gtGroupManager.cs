@@ -137,16 +137,6 @@ public class gtGroupManager : gtComponent
 		}
 	}
 
-	public bool IsInGroup
-	{
-		get { return joinedGroup != null; }
-	}
-
-	public bool IsLeader
-	{
-		get { return joinedGroup != null && joinedGroup.LeaderId == LocalPlayerId; }
-	}
-
 	/// <summary>
 	/// Drops the joined group locally (the server is not told).
 	/// </summary>

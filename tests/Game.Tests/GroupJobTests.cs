@@ -36,6 +36,15 @@ namespace Game.Tests
             return groups.JoinedGroup;
         }
 
+        /// <summary>Plays past the autosave and starts the game again: the chat logs in and the event is picked at the player's level.</summary>
+        public static void Restart(GameSession game)
+        {
+            game.Get<SaveGameManager>().ToggleSaving(true);
+            game.PlayPastAutosave();
+            game.Restart();
+            game.Run(10);
+        }
+
         public static int Popups<T>() where T : UnityEngine.Object
         {
             return UnityEngine.Object.FindObjectsOfType<T>().Length;
@@ -144,6 +153,7 @@ namespace Game.Tests
             using (var game = GroupSetup.InLocation(5))
             {
                 GroupSetup.CreateKrew(game, "Chat Krew");
+                GroupSetup.Restart(game);
                 var chat = game.Get<ChatManager>();
                 Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
                 UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
@@ -210,9 +220,7 @@ namespace Game.Tests
                 Assert.Equal(0, events.CommunityProgress);
 
                 events.RedeemOnReceiptVerified(30);
-                game.Get<SaveGameManager>().ToggleSaving(true);
-                game.PlayPastAutosave();
-                game.Restart();
+                GroupSetup.Restart(game);
                 events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30));
                 Assert.Equal(0, game.Get<Player>().Data.GetValue("droplets"));

@@ -195,6 +195,7 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation(5))
             {
+                GroupSetup.Restart(game);
                 var promos = game.Get<PromoManager>();
                 Assert.True(GroupRun.Until(game, () => promos.GetActiveEventPromo() != null && promos.GvgServer != null));
                 Promo gvg = promos.GetActiveEventPromo();
