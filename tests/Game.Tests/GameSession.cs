@@ -75,6 +75,14 @@ namespace Game.Tests
             Run(30);
         }
 
+        /// <summary>Closes the running event's screen, which opens by itself on arrival, with the back key, as the player does.</summary>
+        public void CloseEventScreen()
+        {
+            if (UnityEngine.Object.FindObjectOfType<PromoScreen>() == null) return;
+            BackKeyManager.Instance.OnBackKey();
+            Run(5);
+        }
+
         /// <summary>Travels to the location of that id and lets the scene come in.</summary>
         public void Travel(string locationId)
         {

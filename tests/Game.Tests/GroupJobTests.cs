@@ -17,6 +17,7 @@ namespace Game.Tests
         {
             var game = new GameSession();
             game.CreatePlayer();
+            game.CloseEventScreen();
             if (level > 1) game.Get<Player>().Data.CurrentLevel = level;
             return game;
         }

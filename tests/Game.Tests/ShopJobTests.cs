@@ -54,8 +54,9 @@ namespace Game.Tests
         public void SpendingGemsInTheRunningEventEarnsItsRewardAtItsCostAndTheProgressIsKept()
         {
             using (ShopSetup.ServerClock())
-            using (var game = PlaySetup.InLocation())
+            using (var game = new GameSession())
             {
+                game.CreatePlayer();
                 // The event's screen opened on arrival (the bottom HUD is hidden in the tutorial): the back key closes
                 // it, and it stays closed (its open delay).
                 var promos = game.Get<PromoManager>();
