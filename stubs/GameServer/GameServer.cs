@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace GameServer
 {
@@ -19,6 +18,8 @@ namespace GameServer
         public string Method;
         /// <summary>The path's parts after the route's prefix (url-decoded).</summary>
         public string[] Parts;
+        /// <summary>The path after the route's prefix as sent (not decoded).</summary>
+        public string Rest;
         public Dictionary<string, string> Query = new Dictionary<string, string>();
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Body = new byte[0];
@@ -90,7 +91,7 @@ namespace GameServer
                 catch (HttpListenerException) when (attempt < 5) { }   // the port was taken meanwhile: another
             }
             server.Reset();
-            Task.Run(server.Serve);
+            new System.Threading.Thread(server.Serve) { IsBackground = true, Name = "GameServer" }.Start();
             return server;
         }
 
@@ -127,14 +128,15 @@ namespace GameServer
             routes.Add(new KeyValuePair<string, Func<Call, Answer>>(prefix, handler));
         }
 
-        async Task Serve()
+        /// <summary>Answers the requests one at a time, on its own thread.</summary>
+        void Serve()
         {
             while (listener.IsListening)
             {
                 HttpListenerContext context;
-                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
+                try { context = listener.GetContext(); }
                 catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException) { return; }
-                _ = Task.Run(() => Handle(context));
+                Handle(context);
             }
         }
 
@@ -158,6 +160,7 @@ namespace GameServer
                     answer = Answer.Error(404, "No such endpoint: " + path);
                 else
                 {
+                    call.Rest = request.Url.AbsolutePath.Substring(route.Key.Length);
                     call.Parts = path.Substring(route.Key.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(WebUtility.UrlDecode).ToArray();
                     try { answer = route.Value(call); }
                     catch (Exception e) when (e is InvalidCastException || e is FormatException || e is KeyNotFoundException || e is NullReferenceException || e is ArgumentException)
