@@ -70,6 +70,8 @@ namespace GameServer
         readonly HttpListener listener = new HttpListener();
         readonly object gate = new object();
         readonly List<KeyValuePair<string, Func<Call, Answer>>> routes = new List<KeyValuePair<string, Func<Call, Answer>>>();
+        /// <summary>The player ids that have sent a request: the players this server knows.</summary>
+        readonly HashSet<string> players = new HashSet<string>();
 
         /// <summary>"http://127.0.0.1:port": what the network manager's server setting gets.</summary>
         public string Address { get; private set; }
@@ -101,6 +103,7 @@ namespace GameServer
             lock (gate)
             {
                 routes.Clear();
+                players.Clear();
                 RegisterCore();
                 RegisterSaves();
                 RegisterMessages();
@@ -155,6 +158,7 @@ namespace GameServer
             Answer answer;
             lock (gate)
             {
+                if (call.PlayerId.Length > 0) players.Add(call.PlayerId);
                 KeyValuePair<string, Func<Call, Answer>> route = routes.FirstOrDefault(r => path.StartsWith(r.Key, StringComparison.Ordinal));
                 if (route.Value == null)
                     answer = Answer.Error(404, "No such endpoint: " + path);
