@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace GameServer
 {
@@ -19,6 +18,8 @@ namespace GameServer
         public string Method;
         /// <summary>The path's parts after the route's prefix (url-decoded).</summary>
         public string[] Parts;
+        /// <summary>The path after the route's prefix as sent (not decoded).</summary>
+        public string Rest;
         public Dictionary<string, string> Query = new Dictionary<string, string>();
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Body = new byte[0];
@@ -69,6 +70,8 @@ namespace GameServer
         readonly HttpListener listener = new HttpListener();
         readonly object gate = new object();
         readonly List<KeyValuePair<string, Func<Call, Answer>>> routes = new List<KeyValuePair<string, Func<Call, Answer>>>();
+        /// <summary>The player ids that have sent a request: the players this server knows.</summary>
+        readonly HashSet<string> players = new HashSet<string>();
 
         /// <summary>"http://127.0.0.1:port": what the network manager's server setting gets.</summary>
         public string Address { get; private set; }
@@ -90,7 +93,7 @@ namespace GameServer
                 catch (HttpListenerException) when (attempt < 5) { }   // the port was taken meanwhile: another
             }
             server.Reset();
-            Task.Run(server.Serve);
+            new System.Threading.Thread(server.Serve) { IsBackground = true, Name = "GameServer" }.Start();
             return server;
         }
 
@@ -100,6 +103,7 @@ namespace GameServer
             lock (gate)
             {
                 routes.Clear();
+                players.Clear();
                 RegisterCore();
                 RegisterSaves();
                 RegisterMessages();
@@ -127,14 +131,15 @@ namespace GameServer
             routes.Add(new KeyValuePair<string, Func<Call, Answer>>(prefix, handler));
         }
 
-        async Task Serve()
+        /// <summary>Answers the requests one at a time, on its own thread.</summary>
+        void Serve()
         {
             while (listener.IsListening)
             {
                 HttpListenerContext context;
-                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
+                try { context = listener.GetContext(); }
                 catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException) { return; }
-                _ = Task.Run(() => Handle(context));
+                Handle(context);
             }
         }
 
@@ -153,11 +158,13 @@ namespace GameServer
             Answer answer;
             lock (gate)
             {
+                if (call.PlayerId.Length > 0) players.Add(call.PlayerId);
                 KeyValuePair<string, Func<Call, Answer>> route = routes.FirstOrDefault(r => path.StartsWith(r.Key, StringComparison.Ordinal));
                 if (route.Value == null)
                     answer = Answer.Error(404, "No such endpoint: " + path);
                 else
                 {
+                    call.Rest = request.Url.AbsolutePath.Substring(route.Key.Length);
                     call.Parts = path.Substring(route.Key.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(WebUtility.UrlDecode).ToArray();
                     try { answer = route.Value(call); }
                     catch (Exception e) when (e is InvalidCastException || e is FormatException || e is KeyNotFoundException || e is NullReferenceException || e is ArgumentException)
