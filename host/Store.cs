@@ -38,6 +38,15 @@ public static partial class Program
             tiers[i] = new PromoProgress.ProgressTier { tierParent = tier, progressFill = NewChild(tier.transform, "Fill").AddComponent<pellaNo.UI.gtImage>(), progressText = NewChild(tier.transform, "Text").AddComponent<pellaNo.UI.gtUIText>() };
         }
         StoreField(progress, "progressTiers", tiers);
+        // The GvG panel's three headers (ranking, wave timer, final wave): each an object with its text(s).
+        var gvg = (Component)StoreField(promos, "gvgPromoUI");
+        foreach (string name in new[] { "rankingHeader", "waveHeader", "finalWaveHeader" })
+        {
+            object header = StoreField(gvg, name);
+            for (System.Type t = header.GetType(); t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo part in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    part.SetValue(header, part.FieldType == typeof(GameObject) ? (object)NewChild(gvg, name) : NewChild(gvg, name + part.Name).AddComponent<pellaNo.UI.gtUIText>());
+        }
 
         // The gacha screen: its gift box card prefab, listed by its scroller, and the placed character.
         SceneReferences[(typeof(GachaScreen), "giftboxPrefab")] = owner => GiftboxCardPrefab();
