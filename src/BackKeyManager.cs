@@ -84,11 +84,6 @@ public class BackKeyManager : MonoBehaviour
 		stack.Remove(obj);
 	}
 
-	public bool IsOnStack(GameObject obj)
-	{
-		return obj != null && stack.Contains(obj);
-	}
-
 	/// <summary>
 	/// Handles a back key press: the top active object leaves the stack and is asked to close.
 	/// Returns false when nothing was there to close.

@@ -6,7 +6,6 @@ public static class Character
 {
 	public static class CharacterSex
 	{
-		public const Player.SexType Girl = Player.SexType.girl;
 		public const Player.SexType Guy = Player.SexType.boy;
 	}
 }

@@ -48,7 +48,6 @@ public class PetOption : MonoBehaviour
 
 	#region Private Variables
 
-	private TaskUIObject taskObject;
 	private gtTaskOption optionData;
 	private FoodBowl.PetOptionDelegate pressedCallback;
 	private FoodBowl.PetOptionDelegate progressCallback;
@@ -63,11 +62,6 @@ public class PetOption : MonoBehaviour
 		get { return optionData; }
 	}
 
-	public TaskUIObject TaskObject
-	{
-		get { return taskObject; }
-	}
-
 	#endregion
 
 	/// <summary>
@@ -76,7 +70,6 @@ public class PetOption : MonoBehaviour
 	/// </summary>
 	public void Setup(TaskUIObject taskObject, gtTaskOption option, FoodBowl.PetOptionDelegate pressedCallback, FoodBowl.PetOptionDelegate progressCallback)
 	{
-		this.taskObject = taskObject;
 		this.optionData = option;
 		this.pressedCallback = pressedCallback;
 		this.progressCallback = progressCallback;

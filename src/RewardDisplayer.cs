@@ -13,16 +13,6 @@ public class RewardDisplayer
 
 	private const string GiftboxPrefix = "giftbox_";
 
-	private readonly List<RewardUIItem> displayedItems = new List<RewardUIItem>();
-
-	/// <summary>
-	/// The rows made by the last DisplayRewards call, in the order of the rewards.
-	/// </summary>
-	public List<RewardUIItem> DisplayedItems
-	{
-		get { return displayedItems; }
-	}
-
 	/// <summary>
 	/// Rewards show as "+amount", costs (showAsReward false) as the plain amount. With clearExisting
 	/// the rows left in the container by an earlier call are removed first. A giftbox reward named
@@ -30,8 +20,6 @@ public class RewardDisplayer
 	/// </summary>
 	public void DisplayRewards(Dictionary<string, int> rewards, Transform container, bool showAsReward, bool clearExisting)
 	{
-		displayedItems.Clear();
-
 		if (rewards == null || container == null)
 		{
 			return;
@@ -82,8 +70,6 @@ public class RewardDisplayer
 			string iconId = reward.Key.StartsWith(GiftboxPrefix) ? "giftbox" : reward.Key;
 			item.SetRewardIcon(iconId);
 			item.RewardText = showAsReward ? string.Format("+{0}", reward.Value) : reward.Value.ToString();
-
-			displayedItems.Add(item);
 		}
 	}
 

@@ -40,21 +40,6 @@ public class SwipeGuide : MonoBehaviour
 	private SceneCamera sceneCamera;
 	private bool finished;
 
-	public Direction StartDirection
-	{
-		get { return startDirection; }
-	}
-
-	public Direction CurrentDirection
-	{
-		get { return currentDirection; }
-	}
-
-	public bool IsFinished
-	{
-		get { return finished; }
-	}
-
 	public void Init(Direction start)
 	{
 		if (start == Direction.None)

@@ -9,7 +9,6 @@ public static class gtCommon
 	/// </summary>
 	public static class RelationshipStatus
 	{
-		public const int BrokenUp = -1;
 		public const int None = 0;
 		public const int Dating = 1;
 	}

@@ -166,7 +166,7 @@ namespace Game.Tests
                 Assert.Empty(projects.ProjectInstances);
 
                 NPC npc = RomanticContact(game);
-                npc.RelationshipStatus = gtCommon.RelationshipStatus.BrokenUp;
+                GameManager.Instance.HandledGameEvent("breakup", new List<object> { npc.UniqueId });
                 projects.StartDate(scene, npc);
                 Assert.Empty(projects.ProjectInstances);
 

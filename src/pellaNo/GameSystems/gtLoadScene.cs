@@ -16,11 +16,6 @@ namespace pellaNo.Objects
 		private bool leftLoadScene;
 		private string shownMessage;
 
-		public bool HasLeftLoadScene
-		{
-			get { return leftLoadScene; }
-		}
-
 		public virtual void Update()
 		{
 			gtGameManager manager = gtGameManager.Instance;

@@ -159,19 +159,6 @@ namespace pellaNo.Objects
 			}
 		}
 
-		/// <summary>
-		/// All entrances of this location, over all markers.
-		/// </summary>
-		public List<gtEntranceData> GetAllEntrances()
-		{
-			List<gtEntranceData> all = new List<gtEntranceData>();
-			foreach (List<gtEntranceData> onMarker in LocationMarkersList.Values)
-			{
-				all.AddRange(onMarker);
-			}
-			return all;
-		}
-
 		public override string ToString()
 		{
 			return string.Format("[gtLocationData {0} ({1})]", UniqueId, assetFileName);

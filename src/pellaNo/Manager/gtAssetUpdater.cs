@@ -31,11 +31,6 @@ namespace pellaNo.Manager
 			get { return neededVideos; }
 		}
 
-		public List<gtBundleDef> LevelPacks
-		{
-			get { return levelPacks; }
-		}
-
 		/// <summary>Folder of the downloaded videos, ending with a slash.</summary>
 		public string FullVideoFolderPath
 		{

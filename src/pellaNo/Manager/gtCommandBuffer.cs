@@ -4,15 +4,12 @@ using System.Collections.Generic;
 namespace pellaNo.Manager
 {
 	/// <summary>
-	/// One command of a command list: its name, its parameters, any other values it was given, and the block of
-	/// commands it opens (run right after it).
-	/// JSON forms: "name p1 p2" (a string), or {"name": "...", "params": [...], "commands": [...], other keys}.
+	/// One command of a command list: its name and the block of commands it opens (run right after it).
+	/// JSON forms: "name ..." (a string: its first word is the name), or {"name": "...", "commands": [...]}.
 	/// </summary>
 	public class gtCommand
 	{
 		private readonly string name;
-		private readonly List<object> parameters = new List<object>();
-		private readonly Dictionary<string, object> data = new Dictionary<string, object>();
 		private readonly List<gtCommand> children = new List<gtCommand>();
 
 		public gtCommand(string name)
@@ -25,48 +22,10 @@ namespace pellaNo.Manager
 			get { return name; }
 		}
 
-		public List<object> Params
-		{
-			get { return parameters; }
-		}
-
-		public Dictionary<string, object> Data
-		{
-			get { return data; }
-		}
-
 		/// <summary>The block this command opens; empty for most commands.</summary>
 		public List<gtCommand> Children
 		{
 			get { return children; }
-		}
-
-		public int ParamCount
-		{
-			get { return parameters.Count; }
-		}
-
-		public string GetParam(int index)
-		{
-			return (index >= 0 && index < parameters.Count && parameters[index] != null) ? Convert.ToString(parameters[index]) : null;
-		}
-
-		public int GetIntParam(int index, int defaultValue = 0)
-		{
-			int value;
-			return int.TryParse(GetParam(index), out value) ? value : defaultValue;
-		}
-
-		public object GetValue(string key)
-		{
-			object value;
-			return data.TryGetValue(key, out value) ? value : null;
-		}
-
-		public string GetString(string key)
-		{
-			object value = GetValue(key);
-			return value != null ? Convert.ToString(value) : null;
 		}
 
 		/// <summary>
@@ -78,16 +37,7 @@ namespace pellaNo.Manager
 			if (line != null)
 			{
 				string[] parts = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-				if (parts.Length == 0)
-				{
-					return null;
-				}
-				gtCommand command = new gtCommand(parts[0]);
-				for (int i = 1; i < parts.Length; i++)
-				{
-					command.parameters.Add(parts[i]);
-				}
-				return command;
+				return parts.Length > 0 ? new gtCommand(parts[0]) : null;
 			}
 
 			Dictionary<string, object> dict = entry as Dictionary<string, object>;
@@ -101,38 +51,19 @@ namespace pellaNo.Manager
 				return null;
 			}
 			gtCommand result = new gtCommand(Convert.ToString(nameValue));
-			foreach (KeyValuePair<string, object> pair in dict)
+			object commands;
+			if (dict.TryGetValue("commands", out commands) && commands is List<object>)
 			{
-				if (pair.Key == "name")
+				foreach (object child in (List<object>)commands)
 				{
-					continue;
-				}
-				if (pair.Key == "params" && pair.Value is List<object>)
-				{
-					result.parameters.AddRange((List<object>)pair.Value);
-				}
-				else if (pair.Key == "commands" && pair.Value is List<object>)
-				{
-					foreach (object child in (List<object>)pair.Value)
+					gtCommand childCommand = FromJson(child);
+					if (childCommand != null)
 					{
-						gtCommand childCommand = FromJson(child);
-						if (childCommand != null)
-						{
-							result.children.Add(childCommand);
-						}
+						result.children.Add(childCommand);
 					}
-				}
-				else
-				{
-					result.data[pair.Key] = pair.Value;
 				}
 			}
 			return result;
-		}
-
-		public override string ToString()
-		{
-			return string.Format("[gtCommand {0} ({1} params)]", name, parameters.Count);
 		}
 	}
 
@@ -158,12 +89,6 @@ namespace pellaNo.Manager
 		}
 
 		private readonly List<Frame> frames = new List<Frame>();
-
-		/// <summary>How many jumps deep the active command is (0 in the list itself, -1 when ended).</summary>
-		public int JumpDepth
-		{
-			get { return frames.Count - 1; }
-		}
 
 		public void Clear()
 		{

@@ -12,8 +12,8 @@ namespace pellaNo.Manager
 {
 	/// <summary>
 	/// A sister game linked by a crossover: the app groups both games share (where each game leaves its player id
-	/// for the other), the other game's web service (which hands out the variables its player has set for
-	/// crossovers), and how to open the other game or its store page.
+	/// for the other), and the other game's web service (which hands out the variables its player has set for
+	/// crossovers).
 	/// On this desktop an app group is a file in the data folder (app_groups/&lt;group&gt;.txt, one key=value a line).
 	/// </summary>
 	public class gtCrossGameData
@@ -30,12 +30,9 @@ namespace pellaNo.Manager
 		private readonly string thisGamePlayerIdAppGroupKey;
 		private readonly string otherGameUrl;
 		private readonly string otherGamePlayerIdAppGroupKey;
-		private readonly string otherGameDeeplinkUrl;
-		private readonly string otherGameDeeplinkUrlRemoteConst;
-		private readonly string otherGameStoreUrl;
-		private readonly string otherGameStoreUrlRemoteConst;
 		private readonly Dictionary<string, string> vars = new Dictionary<string, string>();
 
+		/// <summary>The deeplink and store page arguments go unused: nothing opens the other game.</summary>
 		public gtCrossGameData(int gameId, string appGroupNameSolbetix, string appGroupNameZenmetor, string thisGamePlayerIdAppGroupKey, string otherGameUrl, string otherGamePlayerIdAppGroupKey, string otherGameDeeplinkUrl, string otherGameDeeplinkUrlRemoteConst, string otherGameStoreUrl, string otherGameStoreUrlRemoteConst)
 		{
 			this.gameId = gameId;
@@ -44,15 +41,6 @@ namespace pellaNo.Manager
 			this.thisGamePlayerIdAppGroupKey = thisGamePlayerIdAppGroupKey;
 			this.otherGameUrl = otherGameUrl;
 			this.otherGamePlayerIdAppGroupKey = otherGamePlayerIdAppGroupKey;
-			this.otherGameDeeplinkUrl = otherGameDeeplinkUrl;
-			this.otherGameDeeplinkUrlRemoteConst = otherGameDeeplinkUrlRemoteConst;
-			this.otherGameStoreUrl = otherGameStoreUrl;
-			this.otherGameStoreUrlRemoteConst = otherGameStoreUrlRemoteConst;
-		}
-
-		public int GameId
-		{
-			get { return gameId; }
 		}
 
 		/// <summary>
@@ -69,22 +57,6 @@ namespace pellaNo.Manager
 				}
 				return string.IsNullOrEmpty(id) ? NoPlayerId : id;
 			}
-		}
-
-		/// <summary>
-		/// Address that opens the other game (the remote constant overrides the built-in one).
-		/// </summary>
-		public string DeeplinkUrl
-		{
-			get { return RemoteString(otherGameDeeplinkUrlRemoteConst, otherGameDeeplinkUrl); }
-		}
-
-		/// <summary>
-		/// The other game's store page (the remote constant overrides the built-in one).
-		/// </summary>
-		public string StoreUrl
-		{
-			get { return RemoteString(otherGameStoreUrlRemoteConst, otherGameStoreUrl); }
 		}
 
 		/// <summary>
@@ -167,19 +139,6 @@ namespace pellaNo.Manager
 				vars[pair.Key] = pair.Value != null ? Convert.ToString(pair.Value, System.Globalization.CultureInfo.InvariantCulture) : null;
 			}
 			return true;
-		}
-
-		private static string RemoteString(string remoteConst, string fallback)
-		{
-			if (!string.IsNullOrEmpty(remoteConst) && gtNetworkManager.Exists())
-			{
-				string remote = gtNetworkManager.Instance.RemoteConstantManager.GetAsString(remoteConst);
-				if (!string.IsNullOrEmpty(remote))
-				{
-					return remote;
-				}
-			}
-			return fallback;
 		}
 
 		private static string AppGroupPath(string group)

@@ -75,27 +75,6 @@ namespace pellaNo.Objects
 		/// </summary>
 		public Rect Bounds { get; set; }
 
-		/// <summary>
-		/// True when the local point lies inside Bounds.
-		/// </summary>
-		public bool ContainsLocalPoint(Vector2 localPoint)
-		{
-			return Bounds.Contains(localPoint);
-		}
-
-		public gtMarker OnMarker
-		{
-			get { return onMarker; }
-		}
-
-		/// <summary>
-		/// Whether the attached marker hands its sorting layer and order on to this object.
-		/// </summary>
-		public bool UsesParentSortLayer
-		{
-			get { return useParentSortLayer; }
-		}
-
 		public virtual bool SceneFlipX { get; set; }
 
 		public virtual bool SceneFlipY { get; set; }

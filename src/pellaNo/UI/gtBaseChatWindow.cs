@@ -38,10 +38,6 @@ namespace pellaNo.UI
 
 			public List<Option> Options { get { return options; } }
 
-			public int PageIndex { get { return pageIndex; } }
-
-			public int PageCount { get { return pages.Count; } }
-
 			public Window()
 			{
 			}
@@ -85,21 +81,6 @@ namespace pellaNo.UI
 					pageIndex++;
 				}
 				return GetCurrentPage();
-			}
-
-			/// <summary>
-			/// Goes to the page whose text is pageText (used to reopen a chat where it was left);
-			/// false when no page has that text.
-			/// </summary>
-			public bool GoToPage(string pageText)
-			{
-				int index = pages.IndexOf(pageText);
-				if (index < 0)
-				{
-					return false;
-				}
-				pageIndex = index;
-				return true;
 			}
 		}
 
