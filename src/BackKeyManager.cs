@@ -41,27 +41,6 @@ public class BackKeyManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The objects on the stack, bottom first.
-	/// </summary>
-	public int Count
-	{
-		get
-		{
-			RemoveDestroyed();
-			return stack.Count;
-		}
-	}
-
-	public GameObject Top
-	{
-		get
-		{
-			RemoveDestroyed();
-			return stack.Count > 0 ? stack[stack.Count - 1] : null;
-		}
-	}
-
-	/// <summary>
 	/// Puts the object on top; an object already on the stack moves to the top.
 	/// </summary>
 	public void AddToStack(GameObject obj)

@@ -74,12 +74,6 @@ public class ChatBubble : HeadshotProvider
 	/// </summary>
 	public Vector2 SelfieSize { get { return selfieSize; } }
 
-	public string Message { get { return message; } }
-
-	public string SenderId { get { return senderId; } }
-
-	public gtGluonChat.MessageTypes MessageType { get { return messageType; } }
-
 	/// <summary>
 	/// Fills the bubble. A selfie that is not cached yet is fetched only once the list has slowed
 	/// down (isScrollSlowingDown), so fast scrolling does not start a download per row.

@@ -3,9 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The HUD canvas with the krew chat button: the button shows only while the player is in a group,
-/// and opens the group chat screen. UIManager.ToggleChatHud hides the whole canvas while the chat
-/// screen itself is open.
+/// The HUD canvas with the krew chat button: the button shows only while the player is in a group.
+/// UIManager.ToggleChatHud hides the whole canvas while the chat screen itself is open.
 /// </summary>
 public class ChatHUD : MonoBehaviour
 {
@@ -36,15 +35,5 @@ public class ChatHUD : MonoBehaviour
 				memberCountText.text = count;
 			}
 		}
-	}
-
-	public void OnChatButton()
-	{
-		GroupManager groupManager = GameManager.Instance.GetGtComponent<GroupManager>();
-		if (groupManager == null || groupManager.JoinedGroup == null)
-		{
-			return;
-		}
-		GameManager.Instance.GetGtComponent<UIManager>().OpenScreen(UIManager.GROUP_CHAT_SCREEN, string.Empty, string.Empty);
 	}
 }

@@ -103,8 +103,6 @@ public class ChatWindow : gtBaseChatWindow
 
 	public ProjectManager.ProjectDefinition AuditionProjDef { get; set; }
 
-	public bool IsOpen { get { return isOpen; } }
-
 	void Awake()
 	{
 		canvas = GetComponent<gtCanvas>();

@@ -12,10 +12,6 @@ public class GroupXpSender
 	/// </summary>
 	public uint sentTime;
 
-	public GroupXpSender()
-	{
-	}
-
 	public GroupXpSender(string senderId, int xpAmount, uint sentTime)
 	{
 		this.senderId = senderId;

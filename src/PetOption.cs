@@ -55,15 +55,6 @@ public class PetOption : MonoBehaviour
 
 	#endregion
 
-	#region Public Properties
-
-	public gtTaskOption OptionData
-	{
-		get { return optionData; }
-	}
-
-	#endregion
-
 	/// <summary>
 	/// pressedCallback is the button's own action (feed, or play/cuddle); progressCallback moves the
 	/// task option on. Either may be null.

@@ -21,8 +21,6 @@ public class Player : gtPlayer
 	{
 		girl = 0,
 		boy = 1,
-		FEMALE = girl,
-		Female = girl,
 		MALE = boy,
 		Male = boy
 	}
@@ -32,7 +30,6 @@ public class Player : gtPlayer
 	/// </summary>
 	public enum PlayerSex
 	{
-		Female = SexType.girl,
 		Male = SexType.boy
 	}
 

@@ -27,8 +27,6 @@ public class PromoBundleAnim : MonoBehaviour
 
 	private string currentAnimation = string.Empty;
 
-	public string CurrentAnimation { get { return currentAnimation; } }
-
 	private void Awake()
 	{
 		if (animator == null)

@@ -132,14 +132,6 @@ public class SelfieEngine : gtStaticComponent<SelfieEngine>
 		}
 	}
 
-	public bool IsActive
-	{
-		get
-		{
-			return isActive;
-		}
-	}
-
 	#endregion
 
 	#region gtComponent

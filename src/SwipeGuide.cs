@@ -98,14 +98,6 @@ public class SwipeGuide : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Ends the guide early (a tap on it): the prompt counts as done all the same.
-	/// </summary>
-	public void Dismiss()
-	{
-		Finish();
-	}
-
 	private void ShowDirection(Direction direction)
 	{
 		currentDirection = direction;

@@ -76,14 +76,12 @@ namespace Game.Tests
                 Assert.Equal(root.text[0], ChatSetup.BubbleText(window));
 
                 window.OnBubbleClick();
-                Assert.True(window.IsOpen);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 List<ChatUIOption> options = ChatSetup.Options(window);
                 Assert.Equal(root.options.Select(o => o.text), options.Select(o => o.OptionText.text));
 
                 ChatSetup.Pick(game, options[0]);
                 Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
-                Assert.False(window.IsOpen);
                 Assert.Null(game.Get<QuestManager>().ActiveChat);
                 Assert.Empty(ChatSetup.Options(window));
                 // Its requirement is no longer met: the character has nothing more to say.
@@ -109,13 +107,13 @@ namespace Game.Tests
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Factory(game, Anchor));
                 window.OnBubbleClick();
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
-                Assert.True(window.IsOpen);
+                Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(next.text[0], ChatSetup.BubbleText(window));
                 Assert.Equal(next.options[0].text, Assert.Single(ChatSetup.Options(window)).OptionText.text);
                 Assert.Equal(0, game.Get<VariableTable>().GetValue(change.variableName));
 
                 ChatSetup.Pick(game, ChatSetup.Options(window)[0]);
-                Assert.False(window.IsOpen);
+                Assert.Null(game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
             }
         }

@@ -161,15 +161,14 @@ namespace Game.Tests
             return game;
         }
 
-        /// <summary>Taps the food bowl and then its feed option; returns the option's data.</summary>
+        /// <summary>Taps the food bowl and then its one option (a hungry pet is offered only feed); returns the feed option's data.</summary>
         static gtTaskOption Feed(GameSession game)
         {
             UnityEngine.Object.FindObjectOfType<FoodBowl>().OnClick();
             game.Run(30);
-            var option = UnityEngine.Object.FindObjectsOfType<PetOption>().Single(o => o.OptionData != null && o.OptionData.Text == "feed");
-            option.OnClick();
+            UnityEngine.Object.FindObjectsOfType<PetOption>().Single().OnClick();
             game.Run(30);
-            return option.OptionData;
+            return game.Get<TaskManager>().GetTaskById("dog_01").Definition.TaskOptions.Single(o => o.Text == "feed");
         }
 
         [Fact]

@@ -126,11 +126,6 @@ namespace pellaNo.Objects
 			set { dirty = value; }
 		}
 
-		public bool Contains(string key)
-		{
-			return data.ContainsKey(key);
-		}
-
 		/// <summary>
 		/// The saved value of that name; null when there is none.
 		/// </summary>

@@ -56,20 +56,6 @@ namespace pellaNo.Manager
 			get { return updater; }
 		}
 
-		public bool IsCheckingForUpdates
-		{
-			get { return isCheckingForUpdates; }
-		}
-
-		/// <summary>
-		/// False when no server address was set: requests then fail as when the server can't be reached, and the soft
-		/// update check finds nothing to update.
-		/// </summary>
-		public bool HasServer
-		{
-			get { return hasUpdateServer; }
-		}
-
 		protected override void OnAwake()
 		{
 			base.OnAwake();

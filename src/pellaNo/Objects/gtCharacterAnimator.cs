@@ -9,12 +9,6 @@ namespace pellaNo.Objects
 	public class gtCharacterAnimator : MonoBehaviour
 	{
 		private Animator animator;
-		private string currentAnimation = string.Empty;
-
-		public string CurrentAnimation
-		{
-			get { return currentAnimation; }
-		}
 
 		private void Awake()
 		{
@@ -43,7 +37,6 @@ namespace pellaNo.Objects
 			}
 
 			animator.Play(animName);
-			currentAnimation = animName;
 			return true;
 		}
 	}

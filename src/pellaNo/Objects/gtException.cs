@@ -9,11 +9,6 @@ namespace pellaNo.Objects
 	{
 		private readonly gtErrorCode errorCode;
 
-		public gtErrorCode ErrorCode
-		{
-			get { return errorCode; }
-		}
-
 		public gtException(string message)
 			: this(message, gtErrorCode.BadOperation)
 		{
@@ -21,12 +16,6 @@ namespace pellaNo.Objects
 
 		public gtException(string message, gtErrorCode errorCode)
 			: base(message)
-		{
-			this.errorCode = errorCode;
-		}
-
-		public gtException(string message, gtErrorCode errorCode, Exception innerException)
-			: base(message, innerException)
 		{
 			this.errorCode = errorCode;
 		}
@@ -42,11 +31,6 @@ namespace pellaNo.Objects
 	/// </summary>
 	public class gtTweenException : gtException
 	{
-		public gtTweenException(string message)
-			: base(message)
-		{
-		}
-
 		public gtTweenException(string message, gtErrorCode errorCode)
 			: base(message, errorCode)
 		{

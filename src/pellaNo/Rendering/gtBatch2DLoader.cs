@@ -18,15 +18,6 @@ namespace pellaNo.Rendering
 		public Batch2DSpriteEntry()
 		{
 		}
-
-		public Batch2DSpriteEntry(int x, int y, int width, int height, int dataHash)
-		{
-			this.x = x;
-			this.y = y;
-			this.width = width;
-			this.height = height;
-			this.dataHash = dataHash;
-		}
 	}
 
 	/// <summary>

@@ -17,14 +17,6 @@ namespace pellaNo
 			Scale(tex, newWidth, newHeight, true);
 		}
 
-		/// <summary>
-		/// Resamples by taking the nearest source pixel.
-		/// </summary>
-		public static void Point(Texture2D tex, int newWidth, int newHeight)
-		{
-			Scale(tex, newWidth, newHeight, false);
-		}
-
 		private static void Scale(Texture2D tex, int newWidth, int newHeight, bool useBilinear)
 		{
 			if (tex == null || newWidth <= 0 || newHeight <= 0)

@@ -14,7 +14,6 @@ namespace pellaNo.Web
 		private readonly Dictionary<string, string> headers;
 		private readonly gtWebError error;
 		private readonly string statusString;
-		private readonly float time;
 		private readonly object userData;
 		private readonly int statusCode;
 
@@ -24,7 +23,6 @@ namespace pellaNo.Web
 			this.headers = headers ?? new Dictionary<string, string>();
 			this.error = error;
 			this.statusString = statusString;
-			this.time = time;
 			this.userData = userData;
 			this.statusCode = (request != null && request.isDone) ? ParseStatusCode(this.headers) : 0;
 		}
@@ -53,11 +51,6 @@ namespace pellaNo.Web
 			get { return error; }
 		}
 
-		public Dictionary<string, string> Headers
-		{
-			get { return headers; }
-		}
-
 		public WWW WWWRequest
 		{
 			get { return request; }
@@ -66,12 +59,6 @@ namespace pellaNo.Web
 		public object UserData
 		{
 			get { return userData; }
-		}
-
-		/// <summary>Seconds from sending to the answer.</summary>
-		public float Time
-		{
-			get { return time; }
 		}
 
 		public bool Succeeded
@@ -148,11 +135,6 @@ namespace pellaNo.Web
 		public gtResponseStatus(gtErrorCode code)
 		{
 			this.code = code;
-		}
-
-		public gtErrorCode Code
-		{
-			get { return code; }
 		}
 
 		public static implicit operator gtResponseStatus(gtErrorCode code)
