@@ -41,11 +41,6 @@ namespace pellaNo.Rendering
 
 		public string fileName = string.Empty;
 
-		public bool HasUnscaledSprites()
-		{
-			return (flags & Batch2DFlags.UnscaledSprites) != 0;
-		}
-
 		/// <summary>
 		/// Loads the layout from the blb2 file for the given atlas; null when the file is missing,
 		/// is not a blb2 file of this version, or is cut short.
