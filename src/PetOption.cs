@@ -48,25 +48,10 @@ public class PetOption : MonoBehaviour
 
 	#region Private Variables
 
-	private TaskUIObject taskObject;
 	private gtTaskOption optionData;
 	private FoodBowl.PetOptionDelegate pressedCallback;
 	private FoodBowl.PetOptionDelegate progressCallback;
 	private bool initialized;
-
-	#endregion
-
-	#region Public Properties
-
-	public gtTaskOption OptionData
-	{
-		get { return optionData; }
-	}
-
-	public TaskUIObject TaskObject
-	{
-		get { return taskObject; }
-	}
 
 	#endregion
 
@@ -76,7 +61,6 @@ public class PetOption : MonoBehaviour
 	/// </summary>
 	public void Setup(TaskUIObject taskObject, gtTaskOption option, FoodBowl.PetOptionDelegate pressedCallback, FoodBowl.PetOptionDelegate progressCallback)
 	{
-		this.taskObject = taskObject;
 		this.optionData = option;
 		this.pressedCallback = pressedCallback;
 		this.progressCallback = progressCallback;

@@ -40,21 +40,6 @@ public class SwipeGuide : MonoBehaviour
 	private SceneCamera sceneCamera;
 	private bool finished;
 
-	public Direction StartDirection
-	{
-		get { return startDirection; }
-	}
-
-	public Direction CurrentDirection
-	{
-		get { return currentDirection; }
-	}
-
-	public bool IsFinished
-	{
-		get { return finished; }
-	}
-
 	public void Init(Direction start)
 	{
 		if (start == Direction.None)
@@ -111,14 +96,6 @@ public class SwipeGuide : MonoBehaviour
 				Finish();
 			}
 		}
-	}
-
-	/// <summary>
-	/// Ends the guide early (a tap on it): the prompt counts as done all the same.
-	/// </summary>
-	public void Dismiss()
-	{
-		Finish();
 	}
 
 	private void ShowDirection(Direction direction)

@@ -83,14 +83,12 @@ namespace Game.Tests
                 Assert.Equal(root.text[0], ChatSetup.BubbleText(window));
 
                 window.OnBubbleClick();
-                Assert.True(window.IsOpen);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 List<ChatUIOption> options = ChatSetup.Options(window);
                 Assert.Equal(root.options.Select(o => o.text), options.Select(o => o.OptionText.text));
 
                 ChatSetup.Pick(game, options[0]);
                 Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
-                Assert.False(window.IsOpen);
                 Assert.Null(game.Get<QuestManager>().ActiveChat);
                 Assert.Empty(ChatSetup.Options(window));
                 // Its requirement is no longer met: the character has nothing more to say.
@@ -118,13 +116,13 @@ namespace Game.Tests
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
                 window.OnBubbleClick();
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
-                Assert.True(window.IsOpen);
+                Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(next.text[0], ChatSetup.BubbleText(window));
                 Assert.Equal(next.options[0].text, Assert.Single(ChatSetup.Options(window)).OptionText.text);
                 Assert.Equal(0, game.Get<VariableTable>().GetValue(change.variableName));
 
                 ChatSetup.Pick(game, ChatSetup.Options(window)[0]);
-                Assert.False(window.IsOpen);
+                Assert.Null(game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(change.variableValue, game.Get<VariableTable>().GetValue(change.variableName));
             }
         }
@@ -146,9 +144,9 @@ namespace Game.Tests
                 Assert.Equal(cost.costValue.ToString(), option.energyBacking.costText.text);
                 ChatSetup.Pick(game, option);
 
-                // The not-enough (or energy offer) popup, which closes the chat as every popup does.
-                Assert.True(UnityEngine.Object.FindObjectOfType<NotEnoughPopup>() != null || UnityEngine.Object.FindObjectOfType<CVAPopup>() != null);
-                Assert.False(window.IsOpen);
+                // The energy offer (the data's "get more" offer for energy), which closes the chat as every popup does.
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CVAPopup>());
+                Assert.Null(game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(0, game.Get<VariableTable>().GetValue("chat_agent_hello_done"));
                 Assert.Equal(cost.costValue - 1, data.Energy);
             }
@@ -200,7 +198,7 @@ namespace Game.Tests
                 Assert.Empty(projects.ProjectInstances);
 
                 NPC npc = RomanticContact(game);
-                npc.RelationshipStatus = gtCommon.RelationshipStatus.BrokenUp;
+                GameManager.Instance.HandledGameEvent("breakup", new List<object> { npc.UniqueId });
                 projects.StartDate(scene, npc);
                 Assert.Empty(projects.ProjectInstances);
 

@@ -53,11 +53,6 @@ namespace pellaNo.Manager
 			get { return updater; }
 		}
 
-		public bool IsCheckingForUpdates
-		{
-			get { return isCheckingForUpdates; }
-		}
-
 		/// <summary>
 		/// The server of this build type.
 		/// </summary>

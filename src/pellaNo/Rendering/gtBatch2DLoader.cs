@@ -18,15 +18,6 @@ namespace pellaNo.Rendering
 		public Batch2DSpriteEntry()
 		{
 		}
-
-		public Batch2DSpriteEntry(int x, int y, int width, int height, int dataHash)
-		{
-			this.x = x;
-			this.y = y;
-			this.width = width;
-			this.height = height;
-			this.dataHash = dataHash;
-		}
 	}
 
 	/// <summary>
@@ -49,11 +40,6 @@ namespace pellaNo.Rendering
 		public int flags = Batch2DFlags.None;
 
 		public string fileName = string.Empty;
-
-		public bool HasUnscaledSprites()
-		{
-			return (flags & Batch2DFlags.UnscaledSprites) != 0;
-		}
 
 		/// <summary>
 		/// Loads the layout from the blb2 file for the given atlas; null when the file is missing,
