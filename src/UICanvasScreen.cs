@@ -25,24 +25,6 @@ public abstract class UICanvasScreen : gtUIScreen
 	private bool isOpenAnimFinished;
 	private bool isShuttingDown;
 
-	/// <summary>
-	/// The canvas the screen was opened on.
-	/// </summary>
-	public gtCanvas ScreenCanvas
-	{
-		get { return screenCanvas; }
-	}
-
-	public bool IsOpenAnimFinished
-	{
-		get { return isOpenAnimFinished; }
-	}
-
-	public bool IsShuttingDown
-	{
-		get { return isShuttingDown; }
-	}
-
 	protected override void Awake()
 	{
 		if (tweenerAnimationCurves == null)

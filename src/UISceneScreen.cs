@@ -12,14 +12,6 @@ public abstract class UISceneScreen : gtUIScreen
 	private UIManager uiManager;
 	private string openCanvasScreenName;
 
-	/// <summary>
-	/// The canvas screen open over this screen, or null.
-	/// </summary>
-	public string OpenCanvasScreenName
-	{
-		get { return openCanvasScreenName; }
-	}
-
 	protected override void Start()
 	{
 		base.Start();
