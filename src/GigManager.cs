@@ -122,7 +122,7 @@ public class GigManager: gtComponent
         ProjectManager projMgr = GameManager.Instance.GetGtComponent<ProjectManager>();
         ProjectManager.ProjectInstance projInstance = null;
         if (sceneData != null)
-            projInstance = projMgr.GetProjectInstance(sceneData.ProjectName);
+            projInstance = projMgr.GetProjectInstance(sceneData);
 
         // check if this is an active gig project (just to be sure)
         if (projInstance != null && projInstance.ProjectDefinition.Name == activeGroupGig.ProjectName)

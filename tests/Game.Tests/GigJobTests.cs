@@ -38,50 +38,77 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Gigs: a group gig is created by the game server (gig_create) and only runs on its replies; with the server out of
-    /// reach the start is refused with a popup and no gig is left behind.
+    /// Gigs: started from the Contacts screen's gig button through the gig start popup and created by the game server;
+    /// run in its project's scene, where an option of its task is claimed and completed through the server; at its
+    /// role's target the server ends it and the player is paid: the option's rewards, then the complete popup's.
     /// </summary>
-    public class GigStartOffline
+    public class GigJob
     {
         [Fact]
-        public void StartingAGigWithoutTheServerIsRefusedWithAPopupTheStartPopupStaysAndNothingChanges()
+        public void AGigStartedThroughItsPopupRunsInItsSceneAndPaysThePlayer()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = GroupSetup.InLocation())
             {
+                int exceptions = game.Exceptions;
                 var gigs = game.Get<GigManager>();
+                var projects = game.Get<ProjectManager>();
                 var data = game.Get<Player>().Data;
-                int cash = data.GetValue("cash"), gems = data.GetValue("gems"), energy = data.Energy;
-                string scene = game.Scene;
-
-                game.Get<PopupManager>().PopupGigStart("krew-1", null);
+                game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
+                GroupSetup.CreateKrew(game, "Beach Crew");
+                // The gig button's explanation popup leads to the gig start popup.
+                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
                 game.Run(5);
-                GigStartPopup popup = UnityEngine.Object.FindObjectOfType<GigStartPopup>();
-                Assert.NotNull(popup);
+                UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
+                game.Run(5);
+                UnityEngine.Object.FindObjectOfType<GigStartPopup>().OnOkButtonClicked();
+                Assert.True(GroupRun.Until(game, () => game.Scene == "Feed"));
+                GroupGig gig = gigs.ActiveGroupGig;
+                Assert.Equal(game.Get<Player>().PlayerId, Assert.Single(gig.Members));
+                var instance = Assert.Single(projects.ProjectInstances);
 
-                // The request to create the gig finds no server: the start is refused at once.
-                popup.OnOkButtonClicked();
+                // Back home, then through its exit to downtown, the gig project's scene.
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(30);
+                UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == "exit_marker").OnNavButtonClicked();
+                game.Run(30);
+                Assert.True(gigs.InProjectScene);
+
+                // The first click claims an option on the server, the second completes it.
+                data.Energy = 10;
+                int cash = data.GetValue("cash");
+                UnityEngine.Object.FindObjectOfType<GigTask>().GetComponentInChildren<TaskUIObject>(true).OpenTaskOptions();
+                game.Run(5);
+                TaskOptionUIObject option = UnityEngine.Object.FindObjectsOfType<TaskOptionUIObject>().First(o => o.OptionData != null);
+                option.ClickOption();
+                Assert.True(GroupRun.Until(game, () => gig.AssignedTasks.Count == 1));
+                game.Run(10);   // the option's progress animation
+                option.ClickOption();
+                Assert.True(GroupRun.Until(game, () => gigs.ActiveGroupGig == null));
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(8, data.Energy);
+                Assert.Equal(cash + TasksSetup.Reward(option.OptionData, "cash"), data.GetValue("cash"));
+                Assert.Equal(instance.ProjectRole.TargetPerformance, instance.Progress);
+                Assert.Empty(projects.ProjectInstances);
+
+                cash = data.GetValue("cash");
+                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
                 game.Run(60);
-
-                Assert.Null(gigs.ActiveGroupGig);
-                Assert.Contains(GigSetup.SimplePopupTexts(), t => t.Contains("unable to be started"));
-                Assert.True(UnityEngine.Object.FindObjectOfType<GigStartPopup>() != null);
-                Assert.Equal(scene, game.Scene);
-                Assert.Equal(cash, data.GetValue("cash"));
-                Assert.Equal(gems, data.GetValue("gems"));
-                Assert.Equal(energy, data.Energy);
-                Assert.Equal(0, game.Exceptions);
+                TasksSetup.CollectDrops(game);
+                var reward = instance.ProjectRole.ProjectRewards.Find(r => r.Name == "cash");
+                Assert.InRange(data.GetValue("cash") - cash, (int)reward.Min, (int)reward.Max);
+                Assert.Equal(exceptions, game.Exceptions);
             }
         }
     }
 
     /// <summary>
-    /// Gigs: a gig saved in progress is checked with the server on the next start; when the server can't be reached the
-    /// gig is ended without a cooldown, and a task the player finished but the server never counted pays locally, once.
+    /// Gigs: a gig saved in progress is checked with the server on the next start; when the server doesn't know it the
+    /// gig is ended without a cooldown, and an option the player finished but the server never counted pays locally, once.
     /// </summary>
-    public class GigSavedGigOffline
+    public class GigSavedGigUnknown
     {
         [Fact]
-        public void ASavedGigIsEndedOnTheNextStartWithoutTheServerAndItsFinishedTaskPaysOnce()
+        public void ASavedGigTheServerDoesNotKnowIsEndedOnTheNextStartAndItsFinishedOptionPaysOnce()
         {
             using (var game = PlaySetup.InLocation())
             {
@@ -94,7 +121,7 @@ namespace Game.Tests
                 // As OnTaskOptionCompleted keeps a finished option until the server confirms it.
                 file.AddToSave("pending_completes", new Dictionary<string, object>
                 {
-                    { "cafe_task;0", new Dictionary<string, object> { { "rewards", "cash=10;project=5" }, { "costs", "energy=2" } } }
+                    { "beach_setup;0", new Dictionary<string, object> { { "rewards", "project=100;cash=10" }, { "costs", "energy=1" } } }
                 });
                 game.RegisterSave(file);
                 game.Get<SaveGameManager>().ToggleSaving(true);
@@ -102,8 +129,7 @@ namespace Game.Tests
                 game.PlayPastAutosave();
 
                 game.Restart();
-                game.Run(10);
-                Assert.Null(game.Get<GigManager>().ActiveGroupGig);
+                Assert.True(GroupRun.Until(game, () => game.Get<GigManager>().ActiveGroupGig == null));
                 Assert.Equal(cash + 10, game.Get<Player>().Data.GetValue("cash"));
                 Assert.True(game.Get<GigManager>().CanStartNewGig());
                 Assert.Empty(GigSetup.SimplePopupTexts());
