@@ -46,7 +46,7 @@ namespace GameServer
             Route("/gig_create", call =>
             {
                 var def = (Dictionary<string, object>)call.Json()["gig_def"];
-                if (krews == null || !krews.ContainsKey(Convert.ToString(def["group_id"]))) return Answer.Error(404, "No such krew");
+                if (!krews.ContainsKey(Convert.ToString(def["group_id"]))) return Answer.Error(404, "No such krew");
                 var gig = new Gig
                 {
                     Id = "gig-" + Guid.NewGuid().ToString("N").Substring(0, 12), ProjectName = (string)def["project_name"], StartTime = Now(),
