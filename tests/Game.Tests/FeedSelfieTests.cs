@@ -38,6 +38,38 @@ namespace Game.Tests
                 Assert.Equal(0, game.Exceptions);
             }
         }
+        [Fact]
+        public void AFriendsPostInTheFeedIsLikedOnTheServerAndComesBackLiked()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                // A friend's selfie post, sent by the game's post upload as on the friend's device (this game with the
+                // friend's id).
+                var player = game.Get<Player>();
+                string me = player.PlayerId;
+                player.PlayerId = "friend-7";
+                bool posted = false;
+                SocialNetworkLayer.GetNetworkLayerGameObject().MakePost("friend-7", new SocialPostData { PostText = "Gig tonight", LifeTime = 3600 }, new Texture2D(8, 8).EncodeToPNG(), p => posted = p != null);
+                Assert.True(PeopleSetup.RunUntil(() => posted));
+                player.PlayerId = me;
+
+                // Opening the feed fetches the global feed from the server.
+                game.Get<UIManager>().OpenScreen(UIManager.FEED_SCREEN);
+                SocialPost post = null;
+                Assert.True(PeopleSetup.RunUntil(() => (post = Object.FindObjectsOfType<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.PostText == "Gig tonight")) != null));
+                game.Run(2);
+                Assert.Equal(SocialPostData.PostTypes.FriendPost, post.PostData.PostType);
+                post.OnClickLike();
+                // The like button is taken only when the server's answer has the post liked.
+                var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
+                Assert.True(PeopleSetup.RunUntil(() => !like.interactable));
+                Assert.True(like.isOn);
+                // Its selfie comes from the server's images.
+                Assert.True(PeopleSetup.RunUntil(() => post.PostImage != null && post.PostImage.width == 8));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
         /// <summary>An NPC's post, as a quest's post event makes it: announced in the tray with its author's headshot.</summary>
         static SocialPostNotification PostByAgent(GameSession game)
         {

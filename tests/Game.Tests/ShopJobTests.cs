@@ -280,31 +280,64 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Gifts the first locked item to that friend, as the customization screen does when the player gifts a friend
+        /// the chosen clothes; plays until the game answers with its "sent" popup or its "try again" alert.
+        /// </summary>
+        static StoreItem GiftTo(GameSession game, Friend friend, System.Action sent)
+        {
+            var gifting = game.Get<GiftingEngine>();
+            var player = game.Get<Player>();
+            StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l).First(i => !player.CustomizationHandler.IsItemUnlocked(i.Name));
+            gifting.OnGiftSent = () => sent();
+            gifting.CustCharType = GiftingEngine.CharacterType.Friend;
+            gifting.CustFriend = friend;
+            gifting.SendGiftedItems(new[] { item.Name }, new Dictionary<string, string>(), new Dictionary<string, string>());
+            Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<Alert>() != null || Object.FindObjectOfType<SimplePopup>() != null));
+            game.Run(3);
+            return item;
+        }
+
         [Fact]
-        public void AGiftToAFriendThatTheServerNeverGetsReportsTheFailureAndUnlocksNothing()
+        public void AGiftToAFriendGoesToTheServerAndThePlayerIsToldItWasSent()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var gifting = game.Get<GiftingEngine>();
+                // The friend's device has sent its profile, so the server knows the friend; the player gets it from there.
                 var player = game.Get<Player>();
-                StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l).First(i => !player.CustomizationHandler.IsItemUnlocked(i.Name));
-                bool done = false;
-                gifting.OnGiftSent = () => done = true;
-                // As the customization screen does when the player gifts a friend the chosen clothes.
-                gifting.CustCharType = GiftingEngine.CharacterType.Friend;
-                gifting.CustFriend = new Friend("friend-1", "Fran", "fran", 0, 1, null, 0, Player.SexType.girl, 0, 0);
-                gifting.SendGiftedItems(new[] { item.Name }, new Dictionary<string, string>(), new Dictionary<string, string>());
-                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<Alert>() != null || Object.FindObjectOfType<SimplePopup>() != null));
-                game.Run(3);
+                string me = player.PlayerId;
+                player.PlayerId = "friend-7";
+                player.SaveFriendRecord();
+                player.PlayerId = me;
+                Friend friend = null;
+                game.Get<SocialManager>().GetFriendFromServer("friend-7", (f, data) => friend = f);
+                Assert.True(PeopleSetup.RunUntil(() => friend != null));
 
-                // The server can't be reached: the "try again / cancel" alert, not the "sent" popup.
-                Assert.Null(Object.FindObjectOfType<SimplePopup>());
-                Alert alert = Object.FindObjectOfType<Alert>();
-                Assert.NotNull(alert);
-                alert.HandleNegativeButtonPressed();
+                bool done = false;
+                StoreItem item = GiftTo(game, friend, () => done = true);
+                Assert.Null(Object.FindObjectOfType<Alert>());
+                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
                 game.Run(3);
                 Assert.True(done);
+                // The gift is the friend's: nothing unlocks here.
                 Assert.False(player.CustomizationHandler.IsItemUnlocked(item.Name));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AGiftToAPlayerTheServerDoesntKnowReportsTheFailure()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                bool done = false;
+                GiftTo(game, new Friend("friend-1", "Fran", "fran", 0, 1, null, 0, Player.SexType.girl, 0, 0), () => done = true);
+
+                // The server answers that it has no such player: the "try again / cancel" alert, not the "sent" popup.
+                Assert.Null(Object.FindObjectOfType<SimplePopup>());
+                Object.FindObjectOfType<Alert>().HandleNegativeButtonPressed();
+                game.Run(3);
+                Assert.True(done);
                 Assert.Equal(0, game.Exceptions);
             }
         }
