@@ -186,14 +186,17 @@ namespace Game.Tests
 
                 social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
                 Assert.NotNull(shown);
-                Assert.Contains(shown, p => p.PostText == "Hello fans" && p.AuthorId == game.Get<Player>().PlayerId);
-                Assert.Equal(100, fame.PlayerFame);
+                var post = (LocalPostData)shown.Single(p => p.PostText == "Hello fans" && p.AuthorId == game.Get<Player>().PlayerId);
+                // The post pays its 100 fame, and more when a rival NPC likes it at once (a chance the game rolls).
+                double paid = post.PostFameInfo.fameAwarded;
+                Assert.True(paid >= 100);
+                Assert.Equal(paid, fame.PlayerFame);
 
                 game.Get<SaveGameManager>().TriggerSave(true, false, false);
                 game.Run(5);
                 game.Restart();
                 Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == "Hello fans");
-                Assert.Equal(100, game.Get<FameManager>().PlayerFame);
+                Assert.Equal(paid, game.Get<FameManager>().PlayerFame);
             }
         }
     }
