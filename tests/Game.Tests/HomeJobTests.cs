@@ -218,11 +218,11 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>NPC homes: a romantic and a professional contact each get an NPC home, and a visit goes there.</summary>
+    /// <summary>NPC homes: a romantic and a professional contact each get an NPC home, and its travel button's option goes there.</summary>
     public class HomeNpcVisit
     {
         [Fact]
-        public void EachKindOfContactHasAnNpcHomeAndAVisitGoesThereAsThatNpcsHome()
+        public void EachKindOfContactHasAnNpcHomeAndItsPlaceOptionOnTheTravelButtonGoesThere()
         {
             using (var game = PlaySetup.InLocation())
             {
@@ -238,12 +238,21 @@ namespace Game.Tests
                 Assert.True(homes.SceneIsNPCHome(romantic.HomeLocationId));
                 Assert.False(homes.IsOwnableHome(romantic.HomeLocationId));
                 Assert.Equal(romantic.HomeLocationId, professional.HomeLocationId);
+                // Close enough to visit: each is listed on the travel button at its home's entrance.
+                romantic.RelationshipLevelUp(npcs.minRelLevelToVisit);
+                professional.RelationshipLevelUp(npcs.minRelLevelToVisit);
+                game.Travel("downtown");
 
-                // What the entrance list's "<name>'s place" option does when tapped.
-                homes.GoToNpcHomeScene(professional, game.Get<SceneManager>().GetLocationDataFromLocationId(professional.HomeLocationId));
+                UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == "apartment_marker").OnNavButtonClicked();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<EntranceUIObject>().Single(o => PlaySetup.GetField(o, "homeNpc") == professional && o.optionText.text == professional.FirstName + "'s place").ClickOption();
                 game.Run(30);
                 Assert.Equal(professional.HomeLocationId, game.Scene);
                 Assert.Equal(professional.UniqueId, game.Get<VariableTable>().GetString("npc_home"));
+                // The NPC stands in its home, at the first chat marker, with its chat.
+                var host = UnityEngine.Object.FindObjectsOfType<CharacterFactory>().Single(f => f.MarkerName == "_chat0_marker");
+                Assert.Equal(professional.UniqueId, host.NPCUniqueId);
+                Assert.NotNull(host.DisplayedCharacter);
                 Assert.Equal(0, game.Exceptions);
             }
         }
