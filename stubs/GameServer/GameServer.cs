@@ -111,6 +111,7 @@ namespace GameServer
                 RegisterImages();
                 RegisterGigs();
                 RegisterGroups();
+                RegisterCrossover();
                 // The longest prefix is tried first.
                 routes.Sort((a, b) => b.Key.Length.CompareTo(a.Key.Length));
             }

@@ -126,13 +126,13 @@ namespace Game.Tests
             return (string)typeof(CrossoverManager).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetRawConstantValue();
         }
 
-        /// <summary>The crossover as this game sets it up (CrossoverManager.AddAllCrossovers), or as the sister game sets up its side.</summary>
-        static gtCrossGameData Side(bool thisGame)
+        /// <summary>The crossover as this game sets it up (CrossoverManager.AddAllCrossovers), or as the sister game sets up its side (with this game's server).</summary>
+        static gtCrossGameData Side(bool thisGame, string thisGameServer = null)
         {
             string mine = thisGame ? Const("KNK_PlayerIdAppGroupKey") : Const("KKH_PlayerIdAppGroupKey");
             string other = thisGame ? Const("KKH_PlayerIdAppGroupKey") : Const("KNK_PlayerIdAppGroupKey");
             return new gtCrossGameData(CrossoverManager.CrossoverGame_KKH, Const("KKH_AppGroup_Solbetix"), Const("KKH_AppGroup_Zenmetor"), mine,
-                Const("KKH_Url"), other, Const("KKH_DeeplinkUrl"), Const("KKH_DeeplinkUrlRemoteConst"), Const("KKH_StoreUrl"), Const("KKH_StoreUrlRemoteConst"));
+                thisGame ? Const("KKH_Url") : thisGameServer, other, Const("KKH_DeeplinkUrl"), Const("KKH_DeeplinkUrlRemoteConst"), Const("KKH_StoreUrl"), Const("KKH_StoreUrlRemoteConst"));
         }
 
         [Fact]
@@ -157,6 +157,33 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => fetched != null));
                 Assert.False(fetched);
                 Assert.Null(here.GetVar("promo_shown"));
+            }
+        }
+
+        [Fact]
+        public void WithCrossoverOnFromTheServerTheIdAndLevelAreLeftForTheSisterGameAndWithoutItNoOfferOrRewardComes()
+        {
+            using (var game = TasksSetup.Downtown())
+            {
+                var crossover = game.Get<CrossoverManager>();
+                Assert.False(crossover.IsDisabled());   // the server stand-in's crossover_enabled
+                // The sister game's side: this game's player id from the shared app group, its vars from this game's server.
+                gtCrossGameData sister = Side(false, game.Get<NetworkManager>().CurrentServer.hostServer);
+                Assert.Equal(game.Get<Player>().PlayerId, sister.OtherPlayerId);
+
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("cafe_task_marker"));   // xp earned: the level is set for the sister game
+                TasksSetup.CollectDrops(game);
+                bool? fetched = null;
+                sister.GetAllVars((id, ok) => fetched = ok);
+                Assert.True(GroupRun.Until(game, () => fetched != null) && fetched.Value);
+                Assert.Equal(game.Get<Player>().Data.CurrentLevel.ToString(), sister.GetVar("level"));
+
+                // No sister game on this device: no id of its own to fetch vars for, so neither crossover offer starts.
+                var promos = game.Get<PromoManager>();
+                Assert.False(crossover.HasReceivedVars());
+                Assert.False(promos.GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).IsActive);
+                Assert.False(promos.GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKHFirst).IsActive);
+                Assert.NotEqual(1, game.Get<VariableTable>().GetValue(CrossoverManager.AwardedKKHRewardsKey));
             }
         }
 
