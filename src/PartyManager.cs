@@ -389,12 +389,13 @@ public class PartyManager : gtComponent
 			gtLogger.LogWarning("party", "No party project for home {0}.", party.HouseLocationId);
 			return;
 		}
-		partyProjectLookup[projectName + (host ? string.Empty : party.HostId)] = party.PartyId;
-		if (host)
-		{
-			partyProjectLookup[projectName] = party.PartyId;
-		}
-		projectManager.StartProjectAudition(projectName, host ? string.Empty : party.HostId);
+		// The name is the project's (a guest's with the host id appended, as GetProjectName gives it for the
+		// audition); the audition starts from the home's definition, a guest's with its host.
+		partyProjectLookup[projectName] = party.PartyId;
+		HomeManager.PlayerHomeData homeData = homeManager.GetPlayerHomeData(party.HouseLocationId);
+		string definitionId = host ? homeData.HostProjectDefId : homeData.GuestProjectDefId;
+		projectManager.GetProjectDefinition(definitionId).PartyHostId = host ? string.Empty : party.HostId;
+		projectManager.StartProjectAudition(definitionId);
 
 		QuestManager questManager = GameManager.Instance.GetGtComponent<QuestManager>();
 		if (questManager != null)

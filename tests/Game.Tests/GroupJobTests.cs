@@ -148,25 +148,46 @@ namespace Game.Tests
     /// <summary>Krew chat: the Chat screen opened from the chat HUD, on the chat server stand-in (Gluon).</summary>
     public class GroupChat
     {
+        /// <summary>Opens the Chat screen with the chat HUD's button once the krew's room is joined.</summary>
+        static GroupChatScreen Open(GameSession game)
+        {
+            Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
+            UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+            game.Run(10);
+            return UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
+        }
+
+        /// <summary>Taps the screen's text field, types on the device keyboard and presses its done key.</summary>
+        static void Send(GameSession game, GroupChatScreen screen, string text)
+        {
+            var field = screen.GetComponentInChildren<SelectableKeyboardText>();
+            field.OnPointerClick(null);
+            var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
+            keyboard.text = text;
+            keyboard.status = TouchScreenKeyboard.Status.Done;   // done pressed: the keyboard closes
+            keyboard.active = false;
+            game.Run(5);
+        }
+
         [Fact]
-        public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoom()
+        public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoomAndAfterARestartAProfaneOneIsRefused()
         {
             using (var game = GroupSetup.InLocation(5))
             {
                 GroupSetup.CreateKrew(game, "Chat Krew");
                 GroupSetup.Restart(game);
-                var chat = game.Get<ChatManager>();
-                Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
-                UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
-                game.Run(10);
-                var screen = UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
-                Assert.NotNull(screen);
-
-                typeof(GroupChatScreen).GetMethod("HandleOnKeyboardSubmitted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(screen, new object[] { "hello krew" });
+                GroupChatScreen screen = Open(game);
                 string me = game.Get<Player>().PlayerId;
-                Assert.True(GroupRun.Until(game, () => chat.Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
-                Assert.Contains(me, chat.PlayersInChatRoom);
+                string[] before = GroupMoreCreate.SimpleTitles();
+                Send(game, screen, "you darn krew");
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:chat_message_profanity_title"), GroupMoreCreate.SimpleTitles().Except(before).Single());
+                Send(game, screen, "hello krew");
+                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+
+                GroupSetup.Restart(game);
+                Open(game);
+                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+                Assert.DoesNotContain(game.Get<ChatManager>().Messages, m => m.Message.Contains("darn"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
