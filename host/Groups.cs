@@ -1,5 +1,8 @@
 // The groups area's prefabs and scene parts: the krew Chat screen (its message and avatar lists, keyboard text) and the
 // start-party button that a home able to host a party holds.
+using System;
+using System.Linq;
+using System.Reflection;
 using pellaNo.UI;
 using UnityEngine;
 
@@ -40,6 +43,18 @@ public static partial class Program
         kred.SetActive(true);
         chat.gameObject.AddComponent<RectTransform>();
         WireParts(chat, 1);
+
+        // The Contacts screen's row also holds the group tab's row parts (a krew to join, its leader, a member, an invite,
+        // a leader to assign, kred), each with its UI parts; its layout gives a group row's spacing, the krew title's its height.
+        Component contacts = ScreenPrefabs.First(p => p.ScreenName == UIManager.CONTACTS_SCREEN).canvasPrefab.GetComponent<ContactsScreen>();
+        GameObject row = ((Component)contacts.GetType().GetField("contactUIPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(contacts)).gameObject;
+        row.AddComponent<GroupJoinUI>();
+        row.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        foreach (Type part in new[] { typeof(GroupJoinUI), typeof(GroupXpUI), typeof(GroupLeaderUI), typeof(GroupMemberUI), typeof(GroupInviteUI), typeof(GroupAssignUI) })
+            WireParts((MonoBehaviour)row.GetComponent(part), 1);
+        foreach (Transform part in row.transform)
+            if (part.GetComponent<RectTransform>() == null) part.gameObject.AddComponent<RectTransform>();
+        row.transform.Find("groupTitleObject").gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
 
         // A home that can host a party holds the start-party button.
         SceneParts.Add((location, data, sceneName) =>

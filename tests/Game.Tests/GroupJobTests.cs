@@ -18,7 +18,12 @@ namespace Game.Tests
             var game = new GameSession();
             game.CreatePlayer();
             game.CloseEventScreen();
-            if (level > 1) game.Get<Player>().Data.CurrentLevel = level;
+            if (level <= 1) return game;
+            game.Get<Player>().Data.CurrentLevel = level;
+            // The krew quest's start opens the Contacts screen's group tab (no quest in the data starts it).
+            game.Get<VariableTable>().SetValue("group_quest_start", 1);
+            game.Run(30);
+            game.CloseEventScreen();   // the event of the player's level
             return game;
         }
 
@@ -56,7 +61,7 @@ namespace Game.Tests
     public class GroupKrewJoinLeave
     {
         [Fact]
-        public void AKrewIsCreatedThroughThePopupOnceANameIsGivenThenLeftAndJoinedAgain()
+        public void KrewsAreCreatedWithTheGroupTabsPopupOnceANameIsGivenLeftAndSwitchedAfterTheLeaveToJoinAlert()
         {
             using (var game = GroupSetup.InLocation(5))
             {
@@ -80,12 +85,22 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => left != null));
                 Assert.True(left.Value);
                 Assert.Null(groups.JoinedGroup);
+                GroupSetup.CreateKrew(game, "Moon Krew");
 
-                gtGroupManager.GroupServerError joined = null;
-                groups.JoinOrConfirmLeaveGroup(krew.Id, (group, error) => joined = error);
-                Assert.True(GroupRun.Until(game, () => joined != null));
-                Assert.True(joined.IsOk);
-                Assert.Equal(krew.Id, groups.JoinedGroup.Id);
+                // Star Krew found with the tab's search; its row's join button asks first to leave Moon Krew.
+                GroupMoreCreate.Tab(game).OnSearchButton();
+                game.Run(5);
+                GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+                GroupMoreCreate.Type(search, "NameKeyboardText", "Star");
+                search.OnSubmitButton();
+                GroupJoinUI row = null;
+                Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Star Krew")) != null));
+                string[] alerts = GroupMoreCreate.AlertTitles();
+                row.OnJoinButton();
+                game.Run(5);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_to_join_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null && groups.JoinedGroup.Id == krew.Id));
 
                 // A krew the server doesn't know: its error popup, and the player stays in theirs.
                 int popups = GroupSetup.Popups<SimplePopup>();

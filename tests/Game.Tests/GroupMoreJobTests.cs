@@ -16,15 +16,25 @@ namespace Game.Tests
     /// <summary>The krew (group) popup as the group tab opens it to create a krew, and what the player types into it.</summary>
     static class GroupMoreCreate
     {
-        /// <summary>Opens the create popup as GroupTab.OnCreateInviteButton does on the pre-group page, and lets it open.</summary>
+        /// <summary>Opens the create popup with the create button of the Contacts screen's group tab, and lets it open.</summary>
         public static GroupPopup Open(GameSession game)
         {
-            var lists = game.Get<ListManager>();
-            string title = lists.GetRandomItem(gtHelpers.Hash("group_popup_text:create_group_title"));
-            game.Get<PopupManager>().PopupGroup(title, GroupPopup.PopupType.Create, string.Empty, string.Empty, string.Empty,
-                lists.GetRandomItem(gtHelpers.Hash("group_popup_text:create_group")), groups => { }, string.Empty, true, () => { });
+            Tab(game).OnCreateInviteButton();
             game.Run(5);
             return UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+        }
+
+        /// <summary>The Contacts screen's group tab (the screen opened as the HUD's button does, on that tab once in).</summary>
+        public static GroupTab Tab(GameSession game)
+        {
+            var screen = UnityEngine.Object.FindObjectOfType<ContactsScreen>();
+            if (screen == null)
+            {
+                screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                game.Run(20);
+            }
+            Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);
+            return screen.GetComponentInChildren<GroupTab>();
         }
 
         /// <summary>Taps a keyboard text field of the popup and types the text (what the keyboard's polling sets), then done.</summary>
@@ -34,6 +44,11 @@ namespace Game.Tests
             keyboardText.OnPointerClick(new PointerEventData(null));
             Assert.True(keyboardText.IsKeyboardActive());
             keyboardText.Text = text;
+        }
+
+        public static string[] AlertTitles()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Alert>().Select(p => TitleOf(p)).ToArray();
         }
 
         public static string[] SimpleTitles()
