@@ -1,5 +1,5 @@
-// The groups area's prefabs and scene parts: the krew Chat screen (its message and avatar lists, keyboard text) and the
-// start-party button that a home able to host a party holds.
+// The groups area's prefabs and scene parts: the krew Chat screen (its message and avatar lists, keyboard text), the group
+// tab's row parts on the Contacts screen's row, and the start-party button that a home able to host a party holds.
 using System;
 using System.Linq;
 using System.Reflection;
