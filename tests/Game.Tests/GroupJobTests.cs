@@ -18,7 +18,12 @@ namespace Game.Tests
             var game = new GameSession();
             game.CreatePlayer();
             game.CloseEventScreen();
-            if (level > 1) game.Get<Player>().Data.CurrentLevel = level;
+            if (level <= 1) return game;
+            game.Get<Player>().Data.CurrentLevel = level;
+            // The krew quest's start opens the Contacts screen's group tab (no quest in the data starts it).
+            game.Get<VariableTable>().SetValue("group_quest_start", 1);
+            game.Run(30);
+            game.CloseEventScreen();   // the event of the player's level
             return game;
         }
 
@@ -56,7 +61,7 @@ namespace Game.Tests
     public class GroupKrewJoinLeave
     {
         [Fact]
-        public void AKrewIsCreatedThroughThePopupOnceANameIsGivenThenLeftAndJoinedAgain()
+        public void KrewsAreCreatedWithTheGroupTabsPopupOnceANameIsGivenLeftAndSwitchedAfterTheLeaveToJoinAlert()
         {
             using (var game = GroupSetup.InLocation(5))
             {
@@ -80,12 +85,22 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => left != null));
                 Assert.True(left.Value);
                 Assert.Null(groups.JoinedGroup);
+                GroupSetup.CreateKrew(game, "Moon Krew");
 
-                gtGroupManager.GroupServerError joined = null;
-                groups.JoinOrConfirmLeaveGroup(krew.Id, (group, error) => joined = error);
-                Assert.True(GroupRun.Until(game, () => joined != null));
-                Assert.True(joined.IsOk);
-                Assert.Equal(krew.Id, groups.JoinedGroup.Id);
+                // Star Krew found with the tab's search; its row's join button asks first to leave Moon Krew.
+                GroupMoreCreate.Tab(game).OnSearchButton();
+                game.Run(5);
+                GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+                GroupMoreCreate.Type(search, "NameKeyboardText", "Star");
+                search.OnSubmitButton();
+                GroupJoinUI row = null;
+                Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Star Krew")) != null));
+                string[] alerts = GroupMoreCreate.AlertTitles();
+                row.OnJoinButton();
+                game.Run(5);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_to_join_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null && groups.JoinedGroup.Id == krew.Id));
 
                 // A krew the server doesn't know: its error popup, and the player stays in theirs.
                 int popups = GroupSetup.Popups<SimplePopup>();
@@ -148,25 +163,46 @@ namespace Game.Tests
     /// <summary>Krew chat: the Chat screen opened from the chat HUD, on the chat server stand-in (Gluon).</summary>
     public class GroupChat
     {
+        /// <summary>Opens the Chat screen with the chat HUD's button once the krew's room is joined.</summary>
+        static GroupChatScreen Open(GameSession game)
+        {
+            Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
+            UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+            game.Run(10);
+            return UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
+        }
+
+        /// <summary>Taps the screen's text field, types on the device keyboard and presses its done key.</summary>
+        static void Send(GameSession game, GroupChatScreen screen, string text)
+        {
+            var field = screen.GetComponentInChildren<SelectableKeyboardText>();
+            field.OnPointerClick(null);
+            var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
+            keyboard.text = text;
+            keyboard.status = TouchScreenKeyboard.Status.Done;   // done pressed: the keyboard closes
+            keyboard.active = false;
+            game.Run(5);
+        }
+
         [Fact]
-        public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoom()
+        public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoomAndAfterARestartAProfaneOneIsRefused()
         {
             using (var game = GroupSetup.InLocation(5))
             {
                 GroupSetup.CreateKrew(game, "Chat Krew");
                 GroupSetup.Restart(game);
-                var chat = game.Get<ChatManager>();
-                Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
-                UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
-                game.Run(10);
-                var screen = UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
-                Assert.NotNull(screen);
-
-                typeof(GroupChatScreen).GetMethod("HandleOnKeyboardSubmitted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(screen, new object[] { "hello krew" });
+                GroupChatScreen screen = Open(game);
                 string me = game.Get<Player>().PlayerId;
-                Assert.True(GroupRun.Until(game, () => chat.Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
-                Assert.Contains(me, chat.PlayersInChatRoom);
+                string[] before = GroupMoreCreate.SimpleTitles();
+                Send(game, screen, "you darn krew");
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:chat_message_profanity_title"), GroupMoreCreate.SimpleTitles().Except(before).Single());
+                Send(game, screen, "hello krew");
+                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+
+                GroupSetup.Restart(game);
+                Open(game);
+                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+                Assert.DoesNotContain(game.Get<ChatManager>().Messages, m => m.Message.Contains("darn"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
