@@ -18,10 +18,10 @@ namespace Game.Tests
             var game = new GameSession();
             game.CreatePlayer();
             game.CloseEventScreen();
-            if (level <= 1) return game;
-            game.Get<Player>().Data.CurrentLevel = level;
             // The krew quest's start opens the Contacts screen's group tab (no quest in the data starts it).
             game.Get<VariableTable>().SetValue("group_quest_start", 1);
+            if (level <= 1) return game;
+            game.Get<Player>().Data.CurrentLevel = level;
             game.Run(30);
             game.CloseEventScreen();   // the event of the player's level
             return game;
