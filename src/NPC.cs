@@ -464,7 +464,7 @@ public class NPC
                 handler = new CustomizationHandler(flashScene, Sex, this, new CustomizationHandler.UpdateSaveCallback(UpdateHandlerSaveData));
                 if (isVariantNPC)
                 {
-                    handler.Randomize();
+                    handler.Randomize(true);
                 }
             } else
             {

@@ -144,6 +144,64 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>Gifting an NPC clothes: from the Contacts screen's gift button through the Customization screen in gift mode.</summary>
+    public class CustomizeGiftTests
+    {
+        [Fact]
+        public void AContactIsGiftedATopBoughtInTheWardrobeAndWearsIt()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var player = game.Get<Player>();
+                player.Data.CurrentLevel = 2;
+                player.Data.IncrementValue("cash", 200 - player.Data.GetValue("cash"));
+                var npcs = game.Get<NPCManager>();
+                NPC npc = npcs.Unknown.First(n => n.AppearOnMostFollowed && !n.isVip && n.Sex == Player.SexType.girl);
+                npcs.AddNPCtoContacts(npc);
+                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GiftButtonClicked();
+                game.Run(40);
+                Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+                Assert.True(game.Get<GiftingEngine>().IsActive);
+
+                // Gift mode lists only items with a gift price; the contact's cell shows its NPC price.
+                CustScreen screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+                screen.CustomizationTypes.First(t => t.CategoryId == "tops").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+                game.Run(2);
+                CustItem cell = Assert.Single(UnityEngine.Object.FindObjectsOfType<CustItem>().Where(c => c.CustInfo != null));
+                Assert.Equal("girl_top_02", cell.CustInfo.Name);
+                cell.OnClicked();   // tried on the contact
+                game.Run(2);
+                Assert.Equal("girl_top_02", npc.Customizations.EquippedCustomizations["tops"]);
+                Assert.Equal("150", cell.CostText.text);
+                Assert.True(cell.BuyButton.activeSelf);
+
+                cell.OnBuyButtonClicked();
+                game.Run(2);
+                UnityEngine.Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
+                game.Run(5);
+                Assert.Equal(50, player.Data.GetValue("cash"));
+                Assert.False(player.CustomizationHandler.IsItemUnlocked("girl_top_02"));
+
+                // OK sends the gift: the contact owns and wears it, and the game goes back to the Contacts screen.
+                screen.OnOkClicked();
+                game.Run(40);
+                Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
+                Assert.False(game.Get<GiftingEngine>().IsActive);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
+                Assert.True(npc.Customizations.IsItemUnlocked("girl_top_02"));
+                Assert.Equal("girl_top_02", npc.Customizations.EquippedCustomizations["tops"]);
+                Assert.Equal(0, game.Exceptions);
+
+                // Kept in the contact's save.
+                string id = npc.UniqueId;
+                game.PlayPastAutosave();
+                game.Restart();
+                NPC again = game.Get<NPCManager>().GetNPCByUniqueId(id);
+                Assert.Equal("girl_top_02", again.Customizations.EquippedCustomizations["tops"]);
+            }
+        }
+    }
+
     /// <summary>Emoji: the player's headshot in each emotion of the selfie data, made once the tutorial is done.</summary>
     public class CustomizeEmojiTests
     {
