@@ -65,9 +65,13 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static int exceptionCount;
+        /// <summary>The longest a frame waits for a request to this machine's server, in seconds (then it goes on unanswered).</summary>
+        const double AnswerWait = 10;
 
         internal static void Reset()
         {
+            // The requests still on their way reach the server before the next start.
+            WWW.AwaitAnswers(AnswerWait);
             Object[] all;
             lock (Object.live) all = Object.live.ToArray();
             foreach (GameObject go in all.OfType<GameObject>().Where(g => g.transform.parent == null).Reverse()) if (go) Object.DestroyImmediate(go);
@@ -195,6 +199,7 @@ namespace UnityEngine
 
         internal static void Step(float dt)
         {
+            WWW.AwaitAnswers(AnswerWait);
             Time.Advance(dt);
             foreach (MonoBehaviour mb in Behaviours())
                 if (!mb.destroyed && mb.isActiveAndEnabled && awoken.Contains(mb) && started.Add(mb)) CallMessage(mb, "Start", null);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: WWW (web and file downloads), AssetBundle, Caching, Handheld, Gizmos, Profiler and
 // the Android Java bridge, as the game's framework calls them. WWW reads file:// urls and this machine's loopback
-// addresses only; any other address fails as when the server can't be reached. Nothing is drawn or played.
+// addresses only; any other address fails as when the server can't be reached. A request to this machine's server is
+// answered before the next frame: the frame waits for it. Nothing is drawn or played.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -20,6 +22,8 @@ namespace UnityEngine
         public const string CannotConnectError = "Cannot connect to destination host";
 
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        /// <summary>The requests to this machine's server still on their way, and when each was sent.</summary>
+        static readonly Dictionary<WWW, DateTime> inFlight = new Dictionary<WWW, DateTime>();
 
         readonly object gate = new object();
         readonly string requestUrl;
@@ -145,6 +149,26 @@ namespace UnityEngine
                 onDone = null;
             }
             if (callback != null) callback();
+            lock (inFlight)
+                if (inFlight.Remove(this)) Monitor.PulseAll(inFlight);
+        }
+
+        /// <summary>
+        /// Waits until the requests to this machine's server have their answers (its server answers at once, whatever the
+        /// frames' pace), or until each has been on its way that many seconds. The engine calls it before each frame.
+        /// </summary>
+        internal static void AwaitAnswers(double seconds)
+        {
+            lock (inFlight)
+            {
+                while (true)
+                {
+                    DateTime now = DateTime.UtcNow;
+                    double wait = inFlight.Values.Select(sent => seconds - (now - sent).TotalSeconds).DefaultIfEmpty(0).Max();
+                    if (wait <= 0) return;
+                    Monitor.Wait(inFlight, TimeSpan.FromSeconds(wait));
+                }
+            }
         }
 
         static string SafePath(string url)
@@ -214,6 +238,7 @@ namespace UnityEngine
                     message.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 }
             }
+            lock (inFlight) inFlight.Add(this, DateTime.UtcNow);
             Task.Run(async () =>
             {
                 try

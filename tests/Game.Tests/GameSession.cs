@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
@@ -41,6 +42,12 @@ namespace Game.Tests
             typeof(Popup).GetField("popupIsActive", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Manager = Program.StartGame();
             FramesToFirstScene = Program.RunUntilFirstScene(Manager, 600);
+            if (!Manager.IsLoading) return;
+            // A start that never finished loading: the game is quit, and the test fails here with the load's last lines.
+            string message = "The start stayed at \"" + Manager.GetLoadingMessage() + "\"; its last lines:\n";
+            lock (Debug.History) message += string.Join("\n", Debug.History.Where(l => !l.StartsWith("Crittercism")).Reverse().Take(20).Reverse());
+            FrameDriver.Quit();
+            throw new InvalidOperationException(message);
         }
 
         /// <summary>The scene the game is in (its location's id), or null.</summary>
