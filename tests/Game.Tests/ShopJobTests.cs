@@ -309,6 +309,7 @@ namespace Game.Tests
                 player.PlayerId = "friend-7";
                 player.SaveFriendRecord();
                 player.PlayerId = me;
+                game.Run(1);   // the profile is on the server (a frame waits for this machine's answers)
                 Friend friend = null;
                 game.Get<SocialManager>().GetFriendFromServer("friend-7", (f, data) => friend = f);
                 Assert.True(PeopleSetup.RunUntil(() => friend != null));
