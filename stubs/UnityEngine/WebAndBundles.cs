@@ -24,6 +24,8 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
         /// <summary>The requests to this machine's server still on their way, and when each was sent.</summary>
         static readonly Dictionary<WWW, DateTime> inFlight = new Dictionary<WWW, DateTime>();
+        /// <summary>The requests answered since the last frame began: done from the next one on.</summary>
+        static readonly List<WWW> answered = new List<WWW>();
 
         readonly object gate = new object();
         readonly string requestUrl;
@@ -136,39 +138,55 @@ namespace UnityEngine
             if (runNow) action();
         }
 
+        /// <summary>Keeps the answer; the request is done from the next frame on, as the engine's main loop shows it.</summary>
         void Finish(byte[] body, string err, Dictionary<string, string> responseHeaders)
         {
-            Action callback;
             lock (gate)
             {
                 data = body ?? new byte[0];
                 errorText = err;
                 headers = responseHeaders ?? new Dictionary<string, string>();
+            }
+            lock (inFlight)
+            {
+                answered.Add(this);
+                if (inFlight.Remove(this)) Monitor.PulseAll(inFlight);
+            }
+        }
+
+        void Publish()
+        {
+            Action callback;
+            lock (gate)
+            {
                 done = true;
                 callback = onDone;
                 onDone = null;
             }
             if (callback != null) callback();
-            lock (inFlight)
-                if (inFlight.Remove(this)) Monitor.PulseAll(inFlight);
         }
 
         /// <summary>
         /// Waits until the requests to this machine's server have their answers (its server answers at once, whatever the
-        /// frames' pace), or until each has been on its way that many seconds. The engine calls it before each frame.
+        /// frames' pace), or until each has been on its way that many seconds, then makes the answered requests done. The
+        /// engine calls it before each frame: a request is never done in the middle of the frame that sent it.
         /// </summary>
         internal static void AwaitAnswers(double seconds)
         {
+            WWW[] ready;
             lock (inFlight)
             {
                 while (true)
                 {
                     DateTime now = DateTime.UtcNow;
                     double wait = inFlight.Values.Select(sent => seconds - (now - sent).TotalSeconds).DefaultIfEmpty(0).Max();
-                    if (wait <= 0) return;
+                    if (wait <= 0) break;
                     Monitor.Wait(inFlight, TimeSpan.FromSeconds(wait));
                 }
+                ready = answered.ToArray();
+                answered.Clear();
             }
+            foreach (WWW www in ready) www.Publish();
         }
 
         static string SafePath(string url)
