@@ -18,7 +18,7 @@ public static partial class Program
         SceneReferences[(typeof(PopupManager), "saveFoundPrefab")] = owner =>
         {
             Component popup = PopupPrefab(typeof(SaveFoundPopup));
-            SetPartField(popup, "characterPreview", CharacterDisplay<PlacedCharacter>(popup, "CharacterPreview"));
+            PartField(popup, "characterPreview", CharacterDisplay<PlacedCharacter>(popup, "CharacterPreview"));
             return popup;
         };
     }
@@ -35,7 +35,7 @@ public static partial class Program
         screenObject.AddComponent<pellaNo.UI.gtCanvas>();
         screenObject.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
         var screen = screenObject.AddComponent<CustScreen>();
-        SetPartField(screen, "placedCharacter", CharacterDisplay<PlacedCharacter>(screen, "PlacedCharacter"));
+        PartField(screen, "placedCharacter", CharacterDisplay<PlacedCharacter>(screen, "PlacedCharacter"));
 
         screen.CustomizationTypes = CsvRows("Scene/CustomizationEngine/StoreItemsGirlCSV").Concat(CsvRows("Scene/CustomizationEngine/StoreItemsBoyCSV"))
             .Where(r => r.Length > 5).Select(r => r[0]).Distinct().Select(category =>
@@ -43,8 +43,8 @@ public static partial class Program
                 GameObject tab = NewChild(screen, category);
                 var toggle = tab.AddComponent<UnityEngine.UI.Toggle>();
                 var type = tab.AddComponent<CustType>();
-                SetPartField(type, "tabToggle", toggle);
-                SetPartField(type, "categoryId", category);
+                PartField(type, "tabToggle", toggle);
+                PartField(type, "categoryId", category);
                 WireParts(type, 0);
                 toggle.onValueChanged.AddListener(on => type.ToggleSelected());
                 return type;
@@ -77,39 +77,18 @@ public static partial class Program
         GameObject row = FrameDriver.NewPrefab(name);
         row.AddComponent<RectTransform>();
         var cells = row.AddComponent<CellsSet>();
-        SetPartField(cells, "items", Enumerable.Range(0, 2).Select(i =>
+        PartField(cells, "items", Enumerable.Range(0, 2).Select(i =>
         {
             GameObject cell = NewChild(cells, "CustItem" + i);
             var item = cell.AddComponent<CustItem>();
             // The party cooldown text sits in its own timer group, which the cell shows and hides.
             GameObject timer = NewChild(item, "CooldownTimer");
-            SetPartField(item, "cooldownTimerText", NewChild(timer.transform, "cooldownTimerText").AddComponent<pellaNo.UI.gtUIText>());
+            PartField(item, "cooldownTimerText", NewChild(timer.transform, "cooldownTimerText").AddComponent<pellaNo.UI.gtUIText>());
             timer.SetActive(false);
             WireParts(item, 0);
             WireParts(cell.AddComponent<CustItemIcon>(), 1);
             return cell;
         }).ToArray());
         return cells;
-    }
-
-    /// <summary>A character display of a scene or prefab (a character factory at its placement marker), wired as the scene does.</summary>
-    static T CharacterDisplay<T>(Component owner, string name) where T : Component
-    {
-        GameObject display = NewChild(owner, name);
-        display.AddComponent<pellaNo.Objects.gtMarker>();
-        var factory = display.AddComponent<T>();
-        FillSerializedFields(factory);
-        return factory;
-    }
-
-    /// <summary>Sets a serialized field (public or private) of a scene or prefab object.</summary>
-    static void SetPartField(object owner, string field, object value)
-    {
-        for (Type t = owner.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null) { info.SetValue(owner, value); return; }
-        }
-        throw new MissingFieldException(owner.GetType().Name, field);
     }
 }

@@ -13,32 +13,32 @@ public static partial class Program
         // The Chat screen: the message list (a bubble prefab for members and one for the player, the load-more
         // button), the avatar list (the chat avatar prefab), the keyboard text the player types into.
         Component chat = PeopleScreenPrefab(UIManager.GROUP_CHAT_SCREEN, typeof(GroupChatScreen));   // with its open animation
-        SetField(chat, "inputField", KeyboardTextField(chat, "inputField"));
+        PartField(chat, "inputField", KeyboardTextField(chat, "inputField"));
         var messages = NewChild(chat, "chatScrollRect").AddComponent<MessageScroller>();
         messages.gameObject.AddComponent<RectTransform>();
-        SetField(messages, "scroller", ScrollRectPart(messages, "Scroller"));
+        PartField(messages, "scroller", ScrollRectPart(messages, "Scroller"));
         GameObject loadMore = ListItemPrefab("LoadMoreButton");
         loadMore.AddComponent<gtButton>();
-        SetField(messages, "loadMoreButtonPrefab", loadMore);
-        SetField(messages, "memberBubblePrefab", ListItemPrefab("MemberBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
-        SetField(messages, "playerBubblePrefab", ListItemPrefab("PlayerBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
-        SetField(chat, "chatScrollRect", messages);
+        PartField(messages, "loadMoreButtonPrefab", loadMore);
+        PartField(messages, "memberBubblePrefab", ListItemPrefab("MemberBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
+        PartField(messages, "playerBubblePrefab", ListItemPrefab("PlayerBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
+        PartField(chat, "chatScrollRect", messages);
         var avatars = NewChild(chat, "avatarScrollRect").AddComponent<AvatarScroller>();
-        SetField(avatars, "scroller", ScrollRectPart(avatars, "Scroller"));
-        SetField(avatars, "avatarPrefab", ListItemPrefab("ChatAvatar", typeof(ChatAvatar)).GetComponent<ChatAvatar>());
-        SetField(chat, "avatarScrollRect", avatars);
+        PartField(avatars, "scroller", ScrollRectPart(avatars, "Scroller"));
+        PartField(avatars, "avatarPrefab", ListItemPrefab("ChatAvatar", typeof(ChatAvatar)).GetComponent<ChatAvatar>());
+        PartField(chat, "avatarScrollRect", avatars);
         // The sticker, reaction and selfie list (its cell prefab) and the kred panel (its raycaster); the screen's rect.
         var selfies = NewChild(chat, "selfieScroller");
         selfies.SetActive(false);
         var selfieList = selfies.AddComponent<SelfieCustListItemSetCreator>();
-        SetField(selfieList, "scrollRect", ScrollRectPart(selfieList, "Scroller"));
-        SetField(selfieList, "cellPrefab", ListItemPrefab("SelfieCustOptionCell", typeof(SelfieCustOptionCell)));
+        PartField(selfieList, "scrollRect", ScrollRectPart(selfieList, "Scroller"));
+        PartField(selfieList, "cellPrefab", ListItemPrefab("SelfieCustOptionCell", typeof(SelfieCustOptionCell)));
         selfies.SetActive(true);
-        SetField(chat, "selfieScroller", selfieList);
+        PartField(chat, "selfieScroller", selfieList);
         var kred = NewChild(chat, "groupKredUI");
         kred.SetActive(false);
         kred.AddComponent<UnityEngine.UI.GraphicRaycaster>();
-        SetField(chat, "groupKredUI", kred.AddComponent<GroupKredUI>());
+        PartField(chat, "groupKredUI", kred.AddComponent<GroupKredUI>());
         WireParts(kred.GetComponent<GroupKredUI>(), 1);
         kred.SetActive(true);
         chat.gameObject.AddComponent<RectTransform>();

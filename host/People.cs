@@ -15,13 +15,13 @@ public static partial class Program
         // The Contacts screen: its contact list (contact item prefab, scroll rect), the placed character of the contact
         // selected, and the group tab.
         var contacts = PeopleScreenPrefab(UIManager.CONTACTS_SCREEN, typeof(ContactsScreen));
-        SetField(contacts, "contactUIPrefab", ListItemPrefab("ContactItem", typeof(BaseContactUIItem), typeof(ContactUI)).GetComponent<BaseContactUIItem>());
-        SetField(contacts, "gtScrollRect", ScrollRectPart(contacts, "ScrollRect"));
-        SetField(contacts, "placedCharacter", PlacedCharacterPart(contacts));
+        PartField(contacts, "contactUIPrefab", ListItemPrefab("ContactItem", typeof(BaseContactUIItem), typeof(ContactUI)).GetComponent<BaseContactUIItem>());
+        PartField(contacts, "gtScrollRect", ScrollRectPart(contacts, "ScrollRect"));
+        PartField(contacts, "placedCharacter", CharacterDisplay<PlacedCharacter>(contacts, "PlacedCharacter"));
         GameObject groupTab = NewChild(contacts, "GroupTab");
-        SetField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
+        PartField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
         WireParts(groupTab.GetComponent<GroupTab>(), 0);
-        SetField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
+        PartField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
         // The MostFollowed screen: its two list item prefabs (a contact's row; a club or rank threshold with its collect
         // button), its list and the placed character.
         var mostFollowed = PeopleScreenPrefab(UIManager.MOST_FOLLOWED_SCREEN, typeof(MostFollowedScreen));
@@ -31,10 +31,10 @@ public static partial class Program
             // The contact backing's and the selection circle's images, coloured for the player, a rival or a friend.
             row.GetComponent<MFContactUI>().contactBacking.AddComponent<gtImage>();
             row.transform.Find("selectCircle").gameObject.AddComponent<gtImage>();
-            SetField(mostFollowed, item, row.GetComponent<MFBaseUI>());
+            PartField(mostFollowed, item, row.GetComponent<MFBaseUI>());
         }
-        SetField(mostFollowed, "scroller", ScrollRectPart(mostFollowed, "Scroller"));
-        SetField(mostFollowed, "placedCharacter", PlacedCharacterPart(mostFollowed));
+        PartField(mostFollowed, "scroller", ScrollRectPart(mostFollowed, "Scroller"));
+        PartField(mostFollowed, "placedCharacter", CharacterDisplay<PlacedCharacter>(mostFollowed, "PlacedCharacter"));
         // A character (its factory on a marker named after the anchor) at the anchor of each chat written for the scene's
         // location, as the location's scene holds it.
         SceneParts.Add((location, data, sceneName) =>
@@ -73,7 +73,7 @@ public static partial class Program
         var feed = screen.AddComponent<FeedUI>();
         WireParts(feed, 0);
         gtScrollRect scroller = ScrollRectPart(feed, "FeedScroller");
-        SetField(feed, "feedScroller", scroller);
+        PartField(feed, "feedScroller", scroller);
         // Its status texts are laid out in the list by their rects.
         foreach (string text in new[] { "noFeedText", "refreshText", "moreText" })
             screen.transform.Find(text).gameObject.AddComponent<RectTransform>();
@@ -84,9 +84,9 @@ public static partial class Program
         tween.ToTrans = NewChild(tween, "To").transform;
         tween.enabled = false;
         container.SetActive(true);
-        SetField(feed, "feedTween", tween);
+        PartField(feed, "feedTween", tween);
         foreach (string post in new[] { "postPrefab", "imagePostPrefab", "videoPostPrefab" })
-            SetField(feed, post, WithFont(SocialPostPrefab(post)));
+            PartField(feed, post, WithFont(SocialPostPrefab(post)));
         screen.SetActive(true);
     }
 
@@ -96,14 +96,14 @@ public static partial class Program
         GameObject item = ListItemPrefab(name, typeof(SocialPost), typeof(VerticalLayoutGroup));
         var post = item.GetComponent<SocialPost>();
         item.transform.Find("postLayout").gameObject.AddComponent<VerticalLayoutGroup>();
-        SetField(post, "titleLayout", NewChild(post, "titleLayout").AddComponent<VerticalLayoutGroup>());
+        PartField(post, "titleLayout", NewChild(post, "titleLayout").AddComponent<VerticalLayoutGroup>());
         ((Component)typeof(SocialPost).GetField("selfieImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post)).gameObject.AddComponent<LayoutElement>();
         var ticker = NewChild(post, "valueTicker").AddComponent<ValueTicker>();
         WireParts(ticker, 0);
-        SetField(post, "valueTicker", ticker);
+        PartField(post, "valueTicker", ticker);
         var stars = NewChild(post, "projectStars").AddComponent<ProjectFinalStarsUI>();
         for (int i = 0; i < 5; i++) stars.stars.Add(NewChild(stars, "Star" + i).AddComponent<pellaNo.UI.gtImage>());
-        SetField(post, "projectStars", stars);
+        PartField(post, "projectStars", stars);
         return post;
     }
 
@@ -119,7 +119,7 @@ public static partial class Program
         var selfie = screen.AddComponent<SelfieCustScreen>();
         WireParts(selfie, 0);
         screen.transform.Find("selfiePreview").gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-        SetField(selfie, "categoryButtons", Enum.GetNames(typeof(SelfieCustDataSource.CustType)).Select(category =>
+        PartField(selfie, "categoryButtons", Enum.GetNames(typeof(SelfieCustDataSource.CustType)).Select(category =>
         {
             var button = NewChild(selfie, category).AddComponent<pellaNo.UI.gtToggle>();
             WireParts(button.gameObject.AddComponent<SelfieCustCategoryCell>(), 0);
@@ -130,18 +130,18 @@ public static partial class Program
             GameObject creatorObject = NewChild(selfie, list);
             creatorObject.SetActive(false);
             var creator = creatorObject.AddComponent<SelfieCustListItemCreator>();
-            SetField(creator, "scrollRect", ScrollRectPart(creator, "ScrollRect"));
-            SetField(creator, "cellPrefab", ListItemPrefab(list + "Cell", typeof(SelfieCustOptionCell)));
+            PartField(creator, "scrollRect", ScrollRectPart(creator, "ScrollRect"));
+            PartField(creator, "cellPrefab", ListItemPrefab(list + "Cell", typeof(SelfieCustOptionCell)));
             creatorObject.SetActive(true);
-            SetField(selfie, list, creator);
+            PartField(selfie, list, creator);
         }
         // The option and krew VIP cells' parents, each in its list's panel.
         foreach (string parent in new[] { "optionCellsParent", "krewVipCellsParent" })
-            SetField(selfie, parent, NewChild(NewChild(selfie, parent + "Panel").transform, parent).AddComponent<RectTransform>());
-        SetField(selfie, "textField", WithFont(TMPKeyboardTextField(selfie, "textField")));
+            PartField(selfie, parent, NewChild(NewChild(selfie, parent + "Panel").transform, parent).AddComponent<RectTransform>());
+        PartField(selfie, "textField", WithFont(TMPKeyboardTextField(selfie, "textField")));
         GameObject lists = NewChild(selfie, "contentListAnimator");
         lists.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
-        SetField(selfie, "contentListAnimator", lists.AddComponent<MecanimController>());
+        PartField(selfie, "contentListAnimator", lists.AddComponent<MecanimController>());
         screen.SetActive(true);
     }
     /// <summary>A keyboard text field (TMP text, placeholder) of a screen, hidden until its stage shows it.</summary>
@@ -205,26 +205,5 @@ public static partial class Program
         scroll.content = content.AddComponent<RectTransform>();
         list.SetActive(true);
         return scroll;
-    }
-
-    /// <summary>A screen's placed character: a character factory on its own marker.</summary>
-    static PlacedCharacter PlacedCharacterPart(Component screen)
-    {
-        GameObject marker = NewChild(screen, "PlacedCharacter");
-        marker.AddComponent<pellaNo.Objects.gtMarker>();
-        var placed = marker.AddComponent<PlacedCharacter>();
-        FillSerializedFields(placed);
-        return placed;
-    }
-
-    /// <summary>Sets a serialized field of a prefab's script (declared on it or a base), as the prefab wires it.</summary>
-    static void SetField(object target, string name, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null) { field.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }

@@ -11,7 +11,7 @@ public static partial class Program
         // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per filter type.
         SceneReferences[(typeof(IAPScreen), "iapItemPrefab")] = owner => PopupPrefab(typeof(IAPItem));
         Component iap = CanvasScreenPrefab("IAP", typeof(IAPScreen));
-        GameObject curves = (GameObject)StoreField(iap, "listAnimationCurves");
+        GameObject curves = (GameObject)PartField(iap, "listAnimationCurves");
         foreach (string id in new[] { "list_open", "list_close" })
         {
             var tween = curves.AddComponent<TweenPositionVectors>();
@@ -20,7 +20,7 @@ public static partial class Program
         }
         var toggles = new pellaNo.UI.gtToggle[System.Enum.GetValues(typeof(IAPScreen.FilterType)).Length];
         for (int i = 0; i < toggles.Length; i++) toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();
-        StoreField(iap, "filterToggles", toggles);
+        PartField(iap, "filterToggles", toggles);
 
         // The promo screen: its progress bar, placed character, GvG parts, item prefabs and the fill images it tints (none).
         SceneReferences[(typeof(PromoScreen), "clothingItemPrefab")] = owner => PopupPrefab(typeof(ClothingItem));
@@ -28,21 +28,21 @@ public static partial class Program
         SceneReferences[(typeof(PromoScreen), "giftboxItemPrefab")] = owner => GiftboxCardPrefab();
         Component promos = CanvasScreenPrefab("Promos", typeof(PromoScreen));
         WireParts(promos, 1);
-        StoreField(promos, "fillImages", new List<pellaNo.UI.gtImage>());
+        PartField(promos, "fillImages", new List<pellaNo.UI.gtImage>());
         // The progress bar's tiers, one a reward of an event (three).
-        var progress = (Component)StoreField(promos, "progressBar");
+        var progress = (Component)PartField(promos, "progressBar");
         var tiers = new PromoProgress.ProgressTier[3];
         for (int i = 0; i < tiers.Length; i++)
         {
             GameObject tier = NewChild(progress, "Tier" + i);
             tiers[i] = new PromoProgress.ProgressTier { tierParent = tier, progressFill = NewChild(tier.transform, "Fill").AddComponent<pellaNo.UI.gtImage>(), progressText = NewChild(tier.transform, "Text").AddComponent<pellaNo.UI.gtUIText>() };
         }
-        StoreField(progress, "progressTiers", tiers);
+        PartField(progress, "progressTiers", tiers);
         // The GvG panel's three headers (ranking, wave timer, final wave): each an object with its text(s).
-        var gvg = (Component)StoreField(promos, "gvgPromoUI");
+        var gvg = (Component)PartField(promos, "gvgPromoUI");
         foreach (string name in new[] { "rankingHeader", "waveHeader", "finalWaveHeader" })
         {
-            object header = StoreField(gvg, name);
+            object header = PartField(gvg, name);
             for (System.Type t = header.GetType(); t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo part in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     part.SetValue(header, part.FieldType == typeof(GameObject) ? (object)NewChild(gvg, name) : NewChild(gvg, name + part.Name).AddComponent<pellaNo.UI.gtUIText>());
@@ -52,7 +52,7 @@ public static partial class Program
         SceneReferences[(typeof(GachaScreen), "giftboxPrefab")] = owner => GiftboxCardPrefab();
         Component gacha = CanvasScreenPrefab("Gacha", typeof(GachaScreen));
         OpenTween(gacha);
-        StoreField(gacha, "scroller", ScrollerPart(gacha));
+        PartField(gacha, "scroller", ScrollerPart(gacha));
         WireParts(gacha, 1);
 
         // The gift select screen: the gift box prefab (nine in the box) and the opened gift's canvas.
@@ -77,7 +77,7 @@ public static partial class Program
     /// <summary>A screen's open tween (a short one): the screen fills its list once it has finished, after its Start.</summary>
     static void OpenTween(Component screen)
     {
-        var tween = ((GameObject)StoreField(screen, "tweenerAnimationCurves")).AddComponent<TweenPositionVectors>();
+        var tween = ((GameObject)PartField(screen, "tweenerAnimationCurves")).AddComponent<TweenPositionVectors>();
         tween.Identifier = UICanvasScreen.OpenAnimId;
         tween.animDuration = 0.1f;
         tween.enabled = false;
@@ -100,7 +100,7 @@ public static partial class Program
         box.transform.SetParent(item.transform, false);
         var controller = (TriggerStateController)box.GetComponent<Animator>().runtimeAnimatorController;
         foreach (string trigger in new[] { "Tier1Open", "Tier2Open", "Tier3Open" }) controller.StateAfterTrigger[trigger] = "tier_1_ambient";
-        StoreField(item, "giftboxAnimator", box.GetComponent<Animator>());
+        PartField(item, "giftboxAnimator", box.GetComponent<Animator>());
         return item;
     }
 
@@ -115,15 +115,5 @@ public static partial class Program
         scroller.ItemCreator = screen.gameObject;
         view.SetActive(true);
         return scroller;
-    }
-
-    /// <summary>A serialized field of a store prefab part (read, or set when a value is given).</summary>
-    static object StoreField(Component owner, string name, object value = null)
-    {
-        FieldInfo field = null;
-        for (System.Type t = owner.GetType(); field == null && t != null; t = t.BaseType)
-            field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        if (value != null) field.SetValue(owner, value);
-        return field.GetValue(owner);
     }
 }
