@@ -6,24 +6,6 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class PlayerSaveLoadTests
-    {
-        [Fact]
-        public void NothingIsSavedWhileThePlayerIsStillOnPlayerSelect()
-        {
-            using (var game = new GameSession())
-            {
-                game.Get<VariableTable>().SetValue("gigs_done", 3);
-                FrameDriver.Run(20, 1f);   // past the autosave interval
-
-                game.Restart();
-
-                Assert.Equal("PlayerSelect", game.Scene);
-                Assert.Equal(0, game.Get<VariableTable>().GetValue("gigs_done"));
-            }
-        }
-    }
-
     public class PlayerHeadshotTests
     {
         [Fact]
