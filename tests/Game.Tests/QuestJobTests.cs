@@ -16,7 +16,7 @@ namespace Game.Tests
         /// <summary>Taps the home agent's bubble and its "Any work for me?" option, as the player does.</summary>
         public static void TalkToAgent(GameSession game)
         {
-            ChatWindow window = ChatSetup.Bubble(ChatSetup.Factory(game, "_chat1_marker"));
+            ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
             window.OnBubbleClick();
             ChatSetup.Pick(game, ChatSetup.Options(window)[2]);
         }

@@ -28,25 +28,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AfterTheTutorialTheNextStartShowsTheHudsWithTheFollowersAndTheGoalsButtonCountsTheActiveQuests()
+        public void ANewPlayersFirstQuestEndsTheTutorialShowingTheHudsAtOnceAndAllowingMastery()
         {
             using (var game = PlaySetup.InLocation())
             {
-                Assert.False(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
-                game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);   // the tutorial's last step
-                game.Get<QuestManager>().Data.StartQuest("Go Downtown");
-                game.Restart();
-                game.Run(30);
                 var ui = game.Get<UIManager>();
+                Assert.False(ui.GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
+                PlaySetup.PlayFirstQuest(game);
+                game.Run(2);
+                Assert.Equal("downtown", game.Scene);
+                Assert.True(GameManager.Instance.IsTutorialDone);
                 Assert.True(ui.GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
-                var goals = ui.GetUIObjectComponent<BottomHUD>().GetComponentInChildren<GoalsButton>();
-                Assert.False(goals.IsLocked);
-                Assert.Equal("1", ((pellaNo.UI.gtUIText)PlaySetup.GetField(goals, "calloutText")).text);
+                Assert.False(ui.GetUIObjectComponent<BottomHUD>().GetComponentInChildren<GoalsButton>().IsLocked);
                 var followers = ui.GetUIObjectComponent<FollowersHUD>();
                 Assert.True(followers.gameObject.activeInHierarchy);
                 Assert.Equal(gtHelpers.FormatNumber((long)game.Get<FameManager>().GetPlayerFollowers()), followers.followersCountText.text);
-                Assert.NotNull(ui.GetUIObjectComponent<ChatHUD>());
+
+                // Work downtown now earns mastery.
+                Task task = TasksSetup.TaskAt("cafe_task_marker");
+                game.Get<Player>().Data.Energy = 10;
+                TasksSetup.TapTaskOption(game, task);
+                Assert.Equal(1, game.Get<MasteryManager>().GetMasterPoints(task.Definition.TaskOptions[0].Mastery));
                 Assert.Equal(0, game.Exceptions);
+
+                game.Restart();
+                game.Run(30);
+                Assert.True(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().gameObject.activeInHierarchy);
+                Assert.NotNull(game.Get<UIManager>().GetUIObjectComponent<ChatHUD>());
             }
         }
     }

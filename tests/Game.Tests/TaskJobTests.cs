@@ -12,10 +12,14 @@ namespace Game.Tests
     {
         public static GameSession Downtown()
         {
-            var game = PlaySetup.InLocation();
-            game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
-            game.Travel("downtown");
-            return game;
+            return PlaySetup.PastTutorial();
+        }
+
+        /// <summary>Presses the travel button the scene holds at that entrance marker and lets the next scene come in.</summary>
+        public static void TravelBy(GameSession game, string marker)
+        {
+            UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == marker).OnNavButtonClicked();
+            game.Run(30);
         }
 
         /// <summary>The task the scene holds at a marker (its button is the task's UI object).</summary>
@@ -147,21 +151,24 @@ namespace Game.Tests
         [Fact]
         public void ATaskOptionsMasteryIsRefusedUntilAchievementsAreAllowedThenAwardedAndSaved()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.InLocation())
             {
+                // Downtown before the first quest (the tutorial's end).
+                TasksSetup.TravelBy(game, "exit_marker");
                 var mastery = game.Get<MasteryManager>();
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
                 string masteryId = task.Definition.TaskOptions[0].Mastery;
                 Assert.True(mastery.Masteries.ContainsKey(masteryId));
-                Assert.Equal(0, game.Get<VariableTable>().GetValue("allow_achievements"));
                 game.Get<Player>().Data.Energy = 2 * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy") + 1;   // not run out: an empty energy bar opens the energy offer over the task
 
                 TasksSetup.TapTaskOption(game, task);
                 Assert.True(task.Definition.TaskOptions[0].IsOptionComplete());
                 Assert.Equal(0, mastery.GetMasterPoints(masteryId));
 
-                game.Get<VariableTable>().SetValue("allow_achievements", 1);
                 TasksSetup.CollectDrops(game);
+                TasksSetup.TravelBy(game, "home_marker");
+                PlaySetup.PlayFirstQuest(game);
+                task = TasksSetup.TaskAt("cafe_task_marker");
                 TasksSetup.TapTaskOption(game, task);
                 Assert.Equal(1, mastery.GetMasterPoints(masteryId));
                 Assert.Equal(0, game.Exceptions);
@@ -182,7 +189,6 @@ namespace Game.Tests
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
                 string masteryId = task.Definition.TaskOptions[0].Mastery;
                 MasteryManager.MasteryLevel level = mastery.GetMasteryLevelInfo(masteryId, 1);
-                game.Get<VariableTable>().SetValue("allow_achievements", 1);
                 data.Energy = (level.threshold + 1) * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy");
 
                 for (int i = 0; i < level.threshold; i++)
