@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The Android back key: screens and popups put their objects on a stack when they open and take
-/// them off when they close. A back key press takes the top object off and calls its
-/// AndroidClose; an object that stays open puts itself back.
+/// them off when they close. A back key press calls the AndroidClose of the top object that is
+/// active; it stays on the stack until it closes (a promo screen that shows its next promo stays).
 /// </summary>
 public class BackKeyManager : MonoBehaviour
 {
@@ -77,7 +77,6 @@ public class BackKeyManager : MonoBehaviour
 			{
 				continue;
 			}
-			stack.RemoveAt(i);
 			top.SendMessage("AndroidClose", null, SendMessageOptions.DontRequireReceiver);
 			return true;
 		}

@@ -227,6 +227,8 @@ public class Player : gtPlayer
 			else
 			{
 				gtLogger.LogWarning("player", "Did not find player save data. If this is not the first time launching the game, there may be a problem.");
+				// A new player starts with the game's initial energy.
+				Data.Energy = GameManager.Instance.playerInitialEnergyMax;
 			}
 
 			Dictionary<string, object> loadedCust = sgm != null ? sgm.GetSaveData(customizationSaveDataId) as Dictionary<string, object> : null;

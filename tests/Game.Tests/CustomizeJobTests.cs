@@ -208,7 +208,7 @@ namespace Game.Tests
         [Fact]
         public void ThePlayersEmojisAreMadeForEachEmotionAsPngFilesAndDeletedWhenTheOutfitChanges()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var emoji = game.Get<PlayerEmoji>();
                 var player = game.Get<Player>();
@@ -217,9 +217,7 @@ namespace Game.Tests
                     .Where(o => o.OptionType == SelfieCustDataSource.CustType.Emotion).Select(o => o.Id).ToList();
                 Assert.NotEmpty(emotions);
 
-                // After the tutorial, the next scene change makes them (PlayerEmoji.OnPostSceneChange).
-                vars.SetValue("kk_tutorial_done", 1);
-                emoji.OnPostSceneChange(gtLocation.CurrentLocation.Data);
+                // After the tutorial, the next scene change made them (PlayerEmoji.OnPostSceneChange).
                 for (int i = 0; i < 120 && vars.GetValue("made_initial_emojis") == 0; i++)
                     game.Run(1);
                 Assert.Equal(1, vars.GetValue("made_initial_emojis"));

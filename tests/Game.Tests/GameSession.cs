@@ -85,9 +85,12 @@ namespace Game.Tests
         /// <summary>Closes the running event's screen, which opens by itself on arrival, with the back key, as the player does.</summary>
         public void CloseEventScreen()
         {
-            if (UnityEngine.Object.FindObjectOfType<PromoScreen>() == null) return;
-            BackKeyManager.Instance.OnBackKey();
-            Run(5);
+            // Each press shows the next event, the last closes the screen.
+            for (int i = 0; i < 5 && UnityEngine.Object.FindObjectOfType<PromoScreen>() != null; i++)
+            {
+                BackKeyManager.Instance.OnBackKey();
+                Run(5);
+            }
         }
 
         /// <summary>Travels to the location of that id and lets the scene come in.</summary>

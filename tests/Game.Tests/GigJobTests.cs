@@ -53,7 +53,6 @@ namespace Game.Tests
                 var gigs = game.Get<GigManager>();
                 var projects = game.Get<ProjectManager>();
                 var data = game.Get<Player>().Data;
-                game.Get<VariableTable>().SetValue("kk_tutorial_done", 1);
                 GroupSetup.CreateKrew(game, "Beach Crew");
                 // The gig button's explanation popup leads to the gig start popup.
                 ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();

@@ -10,20 +10,22 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Setup for the krew tests: a player created as player select does, at the krew level, in the first location.</summary>
+    /// <summary>Setup for the krew tests: a new player past the tutorial, at the krew level, the krew tab opened by the agent's chat, at home.</summary>
     static class GroupSetup
     {
-        public static GameSession InLocation(int level = 1)
+        public static GameSession InLocation()
         {
-            var game = new GameSession();
-            game.CreatePlayer();
-            game.CloseEventScreen();
-            // The krew quest's start opens the Contacts screen's group tab (no quest in the data starts it).
-            game.Get<VariableTable>().SetValue("group_quest_start", 1);
-            if (level <= 1) return game;
-            game.Get<Player>().Data.CurrentLevel = level;
+            var game = PlaySetup.PastTutorial();
+            game.Get<Player>().Data.CurrentLevel = 5;
             game.Run(30);
             game.CloseEventScreen();   // the event of the player's level
+            TasksSetup.TravelBy(game, "home_marker");
+            // The agent's krew chat opens the Contacts screen's group tab.
+            ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
+            window.OnBubbleClick();
+            ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+            Assert.Equal(1, game.Get<VariableTable>().GetValue("group_quest_start"));
+            game.CloseEventScreen();   // it opens again on arrival, once the chat is done
             return game;
         }
 
@@ -63,7 +65,7 @@ namespace Game.Tests
         [Fact]
         public void KrewsAreCreatedWithTheGroupTabsPopupOnceANameIsGivenLeftAndSwitchedAfterTheLeaveToJoinAlert()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var groups = game.Get<GroupManager>();
                 var data = game.Get<Player>().Data;
@@ -117,7 +119,7 @@ namespace Game.Tests
         [Fact]
         public void LeavingOrKickingWithoutAKrewIsRefusedAtOnce()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var groups = game.Get<GroupManager>();
                 gtGroupManager.GroupServerError leaveError = null, kickError = null;
@@ -135,7 +137,7 @@ namespace Game.Tests
         [Fact]
         public void KredAtALevelCutoffRaisesTheHighestGroupLevelOnceWithItsPopup()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var groups = game.Get<GroupManager>();
                 var vars = game.Get<VariableTable>();
@@ -187,7 +189,7 @@ namespace Game.Tests
         [Fact]
         public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoomAndAfterARestartAProfaneOneIsRefused()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 GroupSetup.CreateKrew(game, "Chat Krew");
                 GroupSetup.Restart(game);
@@ -214,7 +216,7 @@ namespace Game.Tests
         [Fact]
         public void ThePartyButtonAtHomeHostsAPartyWithItsProjectAndTheTablesCooldown()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 game.Travel("home");
                 var homes = game.Get<HomeManager>();
@@ -233,7 +235,7 @@ namespace Game.Tests
         [Fact]
         public void APartyCannotBeStartedAwayFromAHomeThatHosts()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 game.Travel("downtown");
                 Assert.Null(UnityEngine.Object.FindObjectOfType<StartPartyButton>());
@@ -250,7 +252,7 @@ namespace Game.Tests
         [Fact]
         public void BoughtDropletsAreSentToTheCommunityEventOnTheNextStartAndItsProgressShown()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal

@@ -79,7 +79,7 @@ namespace Game.Tests
         [Fact]
         public void ATooShortOrProfaneKrewNameIsRefusedBeforeAnyRequest()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var groups = game.Get<GroupManager>();
                 game.Get<Player>().Data.SetValue("cash", groups.GroupCreateCashCost + 100);
@@ -109,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutTheCashForAKrewTheMissingCurrencyPopupShowsInsteadOfTheConfirmation()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var groups = game.Get<GroupManager>();
                 var data = game.Get<Player>().Data;
@@ -235,7 +235,7 @@ namespace Game.Tests
         [Fact]
         public void AKrewIsQueuedForTheRunningGvgEventAndItsPartyPointsGiveItsPlacement()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 GroupSetup.Restart(game);
                 var promos = game.Get<PromoManager>();
@@ -266,7 +266,7 @@ namespace Game.Tests
         [Fact]
         public void AGvgRequestWithoutAnEventOrAKrewIsNotSent()
         {
-            using (var game = GroupSetup.InLocation(5))
+            using (var game = GroupSetup.InLocation())
             {
                 var gvg = new GvgNetworkLayer();
                 var answers = new List<GvgNetworkLayer.GvgServerErrorCode>();

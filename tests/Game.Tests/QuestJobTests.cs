@@ -30,7 +30,6 @@ namespace Game.Tests
                 var projects = game.Get<ProjectManager>();
                 var vars = game.Get<VariableTable>();
                 var data = game.Get<Player>().Data;
-                vars.SetValue("kk_tutorial_done", 1);
                 TalkToAgent(game);
                 var instance = Assert.Single(projects.ProjectInstances);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, vars.GetValue(Plain));

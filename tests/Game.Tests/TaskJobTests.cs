@@ -159,7 +159,6 @@ namespace Game.Tests
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
                 string masteryId = task.Definition.TaskOptions[0].Mastery;
                 Assert.True(mastery.Masteries.ContainsKey(masteryId));
-                game.Get<Player>().Data.Energy = 2 * TasksSetup.Cost(task.Definition.TaskOptions[0], "energy") + 1;   // not run out: an empty energy bar opens the energy offer over the task
 
                 TasksSetup.TapTaskOption(game, task);
                 Assert.True(task.Definition.TaskOptions[0].IsOptionComplete());

@@ -290,7 +290,7 @@ namespace pellaNo.Manager
 				return GetProjectInstanceForScene(locData.UniqueId);
 			}
 
-			return GetProjectInstance(locData.ProjectName);
+			return GetProjectInstance(locData.ProjectName) ?? GetProjectInstanceForScene(locData.UniqueId);
 		}
 
 		/// <summary>
