@@ -220,7 +220,7 @@ public class GigManager: gtComponent
             return false;
 
         // start the project on the user's side
-        GameManager.Instance.GetGtComponent<ProjectManager>().StartProject(activeGroupGig.ProjectName);
+        GameManager.Instance.GetGtComponent<ProjectManager>().StartProject(projDefinition, (uint)activeGroupGig.StartTime);
 
         // now can we immediately update the project info? (in case any of the other member's have completed their tasks)
         // (won't this make a lot of requests? OYEA but thats okay!)

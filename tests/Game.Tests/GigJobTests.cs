@@ -40,7 +40,8 @@ namespace Game.Tests
     /// <summary>
     /// Gigs: started from the Contacts screen's gig button through the gig start popup and created by the game server;
     /// run in its project's scene, where an option of its task is claimed and completed through the server; at its
-    /// role's target the server ends it and the player is paid: the option's rewards, then the complete popup's.
+    /// role's target the server ends it and the player is paid: the option's rewards, then the complete popup's; the next
+    /// start has no gig project left.
     /// </summary>
     public class GigJob
     {
@@ -97,6 +98,11 @@ namespace Game.Tests
                 var reward = instance.ProjectRole.ProjectRewards.Find(r => r.Name == "cash");
                 Assert.InRange(data.GetValue("cash") - cash, (int)reward.Min, (int)reward.Max);
                 Assert.Equal(exceptions, game.Exceptions);
+
+                // The finished gig's project is gone for good: the next start has none.
+                game.PlayPastAutosave();
+                game.Restart();
+                Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
             }
         }
     }
