@@ -2,7 +2,9 @@
 // manager's HostPath): an HTTP server on this machine's loopback address, at a free port, in this process. It is not the
 // game's server rebuilt: each family of endpoints (one file each: Core.cs, Saves.cs, ...) registers its routes, keeps
 // what the game posts in memory and answers from it; an id it doesn't keep gets an error answer. Its remote constants
-// come from settings.json beside this file.
+// come from settings.json beside this file. Under the paths the host gives it, it also answers for the two outside
+// services that the code names by a fixed address (the engine stand-in's host table sends them here): the sister game's
+// crossover service (Crossover.cs) and receipt validation (Receipts.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +47,7 @@ namespace GameServer
         public int Status = 200;
         public byte[] Body = new byte[0];
         public string ContentType = "application/json";
+        public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
         public static Answer Json(object value) { return Text(MiniJSON.Json.Serialize(value), "application/json"); }
 
@@ -75,11 +78,13 @@ namespace GameServer
 
         /// <summary>"http://127.0.0.1:port": what the network manager's server setting gets.</summary>
         public string Address { get; private set; }
+        /// <summary>The paths under which the sister game's crossover service and receipt validation are answered (null: not).</summary>
+        string sisterGamePath, receiptsPath;
 
-        /// <summary>Starts a server on a free loopback port, with fresh state.</summary>
-        public static Server Start()
+        /// <summary>Starts a server on a free loopback port, with fresh state; it also answers the sister game's service and receipt validation under those paths.</summary>
+        public static Server Start(string sisterGamePath = null, string receiptsPath = null)
         {
-            var server = new Server();
+            var server = new Server { sisterGamePath = sisterGamePath, receiptsPath = receiptsPath };
             for (int attempt = 0; ; attempt++)
             {
                 var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
@@ -112,6 +117,7 @@ namespace GameServer
                 RegisterGigs();
                 RegisterGroups();
                 RegisterCrossover();
+                RegisterReceipts();
                 // The longest prefix is tried first.
                 routes.Sort((a, b) => b.Key.Length.CompareTo(a.Key.Length));
             }
@@ -180,6 +186,7 @@ namespace GameServer
                 context.Response.KeepAlive = false;   // as the game asks (Connection: close)
                 context.Response.StatusCode = answer.Status;
                 context.Response.ContentType = answer.ContentType;
+                foreach (KeyValuePair<string, string> header in answer.Headers) context.Response.Headers[header.Key] = header.Value;
                 context.Response.ContentLength64 = answer.Body.Length;
                 context.Response.OutputStream.Write(answer.Body, 0, answer.Body.Length);
                 context.Response.Close();

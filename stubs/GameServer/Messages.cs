@@ -1,15 +1,20 @@
 // A plain stand-in for the game's own server: the message queues (gtMessagingManager). A message sent to a known
-// player is kept in that player's queue until the player acknowledges it.
+// player is kept in that player's queue until the player acknowledges it; so is the server's own message of a like to
+// the post's author (Social.cs).
 using System.Collections.Generic;
 
 namespace GameServer
 {
     public sealed partial class Server
     {
+        /// <summary>Each player's queue of messages.</summary>
+        Dictionary<string, List<Dictionary<string, object>>> queues;
+        uint nextMessageId;
+
         partial void RegisterMessages()
         {
-            var queues = new Dictionary<string, List<Dictionary<string, object>>>();
-            uint nextId = 1;
+            queues = new Dictionary<string, List<Dictionary<string, object>>>();
+            nextMessageId = 1;
 
             // POST /msg/<recipient>: {"msg_data": {...}, "msg_type", "sender_ver", "recip_uuid", "from_uuid"}.
             // GET /msg/<player>: {"msgs": [the message's fields with its id, hash and ts]}.
@@ -22,14 +27,7 @@ namespace GameServer
                     return Answer.Json(new Dictionary<string, object> { { "msgs", queues.TryGetValue(id, out queue) ? queue : new List<Dictionary<string, object>>() } });
                 }
                 if (!players.Contains(id)) return Answer.Error(404, "No such player");
-                Dictionary<string, object> sent = call.Json();
-                var message = new Dictionary<string, object>((Dictionary<string, object>)sent["msg_data"]);
-                message["msg_data"] = sent["msg_data"];
-                message["id"] = nextId;
-                message["hash"] = (nextId++).ToString("x8");
-                message["ts"] = Now();
-                if (!queues.ContainsKey(id)) queues[id] = new List<Dictionary<string, object>>();
-                queues[id].Add(message);
+                Queue(id, (Dictionary<string, object>)call.Json()["msg_data"]);
                 return Answer.Json(new Dictionary<string, object>());
             });
 
@@ -43,6 +41,18 @@ namespace GameServer
                 queue.RemoveAll(m => accepted.Contains(m["id"].ToString()));
                 return Answer.Json(new Dictionary<string, object>());
             });
+        }
+
+        /// <summary>Puts a message (its msg_data: "msg_type", "sender_ver", "from_uuid" and its own fields) in the player's queue.</summary>
+        void Queue(string recipient, Dictionary<string, object> msgData)
+        {
+            var message = new Dictionary<string, object>(msgData);
+            message["msg_data"] = msgData;
+            message["id"] = nextMessageId;
+            message["hash"] = (nextMessageId++).ToString("x8");
+            message["ts"] = Now();
+            if (!queues.ContainsKey(recipient)) queues[recipient] = new List<Dictionary<string, object>>();
+            queues[recipient].Add(message);
         }
     }
 }

@@ -1,9 +1,9 @@
 // A plain stand-in for the game's own server: the feed (SocialNetworkLayer, SocialNetwork) and the players' profiles,
 // linked accounts and friends (SocialManager). A post is kept with its image and the players who liked it; the global
 // feed answers a player the posts of the other players that haven't run out, newest first, each as the asker sees it
-// (another player's own post is a friend's post to the asker); a like is kept once per player and counted. Friends are
-// the players whose linked accounts the asker names. Requests that SocialManager sends with a time stamp carry it as
-// their last path part.
+// (another player's own post is a friend's post to the asker); a like is kept once per player and counted, and puts a
+// "post liked" message in the author's queue (Messages.cs). Friends are the players whose linked accounts the asker
+// names. Requests that SocialManager sends with a time stamp carry it as their last path part.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +25,9 @@ namespace GameServer
             /// <summary>The likes (fans) its poster last reported for it (/mass_like/).</summary>
             public long Likes;
         }
+
+        /// <summary>The message type of a "post liked" message, as the game handles it (MessagingManager.FriendLikeMsgType).</summary>
+        const uint PostLikedMessageType = 301;
 
         /// <summary>The posts by id.</summary>
         Dictionary<string, Post> posts;
@@ -76,7 +79,14 @@ namespace GameServer
                 if (!posts.TryGetValue(call.Part(1), out post) || post.PosterId != call.Part(0)) return Answer.Error(404, "No such post");
                 string liker = call.Query["liker"];
                 if (liker == post.PosterId) return Answer.Error(400, "A player can't like their own post");
-                post.Likers.Add(liker);
+                // A new like: the "post liked" message (MessagingManager.FriendLikeMsgType) to the post's author, with
+                // what the like request sent.
+                if (post.Likers.Add(liker))
+                    Queue(post.PosterId, new Dictionary<string, object>
+                    {
+                        { "msg_type", PostLikedMessageType }, { "sender_ver", call.Headers["x-blammoapp-version"] }, { "recip_uuid", post.PosterId },
+                        { "from_uuid", liker }, { "liker_id", liker }, { "feed_item", post.Id }, { "liker_fame", call.Query["fame"] }, { "liker_name", call.Query["name"] },
+                    });
                 return Answer.Json(new Dictionary<string, object> { { "result", new Dictionary<string, object> { { "posts", new List<object> { FeedPost(post, liker) } } } } });
             });
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: WWW (web and file downloads), AssetBundle, Caching, Handheld, Gizmos, Profiler and
 // the Android Java bridge, as the game's framework calls them. WWW reads file:// urls and this machine's loopback
-// addresses only; any other address fails as when the server can't be reached. A request to this machine's server is
+// addresses only, and the host names that its host table (WWW.HostTable, as a device's hosts file) points at this
+// machine; any other address fails as when the server can't be reached. A request to this machine's server is
 // answered before the next frame: the frame waits for it. Nothing is drawn or played.
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,11 @@ namespace UnityEngine
         public const string CannotConnectError = "Cannot connect to destination host";
 
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        /// <summary>
+        /// Not a Unity API: host names and the address ("127.0.0.1:port") each stands for on this machine, as a device's
+        /// hosts file would point them; the host fills it. A name not in it, and not this machine's, stays unreachable.
+        /// </summary>
+        public static readonly Dictionary<string, string> HostTable = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>The requests to this machine's server still on their way, and when each was sent.</summary>
         static readonly Dictionary<WWW, DateTime> inFlight = new Dictionary<WWW, DateTime>();
         /// <summary>The requests answered since the last frame began: done from the next one on.</summary>
@@ -208,13 +214,20 @@ namespace UnityEngine
                 ReadFile(uri.LocalPath);
                 return;
             }
+            string address;
+            lock (HostTable) HostTable.TryGetValue(uri.Host, out address);
+            if (address != null)
+            {
+                var local = new Uri(uri.Scheme + "://" + address);
+                uri = new UriBuilder(uri) { Host = local.Host, Port = local.Port }.Uri;
+            }
             if ((uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && IsLoopback(uri))
             {
                 SendHttp(uri, postData, requestHeaders);
                 return;
             }
             // Only this machine is reachable: everything else fails as an unreachable server.
-            Debug.LogWarning("WWW: no connection to " + uri.Host + " (only file:// and this machine's addresses are reachable)");
+            Debug.LogWarning("WWW: no connection to " + uri.Host + " (only file:// and this machine's addresses and host table are reachable)");
             Finish(null, CannotConnectError, null);
         }
 

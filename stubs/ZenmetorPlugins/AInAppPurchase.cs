@@ -2,7 +2,8 @@
 // The store is reachable but nothing is ever paid: a purchase request answers "cancelled" unless
 // a test has called AInAppPurchase.PayNextPurchase(), in which case that one purchase answers
 // with a receipt. The store lists no item descriptions. Answers are raised at once, on the
-// caller's thread.
+// caller's thread. The receipts it holds are what receipt validation (the server stand-in, on
+// its own thread) checks a receipt against.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -103,7 +104,7 @@ namespace Zenmetor.Plugins.AInAppPurchase
         {
             Application.quitting += () =>
             {
-                ownedReceipts.Clear();
+                lock (ownedReceipts) ownedReceipts.Clear();
                 payNextPurchase = false;
             };
         }
@@ -158,9 +159,12 @@ namespace Zenmetor.Plugins.AInAppPurchase
         public static Receipt GetReceiptBySku(string sku)
         {
             Receipt receipt;
-            if (sku != null && ownedReceipts.TryGetValue(sku, out receipt))
+            lock (ownedReceipts)
             {
-                return receipt;
+                if (sku != null && ownedReceipts.TryGetValue(sku, out receipt))
+                {
+                    return receipt;
+                }
             }
             return null;
         }
@@ -180,7 +184,7 @@ namespace Zenmetor.Plugins.AInAppPurchase
             }
             payNextPurchase = false;
             Receipt receipt = new Receipt(sku, itemType, developerPayload ?? string.Empty);
-            ownedReceipts[sku] = receipt;
+            lock (ownedReceipts) ownedReceipts[sku] = receipt;
             args.Receipt = receipt;
             Debug.Log("AInAppPurchase: purchase of " + sku + " paid");
             if (ReceiptReceived != null)
@@ -192,9 +196,12 @@ namespace Zenmetor.Plugins.AInAppPurchase
         internal static void ConfirmReceipt(Receipt receipt)
         {
             Receipt owned;
-            if (ownedReceipts.TryGetValue(receipt.Sku, out owned) && owned == receipt)
+            lock (ownedReceipts)
             {
-                ownedReceipts.Remove(receipt.Sku);
+                if (ownedReceipts.TryGetValue(receipt.Sku, out owned) && owned == receipt)
+                {
+                    ownedReceipts.Remove(receipt.Sku);
+                }
             }
             ReceiptReceivedEventArgs args = new ReceiptReceivedEventArgs();
             args.Receipt = receipt;

@@ -32,6 +32,14 @@ namespace Game.Tests
             return condition();
         }
 
+        /// <summary>A selfie saved in the player's selfie folder, as the selfie screen saves it: its file name, as a post names it.</summary>
+        public static string Selfie()
+        {
+            string name = Guid.NewGuid().ToString("N") + ".png";
+            System.IO.File.WriteAllBytes(SelfieCache.GetPlayerSelfieSavePath() + name, new Texture2D(8, 8).EncodeToPNG());
+            return name;
+        }
+
         /// <summary>A stranger the player can meet (a generated NPC that may become a contact).</summary>
         public static NPC Stranger(GameSession game)
         {
@@ -168,7 +176,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The social feed: the player's post in the "Me" feed, its fame paid, kept in the save.</summary>
+    /// <summary>The social feed: the player's post in the "Me" feed, its fame paid, kept in the save; a friend's like of it.</summary>
     public class PeopleFeed
     {
         [Fact]
@@ -181,7 +189,7 @@ namespace Game.Tests
                 List<SocialPostData> shown = null;
                 social.OnGetPosts = posts => shown = posts;
 
-                social.MakePlayerPost("Hello fans", 100, 3600, null, true);
+                social.MakePlayerPost("Hello fans", 100, 3600, PeopleSetup.Selfie(), true);
                 Assert.True(PeopleSetup.RunUntil(() => fame.PlayerFame > 0), "the post's fame was never paid");
 
                 social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
@@ -197,6 +205,34 @@ namespace Game.Tests
                 game.Restart();
                 Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == "Hello fans");
                 Assert.Equal(paid, game.Get<FameManager>().PlayerFame);
+            }
+        }
+
+        [Fact]
+        public void AFriendsLikeOfThePlayersPostComesToThePlayerAsAMessage()
+        {
+            using (var game = PeopleSetup.Playing())
+            {
+                var social = game.Get<SocialNetwork>();
+                social.MakePlayerPost("Hello fans", 100, 3600, PeopleSetup.Selfie(), true);
+                var post = (LocalPostData)social.GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me).Single(p => p.PostText == "Hello fans");
+                Assert.True(PeopleSetup.RunUntil(() => post.Id != string.Empty));   // uploaded: the server's id
+
+                // The friend's like, sent by the game's like request as on the friend's device (this game with the friend's id).
+                var player = game.Get<Player>();
+                string me = player.PlayerId;
+                player.PlayerId = "friend-7";
+                SocialNetworkLayer.GetNetworkLayerGameObject().LikePost(post, 5000, "Mia");
+                player.PlayerId = me;
+
+                // The player's game finds the message in its queue on its next check (every 30 s): the post counts the
+                // friend's like, and its notice waits to be shown.
+                for (int i = 0; i < 60 && post.PostFameInfo.numFriendsLiked == 0; i++)
+                    FrameDriver.Step(1f);
+                Assert.Equal(1, post.PostFameInfo.numFriendsLiked);
+                Assert.Equal("Mia liked your post!", post.PostFameInfo.pendingNotification.contentText);
+                Assert.Equal("friend-7", post.PostFameInfo.pendingNotification.headshotId);
+                Assert.Equal(0, game.Exceptions);
             }
         }
     }

@@ -150,6 +150,61 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>
+    /// The crossover with the sister game (CrossoverManager, SpecialOffer): the sister game can't run here, so the test
+    /// does its part as it would: its player id left in the shared app group, its promo_shown variable set on its own
+    /// service (the code's address for it). With "0" the first crossover offer starts; with "2" (its player reached the
+    /// reward's level) the reward popup opens on the next start, and collect pays crossover_kk_first's rewards, once.
+    /// </summary>
+    public class ShopCrossoverTests
+    {
+        static string Const(string name)
+        {
+            return (string)typeof(CrossoverManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
+        }
+
+        /// <summary>The sister game sets its player's promo_shown on its service.</summary>
+        static void SisterSets(string promoShown)
+        {
+            var set = new WWW(Const("KKH_Url") + "xover_set/sister-player-7/promo_shown/" + promoShown, System.Text.Encoding.UTF8.GetBytes("post"));
+            Assert.True(PeopleSetup.RunUntil(() => set.isDone) && set.error == null);
+        }
+
+        [Fact]
+        public void TheSisterGamesVariablesStartTheOfferAndItsRewardPopupPaysOnce()
+        {
+            using (var game = new GameSession())
+            {
+                new pellaNo.Manager.gtCrossGameData(CrossoverManager.CrossoverGame_KKH, Const("KKH_AppGroup_Solbetix"), Const("KKH_AppGroup_Zenmetor"),
+                    Const("KKH_PlayerIdAppGroupKey"), null, null, null, null, null, null).SavePlayerIdToSharedData("sister-player-7");
+                SisterSets("0");
+                game.CreatePlayer();
+                Assert.True(PeopleSetup.RunUntil(() => game.Get<PromoManager>().GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).IsActive));
+
+                SisterSets("2");
+                game.PlayPastAutosave();
+                game.Restart();
+                var data = game.Get<Player>().Data;
+                int paid = data.GetValue("cash") + game.Get<PromoManager>().GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).Data.Rewards.Sum(r => r.Amount);
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<SimplePopup>() != null));
+                game.Run(10);
+                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Run(5);
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(paid, data.GetValue("cash"));
+
+                // Once: the next start reads the same variable and offers nothing more.
+                game.PlayPastAutosave();
+                game.Restart();
+                Assert.True(PeopleSetup.RunUntil(() => game.Get<CrossoverManager>().HasReceivedVars()));
+                game.Run(10);
+                Assert.Null(Object.FindObjectOfType<SimplePopup>());
+                Assert.Equal(paid, game.Get<Player>().Data.GetValue("cash"));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+
     /// <summary>Gacha: a gift box bought on the gacha screen and drawn in the gift select screen (GachaManager, GiftboxUI, GiftSelectScreen).</summary>
     public class ShopGachaTests
     {

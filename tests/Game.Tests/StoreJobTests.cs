@@ -9,7 +9,7 @@ namespace Game.Tests
     public class StoreCurrencyPackTests
     {
         [Fact]
-        public void APackBoughtOnTheIAPScreenStaysUnpaidAndOncePaidWaitsForItsValidation()
+        public void APackBoughtOnTheIAPScreenStaysUnpaidAndOncePaidIsValidatedGrantedAndConsumed()
         {
             using (var game = PlaySetup.InLocation())
             {
@@ -34,14 +34,20 @@ namespace Game.Tests
                 failed.HandleButtonPressed();
                 game.Run(5);
 
-                // Paid by the test's own call: the receipt waits for its validation (unreachable), so still nothing is granted.
+                // Paid by the test's own call: receipt validation finds the receipt the billing issued, and the reward
+                // popup's collect grants the pack and consumes the receipt.
                 AInAppPurchase.PayNextPurchase();
                 pack.OnIAPItemClicked();
-                game.Run(30);
-                Assert.Null(Object.FindObjectOfType<SimplePopup>());
-                Assert.Equal(gems, data.GetValue("gems"));
-                Assert.Equal(0, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
-                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<GiftContentsPopup>() != null));
+                Assert.Equal(1, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
+                game.Run(10);
+                Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();
+                game.Run(10);
+                // The pack's gems and its reward list's.
+                int paid = pack.Product.Amount + pack.Product.RewardList.Where(r => r.type == IAPProduct.RewardType.KGems).Sum(r => r.amount);
+                Assert.Equal(gems + paid, data.GetValue("gems"));
+                Assert.Null(AInAppPurchase.GetReceiptBySku("kgems_1"));
+                Assert.Equal(0, vars.GetValue("is_cheater"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
