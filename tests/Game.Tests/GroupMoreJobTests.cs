@@ -151,7 +151,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EachGameReadsThePlayerIdTheOtherLeftInTheSharedAppGroupAndWithoutTheOtherServiceGetsNoVars()
+        public void EachGameReadsThePlayerIdTheOtherLeftInTheSharedAppGroupAndGetsNoVarsTheOtherServiceDoesNotHold()
         {
             using (var game = GroupSetup.InLocation())
             {
