@@ -1,5 +1,5 @@
-// The gigs' scene parts: a gig task object at each marker that the task file of a running group gig's project (a
-// collaborative project) names in this location.
+// The gigs' scene parts and popup: a gig task object at each marker that the task file of a running group gig's project
+// (a collaborative project) names in this location; the timer popup of the wait until the krew's next gig.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -8,6 +8,7 @@ public static partial class Program
 {
     static partial void RegisterGigs()
     {
+        SceneReferences[(typeof(PopupManager), "simpleTimerPopupPrefab")] = owner => PopupPrefab(typeof(SimpleTimerPopup));
         SceneParts.Add((location, data, sceneName) =>
         {
             var projects = GameManager.Instance ? GameManager.Instance.GetGtComponent<ProjectManager>() : null;

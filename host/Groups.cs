@@ -20,8 +20,17 @@ public static partial class Program
         GameObject loadMore = ListItemPrefab("LoadMoreButton");
         loadMore.AddComponent<gtButton>();
         PartField(messages, "loadMoreButtonPrefab", loadMore);
-        PartField(messages, "memberBubblePrefab", ListItemPrefab("MemberBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
-        PartField(messages, "playerBubblePrefab", ListItemPrefab("PlayerBubble", typeof(ChatBubble)).GetComponent<ChatBubble>());
+        PartField(messages, "memberBubblePrefab", ChatBubblePrefab("MemberBubble"));
+        PartField(messages, "playerBubblePrefab", ChatBubblePrefab("PlayerBubble"));
+        // The chat manager's page of messages shown at once (older ones behind the load-more button).
+        PrefabSetups.Add(component =>
+        {
+            if (component is ChatManager) PartField(component, "messageDisplayLimit", 20);
+            // The community event's remote constants: the seconds between sends of the player's droplets and between
+            // reads of the community's progress.
+            if (component is CommunityEventManager) PartField(component, "playerProgressIntervalKey", "community_player_interval");
+            if (component is CommunityEventManager) PartField(component, "communityProgressIntervalKey", "community_progress_interval");
+        });
         PartField(chat, "chatScrollRect", messages);
         var avatars = NewChild(chat, "avatarScrollRect").AddComponent<AvatarScroller>();
         PartField(avatars, "scroller", ScrollRectPart(avatars, "Scroller"));
@@ -48,7 +57,6 @@ public static partial class Program
         // a leader to assign, kred), each with its UI parts; its layout gives a group row's spacing, the krew title's its height.
         Component contacts = ScreenPrefabs.First(p => p.ScreenName == UIManager.CONTACTS_SCREEN).canvasPrefab.GetComponent<ContactsScreen>();
         GameObject row = ((Component)contacts.GetType().GetField("contactUIPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(contacts)).gameObject;
-        row.AddComponent<GroupJoinUI>();
         row.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         foreach (Type part in new[] { typeof(GroupJoinUI), typeof(GroupXpUI), typeof(GroupLeaderUI), typeof(GroupMemberUI), typeof(GroupInviteUI), typeof(GroupAssignUI) })
             WireParts((MonoBehaviour)row.GetComponent(part), 1);
@@ -64,5 +72,18 @@ public static partial class Program
             if (home != null && home.CanHostParty)
                 NewChild(location, "StartPartyButton").AddComponent<StartPartyButton>();
         });
+    }
+
+    /// <summary>A chat bubble's prefab, one line of text high: its parts and its message text, laid out to its width.</summary>
+    static ChatBubble ChatBubblePrefab(string name)
+    {
+        GameObject item = ListItemPrefab(name, typeof(ChatBubble));
+        item.GetComponent<RectTransform>().sizeDelta = new Vector2(640, 120);
+        var bubble = item.GetComponent<ChatBubble>();
+        GameObject body = NewChild(bubble, "messageBody");
+        body.AddComponent<RectTransform>();
+        body.AddComponent<UnityEngine.UI.LayoutElement>().preferredWidth = 400;
+        PartField(bubble, "messageBody", body.AddComponent<TMPro.TextMeshProUGUI>());
+        return WithFont(bubble);
     }
 }

@@ -22,6 +22,15 @@ public static partial class Program
         PartField(groupTab.AddComponent<GroupTab>(), "contactsScreen", contacts);
         WireParts(groupTab.GetComponent<GroupTab>(), 0);
         PartField(contacts, "groupTab", groupTab.GetComponent<GroupTab>());
+        // Its two tabs (all contacts, the krew) in one toggle group, all contacts on; each calls its handler on the screen.
+        var tabs = NewChild(contacts, "Tabs").AddComponent<ToggleGroup>();
+        var tabToggles = new[] { "allContactsToggle", "krewToggle" }.Select(f => (Toggle)PartField(contacts, f)).ToArray();
+        tabToggles[0].isOn = true;
+        foreach (Toggle tab in tabToggles) tab.group = tabs;
+        var tabCalls = contacts.gameObject.AddComponent<ToggleCalls>();
+        tabCalls.Target = (MonoBehaviour)contacts;
+        tabCalls.Handlers = new[] { "ShowAllContacts", "ShowGroup" };
+        tabCalls.Toggles = tabToggles;
         // The MostFollowed screen: its two list item prefabs (a contact's row; a club or rank threshold with its collect
         // button), its list and the placed character.
         var mostFollowed = PeopleScreenPrefab(UIManager.MOST_FOLLOWED_SCREEN, typeof(MostFollowedScreen));

@@ -21,10 +21,17 @@ public static partial class Program
         ("EventProgress", typeof(EventPopIn), NotificationTray.QueueType.Notification),
         (FameManager.NotifTypeOther, typeof(SocialPostNotification), NotificationTray.QueueType.Notification),
         (FameManager.NotifTypePlayer, typeof(SocialPostNotification), NotificationTray.QueueType.Notification),
-        // Plain notices (a text and art, no script): a new contact, a new selfie item, a new customization item.
-        ("new_contact", null, NotificationTray.QueueType.Notification),
-        ("new_selfie", null, NotificationTray.QueueType.Notification),
-        ("new_customization", null, NotificationTray.QueueType.Notification)
+        // Plain notices (a text and art) whose tap opens the screen they tell of (PopIn): a new contact, a new selfie
+        // item, a new customization item.
+        ("new_contact", typeof(PopIn), NotificationTray.QueueType.Notification),
+        ("new_selfie", typeof(PopIn), NotificationTray.QueueType.Notification),
+        ("new_customization", typeof(PopIn), NotificationTray.QueueType.Notification)
+    };
+
+    /// <summary>The screen that a plain notice's tap opens.</summary>
+    static readonly Dictionary<string, PopIn.UIScreens> PopInScreens = new Dictionary<string, PopIn.UIScreens>
+    {
+        { "new_contact", PopIn.UIScreens.CONTACTS }, { "new_selfie", PopIn.UIScreens.SELFIE }, { "new_customization", PopIn.UIScreens.CUSTOMIZATION }
     };
 
     /// <summary>The variable that unlocks the bottom HUD's buttons (the tutorial's end).</summary>
@@ -123,6 +130,7 @@ public static partial class Program
         GameObject prefab = FrameDriver.NewPrefab(name);
         prefab.AddComponent<Canvas>();
         if (script != null) WireParts(prefab.AddComponent(script), 1);
+        if (script == typeof(PopIn)) PartField(prefab.GetComponent<PopIn>(), "screenToOpen", PopInScreens[name]);
         return prefab;
     }
 }

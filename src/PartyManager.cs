@@ -280,8 +280,8 @@ public class PartyManager : gtComponent
 	#region hosting and joining
 
 	/// <summary>
-	/// Starts a party at the home the player is in; the server answers through UpdateParty, which
-	/// starts the host project.
+	/// Starts a party at the home the player is in, once its party table's cooldown from the last
+	/// party is over; the server answers through UpdateParty, which starts the host project.
 	/// </summary>
 	public void StartParty()
 	{
@@ -300,6 +300,11 @@ public class PartyManager : gtComponent
 		if (homeData == null || !homeData.CanHostParty || homeData.LocationIds.Count == 0)
 		{
 			gtLogger.LogWarning("party", "No party can be hosted at {0}.", homeId);
+			return;
+		}
+		if (homeManager.GetPartyCooldownRemaining(homeId) > 0)
+		{
+			gtLogger.LogWarning("party", "The party table at {0} is still cooling down.", homeId);
 			return;
 		}
 

@@ -6,8 +6,8 @@ using pellaNo.UI;
 /// A UI screen that opens as a canvas over the current scene. The UI manager instantiates the
 /// screen's prefab and calls Open with the prefab's gtCanvas; the screen opens the canvas and plays
 /// its open animation (the tweener with the override name, else "open"), and OnOpenAnimFinished
-/// runs when that animation ends. Shutdown plays the "close" tweener and then tells the UI manager
-/// and destroys the screen.
+/// runs when that animation ends. Shutdown plays the "close" tweener and then tells the UI manager,
+/// destroys the screen and tells the UI manager it has fully closed.
 /// </summary>
 public abstract class UICanvasScreen : gtUIScreen
 {
@@ -158,7 +158,7 @@ public abstract class UICanvasScreen : gtUIScreen
 
 	/// <summary>
 	/// Closes the canvas and destroys the screen's object (the canvas's object when the screen
-	/// sits on it).
+	/// sits on it), then tells the UI manager the screen has fully closed.
 	/// </summary>
 	private void DestroyScreen()
 	{
@@ -178,5 +178,11 @@ public abstract class UICanvasScreen : gtUIScreen
 		}
 
 		Destroy(toDestroy);
+		// The screen is gone: the popups queued while it was open are shown now.
+		UIManager uiManager = GameManager.Instance != null ? GameManager.Instance.GetGtComponent<UIManager>() : null;
+		if (uiManager != null)
+		{
+			uiManager.UIScreenFullClose();
+		}
 	}
 }

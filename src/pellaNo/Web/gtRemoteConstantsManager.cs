@@ -29,7 +29,7 @@ namespace pellaNo.Web
 
         public T Get<T>( string key, T defaultValue )
         {
-            return ( this.consts.ContainsKey( key ) ? (T)this.consts[ key ] : defaultValue );
+            return ( this.consts.ContainsKey( key ) ? (T)System.Convert.ChangeType( this.consts[ key ], typeof( T ) ) : defaultValue );
         }
 
         public string GetAsString( string key )
