@@ -96,6 +96,12 @@ namespace Game.Tests
                 TasksSetup.CollectDrops(game);
                 var reward = instance.ProjectRole.ProjectRewards.Find(r => r.Name == "cash");
                 Assert.InRange(data.GetValue("cash") - cash, (int)reward.Min, (int)reward.Max);
+
+                // The gig button again, during the krew's wait for its next gig: the timer popup.
+                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
+                game.Run(5);
+                Assert.StartsWith("You can ask for another gig in ", GigSetup.SimplePopupTexts().Last());
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SimpleTimerPopup>());
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }

@@ -184,6 +184,12 @@ namespace Game.Tests
             game.Run(5);
         }
 
+        /// <summary>The texts of the message bubbles the Chat screen shows.</summary>
+        static string[] Bubbles(GroupChatScreen screen)
+        {
+            return screen.GetComponentsInChildren<ChatBubble>().Select(b => b.MessageBody.text).ToArray();
+        }
+
         [Fact]
         public void AMessageTypedOnTheChatScreenComesBackInTheKrewRoomAndAfterARestartAProfaneOneIsRefused()
         {
@@ -197,11 +203,12 @@ namespace Game.Tests
                 Send(game, screen, "you darn krew");
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:chat_message_profanity_title"), GroupMoreCreate.SimpleTitles().Except(before).Single());
                 Send(game, screen, "hello krew");
-                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+                Assert.True(GroupRun.Until(game, () => Bubbles(screen).Contains("hello krew")));
 
                 GroupSetup.Restart(game);
-                Open(game);
-                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().Messages.Any(m => m.Message == "hello krew" && m.SenderId == me)));
+                screen = Open(game);
+                Assert.True(GroupRun.Until(game, () => Bubbles(screen).Contains("hello krew")));
+                Assert.Contains(game.Get<ChatManager>().Messages, m => m.Message == "hello krew" && m.SenderId == me);
                 Assert.DoesNotContain(game.Get<ChatManager>().Messages, m => m.Message.Contains("darn"));
                 Assert.Equal(0, game.Exceptions);
             }
@@ -227,6 +234,13 @@ namespace Game.Tests
                 Assert.NotNull(game.Get<ProjectManager>().GetAuditionProject("home_party_host"));
                 Assert.InRange(homes.GetPartyCooldownRemaining("home"), home.PartyCooldown - 5, home.PartyCooldown);
                 Assert.Equal(1, game.Get<VariableTable>().GetValue(home.ActivePartyVar));
+
+                // Its project ended (as its collect ends it), the button is pressed again within the table's cooldown: no party.
+                parties.EndParty("home_party_host");
+                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                game.Run(30);
+                Assert.False(parties.PlayerIsHostingParty());
+                Assert.Equal(0, game.Exceptions);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using pellaNo.GameSystems;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -14,6 +15,20 @@ namespace Game.Tests
         {
             game.Get<UIManager>().OpenScreen(screen, data);
             game.Run(10);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        /// <summary>Taps a button or toggle (on the bottom HUD, a screen, a popup) as the player does and lets the game run.</summary>
+        public static void Tap(GameSession game, Component button)
+        {
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            game.Run(10);
+        }
+
+        /// <summary>Presses the bottom HUD's button of that screen and lets the screen come in; returns the screen's script.</summary>
+        public static T Press<T>(GameSession game, string screen) where T : Component
+        {
+            Tap(game, UnityEngine.Object.FindObjectsOfType<BottomHUDButton>().Single(b => b.ScreenName == screen));
             return UnityEngine.Object.FindObjectOfType<T>();
         }
     }
@@ -66,6 +81,31 @@ namespace Game.Tests
                 Assert.Equal(npc.UniqueId, audition.DateNpc);
                 Assert.Null(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
                 Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+
+    /// <summary>The Contacts screen's krew tab, reached by its toggle once the krew quest has started.</summary>
+    public class PeopleKrewTab
+    {
+        [Fact]
+        public void TheKrewToggleIsRefusedBeforeTheKrewQuestAndOpensTheKrewTabOnceItStarted()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                var screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                var krew = (UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "krewToggle");
+                ScreenSetup.Tap(game, krew);
+                Assert.Equal(ContactsScreen.ScreenTab.Contacts, screen.CurrentTab);
+                Assert.False(krew.isOn);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:too_low_level_title"), GroupMoreCreate.SimpleTitles().Single());
+
+                UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Get<VariableTable>().SetValue("group_quest_start", 1);   // the krew quest's chat started
+                ScreenSetup.Tap(game, krew);
+                Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);
+                Assert.False(((UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "allContactsToggle")).isOn);
+                Assert.Equal(0, game.Exceptions);
             }
         }
     }

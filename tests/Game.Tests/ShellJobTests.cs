@@ -28,6 +28,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TappingTheNewContactNoticeOpensTheContactsScreen()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                game.Get<NPCManager>().AddNPCtoContacts(PeopleSetup.Stranger(game));
+                PopIn notice = null;
+                Assert.True(GroupRun.Until(game, () => (notice = UnityEngine.Object.FindObjectOfType<PopIn>()) != null));
+                notice.OnClicked();
+                game.Run(10);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
         public void ANewPlayersFirstQuestEndsTheTutorialShowingTheHudsAtOnceAndAllowingMastery()
         {
             using (var game = PlaySetup.InLocation())

@@ -47,6 +47,34 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>The shop event's reward for gems spent on the IAP screen, queued while the screen is open.</summary>
+    public class StoreEventRewardTests
+    {
+        [Fact]
+        public void TheEventRewardForGemsSpentOnTheIAPScreenShowsOnceTheScreenHasClosed()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                var data = game.Get<Player>().Data;
+                data.SetValue("gems", 20);
+                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().OpenEnergyIAPScreen();
+                game.Run(5);
+                Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "energy_1").OnIAPItemClicked();
+                game.Run(5);
+                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Run(10);
+                Assert.Equal(15, data.GetValue("gems"));
+                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
+
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(10);
+                Assert.Null(Object.FindObjectOfType<IAPScreen>());
+                Assert.NotNull(Object.FindObjectOfType<GiftContentsPopup>());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+
     /// <summary>Clothes bought for in-game currency: the buy confirmation popup, Player's purchase, the not-enough popup.</summary>
     public class StoreClothesTests
     {
