@@ -39,13 +39,13 @@ namespace Game.Tests
         [Fact]
         public void AContactMetIsListedOnTheContactsScreen()
         {
-            using (var game = PeopleSetup.Playing())
+            using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
                 NPC npc = PeopleSetup.Stranger(game);
                 game.Get<NPCManager>().AddNPCtoContacts(npc);
 
-                var screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                var screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
                 Assert.NotNull(screen);
                 Assert.Equal(ContactsScreen.ScreenTab.Contacts, screen.CurrentTab);
                 var item = Assert.Single(screen.GtScrollRect.content.GetComponentsInChildren<BaseContactUIItem>());
