@@ -1,5 +1,6 @@
 // The play area's prefabs and scene parts: the Quest screen (goals and mastery tabs) with its row prefabs, the mastery
-// and project complete popups, the project task button, and a task object at each marker of an active project's task file.
+// and project complete popups, the project task button, a task object at each marker of an active project's task file,
+// the add-date and add-costar buttons' markers and canvases, and a character at each audition marker.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -69,6 +70,42 @@ public static partial class Program
                 }
             }
         });
+
+        // The add-date button's marker in each location, the add-costar button's marker where a project's working
+        // helper names it, and a character at each NPC marker of an audition held in the location.
+        FrameDriver.Prefabs["Prefabs/UI/add_date_button_canvas-dev"] = ButtonCanvasPrefab("add_date_button_canvas-dev", typeof(AddDateButton));
+        FrameDriver.Prefabs["Prefabs/UI/add_costar_button_canvas-dev"] = ButtonCanvasPrefab("add_costar_button_canvas-dev", typeof(AddCostarButton));
+        SceneParts.Add((location, data, sceneName) =>
+        {
+            var projects = GameManager.Instance ? GameManager.Instance.GetGtComponent<ProjectManager>() : null;
+            if (data == null || data.isUIScreen || projects == null) return;
+            NewChild(location, "add_date_marker").AddComponent<AddDateButtonPlacer>();
+            var definitions = projects.ProjectDefinitions.OfType<ProjectManager.ProjectDefinition>().ToList();
+            foreach (string marker in definitions.SelectMany(d => d.ProjectScenes).Where(s => s.SceneName == data.UniqueId && s.WorkingHelper != null)
+                         .Select(s => s.WorkingHelper.AddNpcAnchorNode).Distinct())
+                NewChild(location, marker).AddComponent<AddCostarButtonPlacer>();
+            foreach (string marker in definitions.Where(d => d.AuditionScene != null && d.AuditionScene.SceneName == data.UniqueId)
+                         .SelectMany(d => d.AuditionScene.Npcs.Keys).Distinct().Where(m => location.transform.Find(m) == null))
+            {
+                GameObject character = NewChild(location, marker);
+                character.SetActive(false);
+                character.AddComponent<CharacterFactory>().DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
+                character.SetActive(true);
+            }
+        });
+    }
+
+    /// <summary>A canvas holding a button whose press calls the OnButtonPress of its script.</summary>
+    static GameObject ButtonCanvasPrefab(string name, System.Type script)
+    {
+        GameObject prefab = FrameDriver.NewPrefab(name);
+        prefab.AddComponent<Canvas>();
+        GameObject button = NewChild(prefab.transform, "button");
+        var call = button.AddComponent<ButtonCall>();
+        call.Button = button.AddComponent<UnityEngine.UI.Button>();
+        call.Target = (MonoBehaviour)button.AddComponent(script);
+        call.Handler = "OnButtonPress";
+        return prefab;
     }
 
     /// <summary>A list row prefab (laid out by its rect): its script with a child for each of its parts, and the row prefabs it makes.</summary>
@@ -80,5 +117,19 @@ public static partial class Program
         WireParts(item, 0);
         FillSerializedFields(item);
         return item;
+    }
+}
+
+/// <summary>A prefab's button's persistent call, as the editor saves it: once awake, the button calls its handler on the prefab's script.</summary>
+public class ButtonCall : MonoBehaviour
+{
+    public UnityEngine.UI.Button Button;
+    public string Handler;
+    public MonoBehaviour Target;
+
+    void Awake()
+    {
+        MethodInfo handler = Target.GetType().GetMethod(Handler);
+        Button.onClick.AddListener(() => handler.Invoke(Target, null));
     }
 }
