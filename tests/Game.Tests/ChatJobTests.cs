@@ -153,7 +153,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Dates and costars: a romantic contact's date project, a professional's costar spot on a running project.</summary>
+    /// <summary>Dates refused: with a stranger, a broken-up contact, or where no date is written (played dates: DateCostarJobs).</summary>
     public class ChatDates
     {
         const string Date = "project_plain_date";
@@ -164,26 +164,6 @@ namespace Game.Tests
             game.Get<NPCManager>().AddNPCtoContacts(npc);
             npc.SetRelationshipType("non_professional");
             return npc;
-        }
-
-        [Fact]
-        public void ADateWithARomanticContactStartsTheDateProjectWithThatNpc()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var projects = game.Get<ProjectManager>();
-                NPC npc = RomanticContact(game);
-                string scene = projects.GetProjectDefinition(Date).ProjectScenes[0].SceneName;
-
-                projects.StartDate(scene, npc);
-                var instance = Assert.Single(projects.ProjectInstances);
-                Assert.True(instance.IsDate);
-                Assert.Equal(Date, instance.ProjectDefinition.Name);
-                Assert.Equal(npc.UniqueId, instance.DateNpcId);
-                Assert.Equal(npc.UniqueId, instance.CostarNpcId);
-                Assert.True(projects.NPCAlreadyDate(npc.UniqueId));
-                Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, game.Get<VariableTable>().GetValue(Date));
-            }
         }
 
         [Fact]
@@ -206,24 +186,6 @@ namespace Game.Tests
                 projects.StartDate("home", npc);
                 Assert.Empty(projects.ProjectInstances);
                 Assert.False(projects.NPCAlreadyDate(npc.UniqueId));
-            }
-        }
-
-        [Fact]
-        public void ACostarSetOnARunningProjectIsThatNpc()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var projects = game.Get<ProjectManager>();
-                var instance = projects.StartProject("project_plain_shoot");
-                Assert.NotNull(instance);
-                NPC npc = PeopleSetup.Stranger(game);
-                game.Get<NPCManager>().AddNPCtoContacts(npc);
-                Assert.False(projects.NPCAlreadyCostar(npc.UniqueId));
-
-                projects.SetProjectCostarNpc(instance, npc.UniqueId);
-                Assert.Equal(npc.UniqueId, instance.CostarNpcId);
-                Assert.True(projects.NPCAlreadyCostar(npc.UniqueId));
             }
         }
     }

@@ -217,44 +217,4 @@ namespace Game.Tests
             }
         }
     }
-
-    /// <summary>NPC homes: a romantic and a professional contact each get an NPC home, and its travel button's option goes there.</summary>
-    public class HomeNpcVisit
-    {
-        [Fact]
-        public void EachKindOfContactHasAnNpcHomeAndItsPlaceOptionOnTheTravelButtonGoesThere()
-        {
-            using (var game = PlaySetup.InLocation())
-            {
-                var npcs = game.Get<NPCManager>();
-                var homes = game.Get<HomeManager>();
-                NPC romantic = PeopleSetup.Stranger(game);
-                npcs.AddNPCtoContacts(romantic);
-                romantic.SetRelationshipType("non_professional");
-                NPC professional = PeopleSetup.Stranger(game);
-                npcs.AddNPCtoContacts(professional);
-                professional.SetRelationshipType(NPC.IndustryMasteryId);
-                Assert.True(romantic.isRomanticContact() && professional.isProfessionalContact());
-                Assert.True(homes.SceneIsNPCHome(romantic.HomeLocationId));
-                Assert.False(homes.IsOwnableHome(romantic.HomeLocationId));
-                Assert.Equal(romantic.HomeLocationId, professional.HomeLocationId);
-                // Close enough to visit: each is listed on the travel button at its home's entrance.
-                romantic.RelationshipLevelUp(npcs.minRelLevelToVisit);
-                professional.RelationshipLevelUp(npcs.minRelLevelToVisit);
-                game.Travel("downtown");
-
-                UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == "apartment_marker").OnNavButtonClicked();
-                game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<EntranceUIObject>().Single(o => PlaySetup.GetField(o, "homeNpc") == professional && o.optionText.text == professional.FirstName + "'s place").ClickOption();
-                game.Run(30);
-                Assert.Equal(professional.HomeLocationId, game.Scene);
-                Assert.Equal(professional.UniqueId, game.Get<VariableTable>().GetString("npc_home"));
-                // The NPC stands in its home, at the first chat marker, with its chat.
-                var host = UnityEngine.Object.FindObjectsOfType<CharacterFactory>().Single(f => f.MarkerName == "_chat0_marker");
-                Assert.Equal(professional.UniqueId, host.NPCUniqueId);
-                Assert.NotNull(host.DisplayedCharacter);
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-    }
 }

@@ -33,7 +33,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The Contacts screen: the player's contacts listed, a date started from it.</summary>
+    /// <summary>The Contacts screen: the player's contacts listed.</summary>
     public class PeopleContactsScreen
     {
         [Fact]
@@ -52,34 +52,6 @@ namespace Game.Tests
                 Assert.Equal(npc.UniqueId, item.FriendID);
                 Assert.Equal(npc.FirstName + " " + npc.LastName, item.ContactName);
                 Assert.Equal(npc.UniqueId, screen.SelectedId);
-                Assert.Equal(exceptions, game.Exceptions);
-            }
-        }
-
-        [Fact]
-        public void ADateCalledFromContactsStartsTheDateAuditionHere()
-        {
-            using (var game = PeopleSetup.Playing())
-            {
-                int exceptions = game.Exceptions;
-                NPC npc = PeopleSetup.Stranger(game);
-                game.Get<NPCManager>().AddNPCtoContacts(npc);
-                // A romantic contact, dating (as a chat's set_relationship_status sets it).
-                npc.SetRelationshipType("non_professional");
-                npc.RelationshipStatus = 1;
-
-                // As the scene's add-date button opens it.
-                var screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN, ContactsScreen.DATE_SCREEN_TYPE);
-                Assert.Equal(ContactsScreen.ScreenType.AddDate, screen.CurrentType);
-                Assert.Equal(npc.UniqueId, screen.SelectedId);
-                screen.GiftButtonClicked();
-                game.Run(30);
-
-                ProjectManager.ProjectDefinition audition = game.Get<ProjectManager>().GetAuditionProjectForScene(game.Scene);
-                Assert.NotNull(audition);
-                Assert.True(audition.IsDate);
-                Assert.Equal(npc.UniqueId, audition.DateNpc);
-                Assert.Null(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }

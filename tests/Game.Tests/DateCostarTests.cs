@@ -1,0 +1,109 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Dates and costars through the buttons their scenes hold: the add-date button, the audition's date and its chat, the
+    /// date's task; the add-costar button, the project's work raising the costar to a home visit, the home left by its exit.
+    /// </summary>
+    public class DateCostarJobs
+    {
+        /// <summary>Taps the button of the scene's add-date or add-costar canvas and returns the Contacts screen it opens.</summary>
+        static ContactsScreen PressSceneButton<T>(GameSession game) where T : Component
+        {
+            ScreenSetup.Tap(game, Object.FindObjectOfType<T>().GetComponent<UnityEngine.UI.Button>());
+            return Object.FindObjectOfType<ContactsScreen>();
+        }
+
+        [Fact]
+        public void TheAddDateButtonStartsAnAuditionWhoseDateChatRaisesTheLevelAndStartsTheDateDoneByItsTask()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                int exceptions = game.Exceptions;
+                NPC npc = PeopleSetup.Stranger(game);
+                game.Get<NPCManager>().AddNPCtoContacts(npc);
+                // A romantic contact, dating (as a chat's set_relationship_type and set_relationship_status set it).
+                npc.SetRelationshipType("non_professional");
+                npc.RelationshipStatus = 1;
+                TasksSetup.TravelBy(game, "home_marker");
+
+                ContactsScreen screen = PressSceneButton<AddDateButton>(game);
+                Assert.Equal(ContactsScreen.ScreenType.AddDate, screen.CurrentType);
+                Assert.Equal(npc.UniqueId, screen.SelectedId);
+                screen.GiftButtonClicked();
+                game.Run(30);
+                var projects = game.Get<ProjectManager>();
+                ProjectManager.ProjectDefinition audition = projects.GetAuditionProjectForScene(game.Scene);
+                Assert.True(audition.IsDate);
+                Assert.Equal(npc.UniqueId, audition.DateNpc);
+
+                // The date stands at the audition's marker; its chat raises the relationship and starts the date.
+                CharacterFactory date = ChatSetup.Placed(game, "_chat2_marker");
+                Assert.Equal(npc.UniqueId, date.NPCUniqueId);
+                ChatWindow window = ChatSetup.Bubble(date);
+                window.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+                var instance = Assert.Single(projects.ProjectInstances);
+                Assert.True(instance.IsDate);
+                Assert.Equal(npc.UniqueId, instance.DateNpcId);
+                Assert.Equal(2, npc.RelationshipLevel);
+
+                TasksSetup.TravelBy(game, "exit_marker");
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(instance.DateData.TargetPerformance, instance.Progress);
+                Assert.Empty(projects.ProjectInstances);
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ACostarAddedByTheCostarButtonReachesItsVisitLevelByTheProjectsWorkAndItsHomeIsVisitedAndLeft()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                int exceptions = game.Exceptions;
+                var npcs = game.Get<NPCManager>();
+                NPC costar = PeopleSetup.Stranger(game);
+                npcs.AddNPCtoContacts(costar);
+                costar.SetRelationshipType(NPC.IndustryMasteryId);
+                costar.RelationshipStatus = 1;
+                // The agent's first project; once the tutorial is over, downtown holds its add-costar button.
+                PlaySetup.EndTutorial(game);
+                TasksSetup.TravelBy(game, "home_marker");
+                TasksSetup.TravelBy(game, "exit_marker");
+
+                ContactsScreen screen = PressSceneButton<AddCostarButton>(game);
+                Assert.Equal(ContactsScreen.ScreenType.AddCostar, screen.CurrentType);
+                Assert.Equal(costar.UniqueId, screen.SelectedId);
+                screen.GiftButtonClicked();
+                game.Run(30);
+                var project = Assert.Single(game.Get<ProjectManager>().ProjectInstances);
+                Assert.Equal(costar.UniqueId, project.CostarNpcId);
+
+                // The project's work brings the costar close enough to visit.
+                Assert.True(costar.RelationshipLevel < npcs.minRelLevelToVisit);
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
+                TasksSetup.CollectDrops(game);
+                Assert.True(costar.RelationshipLevel >= npcs.minRelLevelToVisit);
+                Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Run(60);
+                TasksSetup.CollectDrops(game);
+
+                // The apartment's travel button takes the player to the costar's home, its only place there; the costar stands
+                // in it; its exit leads back.
+                TasksSetup.TravelBy(game, "apartment_marker");
+                Assert.Equal(costar.HomeLocationId, game.Scene);
+                Assert.Equal(costar.UniqueId, game.Get<VariableTable>().GetString("npc_home"));
+                Assert.Equal(costar.UniqueId, Object.FindObjectsOfType<CharacterFactory>().Single(f => f.MarkerName == "_chat0_marker").NPCUniqueId);
+                TasksSetup.TravelBy(game, "downtown_marker");
+                Assert.Equal("downtown", game.Scene);
+                Assert.Equal(string.Empty, game.Get<VariableTable>().GetString("npc_home"));
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
+    }
+}
