@@ -52,9 +52,10 @@ public class AndroidIAPModule<T> : gtIAPModule<T> where T : gtIAPProduct
 	/// <param name='receiptVerifiedCallback'>
 	/// <c>ReceiptVerifyDelegate</c> used to respond to verifiaction events.
 	/// </param>
-	public AndroidIAPModule(IAPDelegate<T> statusChangeCallback, ReceiptVerifyDelegate<T> receiptVerifiedCallback) : base(statusChangeCallback)
+	public AndroidIAPModule(IAPDelegate<T> statusChangeCallback, ReceiptVerifyDelegate<T> receiptVerifiedCallback, GVSReceiptConsumedDelegate<T> gvsReceiptConsumedCallback = null) : base(statusChangeCallback)
 	{
 		this.receiptVerifiedCallback = receiptVerifiedCallback;
+		this.gvsReceiptConsumedCallback = gvsReceiptConsumedCallback;
 		
 		AInAppPurchase.ConnectionStatusChanged 	+= ConnectionStatusChanged;
 		AInAppPurchase.PurchaseCancelled 		+= OnPurchaseCancelled;

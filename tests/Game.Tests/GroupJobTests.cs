@@ -7,6 +7,7 @@ using pellaNo.Objects;
 using pellaNo.Social;
 using UnityEngine;
 using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
@@ -264,19 +265,39 @@ namespace Game.Tests
     public class GroupCommunityEvent
     {
         [Fact]
-        public void BoughtDropletsAreSentToTheCommunityEventOnTheNextStartAndItsProgressShown()
+        public void DropletsBoughtFromTheEventsScreenAreSentToTheCommunityEventOnceAndItsProgressShown()
         {
-            using (var game = GroupSetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
+                // At the krew event's level its screen opens; the back key moves on to the community promo, whose OK
+                // button opens the IAP screen's droplets tab. The pack is paid by the test's own call.
+                game.Get<Player>().Data.CurrentLevel = 5;
+                game.Run(30);
                 var events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal
                 Assert.Equal(0, events.CommunityProgress);
-
-                events.RedeemOnReceiptVerified(30);
+                for (int i = 0; i < 3 && UnityEngine.Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoType != PromoTypes.Community; i++)
+                {
+                    BackKeyManager.Instance.OnBackKey();
+                    game.Run(5);
+                }
+                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                game.Run(10);
+                IAPItem pack = UnityEngine.Object.FindObjectsOfType<IAPItem>().Single(i => i.Product.Product == IAPProduct.ProductType.Droplets);
+                AInAppPurchase.PayNextPurchase();
+                pack.OnIAPItemClicked();
+                Assert.True(PeopleSetup.RunUntil(() => UnityEngine.Object.FindObjectOfType<GiftContentsPopup>() != null));
+                Assert.Equal(30, game.Get<VariableTable>().GetValue("dropletcontribution"));
+                game.Run(10);
+                UnityEngine.Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();   // collected: the receipt is consumed
+                game.Run(10);
+                // Sent at the player's interval during play; a restart doesn't send them again.
+                Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30, 15));
+                Assert.Equal(0, game.Get<Player>().Data.GetValue("droplets"));
                 GroupSetup.Restart(game);
                 events = game.Get<CommunityEventManager>();
-                Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30));
-                Assert.Equal(0, game.Get<Player>().Data.GetValue("droplets"));
+                Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));
+                Assert.Equal(30, events.CommunityProgress);
                 Assert.Equal(0.3f, events.GetCommunityProgressPercentDisplay(), 3);
             }
         }

@@ -48,7 +48,7 @@ namespace pellaNo.IAP
 
             // The module is always Android and must exist before InitProducts forwards the product
             // list to it.
-            activeModule = new AndroidIAPModule<T>(HandleIapStatusChanged, HandleReceiptVerified);
+            activeModule = new AndroidIAPModule<T>(HandleIapStatusChanged, HandleReceiptVerified, HandleGVSReceiptConsumed);
 
             // A resource with the same name as the serialized asset replaces it if found;
             // otherwise the serialized one is parsed.
