@@ -32,11 +32,14 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The gacha screen, opened as the bottom HUD's gift box button does, and its card of the one box.</summary>
+        /// <summary>
+        /// The gacha screen, reached with the bottom HUD's gift box button (the running event's Promos screen comes
+        /// first; closing it moves on to the gacha), and its card of the one box.
+        /// </summary>
         public static GiftboxUI GachaCard(GameSession game)
         {
-            game.Get<UIManager>().OpenScreen("Gacha", null, string.Empty);
-            game.Run(5);
+            ScreenSetup.Press<PromoScreen>(game, "Gacha");
+            game.CloseEventScreen();
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
@@ -212,7 +215,7 @@ namespace Game.Tests
         public void ABoxBoughtOnTheGachaScreenOpensInGiftSelect()
         {
             using (ShopSetup.ServerClock())
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var gacha = game.Get<GachaManager>();
                 var box = gacha.Data.Giftboxes["shop_box"];
@@ -247,7 +250,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutEnoughGemsTheBoxIsRefusedWithTheNotEnoughPopup()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var gacha = game.Get<GachaManager>();
                 var data = game.Get<Player>().Data;
@@ -270,7 +273,7 @@ namespace Game.Tests
         public void TheGiftboxSaleChargesTheSalePriceFromItsMinimumLevel()
         {
             using (ShopSetup.ServerClock())
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var sales = game.Get<SaleManager>();
                 var box = game.Get<GachaManager>().Data.Giftboxes["shop_box"];
