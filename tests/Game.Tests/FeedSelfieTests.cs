@@ -10,16 +10,17 @@ namespace Game.Tests
         [Fact]
         public void ASelfieGoesFromTheSelfieScreenThroughTheSharePopupToThePlayersPostInTheFeed()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var ui = game.Get<UIManager>();
-                ui.OpenScreen(UIManager.SELFIE_SCREEN);
-                game.Run(60);
-                var screen = Object.FindObjectOfType<SelfieCustScreen>();
+                var screen = ScreenSetup.Press<SelfieCustScreen>(game, UIManager.SELFIE_SCREEN);
                 var hud = ui.GetUIObjectComponent<BottomHUD>();
-                // A new player's first selfie (the tutorial's) opens at its caption stage: the caption typed on the
-                // keyboard, then Done opens the share popup.
-                var caption = screen.GetComponentInChildren<SelectableTMPKeyboardText>();
+                // The selfie opens at its options; Next moves on to the caption, typed on the keyboard, then Done opens
+                // the share popup.
+                var caption = screen.GetComponentInChildren<SelectableTMPKeyboardText>(true);
+                Assert.False(caption.gameObject.activeSelf);
+                hud.HandleOkButtonPressed();
+                game.Run(5);
                 Assert.True(caption.gameObject.activeSelf);
                 caption.OnPointerClick(null);
                 ((TouchScreenKeyboard)PlaySetup.GetField(caption, "keyboard")).text = "Beach day";
@@ -41,7 +42,7 @@ namespace Game.Tests
         [Fact]
         public void AFriendsPostInTheFeedIsLikedOnTheServerAndComesBackLiked()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 // A friend's selfie post, sent by the game's post upload as on the friend's device (this game with the
                 // friend's id).
@@ -53,8 +54,8 @@ namespace Game.Tests
                 Assert.True(PeopleSetup.RunUntil(() => posted));
                 player.PlayerId = me;
 
-                // Opening the feed fetches the global feed from the server.
-                game.Get<UIManager>().OpenScreen(UIManager.FEED_SCREEN);
+                // Opening the feed with the bottom HUD's button fetches the global feed from the server.
+                ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);
                 SocialPost post = null;
                 Assert.True(PeopleSetup.RunUntil(() => (post = Object.FindObjectsOfType<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.PostText == "Gig tonight")) != null));
                 game.Run(2);

@@ -25,10 +25,16 @@ namespace Game.Tests
             game.Run(10);
         }
 
-        /// <summary>Presses the bottom HUD's button of that screen and lets the screen come in; returns the screen's script.</summary>
+        /// <summary>
+        /// Presses the bottom HUD's button of that screen and lets the screen come in (a scene's screen with its
+        /// scene); returns the screen's script.
+        /// </summary>
         public static T Press<T>(GameSession game, string screen) where T : Component
         {
             Tap(game, UnityEngine.Object.FindObjectsOfType<BottomHUDButton>().Single(b => b.ScreenName == screen));
+            for (int i = 0; i < 60 && UnityEngine.Object.FindObjectOfType<T>() == null; i++)
+                game.Run(1);
+            game.Run(10);
             return UnityEngine.Object.FindObjectOfType<T>();
         }
     }
