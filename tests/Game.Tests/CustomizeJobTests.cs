@@ -11,12 +11,10 @@ namespace Game.Tests
     /// <summary>Character customization through the Customization scene's screen: equipping, buying, OK and back.</summary>
     public class CustomizeWardrobeTests
     {
-        /// <summary>Opens the wardrobe as the game's openers do, lets its scene come in and taps the category's tab.</summary>
+        /// <summary>Opens the wardrobe with the bottom HUD's button, lets its scene come in and taps the category's tab.</summary>
         static CustScreen OpenWardrobe(GameSession game, string category)
         {
-            game.Get<UIManager>().OpenScreen(UIManager.CUSTOMIZATION_SCREEN, null);
-            game.Run(30);
-            var screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
+            var screen = ScreenSetup.Press<CustScreen>(game, UIManager.CUSTOMIZATION_SCREEN);
             screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
             game.Run(2);
             return screen;
@@ -46,7 +44,7 @@ namespace Game.Tests
         [Fact]
         public void EquippingAnOwnedItemChangesTheOutfitAndIsKeptAfterOkAndARestart()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 string location = game.Scene;
                 var handler = game.Get<Player>().CustomizationHandler;
@@ -69,7 +67,7 @@ namespace Game.Tests
         [Fact]
         public void AnItemIsBoughtWithCashThroughItsConfirmPopupAndRefusedWithoutEnough()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
                 player.Data.CurrentLevel = 2;
@@ -100,7 +98,7 @@ namespace Game.Tests
         [Fact]
         public void LeavingWithoutPayingPutsTheOldOutfitBack()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 game.Get<Player>().Data.CurrentLevel = 2;
                 var handler = game.Get<Player>().CustomizationHandler;
@@ -150,7 +148,7 @@ namespace Game.Tests
         [Fact]
         public void AContactIsGiftedATopBoughtInTheWardrobeAndWearsIt()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
                 player.Data.CurrentLevel = 2;
@@ -158,7 +156,7 @@ namespace Game.Tests
                 var npcs = game.Get<NPCManager>();
                 NPC npc = npcs.Unknown.First(n => n.AppearOnMostFollowed && !n.isVip && n.Sex == Player.SexType.girl);
                 npcs.AddNPCtoContacts(npc);
-                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GiftButtonClicked();
+                ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GiftButtonClicked();
                 game.Run(40);
                 Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.True(game.Get<GiftingEngine>().IsActive);
