@@ -85,24 +85,24 @@ namespace Game.Tests
     {
         const string Quest = "Go Downtown";
 
+        /// <summary>The quest that the first quest's success starts.</summary>
+        const string Next = "Fly to Paris";
+
         [Fact]
-        public void AQuestStartedFromAChatShowsOnTheQuestScreenAndItsGoalMetByPlayPaysOnceThroughItsPopup()
+        public void TheQuestAfterTheTutorialShowsOnTheQuestScreenAndItsGoalMetByPlayPaysOnceThroughItsPopup()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
                 var quests = game.Get<QuestManager>();
                 var data = game.Get<Player>().Data;
-                QuestData quest = quests.Data.GetQuests().Find(q => q.questName == Quest);
-                QuestsProjects.TalkToAgent(game);
+                QuestData quest = quests.Data.GetQuests().Find(q => q.questName == Next);
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
 
-                // The Quest screen (as the goals button opens it) lists the quest with its goal and reward.
-                game.Get<UIManager>().OpenScreen("Quest");
-                game.Run(10);
-                var screen = UnityEngine.Object.FindObjectOfType<QuestScreenUI>();
+                // The goals button opens the Quest screen: it lists the quest with its goal and reward.
+                var screen = ScreenSetup.Press<QuestScreenUI>(game, "Quest");
                 var row = Assert.Single(UnityEngine.Object.FindObjectsOfType<QuestItemUI>());
-                Assert.Equal(Quest, row.QuestName.text);
+                Assert.Equal(Next, row.QuestName.text);
                 Assert.Equal(quest.questGoals[0].goalName, Assert.Single(row.GetComponentsInChildren<GoalItemUI>()).GoalName.text);
                 Assert.Equal("+25", Assert.Single(row.GetComponentsInChildren<RewardUIItem>()).RewardText);
                 screen.OnBackButton();
