@@ -24,14 +24,14 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
         }
 
-        /// <summary>The Contacts screen's group tab (the screen opened as the HUD's button does, on that tab once in).</summary>
+        /// <summary>The Contacts screen's group tab (the screen opened with the bottom HUD's button, on that tab once in).</summary>
         public static GroupTab Tab(GameSession game)
         {
             var screen = UnityEngine.Object.FindObjectOfType<ContactsScreen>();
             if (screen == null)
             {
-                screen = ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
-                game.Run(20);
+                screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                game.Run(10);
             }
             Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);
             return screen.GetComponentInChildren<GroupTab>();

@@ -13,20 +13,16 @@ namespace Game.Tests
     /// <summary>Setup shared by the home tests: a player who owns the home through the first quest, back home.</summary>
     static class HomeSetup
     {
-        /// <summary>The first quest started (as the agent's chat TODO event does), its goal met downtown and its popup collected.</summary>
+        /// <summary>The first quest played (the agent's chat, the travel button, its goal's popup), then home by the travel button.</summary>
         public static GameSession OwnedHome()
         {
-            var game = PlaySetup.InLocation(); // with the tray's goal items
-            game.Get<QuestManager>().Data.StartQuest("Go Downtown");
-            game.Travel("downtown");
-            UnityEngine.Object.FindObjectOfType<GoalCompletePopup>().HandleButtonPressed();
-            game.Run(10);
-            game.Travel("home");
+            var game = PlaySetup.PastTutorial();
+            TasksSetup.TravelBy(game, "home_marker");
             return game;
         }
 
         /// <summary>The live option button (of the options canvas) for a furniture def, or the buy/place button.</summary>
-        static FurnitureOption Option(Func<FurnitureOption, bool> match)
+        public static FurnitureOption Option(Func<FurnitureOption, bool> match)
         {
             return UnityEngine.Object.FindObjectsOfType<FurnitureOption>().Single(o => (bool)PlaySetup.GetField(o, "initialized") && match(o));
         }
@@ -148,14 +144,20 @@ namespace Game.Tests
     /// <summary>Pets: a hungry (sad) pet is fed through its food bowl's feed option, which costs the option's price.</summary>
     public class HomePets
     {
-        /// <summary>A home with the dog owned and placed (as its gem purchase does), gone hungry: its feed time has passed.</summary>
+        /// <summary>A home with the dog bought with gems at its pet task (the spend-gems alert accepted) and placed, gone hungry: its feed time has passed.</summary>
         static GameSession HungryDog()
         {
             var game = HomeSetup.OwnedHome();
             var furniture = game.Get<FurnitureManager>();
-            furniture.PurchaseFurniture("dog_01");
-            furniture.PlaceFurniture(furniture.GetFurnitureDef("dog_01"));
-            game.Run(5);
+            game.Get<Player>().Data.SetValue("gems", furniture.GetFurnitureDef("dog_01").HardCost);
+            // The pet task offers its one pet's buy option at once.
+            UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => c.FurnitureDefs.Any(d => d.Id == "dog_01")).OnClick();
+            game.Run(30);
+            HomeSetup.Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == "dog_01").OnClick();
+            game.Run(30);
+            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            game.Run(30);
+            Assert.True(furniture.IsFurniturePlaced("dog_01"));
             furniture.PetHandler.PetFeedCooldowns["dog_01"] = (int)pellaNo.gtTime.SecondsSince1970() - 1;
             game.Run(5);
             return game;
