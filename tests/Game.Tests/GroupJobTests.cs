@@ -15,7 +15,12 @@ namespace Game.Tests
     {
         public static GameSession InLocation()
         {
-            var game = PlaySetup.PastTutorial();
+            return KrewChat(PlaySetup.PastTutorial());
+        }
+
+        /// <summary>At the krew level, home by the travel button, the agent's krew chat taken.</summary>
+        public static GameSession KrewChat(GameSession game)
+        {
             game.Get<Player>().Data.CurrentLevel = 5;
             game.Run(30);
             game.CloseEventScreen();   // the event of the player's level

@@ -107,7 +107,11 @@ namespace Game.Tests
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:too_low_level_title"), GroupMoreCreate.SimpleTitles().Single());
 
                 UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
-                game.Get<VariableTable>().SetValue("group_quest_start", 1);   // the krew quest's chat started
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(10);
+                GroupSetup.KrewChat(game);   // the krew quest's chat started
+                screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                krew = (UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "krewToggle");
                 ScreenSetup.Tap(game, krew);
                 Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);
                 Assert.False(((UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "allContactsToggle")).isOn);
@@ -122,7 +126,7 @@ namespace Game.Tests
         [Fact]
         public void FameGainedShowsThePlayerWithMoreFollowersOnMostFollowed()
         {
-            using (var game = PeopleSetup.Playing())
+            using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
                 // The name the player types in the name popup, as it saves it.
@@ -130,8 +134,10 @@ namespace Game.Tests
                 var fame = game.Get<FameManager>();
                 fame.IncrementFame(fame.Clubs[1].Fame);
 
-                // As the followers HUD opens it.
-                var screen = ScreenSetup.Open<MostFollowedScreen>(game, UIManager.MOST_FOLLOWED_SCREEN);
+                // The followers HUD's button opens it.
+                game.Get<UIManager>().GetUIObjectComponent<FollowersHUD>().OnPressed();
+                game.Run(10);
+                var screen = UnityEngine.Object.FindObjectOfType<MostFollowedScreen>();
                 Assert.NotNull(screen);
                 MFContactUI me = screen.GetComponentsInChildren<MFContactUI>().FirstOrDefault(c => c.FriendId == game.Get<Player>().PlayerId);
                 Assert.NotNull(me);
