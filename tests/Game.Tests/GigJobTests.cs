@@ -56,7 +56,7 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 GroupSetup.CreateKrew(game, "Beach Crew");
                 // The gig button's explanation popup leads to the gig start popup.
-                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
+                ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
                 game.Run(5);
                 UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
                 game.Run(5);
@@ -98,7 +98,7 @@ namespace Game.Tests
                 Assert.InRange(data.GetValue("cash") - cash, (int)reward.Min, (int)reward.Max);
 
                 // The gig button again, during the krew's wait for its next gig: the timer popup.
-                ScreenSetup.Open<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
+                ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
                 game.Run(5);
                 Assert.StartsWith("You can ask for another gig in ", GigSetup.SimplePopupTexts().Last());
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<SimpleTimerPopup>());
