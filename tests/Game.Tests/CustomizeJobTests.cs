@@ -12,7 +12,7 @@ namespace Game.Tests
     public class CustomizeWardrobeTests
     {
         /// <summary>Opens the wardrobe with the bottom HUD's button, lets its scene come in and taps the category's tab.</summary>
-        static CustScreen OpenWardrobe(GameSession game, string category)
+        public static CustScreen OpenWardrobe(GameSession game, string category)
         {
             var screen = ScreenSetup.Press<CustScreen>(game, UIManager.CUSTOMIZATION_SCREEN);
             screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
@@ -27,7 +27,7 @@ namespace Game.Tests
         }
 
         /// <summary>Taps the item's cell in the list.</summary>
-        static void TapItem(GameSession game, string item)
+        public static void TapItem(GameSession game, string item)
         {
             Cell(item).OnClicked();
             game.Run(2);

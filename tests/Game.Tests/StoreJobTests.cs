@@ -81,35 +81,45 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Clothes bought for in-game currency: the buy confirmation popup, Player's purchase, the not-enough popup.</summary>
+    /// <summary>Clothes tried on in the wardrobe and paid at its checkout: the OK button's spend popup, its buy, the not-enough popup.</summary>
     public class StoreClothesTests
     {
-        [Fact]
-        public void ClothesAreBoughtForCashAndRefusedWithTheNotEnoughPopupWhenCashIsShort()
+        /// <summary>Presses the wardrobe's OK and the buy button of the spend popup that it opens for unpaid clothes.</summary>
+        static void Checkout(GameSession game, CustScreen screen)
         {
-            using (var game = PlaySetup.InLocation())
+            screen.OnOkClicked();
+            game.Run(5);
+            Object.FindObjectsOfType<LevelupPopup>().Last().HandleButtonPressed();
+            game.Run(5);
+        }
+
+        [Fact]
+        public void ClothesAreBoughtForCashAtCheckoutAndRefusedWithTheNotEnoughPopupWhenCashIsShort()
+        {
+            using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
+                player.Data.CurrentLevel = 2;
                 StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l)
-                    .First(i => i.SoftCost > 0 && i.HardCost == 0);
-                player.Data.IncrementValue("cash", item.SoftCost + 7);
-
-                // As the clothes item's buy button does: the confirmation popup, whose accept pays.
-                bool bought = false;
-                game.Get<PopupManager>().PopupClothesBuy(item.SoftCost, false, () => bought = player.PurchaseItem(item, null));
-                game.Run(2);
-                Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
-                game.Run(5);
-                Assert.True(bought);
-                Assert.Equal(7, player.Data.GetValue("cash"));
+                    .First(i => i.SoftCost > 0 && i.HardCost == 0 && i.Level <= 2 && !player.CustomizationHandler.IsItemUnlocked(i.Name));
+                CustScreen screen = CustomizeWardrobeTests.OpenWardrobe(game, item.CategoryId);
+                CustomizeWardrobeTests.TapItem(game, item.Name);   // tried on
 
                 // Short of cash: refused, and (the data has no cash offer) the not-enough popup.
-                int gems = 0, cash = 7;
+                player.Data.SetValue("cash", item.SoftCost - 1);
+                Checkout(game, screen);
+                int gems = 0, cash = item.SoftCost - 1;
                 Assert.False(player.CanPurchaseItem(item, ref gems, ref cash));
-                game.Get<PopupManager>().PopupNotEnoughCurrency("cash", item.SoftCost, string.Empty, null, null, null);
-                game.Run(2);
                 Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
                 Assert.Null(Object.FindObjectOfType<CVAPopup>());
+                Assert.Equal(item.SoftCost - 1, player.Data.GetValue("cash"));
+                Assert.False(player.CustomizationHandler.IsItemUnlocked(item.Name));
+                Object.FindObjectOfType<NotEnoughPopup>().OnCloseButton();
+                game.Run(5);
+
+                player.Data.SetValue("cash", item.SoftCost + 7);
+                Checkout(game, screen);
+                Assert.True(player.CustomizationHandler.IsItemUnlocked(item.Name));
                 Assert.Equal(7, player.Data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
