@@ -188,7 +188,7 @@ public class CommunityEventManager : gtComponent
 				// The send is tried first and takes priority: when droplets are pending and the
 				// player interval has passed, the community poll is skipped this frame, since the
 				// send response also carries progress.
-				if (num3 > 0 && num2 != 0u && num - this.playerProgressTimeChecked >= num2)
+				if (num3 > 0 && num2 != 0u && num >= this.playerProgressTimeChecked + num2)
 				{
 					this.networkLayer.IncrementCommunityProgress(this.activeEventId, num3, new CommunityEventManager.ServerResponseDelegate(this.PlayerProgressCallback));
 					this.playerProgressTimeChecked = num;
@@ -197,7 +197,7 @@ public class CommunityEventManager : gtComponent
 				{
 					uint num4 = 0u;
 					num4 = this.remoteManager.Get<uint>(this.communityProgressIntervalKey, num4);
-					if (num4 != 0u && num - this.communityProgressTimeChecked >= num4)
+					if (num4 != 0u && num >= this.communityProgressTimeChecked + num4)
 					{
 						this.networkLayer.GetCommunityProgress(this.activeEventId, new CommunityEventManager.ServerResponseDelegate(this.CommunityProgressCallback));
 						this.communityProgressTimeChecked = num;

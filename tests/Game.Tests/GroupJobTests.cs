@@ -16,7 +16,12 @@ namespace Game.Tests
     {
         public static GameSession InLocation()
         {
-            var game = PlaySetup.PastTutorial();
+            return KrewChat(PlaySetup.PastTutorial());
+        }
+
+        /// <summary>At the krew level, home by the travel button, the agent's krew chat taken.</summary>
+        public static GameSession KrewChat(GameSession game)
+        {
             game.Get<Player>().Data.CurrentLevel = 5;
             game.Run(30);
             game.CloseEventScreen();   // the event of the player's level
@@ -292,7 +297,7 @@ namespace Game.Tests
                 UnityEngine.Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();   // collected: the receipt is consumed
                 game.Run(10);
                 // Sent at the player's interval during play; a restart doesn't send them again.
-                Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30, 15));
+                Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30));
                 Assert.Equal(0, game.Get<Player>().Data.GetValue("droplets"));
                 GroupSetup.Restart(game);
                 events = game.Get<CommunityEventManager>();
