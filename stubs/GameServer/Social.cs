@@ -60,13 +60,14 @@ namespace GameServer
             });
 
             // /feed_global/<player>?count=N[&after=T|&before=T]: {"posts": [...]}. "after" takes the posts of its own
-            // second too: the game pulls after its last pull's whole second and keeps a post once by its id.
+            // second and the one before too: the game pulls after its last pull's time on its own clock (this server's
+            // whole seconds plus whole seconds since), which can run a second ahead; it keeps a post once by its id.
             Route("/feed_global/", call =>
             {
                 string viewer = call.Part(0);
                 long after = call.Query.ContainsKey("after") ? Convert.ToInt64(call.Query["after"]) : 0;
                 long before = call.Query.ContainsKey("before") ? Convert.ToInt64(call.Query["before"]) : long.MaxValue;
-                IEnumerable<Post> feed = posts.Values.Where(p => p.PosterId != viewer && p.Time + p.Ttl > Now() && p.Time >= after && p.Time < before);
+                IEnumerable<Post> feed = posts.Values.Where(p => p.PosterId != viewer && p.Time + p.Ttl > Now() && p.Time >= after - 1 && p.Time < before);
                 return Answer.Json(new Dictionary<string, object>
                 {
                     { "posts", feed.OrderByDescending(p => p.Time).Take(Convert.ToInt32(call.Query["count"])).Select(p => (object)FeedPost(p, viewer)).ToList() },
