@@ -109,13 +109,35 @@ namespace Game.Tests
 
                 screen.OnOkClicked();   // unpaid: the spend popup; not buying leads to the "remove & exit" alert
                 game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last().HandleCancelPressed();
+                LevelupPopup spend = UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last();
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_spend_currency_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(spend, "title")).text);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_spend_currency"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(spend, "message")).text);
+                spend.HandleCancelPressed();
                 game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                Alert alert = UnityEngine.Object.FindObjectsOfType<Alert>().Last();
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_done_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(alert, "title")).text);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_done"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(alert, "text")).text);
+                alert.HandlePositiveButtonPressed();
                 game.Run(30);
                 Assert.Equal(before, handler.EquippedCustomizations["tops"]);
                 Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ANewPlayersRandomizedOutfitLeavesTheWardrobeWithNothingToPay()
+        {
+            using (var game = new GameSession())
+            {
+                game.CreatePlayer(randomize: true);   // player select's Randomize button
+                game.CloseEventScreen();
+                PlaySetup.PlayFirstQuest(game);
+                CustScreen screen = OpenWardrobe(game, "tops");
+                screen.OnOkClicked();
+                game.Run(30);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<LevelupPopup>());
+                Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
             }
         }
 

@@ -67,15 +67,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// On player select, picks a sex with the screen's sex buttons (the other first, so the switch really runs) and
-        /// presses Start, as the player does; plays until the game has moved on to its first location.
+        /// On player select, picks a sex with the screen's sex buttons (the other first, so the switch really runs),
+        /// presses Randomize if asked, and presses Start, as the player does; plays until the game has moved on to its
+        /// first location.
         /// </summary>
-        public void CreatePlayer(Player.SexType sex = Player.SexType.girl)
+        public void CreatePlayer(Player.SexType sex = Player.SexType.girl, bool randomize = false)
         {
             Run(2);   // the screen's Start and the avatars' set-up
             var select = UnityEngine.Object.FindObjectOfType<PlayerSelect>();
             select.SexButtonClicked((int)(sex == Player.SexType.girl ? Player.SexType.boy : Player.SexType.girl));
             select.SexButtonClicked((int)sex);
+            if (randomize) select.RandomizeButtonClicked();
             select.StartButtonClicked();
             for (int i = 0; i < 300 && Scene == "PlayerSelect"; i++)
                 Run(1);

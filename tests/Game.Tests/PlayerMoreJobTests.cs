@@ -30,10 +30,8 @@ namespace Game.Tests
         [Fact]
         public void TurningSoundOffInSettingsMutesTheAudioAndStaysOffAfterRestart()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())   // the top HUD shows from the tutorial's end
             {
-                // The tutorial's step that shows the top HUD (hidden before it).
-                GameManager.Instance.HandledGameEvent("show_top_hud", new System.Collections.Generic.List<object>());
                 OptionsScreen screen = OpenOptions(game);
                 Assert.True(SoundToggleOf(screen).isOn);
                 Assert.False(game.Get<AudioManager>().IsMuted());

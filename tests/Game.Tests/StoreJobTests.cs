@@ -11,14 +11,12 @@ namespace Game.Tests
         [Fact]
         public void APackBoughtOnTheIAPScreenStaysUnpaidAndOncePaidIsValidatedGrantedAndConsumed()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
                 int gems = data.GetValue("gems");
-                // The tutorial's step that shows the top HUD; its gems button opens the screen.
-                GameManager.Instance.HandledGameEvent("show_top_hud", new System.Collections.Generic.List<object>());
-                game.Run(2);
+                // The top HUD (shown from the tutorial's end): its gems button opens the screen.
                 game.Get<UIManager>().GetUIObjectComponent<TopHUD>().OpenGemsIAPScreen();
                 game.Run(5);
                 Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
