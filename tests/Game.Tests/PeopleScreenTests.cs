@@ -10,14 +10,6 @@ namespace Game.Tests
 {
     static class ScreenSetup
     {
-        /// <summary>Opens a screen as the HUD's button does and lets it come in; returns the screen's script.</summary>
-        public static T Open<T>(GameSession game, string screen, object data = null) where T : Component
-        {
-            game.Get<UIManager>().OpenScreen(screen, data);
-            game.Run(10);
-            return UnityEngine.Object.FindObjectOfType<T>();
-        }
-
         /// <summary>Taps a button or toggle (on the bottom HUD, a screen, a popup) as the player does and lets the game run.</summary>
         public static void Tap(GameSession game, Component button)
         {
