@@ -20,6 +20,12 @@ namespace Game.Tests
             return screen;
         }
 
+        /// <summary>Presses the bottom HUD's OK, which the wardrobe sets to its own OK.</summary>
+        public static void PressOk(GameSession game)
+        {
+            game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+        }
+
         /// <summary>The item's cell in the list.</summary>
         static CustItem Cell(string item)
         {
@@ -53,7 +59,7 @@ namespace Game.Tests
                 TapItem(game, other);
                 Assert.Equal(other, handler.EquippedCustomizations["hair"]);
 
-                screen.OnOkClicked();   // nothing to pay: back to the location
+                PressOk(game);   // nothing to pay: back to the location
                 game.Run(30);
                 Assert.Equal(location, game.Scene);
                 game.PlayPastAutosave();
@@ -107,7 +113,7 @@ namespace Game.Tests
                 TapItem(game, "girl_top_02");
                 Assert.NotEqual(before, handler.EquippedCustomizations["tops"]);
 
-                screen.OnOkClicked();   // unpaid: the spend popup; not buying leads to the "remove & exit" alert
+                PressOk(game);   // unpaid: the spend popup; not buying leads to the "remove & exit" alert
                 game.Run(5);
                 LevelupPopup spend = UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last();
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_spend_currency_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(spend, "title")).text);
@@ -133,8 +139,8 @@ namespace Game.Tests
                 game.CreatePlayer(randomize: true);   // player select's Randomize button
                 game.CloseEventScreen();
                 PlaySetup.PlayFirstQuest(game);
-                CustScreen screen = OpenWardrobe(game, "tops");
-                screen.OnOkClicked();
+                OpenWardrobe(game, "tops");
+                BackKeyManager.Instance.OnBackKey();   // the wardrobe's OK, as its back key calls it
                 game.Run(30);
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<LevelupPopup>());
                 Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
@@ -203,7 +209,7 @@ namespace Game.Tests
                 Assert.False(player.CustomizationHandler.IsItemUnlocked("girl_top_02"));
 
                 // OK sends the gift: the contact owns and wears it, and the game goes back to the Contacts screen.
-                screen.OnOkClicked();
+                CustomizeWardrobeTests.PressOk(game);
                 game.Run(40);
                 Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.False(game.Get<GiftingEngine>().IsActive);

@@ -85,7 +85,7 @@ namespace Game.Tests
         /// <summary>Presses the wardrobe's OK and the buy button of the spend popup that it opens for unpaid clothes.</summary>
         static void Checkout(GameSession game, CustScreen screen)
         {
-            screen.OnOkClicked();
+            CustomizeWardrobeTests.PressOk(game);
             game.Run(5);
             Object.FindObjectsOfType<LevelupPopup>().Last().HandleButtonPressed();
             game.Run(5);
