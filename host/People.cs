@@ -53,10 +53,7 @@ public static partial class Program
             {
                 var chat = (MiniJSON.Json.Deserialize(file.text) as Dictionary<string, object>)?.GetValueOrDefault("chat") as Dictionary<string, object>;
                 if (chat == null || (string)chat["location"] != data.UniqueId || location.transform.Find((string)chat["anchor"]) != null) continue;
-                GameObject marker = NewChild(location, (string)chat["anchor"]);
-                marker.SetActive(false);
-                marker.AddComponent<CharacterFactory>().DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
-                marker.SetActive(true);
+                SceneCharacter(location, (string)chat["anchor"]);
             }
         });
         // The Feed and Selfie scenes' screens; the selfie share popup that posts a selfie to the feed.
@@ -68,6 +65,15 @@ public static partial class Program
         SceneReferences[(typeof(PopupManager), "selfiePrefab")] = owner => WithFont(PopupPrefab(typeof(SelfieSharePopup)));
         // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
+    }
+
+    /// <summary>A character of a scene: its factory on a marker of that name, with the character prefab to display.</summary>
+    static void SceneCharacter(Component location, string marker)
+    {
+        GameObject character = NewChild(location, marker);
+        character.SetActive(false);
+        character.AddComponent<CharacterFactory>().DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
+        character.SetActive(true);
     }
 
     /// <summary>

@@ -86,12 +86,7 @@ public static partial class Program
                 NewChild(location, marker).AddComponent<AddCostarButtonPlacer>();
             foreach (string marker in definitions.Where(d => d.AuditionScene != null && d.AuditionScene.SceneName == data.UniqueId)
                          .SelectMany(d => d.AuditionScene.Npcs.Keys).Distinct().Where(m => location.transform.Find(m) == null))
-            {
-                GameObject character = NewChild(location, marker);
-                character.SetActive(false);
-                character.AddComponent<CharacterFactory>().DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
-                character.SetActive(true);
-            }
+                SceneCharacter(location, marker);
         });
     }
 
