@@ -45,10 +45,12 @@ public static partial class Program
         PartField(mostFollowed, "scroller", ScrollRectPart(mostFollowed, "Scroller"));
         PartField(mostFollowed, "placedCharacter", CharacterDisplay<PlacedCharacter>(mostFollowed, "PlacedCharacter"));
         // A character (its factory on a marker named after the anchor) at the anchor of each chat written for the scene's
-        // location, as the location's scene holds it.
+        // location, as the location's scene holds it; a social location's passer-by marker, where the game places a
+        // random NPC.
         SceneParts.Add((location, data, sceneName) =>
         {
             if (data == null) return;
+            if (data.isSocial) SceneCharacter(location, "_npc0_marker");
             foreach (TextAsset file in Resources.LoadAll<TextAsset>("GameContent/Quests"))
             {
                 var chat = (MiniJSON.Json.Deserialize(file.text) as Dictionary<string, object>)?.GetValueOrDefault("chat") as Dictionary<string, object>;

@@ -5,8 +5,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Dates and costars through the buttons their scenes hold: the add-date button, the audition's date and its chat, the
-    /// date's task; the add-costar button, the project's work raising the costar to a home visit, the home left by its exit.
+    /// Contacts met downtown, dates and costars through the buttons their scenes hold: the add-date button, the audition's
+    /// date and its chat, the date's task; the add-costar button, the project's work raising the costar to a home visit,
+    /// the home left by its exit.
     /// </summary>
     public class DateCostarJobs
     {
@@ -23,11 +24,8 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
-                NPC npc = PeopleSetup.Stranger(game);
-                game.Get<NPCManager>().AddNPCtoContacts(npc);
-                // A romantic contact, dating (as a chat's set_relationship_type and set_relationship_status set it).
-                npc.SetRelationshipType("non_professional");
-                npc.RelationshipStatus = 1;
+                NPC npc = PeopleSetup.MeetPasserBy(game, 1);
+                Assert.True(npc.isRomanticContact());
                 TasksSetup.TravelBy(game, "home_marker");
 
                 ContactsScreen screen = PressSceneButton<AddDateButton>(game);
@@ -67,11 +65,12 @@ namespace Game.Tests
             {
                 int exceptions = game.Exceptions;
                 var npcs = game.Get<NPCManager>();
-                NPC costar = PeopleSetup.Stranger(game);
-                npcs.AddNPCtoContacts(costar);
-                costar.SetRelationshipType(NPC.IndustryMasteryId);
-                costar.RelationshipStatus = 1;
-                // The agent's first project; once the tutorial is over, downtown holds its add-costar button.
+                // A passer-by met downtown (before a project runs there, which keeps others away); then the agent's
+                // first project: once the tutorial is over, downtown holds its add-costar button.
+                TasksSetup.TravelBy(game, "exit_marker");
+                NPC costar = PeopleSetup.MeetPasserBy(game, 0);
+                Assert.True(costar.isProfessionalContact());
+                TasksSetup.TravelBy(game, "home_marker");
                 PlaySetup.EndTutorial(game);
                 TasksSetup.TravelBy(game, "home_marker");
                 TasksSetup.TravelBy(game, "exit_marker");

@@ -40,6 +40,22 @@ namespace Game.Tests
             return name;
         }
 
+        /// <summary>
+        /// Meets the passer-by that downtown (a social location) holds: its intro chat's option makes them a contact of
+        /// that kind (0: professional, 1: romantic), dating.
+        /// </summary>
+        public static NPC MeetPasserBy(GameSession game, int option)
+        {
+            CharacterFactory passerBy = ChatSetup.Placed(game, "_npc0_marker");
+            ChatWindow window = ChatSetup.Bubble(passerBy);
+            window.OnBubbleClick();
+            ChatSetup.Pick(game, ChatSetup.Options(window)[option]);
+            NPC npc = game.Get<NPCManager>().GetNPCByUniqueId(passerBy.NPCUniqueId);
+            Assert.True(game.Get<NPCManager>().IsNPCinContacts(npc));
+            Assert.Equal(1, npc.RelationshipStatus);
+            return npc;
+        }
+
         /// <summary>A stranger the player can meet (a generated NPC that may become a contact).</summary>
         public static NPC Stranger(GameSession game)
         {
@@ -53,13 +69,12 @@ namespace Game.Tests
         [Fact]
         public void MeetingAStrangerMakesAContactThatIsSavedAndAnnounced()
         {
-            using (var game = PeopleSetup.Playing())
+            using (var game = PlaySetup.InLocation())
             {
                 var npcs = game.Get<NPCManager>();
-                NPC stranger = PeopleSetup.Stranger(game);
+                TasksSetup.TravelBy(game, "exit_marker");
+                NPC stranger = PeopleSetup.MeetPasserBy(game, 1);
                 string id = stranger.UniqueId;
-
-                npcs.AddNPCtoContacts(stranger);
 
                 Assert.Contains(stranger, npcs.Contacts);
                 Assert.DoesNotContain(stranger, npcs.Unknown);

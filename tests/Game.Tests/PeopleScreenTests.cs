@@ -40,8 +40,7 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
-                NPC npc = PeopleSetup.Stranger(game);
-                game.Get<NPCManager>().AddNPCtoContacts(npc);
+                NPC npc = PeopleSetup.MeetPasserBy(game, 1);
 
                 var screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
                 Assert.NotNull(screen);

@@ -32,7 +32,7 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                game.Get<NPCManager>().AddNPCtoContacts(PeopleSetup.Stranger(game));
+                PeopleSetup.MeetPasserBy(game, 1);
                 PopIn notice = null;
                 Assert.True(GroupRun.Until(game, () => (notice = UnityEngine.Object.FindObjectOfType<PopIn>()) != null));
                 notice.OnClicked();
