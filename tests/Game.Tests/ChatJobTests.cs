@@ -12,22 +12,6 @@ namespace Game.Tests
 {
     static class ChatSetup
     {
-        /// <summary>
-        /// A character factory on a scene marker of the current location, as the location's scene holds it (a marker
-        /// object named after the anchor, the character prefab to display); returns it once it has started.
-        /// </summary>
-        public static CharacterFactory Factory(GameSession game, string markerName)
-        {
-            var marker = new GameObject(markerName);
-            marker.SetActive(false);
-            marker.transform.SetParent(gtLocation.CurrentLocation.transform, false);
-            var factory = marker.AddComponent<CharacterFactory>();
-            factory.DisplayPrefab = FrameDriver.Prefabs["Characters/girl"];
-            marker.SetActive(true);
-            game.Run(5);
-            return factory;
-        }
-
         /// <summary>The character the location's scene holds at that chat anchor, once it has started.</summary>
         public static CharacterFactory Placed(GameSession game, string markerName)
         {
@@ -108,8 +92,8 @@ namespace Game.Tests
                 // Enough energy for the last option's cost.
                 game.Get<Player>().Data.Energy = next.options[0].costs[0].costValue;
 
-                // No chat is written for this anchor: no bubble, and the character is not placed.
-                CharacterFactory empty = ChatSetup.Factory(game, "_chat2_marker");
+                // The home date audition's marker, while no audition runs there: no bubble, and the character is not placed.
+                CharacterFactory empty = ChatSetup.Placed(game, "_chat2_marker");
                 Assert.Null(ChatSetup.Bubble(empty));
                 Assert.True(string.IsNullOrEmpty(empty.NPCUniqueId));
 
