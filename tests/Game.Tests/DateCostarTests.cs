@@ -11,11 +11,18 @@ namespace Game.Tests
     /// </summary>
     public class DateCostarJobs
     {
-        /// <summary>Taps the button of the scene's add-date or add-costar canvas and returns the Contacts screen it opens.</summary>
-        static ContactsScreen PressSceneButton<T>(GameSession game) where T : Component
+        /// <summary>
+        /// Taps the button of the scene's add-date or add-costar canvas: the Contacts screen opens in that mode on the
+        /// contact, whose button (the gift button's place) is pressed.
+        /// </summary>
+        static void PickWithSceneButton<T>(GameSession game, ContactsScreen.ScreenType mode, NPC contact) where T : Component
         {
             ScreenSetup.Tap(game, Object.FindObjectOfType<T>().GetComponent<UnityEngine.UI.Button>());
-            return Object.FindObjectOfType<ContactsScreen>();
+            var screen = Object.FindObjectOfType<ContactsScreen>();
+            Assert.Equal(mode, screen.CurrentType);
+            Assert.Equal(contact.UniqueId, screen.SelectedId);
+            screen.GiftButtonClicked();
+            game.Run(30);
         }
 
         [Fact]
@@ -28,11 +35,7 @@ namespace Game.Tests
                 Assert.True(npc.isRomanticContact());
                 TasksSetup.TravelBy(game, "home_marker");
 
-                ContactsScreen screen = PressSceneButton<AddDateButton>(game);
-                Assert.Equal(ContactsScreen.ScreenType.AddDate, screen.CurrentType);
-                Assert.Equal(npc.UniqueId, screen.SelectedId);
-                screen.GiftButtonClicked();
-                game.Run(30);
+                PickWithSceneButton<AddDateButton>(game, ContactsScreen.ScreenType.AddDate, npc);
                 var projects = game.Get<ProjectManager>();
                 ProjectManager.ProjectDefinition audition = projects.GetAuditionProjectForScene(game.Scene);
                 Assert.True(audition.IsDate);
@@ -75,11 +78,7 @@ namespace Game.Tests
                 TasksSetup.TravelBy(game, "home_marker");
                 TasksSetup.TravelBy(game, "exit_marker");
 
-                ContactsScreen screen = PressSceneButton<AddCostarButton>(game);
-                Assert.Equal(ContactsScreen.ScreenType.AddCostar, screen.CurrentType);
-                Assert.Equal(costar.UniqueId, screen.SelectedId);
-                screen.GiftButtonClicked();
-                game.Run(30);
+                PickWithSceneButton<AddCostarButton>(game, ContactsScreen.ScreenType.AddCostar, costar);
                 var project = Assert.Single(game.Get<ProjectManager>().ProjectInstances);
                 Assert.Equal(costar.UniqueId, project.CostarNpcId);
 
