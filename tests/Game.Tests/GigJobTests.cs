@@ -69,8 +69,7 @@ namespace Game.Tests
                 // Back home, then through its exit to downtown, the gig project's scene.
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(30);
-                UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == "exit_marker").OnNavButtonClicked();
-                game.Run(30);
+                TasksSetup.TravelBy(game, "exit_marker");
                 Assert.True(gigs.InProjectScene);
 
                 // The first click claims an option on the server, the second completes it.

@@ -18,7 +18,7 @@ namespace Game.Tests
         /// <summary>Presses the travel button the scene holds at that entrance marker and lets the next scene come in.</summary>
         public static void TravelBy(GameSession game, string marker)
         {
-            UnityEngine.Object.FindObjectsOfType<NavigationButton>().Single(b => b.markerName == marker).OnNavButtonClicked();
+            PlayTravel.NavButton(game, marker).OnNavButtonClicked();
             game.Run(30);
         }
 
