@@ -59,6 +59,11 @@ public static partial class Program
         calls.Target = (MonoBehaviour)options;
         calls.Handlers = new[] { "SoundToggle", "NotificationToggle", "GoalPreviewToggle" };
         calls.Toggles = new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)typeof(OptionsScreen).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options)).ToArray();
+        // The settings panel's restart button.
+        var restart = NewChild(((GameObject)PartField(options, "settings")).transform, "RestartButton").AddComponent<ButtonCall>();
+        restart.Button = restart.gameObject.AddComponent<UnityEngine.UI.Button>();
+        restart.Target = (MonoBehaviour)options;
+        restart.Handler = "RestartGameBtn";
         // The travel button canvas that each entrance marker's placer loads (Resources/Prefabs/UI), with its entrance
         // list's option prefabs.
         FrameDriver.Prefabs["Prefabs/UI/navigation_button_canvas-dev"] = NavigationButtonPrefab();
@@ -138,7 +143,7 @@ public static partial class Program
 /// <summary>An animator's clips as the engine plays them: a clip's state, once played a frame, ends in the state that follows it.</summary>
 public class ClipEnds : MonoBehaviour
 {
-    public Dictionary<string, string> Next = new Dictionary<string, string>();
+    public Dictionary<string, string> Next = new Dictionary<string, string> { { "open", "open_idle" }, { "close", "close_idle" } };
 
     void LateUpdate()
     {

@@ -963,6 +963,9 @@ public class CustomizationHandler
 			foreach(string id in cacheUnlockedItems)
 				unlockedItems.Add(id);
 		}
+
+		if(saveCallback != null)
+			saveCallback(this);
 	}
 
 

@@ -101,6 +101,16 @@ namespace Game.Tests
                 Assert.Equal("downtown", game.Scene);
                 Assert.Equal(string.Empty, game.Get<VariableTable>().GetString("npc_home"));
                 Assert.Equal(exceptions, game.Exceptions);
+
+                // After a restart the costar is kept with their looks, and placed again at their home.
+                var colours = new System.Collections.Generic.Dictionary<string, string>(costar.GetCustomizationHandler(null).EquippedColours);
+                game.Restart();
+                costar = game.Get<NPCManager>().GetNPCByUniqueId(costar.UniqueId);
+                Assert.Equal(colours, costar.GetCustomizationHandler(null).EquippedColours);
+                game.Run(30);
+                TasksSetup.TravelBy(game, "apartment_marker");
+                Assert.Equal(costar.UniqueId, Object.FindObjectsOfType<CharacterFactory>().Single(f => f.MarkerName == "_chat0_marker").NPCUniqueId);
+                Assert.Equal(exceptions, game.Exceptions);
             }
         }
     }

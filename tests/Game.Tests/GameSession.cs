@@ -53,7 +53,7 @@ namespace Game.Tests
         /// <summary>The scene the game is in (its location's id), or null.</summary>
         public string Scene
         {
-            get { return gtLocation.CurrentLocation != null ? gtLocation.CurrentLocation.Data.UniqueId : null; }
+            get { return gtLocation.CurrentLocation != null && gtLocation.CurrentLocation.Data != null ? gtLocation.CurrentLocation.Data.UniqueId : null; }
         }
 
         public T Get<T>() where T : IGtComponent

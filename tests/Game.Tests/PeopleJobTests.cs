@@ -80,11 +80,14 @@ namespace Game.Tests
                 Assert.DoesNotContain(stranger, npcs.Unknown);
                 Assert.True(npcs.IsNPCinContacts(stranger));
                 Assert.True(game.Get<NotificationTray>().IsQueued("new_contact"));
+                // The looks rolled for the passer-by are the ones saved.
+                var colours = new System.Collections.Generic.Dictionary<string, string>(stranger.GetCustomizationHandler(null).EquippedColours);
+                Assert.DoesNotContain("", colours.Values);
 
                 game.Get<SaveGameManager>().TriggerSave(true, false, false);
                 game.Run(5);
                 game.Restart();
-                Assert.Contains(game.Get<NPCManager>().Contacts, n => n.UniqueId == id);
+                Assert.Equal(colours, game.Get<NPCManager>().Contacts.Single(n => n.UniqueId == id).GetCustomizationHandler(null).EquippedColours);
                 Assert.Equal(0, game.Exceptions);
             }
         }

@@ -57,6 +57,27 @@ namespace Game.Tests
                 Assert.False(game.Get<AudioManager>().IsMuted());
             }
         }
+
+        [Fact]
+        public void TheSettingsRestartButtonsYesWipesTheSaveAndReachesPlayerSelect()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                OpenOptions(game).transform.Find("settings/RestartButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                for (int i = 0; i < 600 && game.Scene != "PlayerSelect"; i++)
+                    game.Run(1);
+
+                // The wiped save starts anew: a new player is made there and plays on.
+                Assert.Equal("PlayerSelect", game.Scene);
+                int exceptions = game.Exceptions;
+                game.CreatePlayer();
+                Assert.Equal("home", game.Scene);
+                Assert.Equal(0, game.Get<VariableTable>().GetValue("kk_tutorial_done"));
+                Assert.Equal(exceptions, game.Exceptions);
+            }
+        }
     }
 
     /// <summary>The player's headshot, made with the selfie engine's headshot rig when the player's record is saved with an upper-body change.</summary>

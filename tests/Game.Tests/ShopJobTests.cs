@@ -183,6 +183,11 @@ namespace Game.Tests
                 SisterSets("0");
                 game.CreatePlayer();
                 Assert.True(PeopleSetup.RunUntil(() => game.Get<PromoManager>().GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).IsActive));
+                // Its screen, open by itself, stays closed once the player has left it.
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<PromoScreen>() != null));
+                game.CloseEventScreen();
+                game.Run(60);
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
 
                 SisterSets("2");
                 game.PlayPastAutosave();

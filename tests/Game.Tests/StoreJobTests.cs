@@ -41,9 +41,8 @@ namespace Game.Tests
                 game.Run(10);
                 Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();
                 game.Run(10);
-                // The pack's gems and its reward list's.
-                int paid = pack.Product.Amount + pack.Product.RewardList.Where(r => r.type == IAPProduct.RewardType.KGems).Sum(r => r.amount);
-                Assert.Equal(gems + paid, data.GetValue("gems"));
+                // The pack's listed amount, once.
+                Assert.Equal(gems + pack.Product.Amount, data.GetValue("gems"));
                 Assert.Null(AInAppPurchase.GetReceiptBySku("kgems_1"));
                 Assert.Equal(0, vars.GetValue("is_cheater"));
                 Assert.Equal(0, game.Exceptions);

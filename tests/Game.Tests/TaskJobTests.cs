@@ -121,6 +121,31 @@ namespace Game.Tests
         }
     }
 
+    public class TasksLastEnergy
+    {
+        [Fact]
+        public void TheTapThatSpendsTheLastEnergyOpensTheEnergyOfferAndStillPaysItsTask()
+        {
+            using (var game = TasksSetup.Downtown())
+            {
+                var data = game.Get<Player>().Data;
+                Task task = TasksSetup.TaskAt("cafe_task_marker");
+                gtTaskOption option = task.Definition.TaskOptions[0];
+                int xp = data.XP, taps = 0;
+                while (data.Energy >= TasksSetup.Cost(option, "energy") && taps < 30)
+                {
+                    TasksSetup.TapTaskOption(game, task);
+                    TasksSetup.CollectDrops(game);
+                    taps++;
+                }
+                UnityEngine.Object.FindObjectOfType<CVAPopup>().OnCloseButton();
+                game.Run(30);
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(xp + taps * TasksSetup.Reward(option, "xp"), data.XP);
+            }
+        }
+    }
+
     /// <summary>Rewards: drops are split per unit for small gem amounts, and a drop still on screen when the player leaves is collected.</summary>
     public class TasksRewards
     {
