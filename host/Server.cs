@@ -23,11 +23,8 @@ public static partial class Program
             var receipts = new Uri(receiptUrl.Substring(0, receiptUrl.IndexOf("{0}", StringComparison.Ordinal)));
             gameServer = GameServer.Server.Start(sisterGame.AbsolutePath, receipts.AbsolutePath);
             string address = new Uri(gameServer.Address).Authority;
-            lock (WWW.HostTable)
-            {
-                WWW.HostTable[sisterGame.Host] = address;
-                WWW.HostTable[receipts.Host] = address;
-            }
+            WWW.HostTable[sisterGame.Host] = address;
+            WWW.HostTable[receipts.Host] = address;
         }
         else if (gameServerDataPath != Application.persistentDataPath)
             gameServer.Reset();

@@ -14,7 +14,7 @@ namespace GameServer
         partial void RegisterCrossover()
         {
             RegisterCrossoverVariables("/");
-            if (sisterGamePath != null) RegisterCrossoverVariables(sisterGamePath);
+            RegisterCrossoverVariables(sisterGamePath);
         }
 
         /// <summary>The crossover routes under that path, with a store of their own.</summary>

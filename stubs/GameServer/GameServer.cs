@@ -78,11 +78,11 @@ namespace GameServer
 
         /// <summary>"http://127.0.0.1:port": what the network manager's server setting gets.</summary>
         public string Address { get; private set; }
-        /// <summary>The paths under which the sister game's crossover service and receipt validation are answered (null: not).</summary>
+        /// <summary>The paths under which the sister game's crossover service and receipt validation are answered.</summary>
         string sisterGamePath, receiptsPath;
 
         /// <summary>Starts a server on a free loopback port, with fresh state; it also answers the sister game's service and receipt validation under those paths.</summary>
-        public static Server Start(string sisterGamePath = null, string receiptsPath = null)
+        public static Server Start(string sisterGamePath, string receiptsPath)
         {
             var server = new Server { sisterGamePath = sisterGamePath, receiptsPath = receiptsPath };
             for (int attempt = 0; ; attempt++)

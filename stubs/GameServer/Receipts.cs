@@ -18,7 +18,6 @@ namespace GameServer
 
         partial void RegisterReceipts()
         {
-            if (receiptsPath == null) return;
             // The validated receipts' order ids, and those consumed.
             var validated = new HashSet<string>();
             var consumed = new HashSet<string>();

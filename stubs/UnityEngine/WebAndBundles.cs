@@ -215,7 +215,7 @@ namespace UnityEngine
                 return;
             }
             string address;
-            lock (HostTable) HostTable.TryGetValue(uri.Host, out address);
+            HostTable.TryGetValue(uri.Host, out address);
             if (address != null)
             {
                 var local = new Uri(uri.Scheme + "://" + address);
