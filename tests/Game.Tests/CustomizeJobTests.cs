@@ -12,12 +12,11 @@ namespace Game.Tests
     public class CustomizeWardrobeTests
     {
         /// <summary>Opens the wardrobe with the bottom HUD's button, lets its scene come in and taps the category's tab.</summary>
-        public static CustScreen OpenWardrobe(GameSession game, string category)
+        public static void OpenWardrobe(GameSession game, string category)
         {
             var screen = ScreenSetup.Press<CustScreen>(game, UIManager.CUSTOMIZATION_SCREEN);
             screen.CustomizationTypes.First(t => t.CategoryId == category).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
             game.Run(2);
-            return screen;
         }
 
         /// <summary>Presses the bottom HUD's OK, which the wardrobe sets to its own OK.</summary>
@@ -54,7 +53,7 @@ namespace Game.Tests
             {
                 string location = game.Scene;
                 var handler = game.Get<Player>().CustomizationHandler;
-                CustScreen screen = OpenWardrobe(game, "hair");
+                OpenWardrobe(game, "hair");
                 string other = new[] { "girl_hair_01", "girl_hair_02" }.First(h => h != handler.EquippedCustomizations["hair"]);
                 TapItem(game, other);
                 Assert.Equal(other, handler.EquippedCustomizations["hair"]);
@@ -109,7 +108,7 @@ namespace Game.Tests
                 game.Get<Player>().Data.CurrentLevel = 2;
                 var handler = game.Get<Player>().CustomizationHandler;
                 string before = handler.EquippedCustomizations["tops"];
-                CustScreen screen = OpenWardrobe(game, "tops");
+                OpenWardrobe(game, "tops");
                 TapItem(game, "girl_top_02");
                 Assert.NotEqual(before, handler.EquippedCustomizations["tops"]);
 

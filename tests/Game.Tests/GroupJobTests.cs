@@ -11,7 +11,7 @@ using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
-    /// <summary>Setup for the krew tests: a new player past the tutorial, at the krew level, the krew tab opened by the agent's chat, at home.</summary>
+    /// <summary>Setup for the krew tests: a new player past the tutorial, at the krew level, the krew quest started by the agent's chat, at home.</summary>
     static class GroupSetup
     {
         public static GameSession InLocation()
@@ -19,14 +19,13 @@ namespace Game.Tests
             return KrewChat(PlaySetup.PastTutorial());
         }
 
-        /// <summary>At the krew level, home by the travel button, the agent's krew chat taken.</summary>
+        /// <summary>At the krew level (its level-up popups closed), home by the travel button, the agent's krew chat taken.</summary>
         public static GameSession KrewChat(GameSession game)
         {
-            game.Get<Player>().Data.CurrentLevel = 5;
-            game.Run(30);
+            PlaySetup.LevelUpTo(game, 5);
             game.CloseEventScreen();   // the event of the player's level
             TasksSetup.TravelBy(game, "home_marker");
-            // The agent's krew chat opens the Contacts screen's group tab.
+            // The agent's krew chat sets group_quest_start: the Contacts screen then opens on its group tab.
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
             window.OnBubbleClick();
             ChatSetup.Pick(game, ChatSetup.Options(window).Single());
@@ -48,6 +47,20 @@ namespace Game.Tests
             UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
             Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null));
             return groups.JoinedGroup;
+        }
+
+        /// <summary>Leaves the krew with the remove button of the player's own row on the group tab and its alert's OK.</summary>
+        public static void Leave(GameSession game)
+        {
+            GroupMoreCreate.Tab(game);
+            BaseContactUIItem own = UnityEngine.Object.FindObjectsOfType<BaseContactUIItem>()
+                .Single(r => r.gameObject.activeInHierarchy && r.FriendID == game.Get<Player>().PlayerId && r.RemoveButton.activeSelf);
+            string[] alerts = GroupMoreCreate.AlertTitles();
+            own.OnRemoveButtonClicked();
+            game.Run(5);
+            Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_group_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
+            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup == null));
         }
 
         /// <summary>Plays past the autosave and starts the game again: the chat logs in and the event is picked at the player's level.</summary>
@@ -88,11 +101,7 @@ namespace Game.Tests
                 Assert.Equal(game.Get<Player>().PlayerId, krew.LeaderId);
                 Assert.Equal(100, data.GetValue("cash"));   // the cost paid
 
-                bool? left = null;
-                groups.LeaveJoinedGroup((success, error) => left = success);
-                Assert.True(GroupRun.Until(game, () => left != null));
-                Assert.True(left.Value);
-                Assert.Null(groups.JoinedGroup);
+                GroupSetup.Leave(game);
                 GroupSetup.CreateKrew(game, "Moon Krew");
 
                 // Star Krew found with the tab's search; its row's join button asks first to leave Moon Krew.
@@ -110,11 +119,13 @@ namespace Game.Tests
                 UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
                 Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null && groups.JoinedGroup.Id == krew.Id));
 
-                // A krew the server doesn't know: its error popup, and the player stays in theirs.
+                // Left again from the krew's page (the bottom HUD's Cancel leaves the search's); a krew the server doesn't know: its error popup.
+                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                game.Run(5);
+                GroupSetup.Leave(game);
                 int popups = GroupSetup.Popups<SimplePopup>();
                 gtGroupManager.GroupServerError unknown = null;
-                groups.LeaveJoinedGroup((success, error) =>
-                    groups.JoinOrConfirmLeaveGroup("no-such-krew", (group, e) => unknown = e));
+                groups.JoinOrConfirmLeaveGroup("no-such-krew", (group, e) => unknown = e);
                 Assert.True(GroupRun.Until(game, () => unknown != null));
                 Assert.Equal(gtGroupManager.GroupServerErrorCode.GroupNotFound, unknown.ErrorCode);
                 Assert.Equal(popups + 1, GroupSetup.Popups<SimplePopup>());
@@ -276,8 +287,7 @@ namespace Game.Tests
             {
                 // At the krew event's level its screen opens; the back key moves on to the community promo, whose OK
                 // button opens the IAP screen's droplets tab. The pack is paid by the test's own call.
-                game.Get<Player>().Data.CurrentLevel = 5;
-                game.Run(30);
+                PlaySetup.LevelUpTo(game, 5);
                 var events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal
                 Assert.Equal(0, events.CommunityProgress);

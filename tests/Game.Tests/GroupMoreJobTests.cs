@@ -136,13 +136,13 @@ namespace Game.Tests
     /// </summary>
     public class GroupMoreCrossover
     {
-        static string Const(string name)
+        internal static string Const(string name)
         {
             return (string)typeof(CrossoverManager).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetRawConstantValue();
         }
 
         /// <summary>The crossover as this game sets it up (CrossoverManager.AddAllCrossovers), or as the sister game sets up its side (with this game's server).</summary>
-        static gtCrossGameData Side(bool thisGame, string thisGameServer = null)
+        internal static gtCrossGameData Side(bool thisGame, string thisGameServer = null)
         {
             string mine = thisGame ? Const("KNK_PlayerIdAppGroupKey") : Const("KKH_PlayerIdAppGroupKey");
             string other = thisGame ? Const("KKH_PlayerIdAppGroupKey") : Const("KNK_PlayerIdAppGroupKey");
@@ -178,7 +178,7 @@ namespace Game.Tests
         [Fact]
         public void WithCrossoverOnFromTheServerTheIdAndLevelAreLeftForTheSisterGameAndWithoutItNoOfferOrRewardComes()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var crossover = game.Get<CrossoverManager>();
                 Assert.False(crossover.IsDisabled());   // the server stand-in's crossover_enabled
@@ -244,7 +244,7 @@ namespace Game.Tests
                 Assert.Equal(PromoEventTypes.Gvg, gvg.PromoEventType);
                 uint? queued = null;
                 promos.GvgServer.OnGroupQueued += t => queued = t;
-                gtSocialGroup krew = GroupSetup.CreateKrew(game, "Clash Krew");
+                GroupSetup.CreateKrew(game, "Clash Krew");
                 Assert.True(GroupRun.Until(game, () => queued != null));   // the promo queues the new krew
 
                 // A party hosted during the event earns the krew its points.
@@ -252,14 +252,14 @@ namespace Game.Tests
                 UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 System.Threading.Thread.Sleep(1100);   // the server's matchmaking wait
-                var answers = new List<GvgNetworkLayer.GvgServerErrorCode>();
-                promos.GvgServer.GetMatchLeaderboard(gvg.GvgEventId, krew.Id, answers.Add);
-                Assert.True(GroupRun.Until(game, () => answers.Count == 1));
-
-                Assert.Equal(GvgNetworkLayer.GvgServerErrorCode.SUCCESS, answers[0]);
+                // The promo asks for the match's leaderboard once matched, and again every 30 s of play.
+                int points = 0;
+                promos.GvgServer.OnLeaderboardResponse += board => points = promos.GvgServer.GetGroupPoints();
+                for (int i = 0; i < 40 && points == 0; i++)
+                    FrameDriver.Step(1f);
                 Assert.Equal(1, promos.GvgServer.LeaderboardData.Placement);
                 Assert.Equal("1st", promos.GvgServer.GetPlacementString());
-                Assert.True(promos.GvgServer.GetGroupPoints() > 0);
+                Assert.True(points > 0);
             }
         }
 

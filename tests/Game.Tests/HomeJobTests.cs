@@ -110,7 +110,7 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
-                game.Travel("downtown");
+                TasksSetup.TravelBy(game, "exit_marker");
                 int exceptions = game.Exceptions;
                 var hunt = UnityEngine.Object.FindObjectsOfType<HuntPeck>().Single(h => h.name == "hunt_coin");
                 var def = (gtHuntPeckDef)PlaySetup.GetField(hunt, "def");

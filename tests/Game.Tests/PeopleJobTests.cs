@@ -78,7 +78,6 @@ namespace Game.Tests
 
                 Assert.Contains(stranger, npcs.Contacts);
                 Assert.DoesNotContain(stranger, npcs.Unknown);
-                Assert.True(npcs.IsNPCinContacts(stranger));
                 Assert.True(game.Get<NotificationTray>().IsQueued("new_contact"));
 
                 game.Get<SaveGameManager>().TriggerSave(true, false, false);

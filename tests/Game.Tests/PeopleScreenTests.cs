@@ -72,8 +72,11 @@ namespace Game.Tests
                 UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(10);
-                GroupSetup.KrewChat(game);   // the krew quest's chat started
+                GroupSetup.KrewChat(game);   // the krew quest's chat started: the screen opens on the krew tab
                 screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);
+                ScreenSetup.Tap(game, (UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "allContactsToggle"));
+                Assert.Equal(ContactsScreen.ScreenTab.Contacts, screen.CurrentTab);
                 krew = (UnityEngine.UI.Toggle)PlaySetup.GetField(screen, "krewToggle");
                 ScreenSetup.Tap(game, krew);
                 Assert.Equal(ContactsScreen.ScreenTab.Group, screen.CurrentTab);

@@ -88,6 +88,19 @@ namespace Game.Tests
         /// <summary>The quest that the first quest's success starts.</summary>
         const string Next = "Fly to Paris";
 
+        /// <summary>The airport's fare from that place.</summary>
+        static int Fare(GameSession game, string from)
+        {
+            return game.Get<SceneManager>().GetLocationDataFromLocationId(from).LocationMarkersList["airport_marker"][0].softCost;
+        }
+
+        /// <summary>Presses the airport's travel button and lets the flight's scene play to its end.</summary>
+        static void Fly(GameSession game)
+        {
+            TasksSetup.TravelBy(game, "airport_marker");
+            game.Run(120);
+        }
+
         [Fact]
         public void TheQuestAfterTheTutorialShowsOnTheQuestScreenAndItsGoalMetByPlayPaysOnceThroughItsPopup()
         {
@@ -108,8 +121,9 @@ namespace Game.Tests
                 screen.OnBackButton();
                 game.Run(30);
 
-                int cash = data.GetValue("cash");
-                game.Travel(quest.questGoals[0].hashData[0]);
+                // The goal's place is reached by air: the airport's travel button, its flight, the fare paid on arrival.
+                int cash = data.GetValue("cash") - Fare(game, "downtown");
+                Fly(game);
                 Assert.True(active.goalsComplete);
                 var popup = UnityEngine.Object.FindObjectOfType<GoalCompletePopup>();
                 Assert.NotNull(popup);
@@ -118,12 +132,19 @@ namespace Game.Tests
                 TasksSetup.CollectDrops(game);
                 Assert.Empty(quests.Data.GetActiveQuests());
                 Assert.Equal(cash + quest.successOutcome.outcomeRewards[0].rewardAmount, data.GetValue("cash"));
-                // Once: coming back shows no popup and pays nothing more.
-                game.Travel("home");
-                game.Travel(quest.questGoals[0].hashData[0]);
+                // Once: back downtown, cafe shifts for the fare, and there again: no popup, nothing more paid.
+                Fly(game);
+                while (data.GetValue("cash") < Fare(game, "downtown"))
+                {
+                    TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("cafe_task_marker"));
+                    TasksSetup.CollectDrops(game);
+                }
+                cash = data.GetValue("cash") - Fare(game, "downtown");
+                Fly(game);
+                Assert.Equal("paris", game.Scene);
                 TasksSetup.CollectDrops(game);
                 Assert.Null(UnityEngine.Object.FindObjectOfType<GoalCompletePopup>());
-                Assert.Equal(cash + quest.successOutcome.outcomeRewards[0].rewardAmount, data.GetValue("cash"));
+                Assert.Equal(cash, data.GetValue("cash"));
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }

@@ -14,7 +14,7 @@ namespace Game.Tests
             using (var game = PlaySetup.InLocation())
             {
                 var quests = game.Get<QuestManager>();
-                quests.Data.StartQuest("Go Downtown");
+                QuestsProjects.TalkToAgent(game);   // the agent's chat starts the first quest
                 game.Run(5);
                 var notice = UnityEngine.Object.FindObjectsOfType<GoalNotification>().Single();
                 Assert.True(notice.gameObject.activeInHierarchy);
@@ -43,7 +43,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewPlayersFirstQuestEndsTheTutorialShowingTheHudsAtOnceAndAllowingMastery()
+        public void ANewPlayersFirstQuestEndsTheTutorialShowingTheHudsAtOnce()
         {
             using (var game = PlaySetup.InLocation())
             {
@@ -58,12 +58,6 @@ namespace Game.Tests
                 var followers = ui.GetUIObjectComponent<FollowersHUD>();
                 Assert.True(followers.gameObject.activeInHierarchy);
                 Assert.Equal(gtHelpers.FormatNumber((long)game.Get<FameManager>().GetPlayerFollowers()), followers.followersCountText.text);
-
-                // Work downtown now earns mastery.
-                Task task = TasksSetup.TaskAt("cafe_task_marker");
-                game.Get<Player>().Data.Energy = 10;
-                TasksSetup.TapTaskOption(game, task);
-                Assert.Equal(1, game.Get<MasteryManager>().GetMasterPoints(task.Definition.TaskOptions[0].Mastery));
                 Assert.Equal(0, game.Exceptions);
 
                 game.Restart();

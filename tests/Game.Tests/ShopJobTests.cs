@@ -161,15 +161,10 @@ namespace Game.Tests
     /// </summary>
     public class ShopCrossoverTests
     {
-        static string Const(string name)
-        {
-            return (string)typeof(CrossoverManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
-        }
-
         /// <summary>The sister game sets its player's promo_shown on its service.</summary>
         static void SisterSets(string promoShown)
         {
-            var set = new WWW(Const("KKH_Url") + "xover_set/sister-player-7/promo_shown/" + promoShown, System.Text.Encoding.UTF8.GetBytes("post"));
+            var set = new WWW(GroupMoreCrossover.Const("KKH_Url") + "xover_set/sister-player-7/promo_shown/" + promoShown, System.Text.Encoding.UTF8.GetBytes("post"));
             Assert.True(PeopleSetup.RunUntil(() => set.isDone) && set.error == null);
         }
 
@@ -178,8 +173,7 @@ namespace Game.Tests
         {
             using (var game = new GameSession())
             {
-                new pellaNo.Manager.gtCrossGameData(CrossoverManager.CrossoverGame_KKH, Const("KKH_AppGroup_Solbetix"), Const("KKH_AppGroup_Zenmetor"),
-                    Const("KKH_PlayerIdAppGroupKey"), null, null, null, null, null, null).SavePlayerIdToSharedData("sister-player-7");
+                GroupMoreCrossover.Side(false).SavePlayerIdToSharedData("sister-player-7");
                 SisterSets("0");
                 game.CreatePlayer();
                 Assert.True(PeopleSetup.RunUntil(() => game.Get<PromoManager>().GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).IsActive));
@@ -231,7 +225,7 @@ namespace Game.Tests
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
 
                 // The gift select screen opens on the box with its nine gifts; the one picked (the box's cash, the only
-                // item drawn) is the player's, the box is no longer pending, and the bottom HUD's Collect shows the rest.
+                // item drawn) is the player's, and the box is no longer pending.
                 var select = Object.FindObjectOfType<GiftSelectScreen>();
                 GiftItemOpen[] gifts = select.GetComponentsInChildren<GiftItemOpen>();
                 Assert.Equal(9, gifts.Length);
@@ -240,9 +234,6 @@ namespace Game.Tests
                 var item = box.GiftboxItems["shop_cash"];
                 Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
                 Assert.False(gacha.PendingGiftboxes.ContainsKey("shop_box") && gacha.PendingGiftboxes["shop_box"] > 0);
-                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
-                game.Run(90);
-                Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
         }

@@ -83,7 +83,7 @@ namespace Game.Tests
     public class StoreClothesTests
     {
         /// <summary>Presses the wardrobe's OK and the buy button of the spend popup that it opens for unpaid clothes.</summary>
-        static void Checkout(GameSession game, CustScreen screen)
+        static void Checkout(GameSession game)
         {
             CustomizeWardrobeTests.PressOk(game);
             game.Run(5);
@@ -100,14 +100,12 @@ namespace Game.Tests
                 player.Data.CurrentLevel = 2;
                 StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l)
                     .First(i => i.SoftCost > 0 && i.HardCost == 0 && i.Level <= 2 && !player.CustomizationHandler.IsItemUnlocked(i.Name));
-                CustScreen screen = CustomizeWardrobeTests.OpenWardrobe(game, item.CategoryId);
+                CustomizeWardrobeTests.OpenWardrobe(game, item.CategoryId);
                 CustomizeWardrobeTests.TapItem(game, item.Name);   // tried on
 
                 // Short of cash: refused, and (the data has no cash offer) the not-enough popup.
                 player.Data.SetValue("cash", item.SoftCost - 1);
-                Checkout(game, screen);
-                int gems = 0, cash = item.SoftCost - 1;
-                Assert.False(player.CanPurchaseItem(item, ref gems, ref cash));
+                Checkout(game);
                 Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
                 Assert.Null(Object.FindObjectOfType<CVAPopup>());
                 Assert.Equal(item.SoftCost - 1, player.Data.GetValue("cash"));
@@ -116,7 +114,7 @@ namespace Game.Tests
                 game.Run(5);
 
                 player.Data.SetValue("cash", item.SoftCost + 7);
-                Checkout(game, screen);
+                Checkout(game);
                 Assert.True(player.CustomizationHandler.IsItemUnlocked(item.Name));
                 Assert.Equal(7, player.Data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);

@@ -7,14 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Setup shared by the task tests: a player past the tutorial, downtown, where the location's task category puts a task at its marker.</summary>
+    /// <summary>Setup shared by the task tests: travel buttons, the task at a marker, its option tapped, its costs, rewards and drops.</summary>
     static class TasksSetup
     {
-        public static GameSession Downtown()
-        {
-            return PlaySetup.PastTutorial();
-        }
-
         /// <summary>Presses the travel button the scene holds at that entrance marker and lets the next scene come in.</summary>
         public static void TravelBy(GameSession game, string marker)
         {
@@ -70,7 +65,7 @@ namespace Game.Tests
         [Fact]
         public void DoingATaskOptionSpendsEnergyAndItsDropsPayCashAndXp()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var data = game.Get<Player>().Data;
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
@@ -99,7 +94,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutTheEnergyTheOptionIsRefusedWithTheNotEnoughPopupAndValuesStay()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var data = game.Get<Player>().Data;
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
@@ -127,7 +122,7 @@ namespace Game.Tests
         [Fact]
         public void SmallGemDropsComeOneByOneAndLeavingTheLocationCollectsThem()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var data = game.Get<Player>().Data;
                 int gems = data.GetValue("gems");
@@ -180,7 +175,7 @@ namespace Game.Tests
         [Fact]
         public void ReachingAMasteryLevelByTasksShowsItsPopupWhoseButtonPaysTheLevelAndShowsItOnTheQuestScreen()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
                 var mastery = game.Get<MasteryManager>();
