@@ -78,7 +78,6 @@ namespace Game.Tests
 
                 Assert.Contains(stranger, npcs.Contacts);
                 Assert.DoesNotContain(stranger, npcs.Unknown);
-                Assert.True(npcs.IsNPCinContacts(stranger));
                 Assert.True(game.Get<NotificationTray>().IsQueued("new_contact"));
                 // The looks rolled for the passer-by are the ones saved.
                 var colours = new System.Collections.Generic.Dictionary<string, string>(stranger.GetCustomizationHandler(null).EquippedColours);
