@@ -121,7 +121,7 @@ namespace Game.Tests
         [Fact]
         public void TheTapThatSpendsTheLastEnergyOpensTheEnergyOfferAndStillPaysItsTask()
         {
-            using (var game = TasksSetup.Downtown())
+            using (var game = PlaySetup.PastTutorial())
             {
                 var data = game.Get<Player>().Data;
                 Task task = TasksSetup.TaskAt("cafe_task_marker");
