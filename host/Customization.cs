@@ -30,6 +30,11 @@ public static partial class Program
     /// </summary>
     static void CustomizationScreen()
     {
+        // The scene holds its bottom HUD (where other scenes hold the node the UI manager loads it under), awake and
+        // in the UI manager's HUDs before the screen, whose Awake sets the HUD's OK to its own.
+        GameObject hud = UnityEngine.Object.Instantiate(BottomHudPrefab.gameObject);
+        hud.name = BottomHudPrefab.name;
+        hud.GetComponent<pellaNo.UI.gtCanvas>().AddToUIManager();
         var screenObject = new GameObject("CustScreen");
         screenObject.SetActive(false);
         screenObject.AddComponent<pellaNo.UI.gtCanvas>();

@@ -12,10 +12,14 @@ public static partial class Program
 {
     static partial void RegisterPeople()
     {
-        // The Contacts screen: its contact list (contact item prefab, scroll rect), the placed character of the contact
-        // selected, and the group tab.
+        // The Contacts screen: its contact list (contact item prefab, whose gift button sends the contact clothes; scroll
+        // rect), the placed character of the contact selected, and the group tab.
         var contacts = PeopleScreenPrefab(UIManager.CONTACTS_SCREEN, typeof(ContactsScreen));
-        PartField(contacts, "contactUIPrefab", ListItemPrefab("ContactItem", typeof(BaseContactUIItem), typeof(ContactUI)).GetComponent<BaseContactUIItem>());
+        var contactRow = ListItemPrefab("ContactItem", typeof(BaseContactUIItem), typeof(ContactUI)).GetComponent<BaseContactUIItem>();
+        GameObject rowGift = NewChild(contactRow, "giftButton");
+        rowGift.AddComponent<RectTransform>();
+        ButtonCalls(rowGift, contactRow, "OnGiftButtonClicked");
+        PartField(contacts, "contactUIPrefab", contactRow);
         PartField(contacts, "gtScrollRect", ScrollRectPart(contacts, "ScrollRect"));
         PartField(contacts, "placedCharacter", CharacterDisplay<PlacedCharacter>(contacts, "PlacedCharacter"));
         GameObject groupTab = NewChild(contacts, "GroupTab");
@@ -65,8 +69,9 @@ public static partial class Program
             if (sceneName == UIManager.SELFIE_SCREEN) SelfieScreen(location);
         });
         SceneReferences[(typeof(PopupManager), "selfiePrefab")] = owner => WithFont(PopupPrefab(typeof(SelfieSharePopup)));
-        // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
+        // The gift (date, costar) button's image, which the screen sets to the mode's sprite; its press calls the screen's handler.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
+        ButtonCalls(contacts.transform.Find("sendGiftButton").gameObject, (MonoBehaviour)contacts, "GiftButtonClicked");
     }
 
     /// <summary>A character of a scene: its factory on a marker of that name, with the character prefab to display.</summary>
@@ -107,11 +112,12 @@ public static partial class Program
         screen.SetActive(true);
     }
 
-    /// <summary>A feed post's prefab: its layouts, like button, image, follower ticker and project stars.</summary>
+    /// <summary>A feed post's prefab: its layouts, like button (calling its like handler), image, follower ticker and project stars.</summary>
     static SocialPost SocialPostPrefab(string name)
     {
         GameObject item = ListItemPrefab(name, typeof(SocialPost), typeof(VerticalLayoutGroup));
         var post = item.GetComponent<SocialPost>();
+        ToggleCallsOn(post, new[] { (Toggle)PartField(post, "likeButton") }, "OnClickLike");
         item.transform.Find("postLayout").gameObject.AddComponent<VerticalLayoutGroup>();
         PartField(post, "titleLayout", NewChild(post, "titleLayout").AddComponent<VerticalLayoutGroup>());
         ((Component)typeof(SocialPost).GetField("selfieImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post)).gameObject.AddComponent<LayoutElement>();
@@ -136,12 +142,16 @@ public static partial class Program
         var selfie = screen.AddComponent<SelfieCustScreen>();
         WireParts(selfie, 0);
         screen.transform.Find("selfiePreview").gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-        PartField(selfie, "categoryButtons", Enum.GetNames(typeof(SelfieCustDataSource.CustType)).Select(category =>
+        // Each category's toggle calls the screen's ToggleCategory and its cell's HandleOnToggle with itself.
+        var categories = (Toggle[])PartField(selfie, "categoryButtons", Enum.GetNames(typeof(SelfieCustDataSource.CustType)).Select(category =>
         {
             var button = NewChild(selfie, category).AddComponent<pellaNo.UI.gtToggle>();
-            WireParts(button.gameObject.AddComponent<SelfieCustCategoryCell>(), 0);
+            var cell = button.gameObject.AddComponent<SelfieCustCategoryCell>();
+            WireParts(cell, 0);
+            ToggleCallsOn(cell, new Toggle[] { button }, "HandleOnToggle");
             return button;
         }).ToArray());
+        ToggleCallsOn(selfie, categories, categories.Select(c => "ToggleCategory").ToArray());
         foreach (string list in new[] { "optionsItemCreator", "krewVipItemCreator", "npcEmotionsItemCreator" })
         {
             GameObject creatorObject = NewChild(selfie, list);
@@ -156,8 +166,16 @@ public static partial class Program
         foreach (string parent in new[] { "optionCellsParent", "krewVipCellsParent" })
             PartField(selfie, parent, NewChild(NewChild(selfie, parent + "Panel").transform, parent).AddComponent<RectTransform>());
         PartField(selfie, "textField", WithFont(TMPKeyboardTextField(selfie, "textField")));
+        // The lists' slide clips end with their Mecanim events (opened, closed, a side shown).
         GameObject lists = NewChild(selfie, "contentListAnimator");
-        lists.AddComponent<Animator>().runtimeAnimatorController = new TriggerStateController();
+        var slides = new TriggerStateController();
+        var slideEvents = lists.AddComponent<ClipMecanimEvents>();
+        foreach (var slide in new[] { ("SlideUp", "Opened"), ("SlideUpKrew", "Opened"), ("SlideDown", "Closed"), ("SlideLeft", "LeftShown"), ("SlideRight", "RightShown") })
+        {
+            slides.StateAfterTrigger[slide.Item1] = slide.Item1;
+            slideEvents.Events[slide.Item1] = slide.Item2;
+        }
+        lists.AddComponent<Animator>().runtimeAnimatorController = slides;
         PartField(selfie, "contentListAnimator", lists.AddComponent<MecanimController>());
         screen.SetActive(true);
     }

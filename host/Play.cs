@@ -96,11 +96,17 @@ public static partial class Program
         GameObject prefab = FrameDriver.NewPrefab(name);
         prefab.AddComponent<Canvas>();
         GameObject button = NewChild(prefab.transform, "button");
-        var call = button.AddComponent<ButtonCall>();
-        call.Button = button.AddComponent<UnityEngine.UI.Button>();
-        call.Target = (MonoBehaviour)button.AddComponent(script);
-        call.Handler = "OnButtonPress";
+        ButtonCalls(button, (MonoBehaviour)button.AddComponent(script), "OnButtonPress");
         return prefab;
+    }
+
+    /// <summary>A prefab's or scene's object made a button (or its own button) whose press calls the handler on the script (asleep while wired).</summary>
+    static void ButtonCalls(GameObject button, MonoBehaviour target, string handler)
+    {
+        var call = button.AddComponent<ButtonCall>();
+        call.Button = button.GetComponent<UnityEngine.UI.Button>() ?? button.AddComponent<UnityEngine.UI.Button>();
+        call.Target = target;
+        call.Handler = handler;
     }
 
     /// <summary>A list row prefab (laid out by its rect): its script with a child for each of its parts, and the row prefabs it makes.</summary>

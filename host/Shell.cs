@@ -34,23 +34,31 @@ public static partial class Program
         { "new_contact", PopIn.UIScreens.CONTACTS }, { "new_selfie", PopIn.UIScreens.SELFIE }, { "new_customization", PopIn.UIScreens.CUSTOMIZATION }
     };
 
+    /// <summary>The bottom HUD's prefab, and the node of each scene's that the UI manager loads it under.</summary>
+    static pellaNo.UI.gtCanvas BottomHudPrefab;
+    const string BottomHudNode = "BottomHudLayer";
+
     /// <summary>The variable that unlocks the bottom HUD's buttons (the tutorial's end).</summary>
     const string HudButtonsUnlock = "kk_tutorial_done";
 
     static partial void RegisterShell()
     {
         // The HUD prefabs that the UI manager loads under each scene's HUD node: the bottom HUD (its screen buttons,
-        // with the goals and giftbox buttons' own scripts), the followers HUD and the krew chat HUD.
-        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(BottomHUD), hud =>
+        // with the goals and giftbox buttons' own scripts; its OK and Done buttons, which share a place, call its OK
+        // handler), the followers HUD (a button that opens MostFollowed) and the krew chat HUD.
+        BottomHudPrefab = HudPrefab(typeof(BottomHUD), hud =>
         {
-            foreach (var button in new[] { ("goalsButton", typeof(GoalsButton)), ("giftboxButton", typeof(GiftboxButton)) })
+            foreach (var button in new[] { ("goalsButton", typeof(GoalsButton)), ("giftboxButton", typeof(GiftboxButton)), ("okButton", typeof(BottomHudOkButton)) })
             {
                 Component part = NewChild(hud, button.Item1).AddComponent(button.Item2);
                 WireParts(part, 0);
                 typeof(BottomHUD).GetField(button.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hud, part);
             }
-        }) });
-        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(FollowersHUD), null) });
+            ButtonCalls(((Component)PartField(hud, "okButton")).gameObject, (MonoBehaviour)hud, "HandleOkButtonPressed");
+            ButtonCalls((GameObject)PartField(hud, "doneButton"), (MonoBehaviour)hud, "HandleOkButtonPressed");
+        });
+        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = BottomHudPrefab, HudNodeName = BottomHudNode });
+        HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(FollowersHUD), hud => ButtonCalls(hud.gameObject, (MonoBehaviour)hud, "OnPressed")) });
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(ChatHUD), null) });
         // The Options screen (opened by the top HUD's options button): its panels, and its settings' toggles calling
         // the screen's handlers.
@@ -80,10 +88,12 @@ public static partial class Program
                 markerObject.AddComponent<NavigationButtonPlacer>();
             }
         });
-        // Each scene past player select holds the HUD node that the HUD prefabs load under.
+        // Each scene past player select holds the HUD nodes that the HUD prefabs load under; the Customization scene
+        // holds its bottom HUD itself (host/Customization.cs).
         SceneParts.Add((location, data, sceneName) =>
         {
             if (sceneName != "PlayerSelect") new GameObject("HudLayer");
+            if (sceneName != "PlayerSelect" && sceneName != UIManager.CUSTOMIZATION_SCREEN) new GameObject(BottomHudNode);
         });
 
         PrefabSetups.Add(component =>
@@ -93,6 +103,15 @@ public static partial class Program
             foreach (var item in TrayItems)
                 items.Add(new NotificationTray.TrayItem { Name = item.Name, Prefab = TrayItemPrefab(item.Name, item.Script), QueueType = item.Queue, Priority = item.Name == "LocationNotif" ? 0 : 1 });
         });
+    }
+
+    /// <summary>The persistent calls (ToggleCalls) of the toggles of a prefab's or scene's script: each calls its handler on the script (asleep while wired).</summary>
+    static void ToggleCallsOn(MonoBehaviour target, UnityEngine.UI.Toggle[] toggles, params string[] handlers)
+    {
+        var calls = target.gameObject.AddComponent<ToggleCalls>();
+        calls.Target = target;
+        calls.Toggles = toggles;
+        calls.Handlers = handlers;
     }
 
     /// <summary>
@@ -152,7 +171,10 @@ public class ClipEnds : MonoBehaviour
     }
 }
 
-/// <summary>A prefab's toggles' persistent calls, as the editor saves them: once awake, each toggle calls its handler on the prefab's script.</summary>
+/// <summary>
+/// A prefab's toggles' persistent calls, as the editor saves them: once awake, each toggle calls its handler on the
+/// prefab's script (a handler that takes a toggle is given its own, as the call's object argument).
+/// </summary>
 public class ToggleCalls : MonoBehaviour
 {
     public UnityEngine.UI.Toggle[] Toggles;
@@ -164,8 +186,30 @@ public class ToggleCalls : MonoBehaviour
         for (int i = 0; i < Toggles.Length; i++)
         {
             MethodInfo handler = Target.GetType().GetMethod(Handlers[i]);
-            Toggles[i].onValueChanged.AddListener(on => handler.Invoke(Target, null));
+            object[] argument = handler.GetParameters().Length == 0 ? null : new object[] { Toggles[i] };
+            Toggles[i].onValueChanged.AddListener(on => handler.Invoke(Target, argument));
         }
+    }
+}
+
+/// <summary>
+/// An animator's clips with a Mecanim event at their end, as the engine plays them: a clip's state, once played a
+/// frame, sends its event to the object's scripts (OnMecanimEvent) and settles in its idle state.
+/// </summary>
+public class ClipMecanimEvents : MonoBehaviour
+{
+    public Dictionary<string, string> Events = new Dictionary<string, string>();
+
+    void LateUpdate()
+    {
+        Animator animator = GetComponent<Animator>();
+        foreach (KeyValuePair<string, string> clip in Events)
+            if (animator.GetCurrentAnimatorStateInfo(0).IsName(clip.Key))
+            {
+                animator.Play(clip.Key + "_idle");
+                SendMessage("OnMecanimEvent", clip.Value);
+                return;
+            }
     }
 }
 

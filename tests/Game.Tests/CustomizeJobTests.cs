@@ -20,10 +20,11 @@ namespace Game.Tests
             return screen;
         }
 
-        /// <summary>Presses the bottom HUD's OK, which the wardrobe sets to its own OK.</summary>
+        /// <summary>Taps the bottom HUD's OK, which the wardrobe sets to its own OK.</summary>
         public static void PressOk(GameSession game)
         {
-            game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+            var ok = (Component)PlaySetup.GetField(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>(), "okButton");
+            ScreenSetup.Tap(game, ok.GetComponent<UnityEngine.UI.Button>());
         }
 
         /// <summary>The item's cell in the list.</summary>
@@ -66,6 +67,20 @@ namespace Game.Tests
                 game.Restart();
                 Assert.Equal(location, game.Scene);
                 Assert.Equal(other, game.Get<Player>().CustomizationHandler.EquippedCustomizations["hair"]);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void TheBottomHudsOkLeavesTheWardrobeWithNothingTriedOn()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                string location = game.Scene;
+                ScreenSetup.Press<CustScreen>(game, UIManager.CUSTOMIZATION_SCREEN);
+                PressOk(game);
+                game.Run(30);
+                Assert.Equal(location, game.Scene);
                 Assert.Equal(0, game.Exceptions);
             }
         }
@@ -170,7 +185,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Gifting an NPC clothes: from the Contacts screen's gift button through the Customization screen in gift mode.</summary>
+    /// <summary>Gifting an NPC clothes: from the gift button of its row on the Contacts screen through the Customization screen in gift mode.</summary>
     public class CustomizeGiftTests
     {
         [Fact]
@@ -184,8 +199,9 @@ namespace Game.Tests
                 var npcs = game.Get<NPCManager>();
                 NPC npc = npcs.Unknown.First(n => n.AppearOnMostFollowed && !n.isVip && n.Sex == Player.SexType.girl);
                 npcs.AddNPCtoContacts(npc);
-                ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GiftButtonClicked();
-                game.Run(40);
+                var contacts = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                ScreenSetup.Tap(game, contacts.GtScrollRect.content.GetComponentInChildren<BaseContactUIItem>().transform.Find("giftButton"));
+                game.Run(30);
                 Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);
                 Assert.True(game.Get<GiftingEngine>().IsActive);
 

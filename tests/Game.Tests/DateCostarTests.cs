@@ -21,8 +21,8 @@ namespace Game.Tests
             var screen = Object.FindObjectOfType<ContactsScreen>();
             Assert.Equal(mode, screen.CurrentType);
             Assert.Equal(contact.UniqueId, screen.SelectedId);
-            screen.GiftButtonClicked();
-            game.Run(30);
+            ScreenSetup.Tap(game, (Component)PlaySetup.GetField(screen, "sendGiftButton"));
+            game.Run(20);
         }
 
         [Fact]

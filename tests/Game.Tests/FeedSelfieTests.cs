@@ -40,6 +40,22 @@ namespace Game.Tests
             }
         }
         [Fact]
+        public void TheSelfieScreensCategoryTabsTappedListTheirOptions()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                var screen = ScreenSetup.Press<SelfieCustScreen>(game, UIManager.SELFIE_SCREEN);
+                var tabs = (pellaNo.UI.gtToggle[])PlaySetup.GetField(screen, "categoryButtons");
+                foreach (var category in new[] { SelfieCustDataSource.CustType.Sticker, SelfieCustDataSource.CustType.Background })
+                {
+                    ScreenSetup.Tap(game, tabs[(int)category]);
+                    Assert.Equal(new[] { category }, screen.GetComponentsInChildren<SelfieCustOptionCell>().Where(c => c.CustOption != null).Select(c => c.CustOption.OptionType).Distinct());
+                }
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
         public void AFriendsPostInTheFeedIsLikedOnTheServerAndComesBackLiked()
         {
             using (var game = PlaySetup.PastTutorial())
@@ -60,9 +76,9 @@ namespace Game.Tests
                 Assert.True(PeopleSetup.RunUntil(() => (post = Object.FindObjectsOfType<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.PostText == "Gig tonight")) != null));
                 game.Run(2);
                 Assert.Equal(SocialPostData.PostTypes.FriendPost, post.PostData.PostType);
-                post.OnClickLike();
-                // The like button is taken only when the server's answer has the post liked.
                 var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
+                ScreenSetup.Tap(game, like);
+                // The like button is taken only when the server's answer has the post liked.
                 Assert.True(PeopleSetup.RunUntil(() => !like.interactable));
                 Assert.True(like.isOn);
                 // Its selfie comes from the server's images.
@@ -104,9 +120,9 @@ namespace Game.Tests
 
                 var post = Object.FindObjectOfType<FeedUI>().GetComponentsInChildren<SocialPost>().Single(p => p.PostData.AuthorId == "agent1");
                 Assert.Equal("On set today", post.PostData.PostText);
-                post.OnClickLike();
-                // A game post's like is taken at once: the like button stays on and can't be pressed again.
                 var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
+                ScreenSetup.Tap(game, like);
+                // A game post's like is taken at once: the like button stays on and can't be pressed again.
                 Assert.True(like.isOn);
                 Assert.False(like.interactable);
                 Assert.Equal(0, game.Exceptions);

@@ -98,8 +98,7 @@ namespace Game.Tests
                 fame.IncrementFame(fame.Clubs[1].Fame);
 
                 // The followers HUD's button opens it.
-                game.Get<UIManager>().GetUIObjectComponent<FollowersHUD>().OnPressed();
-                game.Run(10);
+                ScreenSetup.Tap(game, game.Get<UIManager>().GetUIObjectComponent<FollowersHUD>());
                 var screen = UnityEngine.Object.FindObjectOfType<MostFollowedScreen>();
                 Assert.NotNull(screen);
                 MFContactUI me = screen.GetComponentsInChildren<MFContactUI>().FirstOrDefault(c => c.FriendId == game.Get<Player>().PlayerId);

@@ -5,6 +5,55 @@ using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
+    static class StoreSetup
+    {
+        /// <summary>The free offers' terms (freeOffersCsv: level 3, a second session, an hour in the game) met: the top HUD shows its gems and cash boxes.</summary>
+        public static void FreeOffersDue(GameSession game)
+        {
+            game.Get<Player>().Data.CurrentLevel = 3;
+            game.Get<VariableTable>().SetValue("sessions", 2);
+            game.Get<VariableTable>().SetValue("ttig", 3600);
+            game.Run(2);
+        }
+
+        /// <summary>Taps a box of the top HUD (getMoreGemsBox, getMoreCashBox, getMoreEnergyBox).</summary>
+        public static void TapBox(GameSession game, string box)
+        {
+            var top = game.Get<UIManager>().GetUIObjectComponent<TopHUD>();
+            ScreenSetup.Tap(game, ((GameObject)PlaySetup.GetField(top, box)).GetComponent<UnityEngine.UI.Button>());
+        }
+    }
+
+    /// <summary>The top HUD's boxes: each opens the IAP screen on its packs (or turns the open screen to them).</summary>
+    public class StoreTopHudBoxTests
+    {
+        static IAPProduct.ProductType[] Packs()
+        {
+            return Object.FindObjectsOfType<IAPItem>().Select(i => i.Product.Product).Distinct().ToArray();
+        }
+
+        [Fact]
+        public void TheGemsCashAndEnergyBoxesOpenTheIAPScreenOnTheirPacks()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                StoreSetup.FreeOffersDue(game);
+                StoreSetup.TapBox(game, "getMoreCashBox");
+                Assert.Equal(new[] { IAPProduct.ProductType.Cash }, Packs());
+                StoreSetup.TapBox(game, "getMoreGemsBox");
+                Assert.Equal(new[] { IAPProduct.ProductType.KGems }, Packs());
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(10);
+
+                game.Get<Player>().Data.Energy = 3;   // spent down: the refill box shows
+                game.Run(2);
+                StoreSetup.TapBox(game, "getMoreEnergyBox");
+                Assert.Equal(new[] { IAPProduct.ProductType.Energy }, Packs());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
+
     /// <summary>Currency packs bought on the IAP screen through billing (IAPManager, AndroidIAPModule, the billing stand-in).</summary>
     public class StoreCurrencyPackTests
     {
@@ -16,9 +65,9 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
                 int gems = data.GetValue("gems");
-                // The top HUD (shown from the tutorial's end): its gems button opens the screen.
-                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().OpenGemsIAPScreen();
-                game.Run(5);
+                // The top HUD (shown from the tutorial's end): its gems box opens the screen.
+                StoreSetup.FreeOffersDue(game);
+                StoreSetup.TapBox(game, "getMoreGemsBox");
                 Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
                 IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
 
@@ -61,8 +110,9 @@ namespace Game.Tests
             {
                 var data = game.Get<Player>().Data;
                 data.SetValue("gems", 20);
-                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().OpenEnergyIAPScreen();
-                game.Run(5);
+                data.Energy = 3;   // spent down: the top HUD's refill box shows
+                game.Run(2);
+                StoreSetup.TapBox(game, "getMoreEnergyBox");
                 Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "energy_1").OnIAPItemClicked();
                 game.Run(5);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
