@@ -65,6 +65,14 @@ public static partial class Program
             if (sceneName == UIManager.SELFIE_SCREEN) SelfieScreen(location);
         });
         SceneReferences[(typeof(PopupManager), "selfiePrefab")] = owner => WithFont(PopupPrefab(typeof(SelfieSharePopup)));
+        // The keyboard popup (the player's name): its text field opens the device keyboard as the popup comes in.
+        SceneReferences[(typeof(PopupManager), "keyboardPopupPrefab")] = owner => PopupPrefab(typeof(KeyboardPopup));
+        SceneReferences[(typeof(KeyboardPopup), "keyboardText")] = owner =>
+        {
+            var field = (SelectableKeyboardText)KeyboardTextField(owner, "KeyboardText");
+            PartField(field, "autoSelect", true);
+            return field;
+        };
         // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
     }
@@ -120,6 +128,7 @@ public static partial class Program
         PartField(post, "valueTicker", ticker);
         var stars = NewChild(post, "projectStars").AddComponent<ProjectFinalStarsUI>();
         for (int i = 0; i < 5; i++) stars.stars.Add(NewChild(stars, "Star" + i).AddComponent<pellaNo.UI.gtImage>());
+        stars.gameObject.AddComponent<RectTransform>();   // a project post's row height counts the stars' rect
         PartField(post, "projectStars", stars);
         return post;
     }
