@@ -56,6 +56,27 @@ namespace Game.Tests
             return npc;
         }
 
+        /// <summary>
+        /// A date with a passer-by met downtown, played as DateCostarJobs plays it (home's add-date button, the date's
+        /// chat, its task downtown), whose complete popup posts it to the feed; the game goes on to the Feed scene.
+        /// </summary>
+        public static void PostADate(GameSession game)
+        {
+            MeetPasserBy(game, 1);
+            TasksSetup.TravelBy(game, "home_marker");
+            ScreenSetup.Tap(game, UnityEngine.Object.FindObjectOfType<AddDateButton>().GetComponent<UnityEngine.UI.Button>());
+            UnityEngine.Object.FindObjectOfType<ContactsScreen>().GiftButtonClicked();
+            game.Run(30);
+            ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat2_marker"));
+            window.OnBubbleClick();
+            ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+            TasksSetup.TravelBy(game, "exit_marker");
+            TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
+            TasksSetup.CollectDrops(game);
+            UnityEngine.Object.FindObjectOfType<ProjectCompletePopup>().HandlePostToFeedButtonPressed();
+            game.Run(120);
+        }
+
         /// <summary>A stranger the player can meet (a generated NPC that may become a contact).</summary>
         public static NPC Stranger(GameSession game)
         {
@@ -197,29 +218,25 @@ namespace Game.Tests
         [Fact]
         public void APlayerPostShowsInTheFeedPaysItsFameAndIsSaved()
         {
-            using (var game = PeopleSetup.Playing())
+            using (var game = PlaySetup.PastTutorial())
             {
-                var social = game.Get<SocialNetwork>();
                 var fame = game.Get<FameManager>();
-                List<SocialPostData> shown = null;
-                social.OnGetPosts = posts => shown = posts;
+                PeopleSetup.PostADate(game);
 
-                social.MakePlayerPost("Hello fans", 100, 3600, PeopleSetup.Selfie(), true);
+                // The date's post, in the Feed scene the post leads to; its fame is paid over its life.
+                var post = UnityEngine.Object.FindObjectOfType<FeedUI>().GetComponentsInChildren<SocialPost>().Single(p => p.PostData.AuthorId == game.Get<Player>().PlayerId);
+                Assert.True(post.PostData.IsProjectItem);
                 Assert.True(PeopleSetup.RunUntil(() => fame.PlayerFame > 0), "the post's fame was never paid");
-
-                social.GetLatestPosts(SocialNetwork.FeedFilter.Me, false);
-                Assert.NotNull(shown);
-                var post = (LocalPostData)shown.Single(p => p.PostText == "Hello fans" && p.AuthorId == game.Get<Player>().PlayerId);
-                // The post pays its 100 fame, and more when a rival NPC likes it at once (a chance the game rolls).
-                double paid = post.PostFameInfo.fameAwarded;
-                Assert.True(paid >= 100);
+                double paid = ((LocalPostData)post.PostData).PostFameInfo.fameAwarded;
+                Assert.True(paid > 0);
                 Assert.Equal(paid, fame.PlayerFame);
 
                 game.Get<SaveGameManager>().TriggerSave(true, false, false);
                 game.Run(5);
                 game.Restart();
-                Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == "Hello fans");
-                Assert.Equal(paid, game.Get<FameManager>().PlayerFame);
+                Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == post.PostData.PostText);
+                Assert.True(game.Get<FameManager>().PlayerFame >= paid);
+                Assert.Equal(0, game.Exceptions);
             }
         }
 

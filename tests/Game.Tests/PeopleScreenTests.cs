@@ -92,10 +92,10 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
-                // The name the player types in the name popup, as it saves it.
-                game.Get<VariableTable>().SetString("player_name", "Ana");
                 var fame = game.Get<FameManager>();
-                fame.IncrementFame(fame.Clubs[1].Fame);
+                // A date's post brings followers over its life.
+                PeopleSetup.PostADate(game);
+                Assert.True(PeopleSetup.RunUntil(() => fame.GetPlayerFollowers() >= 1));
 
                 // The followers HUD's button opens it.
                 game.Get<UIManager>().GetUIObjectComponent<FollowersHUD>().OnPressed();
@@ -104,6 +104,8 @@ namespace Game.Tests
                 Assert.NotNull(screen);
                 MFContactUI me = screen.GetComponentsInChildren<MFContactUI>().FirstOrDefault(c => c.FriendId == game.Get<Player>().PlayerId);
                 Assert.NotNull(me);
+                // The name typed in the agent's chat.
+                Assert.Equal(QuestsProjects.Name, me.transform.Find("title").GetComponent<pellaNo.UI.gtUIText>().text);
                 Assert.Equal(fame.GetPlayerFollowers().ToString("N0"), me.transform.Find("followersText").GetComponent<pellaNo.UI.gtUIText>().text);
                 Assert.Equal(exceptions, game.Exceptions);
             }

@@ -13,12 +13,43 @@ namespace Game.Tests
     {
         const string Plain = "project_plain_shoot";
 
-        /// <summary>Taps the home agent's bubble and its "Any work for me?" option, as the player does.</summary>
-        public static void TalkToAgent(GameSession game)
+        /// <summary>The name the player types when the agent's chat asks for it.</summary>
+        public const string Name = "Ana";
+
+        /// <summary>
+        /// Taps the home agent's bubble and its options in turn (by default "Any work for me?"), as the player does, and
+        /// types the player's name in the name popup that follows.
+        /// </summary>
+        public static void TalkToAgent(GameSession game, params int[] answers)
         {
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
             window.OnBubbleClick();
-            ChatSetup.Pick(game, ChatSetup.Options(window)[2]);
+            foreach (int answer in answers.Length > 0 ? answers : new[] { 2 })
+                ChatSetup.Pick(game, ChatSetup.Options(window)[answer]);
+            // The popup's text field has opened the device keyboard: the name typed, then its done key.
+            game.Run(5);
+            var field = UnityEngine.Object.FindObjectOfType<KeyboardPopup>().GetComponentInChildren<SelectableKeyboardText>();
+            var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
+            keyboard.text = Name;
+            game.Run(1);
+            keyboard.status = TouchScreenKeyboard.Status.Done;
+            keyboard.active = false;
+            game.Run(10);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<KeyboardPopup>());
+        }
+
+        [Fact]
+        public void TheAgentsOtherAnswersLeadOnToTheFirstQuestAndProjectToo()
+        {
+            // "Let's go!"; "Tell me more." then "Got it."
+            foreach (int[] answers in new[] { new[] { 0 }, new[] { 1, 0 } })
+                using (var game = PlaySetup.InLocation())
+                {
+                    TalkToAgent(game, answers);
+                    Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, game.Get<VariableTable>().GetValue(Plain));
+                    TasksSetup.TravelBy(game, "exit_marker");
+                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<GoalCompletePopup>());
+                }
         }
 
         [Fact]
@@ -113,6 +144,7 @@ namespace Game.Tests
                 Assert.True(active.goalsComplete);
                 var popup = UnityEngine.Object.FindObjectOfType<GoalCompletePopup>();
                 Assert.NotNull(popup);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:goal_complete_popup_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "title")).text);
                 popup.HandleButtonPressed();
                 game.Run(10);
                 TasksSetup.CollectDrops(game);

@@ -14,11 +14,14 @@ namespace Game.Tests
             using (var game = PlaySetup.InLocation())
             {
                 var quests = game.Get<QuestManager>();
-                quests.Data.StartQuest("Go Downtown");
+                QuestsProjects.TalkToAgent(game);
                 game.Run(5);
                 var notice = UnityEngine.Object.FindObjectsOfType<GoalNotification>().Single();
                 Assert.True(notice.gameObject.activeInHierarchy);
                 Assert.Equal(game.Get<VariableTable>().FillInString(quests.Data.GetQuests().Find(q => q.questName == "Go Downtown").questGoals[0].goalName), notice.goalText.text);
+                // Its goal's place makes the exit's travel button (to downtown) the one its tap pans the camera to.
+                Assert.True(PlayTravel.NavButton(game, "exit_marker").ClosestNode);
+                notice.OnClicked();
                 notice.CloseAndSuspendGoalNotif();
                 game.Run(5);
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<GoalNotification>());
@@ -38,6 +41,52 @@ namespace Game.Tests
                 notice.OnClicked();
                 game.Run(10);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        /// <summary>Waits for the tray's plain notice of that kind and taps it.</summary>
+        static void TapNotice(GameSession game, string kind)
+        {
+            PopIn notice = null;
+            Assert.True(GroupRun.Until(game, () => (notice = UnityEngine.Object.FindObjectsOfType<PopIn>().FirstOrDefault(p => p.name.StartsWith(kind))) != null));
+            notice.OnClicked();
+            game.Run(30);
+        }
+
+        [Fact]
+        public void TheNewCustomizationAndNewSelfieNoticesComeByPlayAndOpenTheirScreens()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.PastTutorial())
+            {
+                // The next quest's success (the flight to Paris) gives a dress.
+                TasksSetup.TravelBy(game, "airport_marker");
+                game.Run(150);
+                UnityEngine.Object.FindObjectOfType<GoalCompletePopup>().HandleButtonPressed();
+                TapNotice(game, "new_customization");
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CustScreen>());
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(60);
+
+                // The second gift box gives its sticker sheet (the first its cash); the notice comes as the gacha closes.
+                game.Get<Player>().Data.IncrementValue("gems", 2 * game.Get<GachaManager>().Data.Giftboxes["shop_box"].OpenCost);
+                for (int i = 0; i < 2; i++)
+                {
+                    ShopSetup.GachaCard(game).OnBuyButton();
+                    game.Run(2);
+                    UnityEngine.Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                    game.Run(10);
+                    UnityEngine.Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>()[4].OnPressed();
+                    game.Run(10);
+                    game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                    game.Run(90);
+                    BackKeyManager.Instance.OnBackKey();
+                    game.Run(30);
+                }
+                BackKeyManager.Instance.OnBackKey();
+                TapNotice(game, "new_selfie");
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SelfieCustScreen>());
                 Assert.Equal(0, game.Exceptions);
             }
         }

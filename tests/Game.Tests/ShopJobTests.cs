@@ -375,11 +375,37 @@ namespace Game.Tests
                 bool done = false;
                 StoreItem item = GiftTo(game, friend, () => done = true);
                 Assert.Null(Object.FindObjectOfType<Alert>());
+                // The "sent" popup's title and its text naming the friend.
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:sent_gift_title"), Assert.Single(GroupMoreCreate.SimpleTitles()));
+                Assert.Contains(friend.Name, GroupMoreCreate.SimpleTexts()[0]);
                 Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
                 game.Run(3);
                 Assert.True(done);
                 // The gift is the friend's: nothing unlocks here.
                 Assert.False(player.CustomizationHandler.IsItemUnlocked(item.Name));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AFriendsClothesGiftComesToThePlayerWithTheGiftReceivedPopup()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                // The friend's gift, sent by the game's gift request as on the friend's device (this game with the friend's id).
+                var player = game.Get<Player>();
+                string me = player.PlayerId;
+                player.PlayerId = "friend-7";
+                GiftTo(game, new Friend(me, "Ana", "ana", 0, 1, null, 0, Player.SexType.girl, 0, 0), () => { });
+                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                player.PlayerId = me;
+
+                // The player's game finds the message in its queue on its next check (every 30 s).
+                for (int i = 0; i < 60 && Object.FindObjectOfType<UnpaidItemsPopup>() == null; i++)
+                    FrameDriver.Step(1f);
+                var popup = Object.FindObjectOfType<UnpaidItemsPopup>();
+                Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:gift_received_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "title")).text);
+                Assert.EndsWith(GroupMoreCreate.ListItem(game, "popup_text:gift_received").Replace("%friend_name%", ""), ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "message")).text);
                 Assert.Equal(0, game.Exceptions);
             }
         }
