@@ -69,6 +69,14 @@ public static partial class Program
             if (sceneName == UIManager.SELFIE_SCREEN) SelfieScreen(location);
         });
         SceneReferences[(typeof(PopupManager), "selfiePrefab")] = owner => WithFont(PopupPrefab(typeof(SelfieSharePopup)));
+        // The keyboard popup (the player's name): its text field opens the device keyboard as the popup comes in.
+        SceneReferences[(typeof(PopupManager), "keyboardPopupPrefab")] = owner => PopupPrefab(typeof(KeyboardPopup));
+        SceneReferences[(typeof(KeyboardPopup), "keyboardText")] = owner =>
+        {
+            var field = (SelectableKeyboardText)KeyboardTextField(owner, "KeyboardText");
+            PartField(field, "autoSelect", true);
+            return field;
+        };
         // The gift (date, costar) button's image, which the screen sets to the mode's sprite; its press calls the screen's handler.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
         ButtonCalls(contacts.transform.Find("sendGiftButton").gameObject, (MonoBehaviour)contacts, "GiftButtonClicked");
@@ -126,6 +134,7 @@ public static partial class Program
         PartField(post, "valueTicker", ticker);
         var stars = NewChild(post, "projectStars").AddComponent<ProjectFinalStarsUI>();
         for (int i = 0; i < 5; i++) stars.stars.Add(NewChild(stars, "Star" + i).AddComponent<pellaNo.UI.gtImage>());
+        stars.gameObject.AddComponent<RectTransform>();   // a project post's row height counts the stars' rect
         PartField(post, "projectStars", stars);
         return post;
     }
