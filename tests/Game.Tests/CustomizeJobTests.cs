@@ -22,8 +22,12 @@ namespace Game.Tests
         /// <summary>Taps the bottom HUD's OK, which the wardrobe sets to its own OK.</summary>
         public static void PressOk(GameSession game)
         {
-            var ok = (Component)PlaySetup.GetField(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>(), "okButton");
-            ScreenSetup.Tap(game, ok.GetComponent<UnityEngine.UI.Button>());
+            var hud = game.Get<UIManager>().GetUIObjectComponent<BottomHUD>();
+            var ok = ((Component)PlaySetup.GetField(hud, "okButton")).gameObject;
+            // The OK shows as itself or, with a text of its screen's, as the Done button.
+            GameObject shown = ok.activeInHierarchy ? ok : (GameObject)PlaySetup.GetField(hud, "doneButton");
+            Assert.True(shown.activeInHierarchy);
+            ScreenSetup.Tap(game, shown.transform);
         }
 
         /// <summary>The item's cell in the list.</summary>

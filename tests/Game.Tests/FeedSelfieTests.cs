@@ -14,18 +14,17 @@ namespace Game.Tests
             {
                 var ui = game.Get<UIManager>();
                 var screen = ScreenSetup.Press<SelfieCustScreen>(game, UIManager.SELFIE_SCREEN);
-                var hud = ui.GetUIObjectComponent<BottomHUD>();
                 // The selfie opens at its options; Next moves on to the caption, typed on the keyboard, then Done opens
                 // the share popup.
                 var caption = screen.GetComponentInChildren<SelectableTMPKeyboardText>(true);
                 Assert.False(caption.gameObject.activeSelf);
-                hud.HandleOkButtonPressed();
+                CustomizeWardrobeTests.PressOk(game);
                 game.Run(5);
                 Assert.True(caption.gameObject.activeSelf);
                 caption.OnPointerClick(null);
                 ((TouchScreenKeyboard)PlaySetup.GetField(caption, "keyboard")).text = "Beach day";
                 game.Run(1);
-                hud.HandleOkButtonPressed();
+                CustomizeWardrobeTests.PressOk(game);
                 game.Run(10);
                 var popup = Object.FindObjectOfType<SelfieSharePopup>();
                 popup.HandlePostToFeedButtonPressed();

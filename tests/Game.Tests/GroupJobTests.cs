@@ -120,7 +120,7 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null && groups.JoinedGroup.Id == krew.Id));
 
                 // Left again from the krew's page (the bottom HUD's Cancel leaves the search's); a krew the server doesn't know: its error popup.
-                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                CustomizeWardrobeTests.PressOk(game);
                 game.Run(5);
                 GroupSetup.Leave(game);
                 int popups = GroupSetup.Popups<SimplePopup>();
@@ -296,7 +296,7 @@ namespace Game.Tests
                     BackKeyManager.Instance.OnBackKey();
                     game.Run(5);
                 }
-                game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                CustomizeWardrobeTests.PressOk(game);
                 game.Run(10);
                 IAPItem pack = UnityEngine.Object.FindObjectsOfType<IAPItem>().Single(i => i.Product.Product == IAPProduct.ProductType.Droplets);
                 AInAppPurchase.PayNextPurchase();

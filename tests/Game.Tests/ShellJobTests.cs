@@ -79,7 +79,7 @@ namespace Game.Tests
                     game.Run(10);
                     UnityEngine.Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>()[4].OnPressed();
                     game.Run(10);
-                    game.Get<UIManager>().GetUIObjectComponent<BottomHUD>().HandleOkButtonPressed();
+                    CustomizeWardrobeTests.PressOk(game);
                     game.Run(90);
                     BackKeyManager.Instance.OnBackKey();
                     game.Run(30);
