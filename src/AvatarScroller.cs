@@ -31,7 +31,8 @@ public class AvatarScroller : MonoBehaviour, gtScrollRectItemCreator
 		player = GameManager.Instance.GetGtComponent<Player>();
 
 		scroller.SetItemPools(new Dictionary<string, GameObject> { { AvatarKey, avatarPrefab.gameObject } });
-		UpdateShownIds();
+		// The members are shown at once; a member's status change refreshes the strip after.
+		scroller.RefreshContainer();
 	}
 
 	public int GetCount()

@@ -140,6 +140,16 @@ public class GroupManager : gtGroupManager
 	protected override void OnGroupChanged()
 	{
 		base.OnGroupChanged();
+		// The members' profiles, which the krew's screens (member rows, chat names, the kred card) and parties (the
+		// host's character) look up with SocialManager.GetFriend.
+		SocialManager socialManager = GameManager.Instance.GetGtComponent<SocialManager>();
+		if (joinedGroup != null && joinedGroup.Members != null && socialManager != null)
+		{
+			foreach (SocialGroupMember member in joinedGroup.Members)
+			{
+				socialManager.GetFriendFromServer(member.FriendId, null);
+			}
+		}
 		SocialGroupMember self = GetSelfMember();
 		if (self != null)
 		{

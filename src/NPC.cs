@@ -465,6 +465,7 @@ public class NPC
                 if (isVariantNPC)
                 {
                     handler.Randomize(true);
+                    UpdateHandlerSaveData(handler);
                 }
             } else
             {

@@ -150,8 +150,10 @@ public class PartyManager : gtComponent
 		{
 			return;
 		}
-		nextFriendPoll = Time.realtimeSinceStartup + friendPartyPollSeconds;
-		PollFriendParties();
+		if (PollFriendParties())
+		{
+			nextFriendPoll = Time.realtimeSinceStartup + friendPartyPollSeconds;
+		}
 	}
 
 	public override void OnDestroy()
@@ -168,22 +170,26 @@ public class PartyManager : gtComponent
 	}
 
 	/// <summary>
-	/// Asks for the parties of the other krew members.
+	/// Asks for the parties of the other krew members; false when there is none to ask (the next frame looks again,
+	/// so a krewmate who has just joined, or a krew whose members have just come from the server, is asked at once).
 	/// </summary>
-	private void PollFriendParties()
+	private bool PollFriendParties()
 	{
 		GroupManager groupManager = GameManager.Instance.GetGtComponent<GroupManager>();
 		if (groupManager == null || groupManager.JoinedGroup == null || groupManager.JoinedGroup.Members == null || string.IsNullOrEmpty(PlayerId))
 		{
-			return;
+			return false;
 		}
+		bool asked = false;
 		foreach (SocialGroupMember member in groupManager.JoinedGroup.Members)
 		{
 			if (member.FriendId != PlayerId)
 			{
 				Network.GetFriendParties(member.FriendId);
+				asked = true;
 			}
 		}
+		return asked;
 	}
 
 	#endregion

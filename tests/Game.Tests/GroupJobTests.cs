@@ -243,11 +243,92 @@ namespace Game.Tests
                 Assert.InRange(homes.GetPartyCooldownRemaining("home"), home.PartyCooldown - 5, home.PartyCooldown);
                 Assert.Equal(1, game.Get<VariableTable>().GetValue(home.ActivePartyVar));
 
-                // Its project ended (as its collect ends it), the button is pressed again within the table's cooldown: no party.
-                parties.EndParty("home_party_host");
+                // Back home, the audition's agent offers the party's chat, whose option starts its project; its task is
+                // played to its collect, which ends the party. The button pressed again within the table's cooldown: no party.
+                TasksSetup.TravelBy(game, "exit_marker");
+                TasksSetup.TravelBy(game, "home_marker");
+                ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
+                window.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+                game.Run(30);   // the chat's load of home brings in the project's task
+                Assert.True(Assert.Single(game.Get<ProjectManager>().ProjectInstances).ProjectDefinition.IsParty);
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
+                TasksSetup.CollectDrops(game);
+                Assert.True(parties.PlayerIsHostingParty());
+                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Run(30);
+                Assert.False(parties.PlayerIsHostingParty());
+                Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
                 UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
                 game.Run(30);
                 Assert.False(parties.PlayerIsHostingParty());
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        /// <summary>The second player's device's request to the server stand-in (her id in the path), answered at once.</summary>
+        static void Krewmate(GameSession game, string path, string json)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, new System.Net.Http.StringContent(json)).Result.IsSuccessStatusCode);
+        }
+
+        [Fact]
+        public void AKrewmatesPartyIsJoinedFromHerKredCardOnTheKrewChatAndItsGuestProjectPlayedToItsCollect()
+        {
+            using (var game = GroupSetup.InLocation())
+            {
+                // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.
+                Krewmate(game, "/player_profile/friend-7", "{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}");
+                Krewmate(game, "/group_create/friend-7", "{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}");
+                Krewmate(game, "/start_party/friend-7", "{\"house\": \"home\", \"duration\": 3600, \"furniture_list\": [], \"max_progress\": 100, \"max_guests\": 4, \"guest_points\": 10, \"host_points\": 50}");
+
+                // The player finds her krew with the krew tab's search and joins it from its row; at the next start
+                // (the krew chat logs in) her party is seen.
+                GroupMoreCreate.Tab(game).OnSearchButton();
+                game.Run(5);
+                GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+                GroupMoreCreate.Type(search, "NameKeyboardText", "Mia");
+                search.OnSubmitButton();
+                GroupJoinUI row = null;
+                Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Mia Krew")) != null));
+                row.OnJoinButton();
+                Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup != null));
+                GroupSetup.Restart(game);
+                var parties = game.Get<PartyManager>();
+                Assert.True(GroupRun.Until(game, () => parties.CanShowRSVPButton("friend-7")));
+
+                // On the krew Chat screen (the chat HUD's button), her avatar opens her kred card, whose RSVP, confirmed, joins her party.
+                Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
+                UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+                game.Run(10);
+                UnityEngine.Object.FindObjectsOfType<ChatAvatar>().Single(a => a.Id == "friend-7").OnPointerClick(null);
+                game.Run(5);
+                GroupKredUI kred = UnityEngine.Object.FindObjectOfType<GroupKredUI>();
+                Assert.True(((Component)PlaySetup.GetField(kred, "rsvpButton")).gameObject.activeSelf);
+                kred.OnRSVPButton();
+                game.Run(5);
+                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                Assert.True(GroupRun.Until(game, () => parties.GetCurrentParty() != null));
+                Assert.Equal("friend-7", parties.GetCurrentParty().HostId);
+
+                // At home she offers the party's chat; its guest project played to its collect leaves her party.
+                BackKeyManager.Instance.OnBackKey();
+                game.Run(10);
+                TasksSetup.TravelBy(game, "exit_marker");
+                TasksSetup.TravelBy(game, "home_marker");
+                CharacterFactory host = ChatSetup.Placed(game, "_chat3_marker");
+                Assert.Equal("friend-7", host.NPCUniqueId);
+                ChatWindow window = ChatSetup.Bubble(host);
+                window.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+                game.Run(30);
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("party_task_marker"));
+                TasksSetup.CollectDrops(game);
+                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Run(30);
+                Assert.Null(parties.GetCurrentParty());
+                Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
                 Assert.Equal(0, game.Exceptions);
             }
         }
