@@ -62,20 +62,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ACostarAddedByTheCostarButtonReachesItsVisitLevelByTheProjectsWorkAndItsHomeIsVisitedAndLeft()
+        public void AfterTheTutorialACostarAddedByTheCostarButtonOfTheAgentsNextShootReachesItsVisitLevelByItsWorkAndItsHomeIsVisitedAndLeft()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
                 int exceptions = game.Exceptions;
                 var npcs = game.Get<NPCManager>();
-                // A passer-by met downtown (before a project runs there, which keeps others away); then the agent's
-                // first project: once the tutorial is over, downtown holds its add-costar button.
-                TasksSetup.TravelBy(game, "exit_marker");
+                // Downtown, with the first project done, shows its passer-by; back home, the agent's next work starts the
+                // shoot again, whose scene holds the add-costar button.
                 NPC costar = PeopleSetup.MeetPasserBy(game, 0);
                 Assert.True(costar.isProfessionalContact());
                 TasksSetup.TravelBy(game, "home_marker");
-                PlaySetup.EndTutorial(game);
-                TasksSetup.TravelBy(game, "home_marker");
+                ChatWindow agent = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
+                agent.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(agent).Single());
                 TasksSetup.TravelBy(game, "exit_marker");
 
                 PickWithSceneButton<AddCostarButton>(game, ContactsScreen.ScreenType.AddCostar, costar);
