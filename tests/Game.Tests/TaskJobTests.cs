@@ -114,10 +114,7 @@ namespace Game.Tests
                 Assert.Equal(0, game.Exceptions);
             }
         }
-    }
 
-    public class TasksLastEnergy
-    {
         [Fact]
         public void TheTapThatSpendsTheLastEnergyOpensTheEnergyOfferAndStillPaysItsTask()
         {
@@ -133,6 +130,8 @@ namespace Game.Tests
                     TasksSetup.CollectDrops(game);
                     taps++;
                 }
+                // The last tap spent all energy: the energy offer shows, and the player closes it.
+                Assert.Equal(0, data.Energy);
                 UnityEngine.Object.FindObjectOfType<CVAPopup>().OnCloseButton();
                 game.Run(30);
                 TasksSetup.CollectDrops(game);
