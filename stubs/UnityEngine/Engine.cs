@@ -178,8 +178,9 @@ namespace UnityEngine
             Application.loadedLevelName = name;
             Application.loadedLevel++;
             FrameDriver.SceneBuilder?.Invoke(name);
+            // The engine loads a scene once the objects destroyed this frame are gone: they are not told of it.
             foreach (MonoBehaviour mb in Behaviours())
-                if (!mb.destroyed && mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", Application.loadedLevel);
+                if (!mb.destroyed && mb.isActiveAndEnabled && !destroyQueue.Contains(mb) && !destroyQueue.Contains(mb.gameObject)) CallMessage(mb, "OnLevelWasLoaded", Application.loadedLevel);
         }
 
         internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
