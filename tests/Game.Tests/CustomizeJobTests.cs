@@ -94,7 +94,7 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
-                player.Data.CurrentLevel = 2;
+                PlaySetup.LevelUpTo(game, 2);
                 OpenWardrobe(game, "tops");
                 StoreItem top = game.Get<CustomizationEngine>().GetStoreItem(Player.SexType.girl, "girl_top_02");
                 TapItem(game, top.Name);   // tried on
@@ -124,7 +124,7 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                game.Get<Player>().Data.CurrentLevel = 2;
+                PlaySetup.LevelUpTo(game, 2);
                 var handler = game.Get<Player>().CustomizationHandler;
                 string before = handler.EquippedCustomizations["tops"];
                 OpenWardrobe(game, "tops");
@@ -197,7 +197,7 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
-                player.Data.CurrentLevel = 2;
+                PlaySetup.LevelUpTo(game, 2);
                 player.Data.IncrementValue("cash", 200 - player.Data.GetValue("cash"));
                 var npcs = game.Get<NPCManager>();
                 NPC npc = npcs.Unknown.First(n => n.AppearOnMostFollowed && !n.isVip && n.Sex == Player.SexType.girl);

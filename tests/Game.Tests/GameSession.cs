@@ -95,14 +95,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Travels to the location of that id and lets the scene come in.</summary>
-        public void Travel(string locationId)
-        {
-            var scenes = Get<SceneManager>();
-            scenes.StartSceneTransition(scenes.GetLocationDataFromLocationId(locationId));
-            Run(30);
-        }
-
         /// <summary>
         /// Plays on (one-second frames) until the game's autosave has come round and the save it started is written
         /// (the save manager spreads a large save over many frames).

@@ -179,7 +179,7 @@ namespace Game.Tests
                 Assert.Equal(cash + 25, data.GetValue("cash"));
 
                 // Claimed: the next fade-in hands out nothing more, nor does the next start.
-                game.Travel("downtown");
+                TasksSetup.TravelBy(game, "exit_marker");
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<SimplePopup>());
                 Assert.Equal(cash + 25, data.GetValue("cash"));
                 game.PlayPastAutosave();

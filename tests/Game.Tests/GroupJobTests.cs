@@ -242,7 +242,6 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation())
             {
-                game.Travel("home");
                 var homes = game.Get<HomeManager>();
                 var home = homes.GetPlayerHomeData("home");
                 UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
@@ -349,7 +348,7 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation())
             {
-                game.Travel("downtown");
+                TasksSetup.TravelBy(game, "exit_marker");
                 Assert.Null(UnityEngine.Object.FindObjectOfType<StartPartyButton>());
                 game.Get<PartyManager>().StartParty();
                 game.Run(30);

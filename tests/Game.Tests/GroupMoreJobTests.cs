@@ -214,7 +214,7 @@ namespace Game.Tests
                 Side(false).SavePlayerIdToSharedData("kkh-player-7");
                 int popups = GroupSetup.Popups<SimplePopup>();
 
-                game.Travel("downtown");
+                TasksSetup.TravelBy(game, "exit_marker");
                 crossover.Initialize();
                 crossover.LaunchKKH();
                 game.Run(10);
@@ -248,7 +248,6 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => queued != null));   // the promo queues the new krew
 
                 // A party hosted during the event earns the krew its points.
-                game.Travel("home");
                 UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 System.Threading.Thread.Sleep(1100);   // the server's matchmaking wait

@@ -65,7 +65,8 @@ namespace Game.Tests
                 var instance = Assert.Single(projects.ProjectInstances);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.InProgress, vars.GetValue(Plain));
 
-                game.Travel(projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName);
+                TasksSetup.TravelBy(game, "exit_marker");
+                Assert.Equal(projects.GetProjectDefinition(Plain).ProjectScenes[0].SceneName, game.Scene);
                 Assert.Same(instance, projects.CurrentActiveProject);
                 data.Energy = 10;
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
@@ -186,11 +187,13 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
+                // Started downtown, the goal's place; the player then goes home, another place.
+                TasksSetup.TravelBy(game, "exit_marker");
                 var quests = game.Get<QuestManager>();
                 quests.Data.StartQuest(Quest);
                 quests.Data.StartQuest(Quest);
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
-                game.Travel("uptown");
+                TasksSetup.TravelBy(game, "home_marker");
                 Assert.False(active.goalsComplete);
                 Assert.Equal(0, active.activeGoals[0].progressCount);
 

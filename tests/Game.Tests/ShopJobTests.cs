@@ -134,7 +134,7 @@ namespace Game.Tests
                 Assert.False(offer.IsActive);
                 Assert.False(promos.IsPromoActive("shop_offer"));
 
-                data.SetCurrentLevel(offer.Data.LevelReq);
+                PlaySetup.LevelUpTo(game, offer.Data.LevelReq);
                 game.Run(5);
                 Assert.True(offer.IsActive);
                 Assert.True(promos.IsPromoActive("shop_offer"));
@@ -278,7 +278,7 @@ namespace Game.Tests
                 Assert.True(data.CurrentLevel < minLevel);
                 Assert.False(sales.GetSaleActive("giftbox"));
 
-                data.SetCurrentLevel(minLevel);
+                PlaySetup.LevelUpTo(game, minLevel);
                 Assert.True(sales.GetSaleActive("giftbox"));
                 data.IncrementValue("gems", box.OpenCost);
                 int gems = data.GetValue("gems");

@@ -7,10 +7,10 @@ namespace Game.Tests
 {
     static class StoreSetup
     {
-        /// <summary>The free offers' terms (freeOffersCsv: level 3, a second session, an hour in the game) met: the top HUD shows its gems and cash boxes.</summary>
+        /// <summary>The free offers' terms (freeOffersCsv: level 3 reached by play, a second session, an hour in the game) met: the top HUD shows its gems and cash boxes.</summary>
         public static void FreeOffersDue(GameSession game)
         {
-            game.Get<Player>().Data.CurrentLevel = 3;
+            PlaySetup.LevelUpTo(game, 3);
             game.Get<VariableTable>().SetValue("sessions", 2);
             game.Get<VariableTable>().SetValue("ttig", 3600);
             game.Run(2);
@@ -64,9 +64,9 @@ namespace Game.Tests
             {
                 var data = game.Get<Player>().Data;
                 var vars = game.Get<VariableTable>();
-                int gems = data.GetValue("gems");
                 // The top HUD (shown from the tutorial's end): its gems box opens the screen.
                 StoreSetup.FreeOffersDue(game);
+                int gems = data.GetValue("gems");
                 StoreSetup.TapBox(game, "getMoreGemsBox");
                 Assert.NotNull(Object.FindObjectOfType<IAPScreen>());
                 IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
@@ -146,7 +146,7 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 var player = game.Get<Player>();
-                player.Data.CurrentLevel = 2;
+                PlaySetup.LevelUpTo(game, 2);
                 StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l)
                     .First(i => i.SoftCost > 0 && i.HardCost == 0 && i.Level <= 2 && !player.CustomizationHandler.IsItemUnlocked(i.Name));
                 CustomizeWardrobeTests.OpenWardrobe(game, item.CategoryId);

@@ -155,7 +155,7 @@ namespace Game.Tests
                 Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<RewardObject>().Count(r => r.RewardType == "gems" && r.Value == 1));
                 Assert.Equal(gems, data.GetValue("gems"));
                 // Leaving collects every drop on screen; the next location is still reached.
-                game.Travel("home");
+                TasksSetup.TravelBy(game, "home_marker");
                 Assert.Equal("home", game.Scene);
                 Assert.Equal(gems + 3, data.GetValue("gems"));
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<RewardObject>());
@@ -228,7 +228,7 @@ namespace Game.Tests
                 Assert.Equal(exceptions, game.Exceptions);
 
                 // Paid once: the next fade-in shows no popup for it.
-                game.Travel("home");
+                TasksSetup.TravelBy(game, "home_marker");
                 Assert.Null(UnityEngine.Object.FindObjectOfType<MasteryPopup>());
             }
         }
