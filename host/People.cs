@@ -31,10 +31,7 @@ public static partial class Program
         var tabToggles = new[] { "allContactsToggle", "krewToggle" }.Select(f => (Toggle)PartField(contacts, f)).ToArray();
         tabToggles[0].isOn = true;
         foreach (Toggle tab in tabToggles) tab.group = tabs;
-        var tabCalls = contacts.gameObject.AddComponent<ToggleCalls>();
-        tabCalls.Target = (MonoBehaviour)contacts;
-        tabCalls.Handlers = new[] { "ShowAllContacts", "ShowGroup" };
-        tabCalls.Toggles = tabToggles;
+        ToggleCallsOn((MonoBehaviour)contacts, tabToggles, "ShowAllContacts", "ShowGroup");
         // The MostFollowed screen: its two list item prefabs (a contact's row; a club or rank threshold with its collect
         // button), its list and the placed character.
         var mostFollowed = PeopleScreenPrefab(UIManager.MOST_FOLLOWED_SCREEN, typeof(MostFollowedScreen));

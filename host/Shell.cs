@@ -63,15 +63,10 @@ public static partial class Program
         // The Options screen (opened by the top HUD's options button): its panels, and its settings' toggles calling
         // the screen's handlers.
         Component options = CanvasScreenPrefab("Options", typeof(OptionsScreen));
-        var calls = options.gameObject.AddComponent<ToggleCalls>();
-        calls.Target = (MonoBehaviour)options;
-        calls.Handlers = new[] { "SoundToggle", "NotificationToggle", "GoalPreviewToggle" };
-        calls.Toggles = new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)typeof(OptionsScreen).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options)).ToArray();
+        ToggleCallsOn((MonoBehaviour)options, new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)PartField(options, f)).ToArray(),
+            "SoundToggle", "NotificationToggle", "GoalPreviewToggle");
         // The settings panel's restart button.
-        var restart = NewChild(((GameObject)PartField(options, "settings")).transform, "RestartButton").AddComponent<ButtonCall>();
-        restart.Button = restart.gameObject.AddComponent<UnityEngine.UI.Button>();
-        restart.Target = (MonoBehaviour)options;
-        restart.Handler = "RestartGameBtn";
+        ButtonCalls(NewChild(((GameObject)PartField(options, "settings")).transform, "RestartButton"), (MonoBehaviour)options, "RestartGameBtn");
         // The travel button canvas that each entrance marker's placer loads (Resources/Prefabs/UI), with its entrance
         // list's option prefabs.
         FrameDriver.Prefabs["Prefabs/UI/navigation_button_canvas-dev"] = NavigationButtonPrefab();

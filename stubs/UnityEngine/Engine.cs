@@ -180,7 +180,16 @@ namespace UnityEngine
             FrameDriver.SceneBuilder?.Invoke(name);
             // The engine loads a scene once the objects destroyed this frame are gone: they are not told of it.
             foreach (MonoBehaviour mb in Behaviours())
-                if (!mb.destroyed && mb.isActiveAndEnabled && !destroyQueue.Contains(mb) && !destroyQueue.Contains(mb.gameObject)) CallMessage(mb, "OnLevelWasLoaded", Application.loadedLevel);
+                if (!mb.destroyed && mb.isActiveAndEnabled && !DestroyedThisFrame(mb)) CallMessage(mb, "OnLevelWasLoaded", Application.loadedLevel);
+        }
+
+        /// <summary>The component, its object or one of its parents is queued for destruction at the end of this frame.</summary>
+        static bool DestroyedThisFrame(Component c)
+        {
+            if (destroyQueue.Contains(c)) return true;
+            for (Transform t = c.transform; t != null; t = t.parent)
+                if (destroyQueue.Contains(t.gameObject)) return true;
+            return false;
         }
 
         internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
