@@ -7,8 +7,24 @@ using UnityEngine;
 
 public static partial class Program
 {
+    /// <summary>The player area's buttons (ButtonTable): player select's, the found-save popup's and the sign-in popup's.</summary>
+    static readonly (Type, string, string, object)[] PlayerButtons =
+    {
+        (typeof(PlayerSelect), "SexButtonClicked", "girlSexButton", (int)Player.SexType.girl),
+        (typeof(PlayerSelect), "SexButtonClicked", "boySexButton", (int)Player.SexType.boy),
+        (typeof(PlayerSelect), "RandomizeButtonClicked", null, null),
+        (typeof(PlayerSelect), "StartButtonClicked", null, null),
+        (typeof(PlayerSelect), "KustomizeButtonClicked", null, null),
+        (typeof(PlayerSelect), "OnPrivacyButton", null, null),
+        (typeof(PlayerSelect), "UseSaveButtonClicked", "useSavedGameButton", null),
+        (typeof(SaveFoundPopup), "Button1Clicked", null, null),
+        (typeof(SaveFoundPopup), "Button2Clicked", null, null),
+        (typeof(FacebookLoginPopup), "HandleLoginPressed", null, null),
+    };
+
     static partial void RegisterCustomization()
     {
+        ButtonTable.AddRange(PlayerButtons);
         // The customization scene holds its screen.
         SceneParts.Add((location, data, sceneName) =>
         {

@@ -100,13 +100,51 @@ public static partial class Program
         return prefab;
     }
 
-    /// <summary>A prefab's or scene's object made a button (or its own button) whose press calls the handler on the script (asleep while wired).</summary>
-    static void ButtonCalls(GameObject button, MonoBehaviour target, string handler)
+    /// <summary>
+    /// A prefab's or scene's object made a button (or its own button; a toggle where it is one) whose press calls the
+    /// handler on the script (asleep while wired), with the call's argument if it has one (a tab's index).
+    /// </summary>
+    static void ButtonCalls(GameObject button, MonoBehaviour target, string handler, object argument = null)
     {
         var call = button.AddComponent<ButtonCall>();
-        call.Button = button.GetComponent<UnityEngine.UI.Button>() ?? button.AddComponent<UnityEngine.UI.Button>();
+        call.Toggle = button.GetComponent<UnityEngine.UI.Toggle>();
+        if (call.Toggle == null) call.Button = button.GetComponent<UnityEngine.UI.Button>() ?? button.AddComponent<UnityEngine.UI.Button>();
         call.Target = target;
         call.Handler = handler;
+        call.Argument = argument;
+        // A live scene object's button woke as it was added, before it had its call.
+        if (button.activeInHierarchy) call.Awake();
+    }
+
+    /// <summary>
+    /// The persistent calls of the buttons and toggles of the prefabs' and scenes' scripts, as each area's table lists
+    /// them (script, handler, the script's field that holds the button or null for a child named after the handler, the
+    /// call's argument or null): made for a script once the host has built its parts.
+    /// </summary>
+    static readonly List<(System.Type Script, string Handler, string Button, object Argument)> ButtonTable = new List<(System.Type, string, string, object)>();
+
+    /// <summary>Wires the buttons of the table's rows for the script's type (once each).</summary>
+    static void WireCalls(Component owner)
+    {
+        var target = owner as MonoBehaviour;
+        if (target == null) return;
+        foreach (var row in ButtonTable.Where(r => r.Script.IsInstanceOfType(owner)))
+        {
+            if (owner.GetComponentsInChildren<ButtonCall>(true).Any(c => c.Target == target && c.Handler == row.Handler && Equals(c.Argument, row.Argument))) continue;
+            GameObject button;
+            if (row.Button == null)
+            {
+                string name = row.Handler + row.Argument;
+                Transform child = owner.transform.Find(name);
+                button = child != null ? child.gameObject : NewChild(owner, name);
+            }
+            else
+            {
+                object part = PartField(owner, row.Button);
+                button = part as GameObject ?? ((Component)part).gameObject;
+            }
+            ButtonCalls(button, target, row.Handler, row.Argument);
+        }
     }
 
     /// <summary>A list row prefab (laid out by its rect): its script with a child for each of its parts, and the row prefabs it makes.</summary>
@@ -121,16 +159,31 @@ public static partial class Program
     }
 }
 
-/// <summary>A prefab's button's persistent call, as the editor saves it: once awake, the button calls its handler on the prefab's script.</summary>
+/// <summary>
+/// A prefab's button's or toggle's persistent call, as the editor saves it: once awake, the button's press (the
+/// toggle's change; one with an argument, as it turns on) calls its handler on the prefab's script, with the call's
+/// argument; a handler that takes a toggle is given its own.
+/// </summary>
 public class ButtonCall : MonoBehaviour
 {
     public UnityEngine.UI.Button Button;
+    public UnityEngine.UI.Toggle Toggle;
     public string Handler;
     public MonoBehaviour Target;
+    public object Argument;
 
-    void Awake()
+    public void Awake()
     {
-        MethodInfo handler = Target.GetType().GetMethod(Handler);
-        Button.onClick.AddListener(() => handler.Invoke(Target, null));
+        if (Target == null) return;
+        MethodInfo handler = Target.GetType().GetMethods().First(m => m.Name == Handler && m.GetParameters().Length == (Argument != null || (Toggle != null && HasToggleParameter()) ? 1 : 0));
+        object[] arguments = Argument != null ? new[] { Argument } : handler.GetParameters().Length == 1 ? new object[] { Toggle } : null;
+        // A toggle with an argument (one of a set of tabs) calls as it turns on.
+        if (Toggle != null) Toggle.onValueChanged.AddListener(on => { if (on || Argument == null) handler.Invoke(Target, arguments); });
+        else Button.onClick.AddListener(() => handler.Invoke(Target, arguments));
+    }
+
+    bool HasToggleParameter()
+    {
+        return Target.GetType().GetMethods().Any(m => m.Name == Handler && m.GetParameters().Length == 1 && typeof(UnityEngine.UI.Toggle).IsAssignableFrom(m.GetParameters()[0].ParameterType));
     }
 }

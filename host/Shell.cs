@@ -105,13 +105,11 @@ public static partial class Program
         });
     }
 
-    /// <summary>The persistent calls (ToggleCalls) of the toggles of a prefab's or scene's script: each calls its handler on the script (asleep while wired).</summary>
+    /// <summary>The persistent calls of the toggles of a prefab's or scene's script: each calls its handler on the script (asleep while wired).</summary>
     static void ToggleCallsOn(MonoBehaviour target, UnityEngine.UI.Toggle[] toggles, params string[] handlers)
     {
-        var calls = target.gameObject.AddComponent<ToggleCalls>();
-        calls.Target = target;
-        calls.Toggles = toggles;
-        calls.Handlers = handlers;
+        for (int i = 0; i < toggles.Length; i++)
+            ButtonCalls(toggles[i].gameObject, target, handlers[i]);
     }
 
     /// <summary>
@@ -168,27 +166,6 @@ public class ClipEnds : MonoBehaviour
                 animator.Play(clip.Value);
                 return;
             }
-    }
-}
-
-/// <summary>
-/// A prefab's toggles' persistent calls, as the editor saves them: once awake, each toggle calls its handler on the
-/// prefab's script (a handler that takes a toggle is given its own, as the call's object argument).
-/// </summary>
-public class ToggleCalls : MonoBehaviour
-{
-    public UnityEngine.UI.Toggle[] Toggles;
-    public string[] Handlers;
-    public MonoBehaviour Target;
-
-    void Awake()
-    {
-        for (int i = 0; i < Toggles.Length; i++)
-        {
-            MethodInfo handler = Target.GetType().GetMethod(Handlers[i]);
-            object[] argument = handler.GetParameters().Length == 0 ? null : new object[] { Toggles[i] };
-            Toggles[i].onValueChanged.AddListener(on => handler.Invoke(Target, argument));
-        }
     }
 }
 

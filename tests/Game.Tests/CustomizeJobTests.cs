@@ -171,7 +171,7 @@ namespace Game.Tests
             using (var game = new GameSession())
             {
                 game.Run(2);
-                UnityEngine.Object.FindObjectOfType<PlayerSelect>().KustomizeButtonClicked();
+                game.Press<PlayerSelect>("KustomizeButtonClicked");
                 game.Run(30);
                 CustScreen screen = UnityEngine.Object.FindObjectOfType<CustScreen>();
                 Assert.Equal(UIManager.CUSTOMIZATION_SCREEN, game.Scene);

@@ -5,6 +5,7 @@ using System.Reflection;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // The engine stand-in is one world of statics: tests run one at a time.
@@ -75,13 +76,30 @@ namespace Game.Tests
         {
             Run(2);   // the screen's Start and the avatars' set-up
             var select = UnityEngine.Object.FindObjectOfType<PlayerSelect>();
-            select.SexButtonClicked((int)(sex == Player.SexType.girl ? Player.SexType.boy : Player.SexType.girl));
-            select.SexButtonClicked((int)sex);
-            if (randomize) select.RandomizeButtonClicked();
-            select.StartButtonClicked();
+            Press(select, "SexButtonClicked", (int)(sex == Player.SexType.girl ? Player.SexType.boy : Player.SexType.girl));
+            Press(select, "SexButtonClicked", (int)sex);
+            if (randomize) Press(select, "RandomizeButtonClicked");
+            Press(select, "StartButtonClicked");
             for (int i = 0; i < 300 && Scene == "PlayerSelect"; i++)
                 Run(1);
             Run(30);
+        }
+
+        /// <summary>
+        /// Taps the button (or toggle) that the host wired to the handler of a script of type T (the one given, else the
+        /// last one found), with that call's argument (a tab's index), as the player does; fails if no such button stands.
+        /// </summary>
+        public void Press<T>(string handler, object argument = null, T target = null) where T : MonoBehaviour
+        {
+            ButtonCall call = UnityEngine.Object.FindObjectsOfType<ButtonCall>().LastOrDefault(c => c.Target is T && (target == null || c.Target == target) && c.Handler == handler && Equals(c.Argument, argument));
+            if (call == null) throw new InvalidOperationException("No button calls " + typeof(T).Name + "." + handler + "(" + argument + ")");
+            ExecuteEvents.Execute(call.Toggle != null ? call.Toggle.gameObject : call.Button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Taps the button wired to that handler of the script given (see Press&lt;T&gt;).</summary>
+        public void Press(MonoBehaviour target, string handler, object argument = null)
+        {
+            Press<MonoBehaviour>(handler, argument, target);
         }
 
         /// <summary>Closes the running event's screen, which opens by itself on arrival, with the back key, as the player does.</summary>

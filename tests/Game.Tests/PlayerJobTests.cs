@@ -114,7 +114,7 @@ namespace Game.Tests
         static SaveFoundPopup OpenFoundSave(GameSession game)
         {
             game.Run(2);
-            UnityEngine.Object.FindObjectOfType<PlayerSelect>().UseSaveButtonClicked();
+            game.Press<PlayerSelect>("UseSaveButtonClicked");
             game.Run(5);
             return UnityEngine.Object.FindObjectOfType<SaveFoundPopup>();
         }
@@ -127,7 +127,7 @@ namespace Game.Tests
                 SaveFoundPopup popup = OpenFoundSave(game);
                 Assert.Equal("Login to Facebook", ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "button1Text")).text);
 
-                popup.Button1Clicked();
+                game.Press(popup, "Button1Clicked");
                 game.Run(30);
                 Assert.True(popup == null);
                 UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();   // the refusal's "ok"
@@ -146,7 +146,7 @@ namespace Game.Tests
                 SaveFoundPopup popup = OpenFoundSave(game);
                 Assert.Equal("Login to Google Play", ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "button2Text")).text);
 
-                popup.Button2Clicked();
+                game.Press(popup, "Button2Clicked");
                 game.Run(30);
                 Assert.True(popup == null);
                 Assert.Null(CustomAndroidUtils.SocialLoginPopup);
