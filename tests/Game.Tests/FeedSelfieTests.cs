@@ -110,17 +110,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnNPCsPostNoticeOpensTheFeedWithThePostWhichThePlayerLikes()
+        public void TheAgentsPostAtTheTutorialsEndStandsOnTheFeedWhereThePlayerLikesIt()
         {
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
-                PostByAgent(game).HandleNotificationClicked();
-                game.Run(120);
-
-                var post = Object.FindObjectOfType<FeedUI>().GetComponentsInChildren<SocialPost>().Single(p => p.PostData.AuthorId == "agent1");
-                Assert.Equal("On set today", post.PostData.PostText);
+                // The first quest's success has the agent post to the Feed; the bottom HUD's Feed button opens it.
+                var feed = ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);
+                SocialPost post = null;
+                Assert.True(PeopleSetup.RunUntil(() => (post = feed.GetComponentsInChildren<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.AuthorId == "agent1")) != null));
+                Assert.Equal(SocialPostData.PostTypes.GamePost, post.PostData.PostType);
                 var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
-                ScreenSetup.Tap(game, like);
+                Assert.False(like.isOn);
+                game.Press(post, "OnClickLike");
+                game.Run(10);
                 // A game post's like is taken at once: the like button stays on and can't be pressed again.
                 Assert.True(like.isOn);
                 Assert.False(like.interactable);
