@@ -34,6 +34,54 @@ public static partial class Program
         { "new_contact", PopIn.UIScreens.CONTACTS }, { "new_selfie", PopIn.UIScreens.SELFIE }, { "new_customization", PopIn.UIScreens.CUSTOMIZATION }
     };
 
+    /// <summary>
+    /// The shell's buttons (ButtonTable): the top HUD's options button, its gems, cash and energy boxes and its kred
+    /// ticker (the krew XP card, in krew chat); the Options screen's panel tabs, back button, settings toggles and its
+    /// panels' buttons; the travel button, its entrance list's options and more/back buttons; the alert's yes and no,
+    /// the simple popup's OK (its kinds' too), the three-button popup's buttons and the chat HUD's button.
+    /// </summary>
+    static readonly (Type, string, string, object)[] ShellButtons =
+    {
+        (typeof(TopHUD), "ToggleOptions", null, null),
+        (typeof(TopHUD), "OpenGemsIAPScreen", "getMoreGemsBox", null),
+        (typeof(TopHUD), "OpenCashIAPScreen", "getMoreCashBox", null),
+        (typeof(TopHUD), "OpenEnergyIAPScreen", "getMoreEnergyBox", null),
+        (typeof(TopHUD), "OpenGroupXPUI", "kredTicker", null),
+        (typeof(OptionsScreen), "SwitchOptionButton", null, (int)OptionsScreen.OptionsStates.Options),
+        (typeof(OptionsScreen), "SwitchOptionButton", null, (int)OptionsScreen.OptionsStates.Settings),
+        (typeof(OptionsScreen), "SwitchOptionButton", null, (int)OptionsScreen.OptionsStates.Help),
+        (typeof(OptionsScreen), "SwitchOptionButton", null, (int)OptionsScreen.OptionsStates.About),
+        (typeof(OptionsScreen), "BackButton", "backButton", null),
+        (typeof(OptionsScreen), "SoundToggle", "soundToggle", null),
+        (typeof(OptionsScreen), "NotificationToggle", "notificationToggle", null),
+        (typeof(OptionsScreen), "GoalPreviewToggle", "goalToggle", null),
+        (typeof(OptionsScreen), "RestartGameBtn", null, null),
+        (typeof(OptionsScreen), "FbLoginBtn", null, null),
+        (typeof(OptionsScreen), "HelpshiftBtn", null, null),
+        (typeof(OptionsScreen), "CopyIdBtn", null, null),
+        (typeof(OptionsScreen), "PlayVideoBtn", null, null),
+        (typeof(NavigationButton), "OnNavButtonClicked", null, null),
+        (typeof(EntranceUIObject), "ClickOption", null, null),
+        (typeof(EntranceMoreOption), "MoreButtonClicked", "moreButton", null),
+        (typeof(EntranceMoreOption), "BackButtonClicked", "backButton", null),
+        (typeof(Alert), "HandlePositiveButtonPressed", null, null),
+        (typeof(Alert), "HandleNegativeButtonPressed", null, null),
+        (typeof(SimplePopup), "HandleButtonPressed", null, null),
+        (typeof(ThreeButtonPopup), "OnTopLeftButtonPressed", "topLeftBtn", null),
+        (typeof(ThreeButtonPopup), "OnTopRightButtonPressed", "topRightBtn", null),
+        (typeof(ThreeButtonPopup), "OnBottomButtonPressed", "bottomBtn", null),
+        (typeof(ChatHUD), "OnChatButton", "chatButton", null),
+    };
+
+    /// <summary>The Options screen's panels and what each holds besides the screen's own tabs and back button (its settings toggles, its buttons).</summary>
+    static readonly (string Panel, string[] Parts)[] OptionsPanels =
+    {
+        ("options", new[] { "FbLoginBtn" }),
+        ("settings", new[] { "soundToggle", "notificationToggle", "goalToggle", "RestartGameBtn" }),
+        ("help", new[] { "HelpshiftBtn", "CopyIdBtn", "PlayVideoBtn" }),
+        ("about", new string[0])
+    };
+
     /// <summary>The bottom HUD's prefab, and the node of each scene's that the UI manager loads it under.</summary>
     static pellaNo.UI.gtCanvas BottomHudPrefab;
     const string BottomHudNode = "BottomHudLayer";
@@ -43,6 +91,7 @@ public static partial class Program
 
     static partial void RegisterShell()
     {
+        ButtonTable.AddRange(ShellButtons);
         // The HUD prefabs that the UI manager loads under each scene's HUD node: the bottom HUD (its screen buttons,
         // with the goals and giftbox buttons' own scripts; its OK and Done buttons, which share a place, call its OK
         // handler), the followers HUD (a button that opens MostFollowed) and the krew chat HUD.
@@ -60,13 +109,16 @@ public static partial class Program
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = BottomHudPrefab, HudNodeName = BottomHudNode });
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(FollowersHUD), hud => ButtonCalls(hud.gameObject, (MonoBehaviour)hud, "OnPressed")) });
         HudPrefabs.Add(new pellaNo.Manager.gtUIManager.HudPrefab { canvasPrefab = HudPrefab(typeof(ChatHUD), null) });
-        // The Options screen (opened by the top HUD's options button): its panels, and its settings' toggles calling
-        // the screen's handlers.
+        // The Options screen (opened by the top HUD's options button): its panels, each holding its toggles and buttons;
+        // only the one shown (the options panel, on opening) is awake.
         Component options = CanvasScreenPrefab("Options", typeof(OptionsScreen));
-        ToggleCallsOn((MonoBehaviour)options, new[] { "soundToggle", "notificationToggle", "goalToggle" }.Select(f => (UnityEngine.UI.Toggle)PartField(options, f)).ToArray(),
-            "SoundToggle", "NotificationToggle", "GoalPreviewToggle");
-        // The settings panel's restart button.
-        ButtonCalls(NewChild(((GameObject)PartField(options, "settings")).transform, "RestartButton"), (MonoBehaviour)options, "RestartGameBtn");
+        foreach (var panel in OptionsPanels)
+        {
+            var panelObject = (GameObject)PartField(options, panel.Panel);
+            foreach (string part in panel.Parts)
+                options.transform.Find(part).SetParent(panelObject.transform, false);
+            if (panel.Panel != "options") panelObject.SetActive(false);
+        }
         // The travel button canvas that each entrance marker's placer loads (Resources/Prefabs/UI), with its entrance
         // list's option prefabs.
         FrameDriver.Prefabs["Prefabs/UI/navigation_button_canvas-dev"] = NavigationButtonPrefab();

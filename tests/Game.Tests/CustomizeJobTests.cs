@@ -141,7 +141,7 @@ namespace Game.Tests
                 Alert alert = UnityEngine.Object.FindObjectsOfType<Alert>().Last();
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_done_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(alert, "title")).text);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_done"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(alert, "text")).text);
-                alert.HandlePositiveButtonPressed();
+                game.Press(alert, "HandlePositiveButtonPressed");
                 game.Run(30);
                 Assert.Equal(before, handler.EquippedCustomizations["tops"]);
                 Assert.NotEqual(UIManager.CUSTOMIZATION_SCREEN, game.Scene);

@@ -58,7 +58,7 @@ namespace Game.Tests
                 // The gig button's explanation popup leads to the gig start popup.
                 ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
                 game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
+                game.Press<SimplePopup>("HandleButtonPressed");
                 game.Run(5);
                 UnityEngine.Object.FindObjectOfType<GigStartPopup>().OnOkButtonClicked();
                 Assert.True(GroupRun.Until(game, () => game.Scene == "Feed"));
@@ -173,7 +173,7 @@ namespace Game.Tests
                 int cash = data.GetValue("cash");
                 SimplePopup gift = UnityEngine.Object.FindObjectsOfType<SimplePopup>().Single();
                 Assert.Contains("Thanks for playing!", GigSetup.SimplePopupTexts());
-                gift.HandleButtonPressed();
+                game.Press(gift, "HandleButtonPressed");
                 game.Run(5);
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(cash + 25, data.GetValue("cash"));

@@ -44,7 +44,7 @@ namespace Game.Tests
             GroupMoreCreate.Type(popup, "SloganKeyboardText", "we shine");
             popup.OnSubmitButton();
             game.Run(5);
-            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            game.Press<Alert>("HandlePositiveButtonPressed");
             Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null));
             return groups.JoinedGroup;
         }
@@ -59,7 +59,7 @@ namespace Game.Tests
             own.OnRemoveButtonClicked();
             game.Run(5);
             Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_group_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
-            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            game.Press<Alert>("HandlePositiveButtonPressed");
             Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup == null));
         }
 
@@ -116,7 +116,7 @@ namespace Game.Tests
                 row.OnJoinButton();
                 game.Run(5);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_to_join_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
-                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null && groups.JoinedGroup.Id == krew.Id));
 
                 // Left again from the krew's page (the bottom HUD's Cancel leaves the search's); a krew the server doesn't know: its error popup.
@@ -186,7 +186,7 @@ namespace Game.Tests
         static GroupChatScreen Open(GameSession game)
         {
             Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
-            UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+            game.Press<ChatHUD>("OnChatButton");
             game.Run(10);
             return UnityEngine.Object.FindObjectOfType<GroupChatScreen>();
         }
@@ -310,7 +310,7 @@ namespace Game.Tests
 
                 // On the krew Chat screen (the chat HUD's button), her avatar opens her kred card, whose RSVP, confirmed, joins her party.
                 Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
-                UnityEngine.Object.FindObjectOfType<ChatHUD>().OnChatButton();
+                game.Press<ChatHUD>("OnChatButton");
                 game.Run(10);
                 UnityEngine.Object.FindObjectsOfType<ChatAvatar>().Single(a => a.Id == "friend-7").OnPointerClick(null);
                 game.Run(5);
@@ -318,7 +318,7 @@ namespace Game.Tests
                 Assert.True(((Component)PlaySetup.GetField(kred, "rsvpButton")).gameObject.activeSelf);
                 kred.OnRSVPButton();
                 game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 Assert.True(GroupRun.Until(game, () => parties.GetCurrentParty() != null));
                 Assert.Equal("friend-7", parties.GetCurrentParty().HostId);
 

@@ -155,7 +155,7 @@ namespace Game.Tests
             game.Run(30);
             HomeSetup.Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == "dog_01").OnClick();
             game.Run(30);
-            UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+            game.Press<Alert>("HandlePositiveButtonPressed");
             game.Run(30);
             Assert.True(furniture.IsFurniturePlaced("dog_01"));
             furniture.PetHandler.PetFeedCooldowns["dog_01"] = (int)pellaNo.gtTime.SecondsSince1970() - 1;

@@ -69,7 +69,7 @@ namespace Game.Tests
                 Assert.False(krew.isOn);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:too_low_level_title"), GroupMoreCreate.SimpleTitles().Single());
 
-                UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Press<SimplePopup>("HandleButtonPressed");
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(10);
                 GroupSetup.KrewChat(game);   // the krew quest's chat started: the screen opens on the krew tab

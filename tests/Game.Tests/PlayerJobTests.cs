@@ -130,7 +130,7 @@ namespace Game.Tests
                 game.Press(popup, "Button1Clicked");
                 game.Run(30);
                 Assert.True(popup == null);
-                UnityEngine.Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();   // the refusal's "ok"
+                game.Press<SimplePopup>("HandleButtonPressed");   // the refusal's "ok"
                 game.Run(30);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<SaveFoundPopup>());
                 Assert.Equal("PlayerSelect", game.Scene);

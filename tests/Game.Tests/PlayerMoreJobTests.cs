@@ -15,10 +15,10 @@ namespace Game.Tests
         static OptionsScreen OpenOptions(GameSession game)
         {
             game.Run(2);
-            game.Get<UIManager>().GetUIObjectComponent<TopHUD>().ToggleOptions();
+            game.Press<TopHUD>("ToggleOptions");
             game.Run(5);
             var screen = Assert.IsType<OptionsScreen>(game.Get<UIManager>().CurrentUIScreen);
-            screen.SwitchOptionButton((int)OptionsScreen.OptionsStates.Settings);
+            game.Press(screen, "SwitchOptionButton", (int)OptionsScreen.OptionsStates.Settings);
             return screen;
         }
 
@@ -36,11 +36,11 @@ namespace Game.Tests
                 Assert.True(SoundToggleOf(screen).isOn);
                 Assert.False(game.Get<AudioManager>().IsMuted());
 
-                SoundToggleOf(screen).isOn = false;
+                game.Press(screen, "SoundToggle");
                 Assert.True(game.Get<AudioManager>().IsMuted());
                 Assert.Equal(1, PlayerPrefs.GetInt("sound_is_off"));
                 // The options button again closes the screen.
-                game.Get<UIManager>().GetUIObjectComponent<TopHUD>().ToggleOptions();
+                game.Press<TopHUD>("ToggleOptions");
                 game.Run(5);
                 Assert.Null(game.Get<UIManager>().CurrentUIScreen);
                 Assert.Null(UnityEngine.Object.FindObjectOfType<OptionsScreen>());
@@ -51,7 +51,7 @@ namespace Game.Tests
                 screen = OpenOptions(game);
                 Assert.False(SoundToggleOf(screen).isOn);
 
-                SoundToggleOf(screen).isOn = true;
+                game.Press(screen, "SoundToggle");
                 Assert.False(game.Get<AudioManager>().IsMuted());
                 game.Restart();
                 Assert.False(game.Get<AudioManager>().IsMuted());
@@ -63,9 +63,9 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                OpenOptions(game).transform.Find("settings/RestartButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                game.Press(OpenOptions(game), "RestartGameBtn");
                 game.Run(5);
-                UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 for (int i = 0; i < 600 && game.Scene != "PlayerSelect"; i++)
                     game.Run(1);
 

@@ -75,7 +75,7 @@ namespace Game.Tests
                 {
                     ShopSetup.GachaCard(game).OnBuyButton();
                     game.Run(2);
-                    UnityEngine.Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                    game.Press<Alert>("HandlePositiveButtonPressed");
                     game.Run(10);
                     UnityEngine.Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>()[4].OnPressed();
                     game.Run(10);

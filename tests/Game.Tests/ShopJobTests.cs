@@ -190,7 +190,7 @@ namespace Game.Tests
                 int paid = data.GetValue("cash") + game.Get<PromoManager>().GetSpecialOffer(SpecialOffer.SpecialOffer_CrossoverKKFirst).Data.Rewards.Sum(r => r.Amount);
                 Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<SimplePopup>() != null));
                 game.Run(10);
-                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Press<SimplePopup>("HandleButtonPressed");
                 game.Run(5);
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(paid, data.GetValue("cash"));
@@ -224,7 +224,7 @@ namespace Game.Tests
 
                 ShopSetup.GachaCard(game).OnBuyButton();
                 game.Run(2);
-                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 game.Run(10);
                 Assert.Equal(gems - box.OpenCost, data.GetValue("gems"));
                 Assert.Equal(1, gacha.PendingGiftboxes["shop_box"]);
@@ -284,7 +284,7 @@ namespace Game.Tests
                 int gems = data.GetValue("gems");
                 ShopSetup.GachaCard(game).OnBuyButton();
                 game.Run(2);
-                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 game.Run(5);
                 Assert.True(box.SaleOpenCost > 0 && box.SaleOpenCost < box.OpenCost);
                 Assert.Equal(gems - box.SaleOpenCost, data.GetValue("gems"));
@@ -319,7 +319,7 @@ namespace Game.Tests
                 Deliver(game, 77, "gift-hash-77", 0, 40);
                 SimplePopup popup = Object.FindObjectOfType<SimplePopup>();
                 Assert.NotNull(popup);
-                popup.HandleButtonPressed();
+                game.Press(popup, "HandleButtonPressed");
                 game.Run(3);
                 game.Get<RewardManager>().TriggerAllRewards();
                 game.Run(3);
@@ -374,7 +374,7 @@ namespace Game.Tests
                 // The "sent" popup's title and its text naming the friend.
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:sent_gift_title"), Assert.Single(GroupMoreCreate.SimpleTitles()));
                 Assert.Contains(friend.Name, GroupMoreCreate.SimpleTexts()[0]);
-                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Press<SimplePopup>("HandleButtonPressed");
                 game.Run(3);
                 Assert.True(done);
                 // The gift is the friend's: nothing unlocks here.
@@ -393,7 +393,7 @@ namespace Game.Tests
                 string me = player.PlayerId;
                 player.PlayerId = "friend-7";
                 GiftTo(game, new Friend(me, "Ana", "ana", 0, 1, null, 0, Player.SexType.girl, 0, 0), () => { });
-                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
+                game.Press<SimplePopup>("HandleButtonPressed");
                 player.PlayerId = me;
 
                 // The player's game finds the message in its queue on its next check (every 30 s).
@@ -416,7 +416,7 @@ namespace Game.Tests
 
                 // The server answers that it has no such player: the "try again / cancel" alert, not the "sent" popup.
                 Assert.Null(Object.FindObjectOfType<SimplePopup>());
-                Object.FindObjectOfType<Alert>().HandleNegativeButtonPressed();
+                game.Press<Alert>("HandleNegativeButtonPressed");
                 game.Run(3);
                 Assert.True(done);
                 Assert.Equal(0, game.Exceptions);

@@ -78,7 +78,7 @@ namespace Game.Tests
                 Assert.Equal(0, vars.GetValue("has_purchased_iap"));
                 SimplePopup failed = Object.FindObjectOfType<SimplePopup>();
                 Assert.NotNull(failed);
-                failed.HandleButtonPressed();
+                game.Press(failed, "HandleButtonPressed");
                 game.Run(5);
 
                 // Paid by the test's own call: receipt validation finds the receipt the billing issued, and the reward
@@ -114,7 +114,7 @@ namespace Game.Tests
                 StoreSetup.TapBox(game, "getMoreEnergyBox");
                 Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "energy_1").OnIAPItemClicked();
                 game.Run(5);
-                Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
+                game.Press<Alert>("HandlePositiveButtonPressed");
                 game.Run(10);
                 Assert.Equal(15, data.GetValue("gems"));
                 Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());

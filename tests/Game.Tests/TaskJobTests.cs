@@ -13,7 +13,7 @@ namespace Game.Tests
         /// <summary>Presses the travel button the scene holds at that entrance marker and lets the next scene come in.</summary>
         public static void TravelBy(GameSession game, string marker)
         {
-            PlayTravel.NavButton(game, marker).OnNavButtonClicked();
+            game.Press(PlayTravel.NavButton(game, marker), "OnNavButtonClicked");
             game.Run(30);
         }
 
