@@ -8,6 +8,34 @@ using UnityEngine;
 
 public static partial class Program
 {
+    /// <summary>
+    /// The play area's buttons (ButtonTable): a task's button and its option row, the Quest screen's goals button and
+    /// mastery tab (its toggle), a quest row's call now button, the goal notice (its tap, text now, close), and the
+    /// level-up (OK, and cancel when it asks to buy), goal complete, project complete (post, share), project no-post,
+    /// mastery (collect, show me) and gig start (OK, close) popups.
+    /// </summary>
+    static readonly (System.Type, string, string, object)[] PlayButtons =
+    {
+        (typeof(TaskUIObject), "OpenTaskOptions", null, null),
+        (typeof(TaskOptionUIObject), "ClickOption", null, null),
+        (typeof(QuestScreenUI), "OnGoalsButton", null, null),
+        (typeof(QuestScreenUI), "OnAchievementsButton", "AchievementButton", null),
+        (typeof(QuestItemUI), "HandleButtonClicked", "CallNowButton", null),
+        (typeof(GoalNotification), "OnClicked", null, null),
+        (typeof(GoalNotification), "TextNowClicked", "textNowButton", null),
+        (typeof(GoalNotification), "CloseAndSuspendGoalNotif", null, null),
+        (typeof(LevelupPopup), "HandleButtonPressed", null, null),
+        (typeof(LevelupPopup), "HandleCancelPressed", "cancelButton", null),
+        (typeof(GoalCompletePopup), "HandleButtonPressed", null, null),
+        (typeof(ProjectCompletePopup), "HandlePostToFeedButtonPressed", null, null),
+        (typeof(ProjectCompletePopup), "HandleShareItButtonPressed", null, null),
+        (typeof(ProjectNoPostPopup), "HandleButtonPressed", null, null),
+        (typeof(MasteryPopup), "HandleButtonPressed", null, null),
+        (typeof(MasteryPopup), "HandleShowButtonPressed", null, null),
+        (typeof(GigStartPopup), "OnOkButtonClicked", null, null),
+        (typeof(GigStartPopup), "OnCloseButton", null, null),
+    };
+
     static partial void RegisterPlay()
     {
         // The mastery popup; the project and date complete popups (a selfie share popup with its five star rating).
@@ -48,8 +76,10 @@ public static partial class Program
                 return scroller;
             };
         Component quest = CanvasScreenPrefab("Quest", typeof(QuestScreenUI));
-        // The mastery tab's button is a toggle.
+        // The mastery tab's button is a toggle; the area's calls are wired once it is one (the screen's among them).
         ((GameObject)typeof(QuestScreenUI).GetField("AchievementButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(quest)).AddComponent<pellaNo.UI.gtToggle>();
+        ButtonTable.AddRange(PlayButtons);
+        WireCalls(quest);
 
         // A task object at each marker that the task file of an active project in this location names.
         SceneParts.Add((location, data, sceneName) =>

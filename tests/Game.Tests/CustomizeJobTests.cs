@@ -136,7 +136,7 @@ namespace Game.Tests
                 LevelupPopup spend = UnityEngine.Object.FindObjectsOfType<LevelupPopup>().Last();
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_spend_currency_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(spend, "title")).text);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_spend_currency"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(spend, "message")).text);
-                spend.HandleCancelPressed();
+                game.Press(spend, "HandleCancelPressed");
                 game.Run(5);
                 Alert alert = UnityEngine.Object.FindObjectsOfType<Alert>().Last();
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:cust_done_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(alert, "title")).text);

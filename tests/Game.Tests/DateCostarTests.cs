@@ -15,9 +15,10 @@ namespace Game.Tests
         /// Taps the button of the scene's add-date or add-costar canvas: the Contacts screen opens in that mode on the
         /// contact, whose button (the gift button's place) is pressed.
         /// </summary>
-        static void PickWithSceneButton<T>(GameSession game, ContactsScreen.ScreenType mode, NPC contact) where T : Component
+        static void PickWithSceneButton<T>(GameSession game, ContactsScreen.ScreenType mode, NPC contact) where T : MonoBehaviour
         {
-            ScreenSetup.Tap(game, Object.FindObjectOfType<T>().GetComponent<UnityEngine.UI.Button>());
+            game.Press<T>("OnButtonPress");
+            game.Run(10);
             var screen = Object.FindObjectOfType<ContactsScreen>();
             Assert.Equal(mode, screen.CurrentType);
             Assert.Equal(contact.UniqueId, screen.SelectedId);
@@ -87,7 +88,7 @@ namespace Game.Tests
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
                 TasksSetup.CollectDrops(game);
                 Assert.True(costar.RelationshipLevel >= npcs.minRelLevelToVisit);
-                Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
                 game.Run(60);
                 TasksSetup.CollectDrops(game);
 

@@ -60,7 +60,7 @@ namespace Game.Tests
                 game.Run(5);
                 UnityEngine.Object.FindObjectsOfType<SimplePopup>().Last().HandleButtonPressed();
                 game.Run(5);
-                UnityEngine.Object.FindObjectOfType<GigStartPopup>().OnOkButtonClicked();
+                game.Press<GigStartPopup>("OnOkButtonClicked");
                 Assert.True(GroupRun.Until(game, () => game.Scene == "Feed"));
                 GroupGig gig = gigs.ActiveGroupGig;
                 Assert.Equal(game.Get<Player>().PlayerId, Assert.Single(gig.Members));
@@ -75,13 +75,13 @@ namespace Game.Tests
                 // The first click claims an option on the server, the second completes it.
                 data.Energy = 10;
                 int cash = data.GetValue("cash");
-                UnityEngine.Object.FindObjectOfType<GigTask>().GetComponentInChildren<TaskUIObject>(true).OpenTaskOptions();
+                game.Press(UnityEngine.Object.FindObjectOfType<GigTask>().GetComponentInChildren<TaskUIObject>(true), "OpenTaskOptions");
                 game.Run(5);
                 TaskOptionUIObject option = UnityEngine.Object.FindObjectsOfType<TaskOptionUIObject>().First(o => o.OptionData != null);
-                option.ClickOption();
+                game.Press(option, "ClickOption");
                 Assert.True(GroupRun.Until(game, () => gig.AssignedTasks.Count == 1));
                 game.Run(10);   // the option's progress animation
-                option.ClickOption();
+                game.Press(option, "ClickOption");
                 Assert.True(GroupRun.Until(game, () => gigs.ActiveGroupGig == null));
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(8, data.Energy);
@@ -90,7 +90,7 @@ namespace Game.Tests
                 Assert.Empty(projects.ProjectInstances);
 
                 cash = data.GetValue("cash");
-                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
                 game.Run(60);
                 TasksSetup.CollectDrops(game);
                 var reward = instance.ProjectRole.ProjectRewards.Find(r => r.Name == "cash");

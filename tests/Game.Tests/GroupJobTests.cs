@@ -265,7 +265,7 @@ namespace Game.Tests
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
                 TasksSetup.CollectDrops(game);
                 Assert.True(parties.PlayerIsHostingParty());
-                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
                 game.Run(30);
                 Assert.False(parties.PlayerIsHostingParty());
                 Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
@@ -335,7 +335,7 @@ namespace Game.Tests
                 game.Run(30);
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("party_task_marker"));
                 TasksSetup.CollectDrops(game);
-                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
                 game.Run(30);
                 Assert.Null(parties.GetCurrentParty());
                 Assert.Empty(game.Get<ProjectManager>().ProjectInstances);

@@ -64,7 +64,8 @@ namespace Game.Tests
         {
             MeetPasserBy(game, 1);
             TasksSetup.TravelBy(game, "home_marker");
-            ScreenSetup.Tap(game, UnityEngine.Object.FindObjectOfType<AddDateButton>().GetComponent<UnityEngine.UI.Button>());
+            game.Press<AddDateButton>("OnButtonPress");
+            game.Run(10);
             UnityEngine.Object.FindObjectOfType<ContactsScreen>().GiftButtonClicked();
             game.Run(30);
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat2_marker"));
@@ -73,7 +74,7 @@ namespace Game.Tests
             TasksSetup.TravelBy(game, "exit_marker");
             TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
             TasksSetup.CollectDrops(game);
-            UnityEngine.Object.FindObjectOfType<ProjectCompletePopup>().HandlePostToFeedButtonPressed();
+            game.Press<ProjectCompletePopup>("HandlePostToFeedButtonPressed");
             game.Run(120);
         }
 

@@ -79,7 +79,7 @@ namespace Game.Tests
                 var popup = UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>();
                 Assert.NotNull(popup);
                 int cash = data.GetValue("cash");
-                popup.HandleButtonPressed();
+                game.Press(popup, "HandleButtonPressed");
                 game.Run(60);
                 TasksSetup.CollectDrops(game);
                 int paid = data.GetValue("cash") - cash;
@@ -160,7 +160,7 @@ namespace Game.Tests
                 var popup = UnityEngine.Object.FindObjectOfType<GoalCompletePopup>();
                 Assert.NotNull(popup);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "popup_text:goal_complete_popup_title"), ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "title")).text);
-                popup.HandleButtonPressed();
+                game.Press(popup, "HandleButtonPressed");
                 game.Run(10);
                 TasksSetup.CollectDrops(game);
                 Assert.Empty(quests.Data.GetActiveQuests());

@@ -21,8 +21,8 @@ namespace Game.Tests
                 Assert.Equal(game.Get<VariableTable>().FillInString(quests.Data.GetQuests().Find(q => q.questName == "Go Downtown").questGoals[0].goalName), notice.goalText.text);
                 // Its goal's place makes the exit's travel button (to downtown) the one its tap pans the camera to.
                 Assert.True(PlayTravel.NavButton(game, "exit_marker").ClosestNode);
-                notice.OnClicked();
-                notice.CloseAndSuspendGoalNotif();
+                game.Press(notice, "OnClicked");
+                game.Press(notice, "CloseAndSuspendGoalNotif");
                 game.Run(5);
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<GoalNotification>());
                 GoalNotification.NotifSuspended = false; // a static: the next test's game starts without it
@@ -63,7 +63,7 @@ namespace Game.Tests
                 // The next quest's success (the flight to Paris) gives a dress.
                 TasksSetup.TravelBy(game, "airport_marker");
                 game.Run(150);
-                UnityEngine.Object.FindObjectOfType<GoalCompletePopup>().HandleButtonPressed();
+                game.Press<GoalCompletePopup>("HandleButtonPressed");
                 TapNotice(game, "new_customization");
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<CustScreen>());
                 BackKeyManager.Instance.OnBackKey();

@@ -136,7 +136,7 @@ namespace Game.Tests
         {
             CustomizeWardrobeTests.PressOk(game);
             game.Run(5);
-            Object.FindObjectsOfType<LevelupPopup>().Last().HandleButtonPressed();
+            game.Press<LevelupPopup>("HandleButtonPressed");
             game.Run(5);
         }
 

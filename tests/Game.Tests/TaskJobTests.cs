@@ -30,13 +30,13 @@ namespace Game.Tests
             // A tap on the open task closes its options; the next tap opens them again.
             if (game.Get<TaskManager>().CurrentlyOpenTask == button)
             {
-                button.OpenTaskOptions();
+                game.Press(button, "OpenTaskOptions");
                 game.Run(10);
             }
-            button.OpenTaskOptions();
+            game.Press(button, "OpenTaskOptions");
             game.Run(5);
             var option = UnityEngine.Object.FindObjectsOfType<TaskOptionUIObject>().Single(o => o.OptionData != null);
-            option.ClickOption();
+            game.Press(option, "ClickOption");
             game.Run(30);
             return option;
         }
@@ -218,7 +218,7 @@ namespace Game.Tests
                 int cash = data.GetValue("cash"), xp = data.XP;
 
                 // "Show Me" pays the level's rewards and opens the Quest screen on its mastery tab.
-                popup.HandleShowButtonPressed();
+                game.Press(popup, "HandleShowButtonPressed");
                 game.Run(10);
                 var row = UnityEngine.Object.FindObjectsOfType<AchievementItemUI>().Single(r => r.AchievementName.text == mastery.Masteries[masteryId].name);
                 Assert.Equal(mastery.GetMasteryLevelInfo(masteryId, 2).description, row.AchievementDescription.text);
