@@ -42,7 +42,7 @@ namespace Game.Tests
             GroupPopup popup = GroupMoreCreate.Open(game);
             GroupMoreCreate.Type(popup, "NameKeyboardText", name);
             GroupMoreCreate.Type(popup, "SloganKeyboardText", "we shine");
-            popup.OnSubmitButton();
+            game.Press(popup, "OnSubmitButton");
             game.Run(5);
             UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
             Assert.True(GroupRun.Until(game, () => groups.JoinedGroup != null));
@@ -56,7 +56,7 @@ namespace Game.Tests
             BaseContactUIItem own = UnityEngine.Object.FindObjectsOfType<BaseContactUIItem>()
                 .Single(r => r.gameObject.activeInHierarchy && r.FriendID == game.Get<Player>().PlayerId && r.RemoveButton.activeSelf);
             string[] alerts = GroupMoreCreate.AlertTitles();
-            own.OnRemoveButtonClicked();
+            game.Press(own, "OnRemoveButtonClicked");
             game.Run(5);
             Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_group_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
             UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
@@ -91,7 +91,7 @@ namespace Game.Tests
                 // An empty name is refused with its popup, before any request.
                 GroupPopup empty = GroupMoreCreate.Open(game);
                 string[] before = GroupMoreCreate.SimpleTitles();
-                empty.OnSubmitButton();
+                game.Press(empty, "OnSubmitButton");
                 game.Run(5);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_error_text:error_empty_title"), GroupMoreCreate.SimpleTitles().Except(before).Single());
 
@@ -105,15 +105,15 @@ namespace Game.Tests
                 GroupSetup.CreateKrew(game, "Moon Krew");
 
                 // Star Krew found with the tab's search; its row's join button asks first to leave Moon Krew.
-                GroupMoreCreate.Tab(game).OnSearchButton();
+                game.Press(GroupMoreCreate.Tab(game), "OnSearchButton");
                 game.Run(5);
                 GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
                 GroupMoreCreate.Type(search, "NameKeyboardText", "Star");
-                search.OnSubmitButton();
+                game.Press(search, "OnSubmitButton");
                 GroupJoinUI row = null;
                 Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Star Krew")) != null));
                 string[] alerts = GroupMoreCreate.AlertTitles();
-                row.OnJoinButton();
+                game.Press(row, "OnJoinButton");
                 game.Run(5);
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_to_join_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
                 UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
@@ -244,7 +244,7 @@ namespace Game.Tests
             {
                 var homes = game.Get<HomeManager>();
                 var home = homes.GetPlayerHomeData("home");
-                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                game.Press<StartPartyButton>("OnButtonPress");
                 var parties = game.Get<PartyManager>();
                 Assert.True(GroupRun.Until(game, () => parties.PlayerIsHostingParty()));
 
@@ -269,7 +269,7 @@ namespace Game.Tests
                 game.Run(30);
                 Assert.False(parties.PlayerIsHostingParty());
                 Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
-                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                game.Press<StartPartyButton>("OnButtonPress");
                 game.Run(30);
                 Assert.False(parties.PlayerIsHostingParty());
                 Assert.Equal(0, game.Exceptions);
@@ -295,14 +295,14 @@ namespace Game.Tests
 
                 // The player finds her krew with the krew tab's search and joins it from its row; at the next start
                 // (the krew chat logs in) her party is seen.
-                GroupMoreCreate.Tab(game).OnSearchButton();
+                game.Press(GroupMoreCreate.Tab(game), "OnSearchButton");
                 game.Run(5);
                 GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
                 GroupMoreCreate.Type(search, "NameKeyboardText", "Mia");
-                search.OnSubmitButton();
+                game.Press(search, "OnSubmitButton");
                 GroupJoinUI row = null;
                 Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Mia Krew")) != null));
-                row.OnJoinButton();
+                game.Press(row, "OnJoinButton");
                 Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup != null));
                 GroupSetup.Restart(game);
                 var parties = game.Get<PartyManager>();
@@ -316,7 +316,7 @@ namespace Game.Tests
                 game.Run(5);
                 GroupKredUI kred = UnityEngine.Object.FindObjectOfType<GroupKredUI>();
                 Assert.True(((Component)PlaySetup.GetField(kred, "rsvpButton")).gameObject.activeSelf);
-                kred.OnRSVPButton();
+                game.Press(kred, "OnRSVPButton");
                 game.Run(5);
                 UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
                 Assert.True(GroupRun.Until(game, () => parties.GetCurrentParty() != null));

@@ -19,7 +19,7 @@ namespace Game.Tests
         /// <summary>Opens the create popup with the create button of the Contacts screen's group tab, and lets it open.</summary>
         public static GroupPopup Open(GameSession game)
         {
-            Tab(game).OnCreateInviteButton();
+            game.Press(Tab(game), "OnCreateInviteButton");
             game.Run(5);
             return UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
         }
@@ -94,7 +94,7 @@ namespace Game.Tests
                     GroupMoreCreate.Type(popup, "NameKeyboardText", name);
                     int alerts = GroupSetup.Popups<Alert>();
                     string[] before = GroupMoreCreate.SimpleTitles();
-                    popup.OnSubmitButton();
+                    game.Press(popup, "OnSubmitButton");
                     game.Run(5);
                     Assert.Equal(alerts, GroupSetup.Popups<Alert>());
                     refusals.Add(GroupMoreCreate.SimpleTitles().Except(before).Single());
@@ -119,7 +119,7 @@ namespace Game.Tests
                 GroupPopup popup = GroupMoreCreate.Open(game);
                 GroupMoreCreate.Type(popup, "NameKeyboardText", "Star Krew");
                 int alerts = GroupSetup.Popups<Alert>(), notEnough = GroupSetup.Popups<NotEnoughPopup>() + GroupSetup.Popups<CVAPopup>();
-                popup.OnSubmitButton();
+                game.Press(popup, "OnSubmitButton");
                 game.Run(5);
 
                 // The missing-currency popup: the CVA offer where one is set up for the currency, else the not-enough popup.
@@ -248,7 +248,7 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => queued != null));   // the promo queues the new krew
 
                 // A party hosted during the event earns the krew its points.
-                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                game.Press<StartPartyButton>("OnButtonPress");
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 System.Threading.Thread.Sleep(1100);   // the server's matchmaking wait
                 // The promo asks for the match's leaderboard once matched, and again every 30 s of play.
