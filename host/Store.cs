@@ -1,14 +1,41 @@
 // The store's part of the host: the IAP, promo, gacha and gift select screens with the parts and item prefabs their
 // prefabs wire, and the store's popups.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
 public static partial class Program
 {
+    /// <summary>
+    /// The store's buttons (ButtonTable): an IAP row's buy, the IAP screen's restore, the promo screen's link and no
+    /// thanks, a gift box card's select and buy, the gift select screen's done, and the get, video and offer buttons of
+    /// the not-enough, CVA and free offers popups. The IAP filter toggles and the gift select screen's boxes are wired as
+    /// they are built (below).
+    /// </summary>
+    static readonly (Type, string, string, object)[] StoreButtons =
+    {
+        (typeof(IAPItem), "OnIAPItemClicked", null, null),
+        (typeof(IAPScreen), "OnRestorePurchasesButton", null, null),
+        (typeof(PromoScreen), "OnUrlButtonClicked", "urlButton", null),
+        (typeof(PromoScreen), "CloseCurrentPromo", "noThanksBtn", null),
+        (typeof(GiftboxUI), "OnClicked", null, null),
+        (typeof(GiftboxUI), "OnBuyButton", "buyButton", null),
+        (typeof(GiftSelectScreen), "OnDoneClicked", "doneButton", null),
+        (typeof(NotEnoughPopup), "OnGetClicked", null, null),
+        (typeof(NotEnoughPopup), "OnWatchVideoClicked", "getMoreFreeBtn", null),
+        (typeof(CVAPopup), "OnGetClicked", "getMoreFreeBtn", null),
+        (typeof(CVAPopup), "OnWatchVideoClicked", "watchFreeBtn", null),
+        (typeof(FreeOffersPopup), "OnVideoOfferClicked", "videoOfferButton", null),
+        (typeof(FreeOffersPopup), "OnOtherOffersClicked", "otherOfferButton", null),
+        (typeof(FreeOffersPopup), "OnNoThanksClicked", null, null),
+    };
+
     static partial void RegisterStore()
     {
-        // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per filter type.
+        ButtonTable.AddRange(StoreButtons);
+        // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per filter type (each turned
+        // on sets its filter).
         SceneReferences[(typeof(IAPScreen), "iapItemPrefab")] = owner => PopupPrefab(typeof(IAPItem));
         Component iap = CanvasScreenPrefab("IAP", typeof(IAPScreen));
         GameObject curves = (GameObject)PartField(iap, "listAnimationCurves");
@@ -19,7 +46,11 @@ public static partial class Program
             tween.enabled = false;
         }
         var toggles = new pellaNo.UI.gtToggle[System.Enum.GetValues(typeof(IAPScreen.FilterType)).Length];
-        for (int i = 0; i < toggles.Length; i++) toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();
+        for (int i = 0; i < toggles.Length; i++)
+        {
+            toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();
+            ButtonCalls(toggles[i].gameObject, (MonoBehaviour)iap, "SetFilter", i);
+        }
         PartField(iap, "filterToggles", toggles);
 
         // The promo screen: its progress bar, placed character, GvG parts, item prefabs and the fill images it tints (none).
@@ -91,11 +122,15 @@ public static partial class Program
         return card;
     }
 
-    /// <summary>A gift box of the gift select screen: its box animation (a flash scene with blank art) opens to its idle state.</summary>
+    /// <summary>
+    /// A gift box of the gift select screen: its own button picks it; its box animation (a flash scene with blank art)
+    /// opens to its idle state.
+    /// </summary>
     static Component GiftItemOpenPrefab()
     {
         Component item = PopupPrefab(typeof(GiftItemOpen));
         item.gameObject.AddComponent<pellaNo.UI.gtButton>();
+        ButtonCalls(item.gameObject, (MonoBehaviour)item, "OnPressed");
         pellaNo.Rendering.gtFlashScene box = RewardTriggerPrefab();
         box.transform.SetParent(item.transform, false);
         var controller = (TriggerStateController)box.GetComponent<Animator>().runtimeAnimatorController;

@@ -380,11 +380,11 @@ namespace Game.Tests
                 game.Run(10);
                 IAPItem pack = UnityEngine.Object.FindObjectsOfType<IAPItem>().Single(i => i.Product.Product == IAPProduct.ProductType.Droplets);
                 AInAppPurchase.PayNextPurchase();
-                pack.OnIAPItemClicked();
+                game.Press(pack, "OnIAPItemClicked");
                 Assert.True(PeopleSetup.RunUntil(() => UnityEngine.Object.FindObjectOfType<GiftContentsPopup>() != null));
                 Assert.Equal(30, game.Get<VariableTable>().GetValue("dropletcontribution"));
                 game.Run(10);
-                UnityEngine.Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();   // collected: the receipt is consumed
+                game.Press<GiftContentsPopup>("HandleButtonPressed");   // collected: the receipt is consumed
                 game.Run(10);
                 // Sent at the player's interval during play; a restart doesn't send them again.
                 Assert.True(GroupRun.Until(game, () => events.CommunityProgress == 30));

@@ -33,11 +33,11 @@ namespace Game.Tests
             if (placed != null)
                 ExecuteEvents.Execute(placed, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             else
-                UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId)).OnClick();
+                game.Press(UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId)), "OnClick");
             game.Run(30);
-            Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text == d.Name).OnClick();
+            game.Press(Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text == d.Name), "OnClick");
             game.Run(30);
-            Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text != d.Name).OnClick();
+            game.Press(Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == furnitureId && ((gtUIText)PlaySetup.GetField(o, "optionText")).text != d.Name), "OnClick");
             game.Run(30);
         }
     }
@@ -151,9 +151,9 @@ namespace Game.Tests
             var furniture = game.Get<FurnitureManager>();
             game.Get<Player>().Data.SetValue("gems", furniture.GetFurnitureDef("dog_01").HardCost);
             // The pet task offers its one pet's buy option at once.
-            UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => c.FurnitureDefs.Any(d => d.Id == "dog_01")).OnClick();
+            game.Press(UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => c.FurnitureDefs.Any(d => d.Id == "dog_01")), "OnClick");
             game.Run(30);
-            HomeSetup.Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == "dog_01").OnClick();
+            game.Press(HomeSetup.Option(o => PlaySetup.GetField(o, "furnitureDef") is FurnitureDef d && d.Id == "dog_01"), "OnClick");
             game.Run(30);
             UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
             game.Run(30);
@@ -166,9 +166,9 @@ namespace Game.Tests
         /// <summary>Taps the food bowl and then its one option (a hungry pet is offered only feed); returns the feed option's data.</summary>
         static gtTaskOption Feed(GameSession game)
         {
-            UnityEngine.Object.FindObjectOfType<FoodBowl>().OnClick();
+            game.Press<FoodBowl>("OnClick");
             game.Run(30);
-            UnityEngine.Object.FindObjectsOfType<PetOption>().Single().OnClick();
+            game.Press(UnityEngine.Object.FindObjectsOfType<PetOption>().Single(), "OnClick");
             game.Run(30);
             return game.Get<TaskManager>().GetTaskById("dog_01").Definition.TaskOptions.Single(o => o.Text == "feed");
         }

@@ -73,11 +73,11 @@ namespace Game.Tests
                 game.Get<Player>().Data.IncrementValue("gems", 2 * game.Get<GachaManager>().Data.Giftboxes["shop_box"].OpenCost);
                 for (int i = 0; i < 2; i++)
                 {
-                    ShopSetup.GachaCard(game).OnBuyButton();
+                    game.Press(ShopSetup.GachaCard(game), "OnBuyButton");
                     game.Run(2);
                     UnityEngine.Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
                     game.Run(10);
-                    UnityEngine.Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>()[4].OnPressed();
+                    game.Press(UnityEngine.Object.FindObjectOfType<GiftSelectScreen>().GetComponentsInChildren<GiftItemOpen>()[4], "OnPressed");
                     game.Run(10);
                     CustomizeWardrobeTests.PressOk(game);
                     game.Run(90);

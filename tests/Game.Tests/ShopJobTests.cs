@@ -222,7 +222,7 @@ namespace Game.Tests
                 data.IncrementValue("gems", box.OpenCost + 3);
                 int gems = data.GetValue("gems"), cash = data.GetValue("cash");
 
-                ShopSetup.GachaCard(game).OnBuyButton();
+                game.Press(ShopSetup.GachaCard(game), "OnBuyButton");
                 game.Run(2);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
                 game.Run(10);
@@ -234,7 +234,7 @@ namespace Game.Tests
                 var select = Object.FindObjectOfType<GiftSelectScreen>();
                 GiftItemOpen[] gifts = select.GetComponentsInChildren<GiftItemOpen>();
                 Assert.Equal(9, gifts.Length);
-                gifts[4].OnPressed();
+                game.Press(gifts[4], "OnPressed");
                 game.Run(10);
                 var item = box.GiftboxItems["shop_cash"];
                 Assert.Equal(cash + item.Quantity, data.GetValue("cash"));
@@ -252,7 +252,7 @@ namespace Game.Tests
                 var data = game.Get<Player>().Data;
                 data.SetValue("gems", gacha.Data.Giftboxes["shop_box"].OpenCost - 1);
 
-                ShopSetup.GachaCard(game).OnBuyButton();
+                game.Press(ShopSetup.GachaCard(game), "OnBuyButton");
                 game.Run(2);
                 Assert.Null(Object.FindObjectOfType<Alert>());
                 Assert.NotNull(Object.FindObjectOfType<NotEnoughPopup>());
@@ -282,7 +282,7 @@ namespace Game.Tests
                 Assert.True(sales.GetSaleActive("giftbox"));
                 data.IncrementValue("gems", box.OpenCost);
                 int gems = data.GetValue("gems");
-                ShopSetup.GachaCard(game).OnBuyButton();
+                game.Press(ShopSetup.GachaCard(game), "OnBuyButton");
                 game.Run(2);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
                 game.Run(5);
@@ -334,6 +334,16 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The friend's device's request to the server stand-in (her id in its header, as the game's requests carry it), answered at once.</summary>
+        static void FriendSends(GameSession game, string path, string json)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("x-blammoapp-playerid", "friend-7");
+                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, new System.Net.Http.StringContent(json)).Result.IsSuccessStatusCode);
+            }
+        }
+
         /// <summary>
         /// Gifts the first locked item to that friend, as the customization screen does when the player gifts a friend
         /// the chosen clothes; plays until the game answers with its "sent" popup or its "try again" alert.
@@ -357,13 +367,9 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
-                // The friend's device has sent its profile, so the server knows the friend; the player gets it from there.
+                // The friend's device has sent her profile, so the server knows her; the player gets it from there.
                 var player = game.Get<Player>();
-                string me = player.PlayerId;
-                player.PlayerId = "friend-7";
-                player.SaveFriendRecord();
-                player.PlayerId = me;
-                game.Run(1);   // the profile is on the server (a frame waits for this machine's answers)
+                FriendSends(game, "/player_profile/friend-7", "{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}");
                 Friend friend = null;
                 game.Get<SocialManager>().GetFriendFromServer("friend-7", (f, data) => friend = f);
                 Assert.True(PeopleSetup.RunUntil(() => friend != null));
@@ -388,13 +394,13 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.InLocation())
             {
-                // The friend's gift, sent by the game's gift request as on the friend's device (this game with the friend's id).
+                // The friend's gift of a locked item, as her device's gift request sends it: the gift message (type
+                // MsgTypeSimple) from her id to the player's queue.
                 var player = game.Get<Player>();
-                string me = player.PlayerId;
-                player.PlayerId = "friend-7";
-                GiftTo(game, new Friend(me, "Ana", "ana", 0, 1, null, 0, Player.SexType.girl, 0, 0), () => { });
-                Object.FindObjectOfType<SimplePopup>().HandleButtonPressed();
-                player.PlayerId = me;
+                StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l).First(i => !player.CustomizationHandler.IsItemUnlocked(i.Name));
+                string gift = "{\"gifts\": [\"" + item.Name + "\"], \"msg_type\": " + (uint)GiftingMessageTypes.ClientMessageType.MsgTypeSimple
+                    + ", \"sender_ver\": \"1\", \"recip_uuid\": \"" + player.PlayerId + "\", \"from_uuid\": \"friend-7\"}";
+                FriendSends(game, "/msg/" + player.PlayerId, "{\"msg_data\": " + gift + "}");
 
                 // The player's game finds the message in its queue on its next check (every 30 s).
                 for (int i = 0; i < 60 && Object.FindObjectOfType<UnpaidItemsPopup>() == null; i++)

@@ -72,7 +72,7 @@ namespace Game.Tests
                 IAPItem pack = Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "kgems_1");
 
                 // Unpaid: billing answers cancelled, the failure popup shows and nothing is granted.
-                pack.OnIAPItemClicked();
+                game.Press(pack, "OnIAPItemClicked");
                 game.Run(10);
                 Assert.Equal(gems, data.GetValue("gems"));
                 Assert.Equal(0, vars.GetValue("has_purchased_iap"));
@@ -84,11 +84,11 @@ namespace Game.Tests
                 // Paid by the test's own call: receipt validation finds the receipt the billing issued, and the reward
                 // popup's collect grants the pack and consumes the receipt.
                 AInAppPurchase.PayNextPurchase();
-                pack.OnIAPItemClicked();
+                game.Press(pack, "OnIAPItemClicked");
                 Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<GiftContentsPopup>() != null));
                 Assert.Equal(1, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
                 game.Run(10);
-                Object.FindObjectOfType<GiftContentsPopup>().HandleButtonPressed();
+                game.Press<GiftContentsPopup>("HandleButtonPressed");
                 game.Run(10);
                 // The pack's listed amount, once.
                 Assert.Equal(gems + pack.Product.Amount, data.GetValue("gems"));
@@ -112,7 +112,7 @@ namespace Game.Tests
                 data.Energy = 3;   // spent down: the top HUD's refill box shows
                 game.Run(2);
                 StoreSetup.TapBox(game, "getMoreEnergyBox");
-                Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "energy_1").OnIAPItemClicked();
+                game.Press(Object.FindObjectsOfType<IAPItem>().First(i => i.Product.ProductId == "energy_1"), "OnIAPItemClicked");
                 game.Run(5);
                 Object.FindObjectOfType<Alert>().HandlePositiveButtonPressed();
                 game.Run(10);
@@ -177,18 +177,19 @@ namespace Game.Tests
         [Fact]
         public void PurchasedFurnitureIsOwnedAndKeptAfterARestart()
         {
-            using (var game = new GameSession())
+            using (var game = HomeSetup.OwnedHome())
             {
                 var furniture = game.Get<FurnitureManager>();
                 Assert.NotNull(furniture.GetFurnitureDef("sofa_01"));
                 Assert.False(furniture.IsFurniturePurchased("sofa_01"));
 
-                game.Get<SaveGameManager>().ToggleSaving(true); // as entering a play scene does
-                furniture.PurchaseFurniture("sofa_01");
-                game.Run(5);
+                // Bought with the sofa task's buttons: the task, the sofa's option, its buy.
+                game.Get<Player>().Data.SetValue("cash", furniture.GetFurnitureDef("sofa_01").SoftCost);
+                HomeSetup.BuyOrPlace(game, "sofa_01");
                 Assert.True(furniture.IsFurniturePurchased("sofa_01"));
-                Assert.False(furniture.IsFurniturePlaced("sofa_01"));
+                Assert.Equal(0, game.Get<Player>().Data.GetValue("cash"));
 
+                game.PlayPastAutosave();
                 game.Restart();
                 Assert.True(game.Get<FurnitureManager>().IsFurniturePurchased("sofa_01"));
                 Assert.Equal(0, game.Exceptions);
