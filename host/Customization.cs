@@ -22,9 +22,33 @@ public static partial class Program
         (typeof(FacebookLoginPopup), "HandleLoginPressed", null, null),
     };
 
+    /// <summary>
+    /// The wardrobe's buttons (ButtonTable): a category tab's toggle, the owned-only toggle and the featured item's "see
+    /// it" button of the screen; an item cell's tap, buy and remove (X) buttons; a colour swatch's tap and buy; the buy
+    /// confirm popup's OK and cancel; the unpaid items popup's three (its send back and view buttons, as the received
+    /// gift's popup shows them, are buy now and remove).
+    /// </summary>
+    static readonly (Type, string, string, object)[] WardrobeButtons =
+    {
+        (typeof(CustType), "ToggleSelected", "tabToggle", null),
+        (typeof(CustScreen), "ToggleViewOnlyPurchased", "PurchaseOnlyToggle", null),
+        (typeof(CustScreen), "OnSeeItButtonClicked", "seeItButton", null),
+        (typeof(CustItem), "OnClicked", null, null),
+        (typeof(CustItem), "OnBuyButtonClicked", "BuyButton", null),
+        (typeof(CustItem), "OnRemoveButtonClicked", "XButton", null),
+        (typeof(CustColour), "OnClicked", null, null),
+        (typeof(CustColour), "OnBuyButtonClicked", null, null),
+        (typeof(ClothesBuyConfirmPopup), "OnAcceptPress", null, null),
+        (typeof(ClothesBuyConfirmPopup), "OnDenyPress", null, null),
+        (typeof(UnpaidItemsPopup), "HandleBuyNowButtonPressed", "sendBackButton", null),
+        (typeof(UnpaidItemsPopup), "HandleRemoveDoneButtonPressed", "viewButton", null),
+        (typeof(UnpaidItemsPopup), "HandleKeepLookingButtonPressed", null, null),
+    };
+
     static partial void RegisterCustomization()
     {
         ButtonTable.AddRange(PlayerButtons);
+        ButtonTable.AddRange(WardrobeButtons);
         // The customization scene holds its screen.
         SceneParts.Add((location, data, sceneName) =>
         {
@@ -67,7 +91,6 @@ public static partial class Program
                 PartField(type, "tabToggle", toggle);
                 PartField(type, "categoryId", category);
                 WireParts(type, 0);
-                toggle.onValueChanged.AddListener(on => type.ToggleSelected());
                 return type;
             }).ToList();
 
@@ -88,7 +111,6 @@ public static partial class Program
         WireParts(screen.CustColourPicker.ColourPrefab, 0);
 
         WireParts(screen, 0);
-        screen.PurchaseOnlyToggle.onValueChanged.AddListener(on => screen.ToggleViewOnlyPurchased());
         screenObject.SetActive(true);
     }
 

@@ -10,8 +10,43 @@ using UnityEngine.UI;
 
 public static partial class Program
 {
+    /// <summary>
+    /// The people area's buttons (ButtonTable): the Contacts screen's gift (date, costar), gig and sign-in buttons and a
+    /// contact row's tap and remove button; a MostFollowed row's tap and a club's or rank's collect button; a feed post's
+    /// gig, link and video buttons and a post notice's tap; the keyboard popup's OK; the Selfie screen's back, krew clear
+    /// and NPC emotions back buttons, an option cell's tap and buy button; the selfie share popup's post, share and
+    /// change selfie buttons.
+    /// </summary>
+    static readonly (Type, string, string, object)[] PeopleButtons =
+    {
+        (typeof(ContactsScreen), "GiftButtonClicked", "sendGiftButton", null),
+        (typeof(ContactsScreen), "GigButtonClicked", "gigStartButton", null),
+        (typeof(ContactsScreen), "FacebookSignInClicked", null, null),
+        (typeof(ContactsScreen), "FacebookInviteClicked", null, null),
+        (typeof(ContactsScreen), "GameCenterSignInClicked", null, null),
+        (typeof(BaseContactUIItem), "OnClicked", null, null),
+        (typeof(BaseContactUIItem), "OnRemoveButtonClicked", "removeButton", null),
+        (typeof(MFContactUI), "OnPressed", "button", null),
+        (typeof(MFThresholdUI), "OnCollectButton", "collectButton", null),
+        (typeof(SocialPost), "OnJoinGigClicked", "joinGigButton", null),
+        (typeof(SocialPost), "OnGoToGigClicked", "goToGigButton", null),
+        (typeof(SocialPost), "OnUrlButtonClicked", "urlButton", null),
+        (typeof(SocialPost), "PlayPostVideo", null, null),
+        (typeof(SocialPostNotification), "HandleNotificationClicked", null, null),
+        (typeof(KeyboardPopup), "OnSubmitButton", null, null),
+        (typeof(SelfieCustScreen), "HandleBackButtonPressed", null, null),
+        (typeof(SelfieCustScreen), "KrewCleared", null, null),
+        (typeof(SelfieCustScreen), "HideSecondaryList", null, null),
+        (typeof(SelfieCustOptionCell), "HandleButtonClicked", null, null),
+        (typeof(SelfieCustOptionCell), "HandleBuyButtonClicked", "buyButton", null),
+        (typeof(SelfieSharePopup), "HandlePostToFeedButtonPressed", null, null),
+        (typeof(SelfieSharePopup), "HandleShareItButtonPressed", null, null),
+        (typeof(SelfieSharePopup), "HandleChangeSelfieButtonPressed", null, null),
+    };
+
     static partial void RegisterPeople()
     {
+        ButtonTable.AddRange(PeopleButtons);
         // The Contacts screen: its contact list (contact item prefab, whose gift button sends the contact clothes; scroll
         // rect), the placed character of the contact selected, and the group tab.
         var contacts = PeopleScreenPrefab(UIManager.CONTACTS_SCREEN, typeof(ContactsScreen));
@@ -74,9 +109,8 @@ public static partial class Program
             PartField(field, "autoSelect", true);
             return field;
         };
-        // The gift (date, costar) button's image, which the screen sets to the mode's sprite; its press calls the screen's handler.
+        // The gift (date, costar) button's image, which the screen sets to the mode's sprite.
         contacts.transform.Find("sendGiftButton").gameObject.AddComponent<gtImage>();
-        ButtonCalls(contacts.transform.Find("sendGiftButton").gameObject, (MonoBehaviour)contacts, "GiftButtonClicked");
     }
 
     /// <summary>A character of a scene: its factory on a marker of that name, with the character prefab to display.</summary>

@@ -24,6 +24,13 @@ namespace Game.Tests
             return factory.GetComponentsInChildren<ChatWindow>().FirstOrDefault();
         }
 
+        /// <summary>Taps the speech bubble's button, which the bubble hooks to its tap handler itself (ChatWindow.Awake).</summary>
+        public static void TapBubble(ChatWindow window)
+        {
+            var bubble = (pellaNo.UI.gtButton)typeof(ChatWindow).GetField("bubbleButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(bubble.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        }
+
         public static List<ChatUIOption> Options(ChatWindow window)
         {
             return window.GetComponentsInChildren<ChatUIOption>().ToList();
@@ -39,7 +46,7 @@ namespace Game.Tests
         {
             game.Run(2);
             Assert.True(option.OptionButton.gameObject.activeSelf);
-            option.OptionButton.onClick.Invoke();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(option.OptionButton.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
             game.Run(2);
         }
     }
@@ -66,7 +73,7 @@ namespace Game.Tests
                 Assert.NotNull(window);
                 Assert.Equal(root.text[0], ChatSetup.BubbleText(window));
 
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 List<ChatUIOption> options = ChatSetup.Options(window);
                 Assert.Equal(root.options.Select(o => o.text), options.Select(o => o.OptionText.text));
@@ -98,7 +105,7 @@ namespace Game.Tests
                 Assert.True(string.IsNullOrEmpty(empty.NPCUniqueId));
 
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(next.text[0], ChatSetup.BubbleText(window));
@@ -122,7 +129,7 @@ namespace Game.Tests
                 data.Energy = cost.costValue - 1;
 
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
                 ChatUIOption option = Assert.Single(ChatSetup.Options(window));
                 Assert.Equal(cost.costValue.ToString(), option.energyBacking.costText.text);

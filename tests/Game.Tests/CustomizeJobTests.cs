@@ -39,7 +39,7 @@ namespace Game.Tests
         /// <summary>Taps the item's cell in the list.</summary>
         public static void TapItem(GameSession game, string item)
         {
-            Cell(item).OnClicked();
+            game.Press(Cell(item), "OnClicked");
             game.Run(2);
         }
 
@@ -47,7 +47,7 @@ namespace Game.Tests
         static void TapBuy(GameSession game, string item)
         {
             Assert.True(Cell(item).BuyButton.activeSelf);
-            Cell(item).OnBuyButtonClicked();
+            game.Press(Cell(item), "OnBuyButtonClicked");
             game.Run(2);
         }
 
@@ -111,7 +111,7 @@ namespace Game.Tests
                 // With it: the buy confirm popup's accept pays and unlocks it.
                 player.Data.IncrementValue("cash", 1);
                 TapBuy(game, top.Name);
-                UnityEngine.Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
+                game.Press<ClothesBuyConfirmPopup>("OnAcceptPress");
                 game.Run(5);
                 Assert.Equal(0, player.Data.GetValue("cash"));
                 Assert.True(player.CustomizationHandler.IsItemUnlocked(top.Name));
@@ -214,15 +214,15 @@ namespace Game.Tests
                 game.Run(2);
                 CustItem cell = Assert.Single(UnityEngine.Object.FindObjectsOfType<CustItem>().Where(c => c.CustInfo != null));
                 Assert.Equal("girl_top_02", cell.CustInfo.Name);
-                cell.OnClicked();   // tried on the contact
+                game.Press(cell, "OnClicked");   // tried on the contact
                 game.Run(2);
                 Assert.Equal("girl_top_02", npc.Customizations.EquippedCustomizations["tops"]);
                 Assert.Equal("150", cell.CostText.text);
                 Assert.True(cell.BuyButton.activeSelf);
 
-                cell.OnBuyButtonClicked();
+                game.Press(cell, "OnBuyButtonClicked");
                 game.Run(2);
-                UnityEngine.Object.FindObjectOfType<ClothesBuyConfirmPopup>().OnAcceptPress();
+                game.Press<ClothesBuyConfirmPopup>("OnAcceptPress");
                 game.Run(5);
                 Assert.Equal(50, player.Data.GetValue("cash"));
                 Assert.False(player.CustomizationHandler.IsItemUnlocked("girl_top_02"));

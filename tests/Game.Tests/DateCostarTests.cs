@@ -45,7 +45,7 @@ namespace Game.Tests
                 CharacterFactory date = ChatSetup.Placed(game, "_chat2_marker");
                 Assert.Equal(npc.UniqueId, date.NPCUniqueId);
                 ChatWindow window = ChatSetup.Bubble(date);
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window).Single());
                 var instance = Assert.Single(projects.ProjectInstances);
                 Assert.True(instance.IsDate);
@@ -74,7 +74,7 @@ namespace Game.Tests
                 Assert.True(costar.isProfessionalContact());
                 TasksSetup.TravelBy(game, "home_marker");
                 ChatWindow agent = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
-                agent.OnBubbleClick();
+                ChatSetup.TapBubble(agent);
                 ChatSetup.Pick(game, ChatSetup.Options(agent).Single());
                 TasksSetup.TravelBy(game, "exit_marker");
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -26,8 +27,7 @@ namespace Game.Tests
                 game.Run(1);
                 CustomizeWardrobeTests.PressOk(game);
                 game.Run(10);
-                var popup = Object.FindObjectOfType<SelfieSharePopup>();
-                popup.HandlePostToFeedButtonPressed();
+                game.Press<SelfieSharePopup>("HandlePostToFeedButtonPressed");
                 game.Run(120);
 
                 var feed = Object.FindObjectOfType<FeedUI>();
@@ -59,15 +59,14 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                // A friend's selfie post, sent by the game's post upload as on the friend's device (this game with the
-                // friend's id).
-                var player = game.Get<Player>();
-                string me = player.PlayerId;
-                player.PlayerId = "friend-7";
-                bool posted = false;
-                SocialNetworkLayer.GetNetworkLayerGameObject().MakePost("friend-7", new SocialPostData { PostText = "Gig tonight", LifeTime = 3600 }, new Texture2D(8, 8).EncodeToPNG(), p => posted = p != null);
-                Assert.True(PeopleSetup.RunUntil(() => posted));
-                player.PlayerId = me;
+                // A friend's selfie post, as her game uploads it: the post's data in the path, its image the body.
+                var sent = new Dictionary<string, object>
+                {
+                    { "post_type", (int)SocialPostData.PostTypes.PlayerPost }, { "poster_id", "friend-7" }, { "category", "selfie" }, { "ttl", SocialNetworkLayer.ServerPostTTL },
+                    { "feedData", new Dictionary<string, object> { { "post_text", "Gig tonight" }, { "life_time", 3600 }, { "gig_id", null }, { "is_project", false }, { "project_stars", 0 } } },
+                };
+                PeopleSetup.FriendSends(game, "/feed_post_nb64/friend-7/" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MiniJSON.Json.Serialize(sent))),
+                    new System.Net.Http.ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()));
 
                 // Opening the feed with the bottom HUD's button fetches the global feed from the server.
                 ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);

@@ -27,7 +27,7 @@ namespace Game.Tests
             TasksSetup.TravelBy(game, "home_marker");
             // The agent's krew chat sets group_quest_start: the Contacts screen then opens on its group tab.
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
-            window.OnBubbleClick();
+            ChatSetup.TapBubble(window);
             ChatSetup.Pick(game, ChatSetup.Options(window).Single());
             Assert.Equal(1, game.Get<VariableTable>().GetValue("group_quest_start"));
             game.CloseEventScreen();   // it opens again on arrival, once the chat is done
@@ -56,7 +56,7 @@ namespace Game.Tests
             BaseContactUIItem own = UnityEngine.Object.FindObjectsOfType<BaseContactUIItem>()
                 .Single(r => r.gameObject.activeInHierarchy && r.FriendID == game.Get<Player>().PlayerId && r.RemoveButton.activeSelf);
             string[] alerts = GroupMoreCreate.AlertTitles();
-            own.OnRemoveButtonClicked();
+            game.Press(own, "OnRemoveButtonClicked");
             game.Run(5);
             Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:leave_group_title"), GroupMoreCreate.AlertTitles().Except(alerts).Single());
             UnityEngine.Object.FindObjectsOfType<Alert>().Last().HandlePositiveButtonPressed();
@@ -258,7 +258,7 @@ namespace Game.Tests
                 TasksSetup.TravelBy(game, "exit_marker");
                 TasksSetup.TravelBy(game, "home_marker");
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window).Single());
                 game.Run(30);   // the chat's load of home brings in the project's task
                 Assert.True(Assert.Single(game.Get<ProjectManager>().ProjectInstances).ProjectDefinition.IsParty);
@@ -330,7 +330,7 @@ namespace Game.Tests
                 CharacterFactory host = ChatSetup.Placed(game, "_chat3_marker");
                 Assert.Equal("friend-7", host.NPCUniqueId);
                 ChatWindow window = ChatSetup.Bubble(host);
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window).Single());
                 game.Run(30);
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("party_task_marker"));

@@ -32,6 +32,19 @@ namespace Game.Tests
             return condition();
         }
 
+        /// <summary>
+        /// A friend's request, as her own game sends it to the server stand-in (her id in the path, her game's version
+        /// in its header), answered at once.
+        /// </summary>
+        public static void FriendSends(GameSession game, string path, System.Net.Http.HttpContent body)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("x-blammoapp-version", pellaNo.gtApplication.GetAppVersion());
+                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, body).Result.IsSuccessStatusCode);
+            }
+        }
+
         /// <summary>A selfie saved in the player's selfie folder, as the selfie screen saves it: its file name, as a post names it.</summary>
         public static string Selfie()
         {
@@ -48,7 +61,7 @@ namespace Game.Tests
         {
             CharacterFactory passerBy = ChatSetup.Placed(game, "_npc0_marker");
             ChatWindow window = ChatSetup.Bubble(passerBy);
-            window.OnBubbleClick();
+            ChatSetup.TapBubble(window);
             ChatSetup.Pick(game, ChatSetup.Options(window)[option]);
             NPC npc = game.Get<NPCManager>().GetNPCByUniqueId(passerBy.NPCUniqueId);
             Assert.True(game.Get<NPCManager>().IsNPCinContacts(npc));
@@ -65,10 +78,10 @@ namespace Game.Tests
             MeetPasserBy(game, 1);
             TasksSetup.TravelBy(game, "home_marker");
             ScreenSetup.Tap(game, UnityEngine.Object.FindObjectOfType<AddDateButton>().GetComponent<UnityEngine.UI.Button>());
-            UnityEngine.Object.FindObjectOfType<ContactsScreen>().GiftButtonClicked();
+            game.Press<ContactsScreen>("GiftButtonClicked");
             game.Run(30);
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat2_marker"));
-            window.OnBubbleClick();
+            ChatSetup.TapBubble(window);
             ChatSetup.Pick(game, ChatSetup.Options(window).Single());
             TasksSetup.TravelBy(game, "exit_marker");
             TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
@@ -252,12 +265,8 @@ namespace Game.Tests
                 var post = (LocalPostData)social.GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me).Single(p => p.PostText == "Hello fans");
                 Assert.True(PeopleSetup.RunUntil(() => post.Id != string.Empty));   // uploaded: the server's id
 
-                // The friend's like, sent by the game's like request as on the friend's device (this game with the friend's id).
-                var player = game.Get<Player>();
-                string me = player.PlayerId;
-                player.PlayerId = "friend-7";
-                SocialNetworkLayer.GetNetworkLayerGameObject().LikePost(post, 5000, "Mia");
-                player.PlayerId = me;
+                // The friend's like, as her game sends it.
+                PeopleSetup.FriendSends(game, "/like/" + game.Get<Player>().PlayerId + "/" + post.Id + "?liker=friend-7&fame=5000&name=Mia", null);
 
                 // The player's game finds the message in its queue on its next check (every 30 s): the post counts the
                 // friend's like, and its notice waits to be shown.

@@ -23,7 +23,7 @@ namespace Game.Tests
         public static void TalkToAgent(GameSession game, params int[] answers)
         {
             ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat1_marker"));
-            window.OnBubbleClick();
+            ChatSetup.TapBubble(window);
             foreach (int answer in answers.Length > 0 ? answers : new[] { 2 })
                 ChatSetup.Pick(game, ChatSetup.Options(window)[answer]);
             // The popup's text field has opened the device keyboard: the name typed, then its done key.
