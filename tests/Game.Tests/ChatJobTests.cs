@@ -24,11 +24,16 @@ namespace Game.Tests
             return factory.GetComponentsInChildren<ChatWindow>().FirstOrDefault();
         }
 
-        /// <summary>Taps the speech bubble's button, which the bubble hooks to its tap handler itself (ChatWindow.Awake).</summary>
+        /// <summary>Taps a button of the chat, which its script hooks to its handler itself (the bubble's, an option's), as the player does.</summary>
+        static void Tap(Component button)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Taps the speech bubble (its button, which ChatWindow.Awake hooks to OnBubbleClick).</summary>
         public static void TapBubble(ChatWindow window)
         {
-            var bubble = (pellaNo.UI.gtButton)typeof(ChatWindow).GetField("bubbleButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(bubble.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Tap((Component)typeof(ChatWindow).GetField("bubbleButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window));
         }
 
         public static List<ChatUIOption> Options(ChatWindow window)
@@ -46,7 +51,7 @@ namespace Game.Tests
         {
             game.Run(2);
             Assert.True(option.OptionButton.gameObject.activeSelf);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(option.OptionButton.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Tap(option.OptionButton);
             game.Run(2);
         }
     }
