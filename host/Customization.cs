@@ -1,5 +1,5 @@
 // The customization area: the Customization scene's screen (CustScreen) with its parts, and the found-save popup of
-// player select.
+// player select; the button calls of player select, the wardrobe and its popups.
 using System;
 using System.Linq;
 using System.Reflection;

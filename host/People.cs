@@ -1,5 +1,5 @@
 // The people area's prefabs and scene parts: the Contacts and MostFollowed screens, a character at each chat anchor,
-// the Feed and Selfie scenes' screens.
+// the Feed and Selfie scenes' screens; the button calls of these screens, their rows and popups.
 using System;
 using System.Collections.Generic;
 using System.Linq;
