@@ -24,6 +24,18 @@ namespace Game.Tests
             return factory.GetComponentsInChildren<ChatWindow>().FirstOrDefault();
         }
 
+        /// <summary>Taps a button of the chat, which its script hooks to its handler itself (the bubble's, an option's), as the player does.</summary>
+        static void Tap(Component button)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Taps the speech bubble (its button, which ChatWindow.Awake hooks to OnBubbleClick).</summary>
+        public static void TapBubble(ChatWindow window)
+        {
+            Tap((Component)typeof(ChatWindow).GetField("bubbleButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window));
+        }
+
         public static List<ChatUIOption> Options(ChatWindow window)
         {
             return window.GetComponentsInChildren<ChatUIOption>().ToList();
@@ -39,7 +51,7 @@ namespace Game.Tests
         {
             game.Run(2);
             Assert.True(option.OptionButton.gameObject.activeSelf);
-            option.OptionButton.onClick.Invoke();
+            Tap(option.OptionButton);
             game.Run(2);
         }
     }
@@ -66,7 +78,7 @@ namespace Game.Tests
                 Assert.NotNull(window);
                 Assert.Equal(root.text[0], ChatSetup.BubbleText(window));
 
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 List<ChatUIOption> options = ChatSetup.Options(window);
                 Assert.Equal(root.options.Select(o => o.text), options.Select(o => o.OptionText.text));
@@ -98,7 +110,7 @@ namespace Game.Tests
                 Assert.True(string.IsNullOrEmpty(empty.NPCUniqueId));
 
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
                 Assert.Same(window, game.Get<QuestManager>().ActiveChat);
                 Assert.Equal(next.text[0], ChatSetup.BubbleText(window));
@@ -122,7 +134,7 @@ namespace Game.Tests
                 data.Energy = cost.costValue - 1;
 
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, Anchor));
-                window.OnBubbleClick();
+                ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window)[1]);
                 ChatUIOption option = Assert.Single(ChatSetup.Options(window));
                 Assert.Equal(cost.costValue.ToString(), option.energyBacking.costText.text);
