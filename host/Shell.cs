@@ -38,7 +38,8 @@ public static partial class Program
     /// The shell's buttons (ButtonTable): the top HUD's options button, its gems, cash and energy boxes and its kred
     /// ticker (the krew XP card, in krew chat); the Options screen's panel tabs, back button, settings toggles and its
     /// panels' buttons; the travel button, its entrance list's options and more/back buttons; the alert's yes and no,
-    /// the simple popup's OK (its kinds' too), the three-button popup's buttons and the chat HUD's button.
+    /// the simple popup's OK (its kinds' too), the three-button popup's buttons, the chat HUD's button and a plain
+    /// tray notice's tap.
     /// </summary>
     static readonly (Type, string, string, object)[] ShellButtons =
     {
@@ -71,6 +72,8 @@ public static partial class Program
         (typeof(ThreeButtonPopup), "OnTopRightButtonPressed", "topRightBtn", null),
         (typeof(ThreeButtonPopup), "OnBottomButtonPressed", "bottomBtn", null),
         (typeof(ChatHUD), "OnChatButton", "chatButton", null),
+        // A plain tray notice's tap opens the screen it tells of.
+        (typeof(PopIn), "OnClicked", null, null),
     };
 
     /// <summary>The Options screen's panels and what each holds besides the screen's own tabs and back button (its settings toggles, its buttons).</summary>

@@ -55,7 +55,8 @@ namespace Game.Tests
                 var projects = game.Get<ProjectManager>();
                 var data = game.Get<Player>().Data;
                 GroupSetup.CreateKrew(game, "Beach Crew");
-                // The gig button's explanation popup leads to the gig start popup.
+                // The gig button's explanation popup leads to the gig start popup. The game's code hides the gig button on
+                // every tab (HideButtons, ShowGiftButton, ShowKrewButton), so no tap reaches it: its handler is called.
                 ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
                 game.Run(5);
                 game.Press<SimplePopup>("HandleButtonPressed");

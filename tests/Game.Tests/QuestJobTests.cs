@@ -145,12 +145,12 @@ namespace Game.Tests
                 ActiveQuest active = Assert.Single(quests.Data.GetActiveQuests());
 
                 // The goals button opens the Quest screen: it lists the quest with its goal and reward.
-                var screen = ScreenSetup.Press<QuestScreenUI>(game, "Quest");
+                ScreenSetup.Press<QuestScreenUI>(game, "Quest");
                 var row = Assert.Single(UnityEngine.Object.FindObjectsOfType<QuestItemUI>());
                 Assert.Equal(Next, row.QuestName.text);
                 Assert.Equal(quest.questGoals[0].goalName, Assert.Single(row.GetComponentsInChildren<GoalItemUI>()).GoalName.text);
                 Assert.Equal("+25", Assert.Single(row.GetComponentsInChildren<RewardUIItem>()).RewardText);
-                screen.OnBackButton();
+                BackKeyManager.Instance.OnBackKey();
                 game.Run(30);
 
                 // The goal's place is reached by air: the airport's travel button, its flight, the fare paid on arrival.

@@ -38,7 +38,7 @@ namespace Game.Tests
                 PeopleSetup.MeetPasserBy(game, 1);
                 PopIn notice = null;
                 Assert.True(GroupRun.Until(game, () => (notice = UnityEngine.Object.FindObjectOfType<PopIn>()) != null));
-                notice.OnClicked();
+                game.Press(notice, "OnClicked");
                 game.Run(10);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<ContactsScreen>());
                 Assert.Equal(0, game.Exceptions);
@@ -50,7 +50,7 @@ namespace Game.Tests
         {
             PopIn notice = null;
             Assert.True(GroupRun.Until(game, () => (notice = UnityEngine.Object.FindObjectsOfType<PopIn>().FirstOrDefault(p => p.name.StartsWith(kind))) != null));
-            notice.OnClicked();
+            game.Press(notice, "OnClicked");
             game.Run(30);
         }
 
