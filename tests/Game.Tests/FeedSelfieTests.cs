@@ -85,38 +85,24 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>An NPC's post, as a quest's post event makes it: announced in the tray with its author's headshot.</summary>
-        static SocialPostNotification PostByAgent(GameSession game)
-        {
-            game.Get<SocialNetwork>().MakeNPCPost("agent1", "On set today", 3600, 10, false);
-            game.Run(60);
-            return Object.FindObjectsOfType<SocialPostNotification>().Single();
-        }
-
         [Fact]
-        public void AnNPCsHeadshotIsMadeForTheNoticeOfItsPost()
+        public void TheAgentsPostAtTheTutorialsEndIsAnnouncedWithItsHeadshotAndLikedOnTheFeed()
         {
             using (var game = PlaySetup.InLocation())
             {
-                var notice = PostByAgent(game);
-
+                // The first quest's success has the agent post to the Feed: its notice in the tray shows her headshot.
+                PlaySetup.EndTutorial(game);
+                SocialPostNotification notice = null;
+                Assert.True(PeopleSetup.RunUntil(() => (notice = Object.FindObjectOfType<SocialPostNotification>()) != null));
                 Assert.True(game.Get<HeadshotStudio>().HeadshotExists("agent1"));
                 var headshot = (UnityEngine.UI.RawImage)PlaySetup.GetField(notice, "headshot");
                 Assert.True(headshot.gameObject.activeSelf);
                 Assert.True(headshot.texture.width > 1);
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
 
-        [Fact]
-        public void TheAgentsPostAtTheTutorialsEndStandsOnTheFeedWhereThePlayerLikesIt()
-        {
-            using (var game = PlaySetup.PastTutorial())
-            {
-                // The first quest's success has the agent post to the Feed; the bottom HUD's Feed button opens it.
-                var feed = ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);
-                SocialPost post = null;
-                Assert.True(PeopleSetup.RunUntil(() => (post = feed.GetComponentsInChildren<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.AuthorId == "agent1")) != null));
+                // Its tap opens the Feed with the post.
+                game.Press(notice, "HandleNotificationClicked");
+                game.Run(120);
+                var post = Object.FindObjectOfType<FeedUI>().GetComponentsInChildren<SocialPost>().Single(p => p.PostData.AuthorId == "agent1");
                 Assert.Equal(SocialPostData.PostTypes.GamePost, post.PostData.PostType);
                 var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
                 Assert.False(like.isOn);
