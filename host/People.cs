@@ -12,8 +12,8 @@ public static partial class Program
 {
     /// <summary>
     /// The people area's buttons (ButtonTable): the Contacts screen's gift (date, costar), gig and sign-in buttons and a
-    /// contact row's tap and remove button; a MostFollowed row's tap and a club's or rank's collect button; a feed post's
-    /// gig, link and video buttons and a post notice's tap; the keyboard popup's OK; the Selfie screen's back, krew clear
+    /// contact row's tap and remove button; a MostFollowed row's tap and a club's or rank's collect button; the Feed's
+    /// tabs; a feed post's gig, link and video buttons and a post notice's tap; the keyboard popup's OK; the Selfie screen's back, krew clear
     /// and NPC emotions back buttons, an option cell's tap and buy button; the selfie share popup's post, share and
     /// change selfie buttons.
     /// </summary>
@@ -32,6 +32,11 @@ public static partial class Program
         (typeof(SocialPost), "OnGoToGigClicked", "goToGigButton", null),
         (typeof(SocialPost), "OnUrlButtonClicked", "urlButton", null),
         (typeof(SocialPost), "PlayPostVideo", null, null),
+        // The Feed's tabs: its home (global), own and news feeds (the news tab is its toggle, which the screen turns on
+        // to open on unseen news).
+        (typeof(FeedUI), "OnFeedFilterClicked", null, "global"),
+        (typeof(FeedUI), "OnFeedFilterClicked", null, "me"),
+        (typeof(FeedUI), "OnFeedFilterClicked", "newsButton", "news"),
         (typeof(SocialPostNotification), "HandleNotificationClicked", null, null),
         (typeof(KeyboardPopup), "OnSubmitButton", null, null),
         (typeof(SelfieCustScreen), "HandleBackButtonPressed", null, null),

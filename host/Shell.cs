@@ -37,9 +37,9 @@ public static partial class Program
     /// <summary>
     /// The shell's buttons (ButtonTable): the top HUD's options button, its gems, cash and energy boxes and its kred
     /// ticker (the krew XP card, in krew chat); the Options screen's panel tabs, back button, settings toggles and its
-    /// panels' buttons; the travel button, its entrance list's options and more/back buttons; the alert's yes and no,
-    /// the simple popup's OK (its kinds' too), the three-button popup's buttons, the chat HUD's button and a plain
-    /// tray notice's tap.
+    /// panels' buttons (the about panel's links); the travel button, its entrance list's options and more/back
+    /// buttons; the alert's yes and no, the simple popup's OK (its kinds' too), the three-button popup's buttons, the
+    /// chat HUD's button and a plain tray notice's tap.
     /// </summary>
     static readonly (Type, string, string, object)[] ShellButtons =
     {
@@ -61,6 +61,9 @@ public static partial class Program
         (typeof(OptionsScreen), "HelpshiftBtn", null, null),
         (typeof(OptionsScreen), "CopyIdBtn", null, null),
         (typeof(OptionsScreen), "PlayVideoBtn", null, null),
+        // The about panel's links (the keys of the links file).
+        (typeof(OptionsScreen), "URLButton", null, "privacy"),
+        (typeof(OptionsScreen), "URLButton", null, "facebook"),
         (typeof(NavigationButton), "OnNavButtonClicked", null, null),
         (typeof(EntranceUIObject), "ClickOption", null, null),
         (typeof(EntranceMoreOption), "MoreButtonClicked", "moreButton", null),
@@ -82,7 +85,7 @@ public static partial class Program
         ("options", new[] { "FbLoginBtn" }),
         ("settings", new[] { "soundToggle", "notificationToggle", "goalToggle", "RestartGameBtn" }),
         ("help", new[] { "HelpshiftBtn", "CopyIdBtn", "PlayVideoBtn" }),
-        ("about", new string[0])
+        ("about", new[] { "URLButtonprivacy", "URLButtonfacebook" })
     };
 
     /// <summary>The bottom HUD's prefab, and the node of each scene's that the UI manager loads it under.</summary>
