@@ -417,6 +417,12 @@ public class PartyManager : gtComponent
 			questManager.Data.StartQuest(quest.questName, host ? "party_host_quest" : "party_guest_quest");
 		}
 		UpdateSaveData();
+		// The characters look for their projects as they start: at the party's house it is loaded again (as a chat's
+		// start_project is followed by its load_scene), so the audition's character stands at its marker.
+		if (gtLocation.CurrentLocation != null && gtLocation.CurrentLocation.Data.UniqueId == party.HouseLocationId)
+		{
+			GameManager.Instance.GetGtComponent<SceneManager>().StartSceneTransition(gtLocation.CurrentLocation.Data);
+		}
 	}
 
 	/// <summary>

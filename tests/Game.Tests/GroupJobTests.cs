@@ -253,10 +253,8 @@ namespace Game.Tests
                 Assert.InRange(homes.GetPartyCooldownRemaining("home"), home.PartyCooldown - 5, home.PartyCooldown);
                 Assert.Equal(1, game.Get<VariableTable>().GetValue(home.ActivePartyVar));
 
-                // Back home, the audition's agent offers the party's chat, whose option starts its project; its task is
+                // At home, the audition's agent offers the party's chat, whose option starts its project; its task is
                 // played to its collect, which ends the party. The button pressed again within the table's cooldown: no party.
-                TasksSetup.TravelBy(game, "exit_marker");
-                TasksSetup.TravelBy(game, "home_marker");
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
                 window.OnBubbleClick();
                 ChatSetup.Pick(game, ChatSetup.Options(window).Single());
