@@ -533,7 +533,7 @@ public class ProjectManager : gtProjectManager
 		}
 		else
 		{
-			return GetAuditionProject(locData.ProjectName);
+			return GetAuditionProject(locData.ProjectName) ?? GetAuditionProjectForScene(locData.UniqueId);
 		}
 	}
 

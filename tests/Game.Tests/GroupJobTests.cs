@@ -286,6 +286,18 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation())
             {
+                // First a party of the player's own at home, played to its collect (home keeps its project's name).
+                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
+                ChatWindow hosted = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
+                hosted.OnBubbleClick();
+                ChatSetup.Pick(game, ChatSetup.Options(hosted).Single());
+                game.Run(30);
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
+                TasksSetup.CollectDrops(game);
+                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Run(30);
+
                 // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.
                 Krewmate(game, "/player_profile/friend-7", "{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}");
                 Krewmate(game, "/group_create/friend-7", "{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}");
@@ -323,8 +335,6 @@ namespace Game.Tests
                 // At home she offers the party's chat; its guest project played to its collect leaves her party.
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(10);
-                TasksSetup.TravelBy(game, "exit_marker");
-                TasksSetup.TravelBy(game, "home_marker");
                 CharacterFactory host = ChatSetup.Placed(game, "_chat3_marker");
                 Assert.Equal("friend-7", host.NPCUniqueId);
                 ChatWindow window = ChatSetup.Bubble(host);
