@@ -237,7 +237,6 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation())
             {
-                GroupSetup.Restart(game);
                 var promos = game.Get<PromoManager>();
                 Assert.True(GroupRun.Until(game, () => promos.GetActiveEventPromo() != null && promos.GvgServer != null));
                 Promo gvg = promos.GetActiveEventPromo();
