@@ -219,6 +219,10 @@ public class GigManager: gtComponent
         if (projDefinition == null)
             return false;
 
+        // On load the project manager has brought the gig's project back from the save already: not started twice.
+        if (GameManager.Instance.GetGtComponent<ProjectManager>().GetProjectInstance(activeGroupGig.ProjectName) != null)
+            return true;
+
         // start the project on the user's side
         GameManager.Instance.GetGtComponent<ProjectManager>().StartProject(projDefinition, (uint)activeGroupGig.StartTime);
 

@@ -71,6 +71,15 @@ namespace Game.Tests
                 game.Run(30);
                 TasksSetup.TravelBy(game, "exit_marker");
                 Assert.True(gigs.InProjectScene);
+                // A restart during the gig: its project comes back from the save once, with one gig task.
+                GroupSetup.Restart(game);
+                game.CloseEventScreen();
+                gigs = game.Get<GigManager>();
+                projects = game.Get<ProjectManager>();
+                data = game.Get<Player>().Data;
+                gig = gigs.ActiveGroupGig;
+                instance = Assert.Single(projects.ProjectInstances);
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<GigTask>());
 
                 // The first click claims an option on the server, the second completes it.
                 data.Energy = 10;
