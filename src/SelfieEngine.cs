@@ -1335,6 +1335,8 @@ public class SelfieEngine : gtStaticComponent<SelfieEngine>
 			yield break;
 		}
 
+		Player player = GameManager.Instance != null ? GameManager.Instance.GetGtComponent<Player>() : null;
+		CharacterFactory sceneAvatar = player != null ? player.Avatar : null;
 		headshotFactory.gameObject.SetActive(true);
 		if (npc == null)
 		{
@@ -1378,6 +1380,12 @@ public class SelfieEngine : gtStaticComponent<SelfieEngine>
 		if (npc != null)
 		{
 			npc.IsInAScene = false;
+		}
+		// Holding the player, the rig registers itself as the player's avatar as it starts (CharacterFactory.Start),
+		// after BuildPlayer gave the scene's back; it doesn't stay the avatar (the next NPC's headshot would load into it).
+		if (player != null && player.Avatar == headshotFactory)
+		{
+			player.Avatar = sceneAvatar;
 		}
 		headshotFactory.gameObject.SetActive(false);
 

@@ -57,6 +57,11 @@ namespace Game.Tests
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(instance.DateData.TargetPerformance, instance.Progress);
                 Assert.Empty(projects.ProjectInstances);
+                // The date's headshot, made on the selfie engine's headshot rig, doesn't make the date the player's avatar
+                // (on which a received item or the gacha's is shown).
+                Assert.True(game.Get<HeadshotStudio>().HeadshotExists(npc.UniqueId));
+                CharacterFactory avatar = game.Get<Player>().Avatar;
+                Assert.True(avatar == null || avatar.NPCUniqueId == "player");
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }
