@@ -9,7 +9,7 @@ public static partial class Program
 {
     /// <summary>
     /// The store's buttons (ButtonTable): an IAP row's buy, the IAP screen's restore, the promo screen's link and no
-    /// thanks, a gift box card's select and buy, the gift select screen's done, and the get, video and offer buttons of
+    /// thanks, a gift box card's select and buy, the gift select screen's done, and the get, video, offer and close buttons of
     /// the not-enough, CVA and free offers popups. The IAP filter toggles and the gift select screen's boxes are wired as
     /// they are built (below).
     /// </summary>
@@ -26,6 +26,9 @@ public static partial class Program
         (typeof(NotEnoughPopup), "OnWatchVideoClicked", "getMoreFreeBtn", null),
         (typeof(CVAPopup), "OnGetClicked", "getMoreFreeBtn", null),
         (typeof(CVAPopup), "OnWatchVideoClicked", "watchFreeBtn", null),
+        // Their close buttons (no thanks).
+        (typeof(NotEnoughPopup), "OnCloseButton", null, null),
+        (typeof(CVAPopup), "OnCloseButton", null, null),
         (typeof(FreeOffersPopup), "OnVideoOfferClicked", "videoOfferButton", null),
         (typeof(FreeOffersPopup), "OnOtherOffersClicked", "otherOfferButton", null),
         (typeof(FreeOffersPopup), "OnNoThanksClicked", null, null),

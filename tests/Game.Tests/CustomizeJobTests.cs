@@ -103,7 +103,7 @@ namespace Game.Tests
                 // Its buy button without the cash: the not-enough popup, nothing paid.
                 player.Data.IncrementValue("cash", top.SoftCost - 1 - player.Data.GetValue("cash"));
                 TapBuy(game, top.Name);
-                UnityEngine.Object.FindObjectOfType<NotEnoughPopup>().OnCloseButton();
+                game.Press<NotEnoughPopup>("OnCloseButton");
                 game.Run(5);
                 Assert.Equal(top.SoftCost - 1, player.Data.GetValue("cash"));
                 Assert.False(player.CustomizationHandler.IsItemUnlocked(top.Name));

@@ -287,15 +287,15 @@ namespace Game.Tests
             using (var game = GroupSetup.InLocation())
             {
                 // First a party of the player's own at home, played to its collect (home keeps its project's name).
-                UnityEngine.Object.FindObjectOfType<StartPartyButton>().OnButtonPress();
+                game.Press<StartPartyButton>("OnButtonPress");
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 ChatWindow hosted = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
-                hosted.OnBubbleClick();
+                ChatSetup.TapBubble(hosted);
                 ChatSetup.Pick(game, ChatSetup.Options(hosted).Single());
                 game.Run(30);
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
                 TasksSetup.CollectDrops(game);
-                UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>().HandleButtonPressed();
+                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
                 game.Run(30);
 
                 // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.

@@ -159,7 +159,7 @@ namespace Game.Tests
                 Assert.Null(Object.FindObjectOfType<CVAPopup>());
                 Assert.Equal(item.SoftCost - 1, player.Data.GetValue("cash"));
                 Assert.False(player.CustomizationHandler.IsItemUnlocked(item.Name));
-                Object.FindObjectOfType<NotEnoughPopup>().OnCloseButton();
+                game.Press<NotEnoughPopup>("OnCloseButton");
                 game.Run(5);
 
                 player.Data.SetValue("cash", item.SoftCost + 7);

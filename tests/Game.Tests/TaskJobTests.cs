@@ -132,7 +132,7 @@ namespace Game.Tests
                 }
                 // The last tap spent all energy: the energy offer shows, and the player closes it.
                 Assert.Equal(0, data.Energy);
-                UnityEngine.Object.FindObjectOfType<CVAPopup>().OnCloseButton();
+                game.Press<CVAPopup>("OnCloseButton");
                 game.Run(30);
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(xp + taps * TasksSetup.Reward(option, "xp"), data.XP);
