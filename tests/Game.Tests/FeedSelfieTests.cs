@@ -65,7 +65,7 @@ namespace Game.Tests
                     { "post_type", (int)SocialPostData.PostTypes.PlayerPost }, { "poster_id", "friend-7" }, { "category", "selfie" }, { "ttl", SocialNetworkLayer.ServerPostTTL },
                     { "feedData", new Dictionary<string, object> { { "post_text", "Gig tonight" }, { "life_time", 3600 }, { "gig_id", null }, { "is_project", false }, { "project_stars", 0 } } },
                 };
-                PeopleSetup.FriendSends(game, "/feed_post_nb64/friend-7/" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MiniJSON.Json.Serialize(sent))),
+                game.FriendSends("/feed_post_nb64/friend-7/" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MiniJSON.Json.Serialize(sent))),
                     new System.Net.Http.ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()));
 
                 // Opening the feed with the bottom HUD's button fetches the global feed from the server.

@@ -102,6 +102,20 @@ namespace Game.Tests
             Press<MonoBehaviour>(handler, argument, target);
         }
 
+        /// <summary>
+        /// A request of a friend's own game (friend-7: her id and the game's version in its headers) to the server
+        /// stand-in, answered at once: her part of a job, as her device plays it.
+        /// </summary>
+        public void FriendSends(string path, System.Net.Http.HttpContent body)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("x-blammoapp-playerid", "friend-7");
+                http.DefaultRequestHeaders.Add("x-blammoapp-version", pellaNo.gtApplication.GetAppVersion());
+                Assert.True(http.PostAsync(Get<NetworkManager>().CurrentServer.hostServer + path, body).Result.IsSuccessStatusCode);
+            }
+        }
+
         /// <summary>Closes the running event's screen, which opens by itself on arrival, with the back key, as the player does.</summary>
         public void CloseEventScreen()
         {

@@ -274,13 +274,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The second player's device's request to the server stand-in (her id in the path), answered at once.</summary>
-        static void Krewmate(GameSession game, string path, string json)
-        {
-            using (var http = new System.Net.Http.HttpClient())
-                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, new System.Net.Http.StringContent(json)).Result.IsSuccessStatusCode);
-        }
-
         [Fact]
         public void AKrewmatesPartyIsJoinedFromHerKredCardOnTheKrewChatAndItsGuestProjectPlayedToItsCollect()
         {
@@ -299,9 +292,9 @@ namespace Game.Tests
                 game.Run(30);
 
                 // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.
-                Krewmate(game, "/player_profile/friend-7", "{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}");
-                Krewmate(game, "/group_create/friend-7", "{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}");
-                Krewmate(game, "/start_party/friend-7", "{\"house\": \"home\", \"duration\": 3600, \"furniture_list\": [], \"max_progress\": 100, \"max_guests\": 4, \"guest_points\": 10, \"host_points\": 50}");
+                game.FriendSends("/player_profile/friend-7", new System.Net.Http.StringContent("{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}"));
+                game.FriendSends("/group_create/friend-7", new System.Net.Http.StringContent("{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}"));
+                game.FriendSends("/start_party/friend-7", new System.Net.Http.StringContent("{\"house\": \"home\", \"duration\": 3600, \"furniture_list\": [], \"max_progress\": 100, \"max_guests\": 4, \"guest_points\": 10, \"host_points\": 50}"));
 
                 // The player finds her krew with the krew tab's search and joins it from its row; at the next start
                 // (the krew chat logs in) her party is seen.

@@ -32,19 +32,6 @@ namespace Game.Tests
             return condition();
         }
 
-        /// <summary>
-        /// A friend's request, as her own game sends it to the server stand-in (her id in the path, her game's version
-        /// in its header), answered at once.
-        /// </summary>
-        public static void FriendSends(GameSession game, string path, System.Net.Http.HttpContent body)
-        {
-            using (var http = new System.Net.Http.HttpClient())
-            {
-                http.DefaultRequestHeaders.Add("x-blammoapp-version", pellaNo.gtApplication.GetAppVersion());
-                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, body).Result.IsSuccessStatusCode);
-            }
-        }
-
         /// <summary>A selfie saved in the player's selfie folder, as the selfie screen saves it: its file name, as a post names it.</summary>
         public static string Selfie()
         {
@@ -267,7 +254,7 @@ namespace Game.Tests
                 Assert.True(PeopleSetup.RunUntil(() => post.Id != string.Empty));   // uploaded: the server's id
 
                 // The friend's like, as her game sends it.
-                PeopleSetup.FriendSends(game, "/like/" + game.Get<Player>().PlayerId + "/" + post.Id + "?liker=friend-7&fame=5000&name=Mia", null);
+                game.FriendSends("/like/" + game.Get<Player>().PlayerId + "/" + post.Id + "?liker=friend-7&fame=5000&name=Mia", null);
 
                 // The player's game finds the message in its queue on its next check (every 30 s): the post counts the
                 // friend's like, and its notice waits to be shown.

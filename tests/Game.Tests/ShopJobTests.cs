@@ -334,16 +334,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The friend's device's request to the server stand-in (her id in its header, as the game's requests carry it), answered at once.</summary>
-        static void FriendSends(GameSession game, string path, string json)
-        {
-            using (var http = new System.Net.Http.HttpClient())
-            {
-                http.DefaultRequestHeaders.Add("x-blammoapp-playerid", "friend-7");
-                Assert.True(http.PostAsync(game.Get<NetworkManager>().CurrentServer.hostServer + path, new System.Net.Http.StringContent(json)).Result.IsSuccessStatusCode);
-            }
-        }
-
         /// <summary>
         /// Gifts the first locked item to that friend, as the customization screen does when the player gifts a friend
         /// the chosen clothes; plays until the game answers with its "sent" popup or its "try again" alert.
@@ -369,7 +359,7 @@ namespace Game.Tests
             {
                 // The friend's device has sent her profile, so the server knows her; the player gets it from there.
                 var player = game.Get<Player>();
-                FriendSends(game, "/player_profile/friend-7", "{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}");
+                game.FriendSends("/player_profile/friend-7", new System.Net.Http.StringContent("{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}"));
                 Friend friend = null;
                 game.Get<SocialManager>().GetFriendFromServer("friend-7", (f, data) => friend = f);
                 Assert.True(PeopleSetup.RunUntil(() => friend != null));
@@ -400,7 +390,7 @@ namespace Game.Tests
                 StoreItem item = game.Get<CustomizationEngine>().GetStoreItems(player.Sex).Values.SelectMany(l => l).First(i => !player.CustomizationHandler.IsItemUnlocked(i.Name));
                 string gift = "{\"gifts\": [\"" + item.Name + "\"], \"msg_type\": " + (uint)GiftingMessageTypes.ClientMessageType.MsgTypeSimple
                     + ", \"sender_ver\": \"1\", \"recip_uuid\": \"" + player.PlayerId + "\", \"from_uuid\": \"friend-7\"}";
-                FriendSends(game, "/msg/" + player.PlayerId, "{\"msg_data\": " + gift + "}");
+                game.FriendSends("/msg/" + player.PlayerId, new System.Net.Http.StringContent("{\"msg_data\": " + gift + "}"));
 
                 // The player's game finds the message in its queue on its next check (every 30 s).
                 for (int i = 0; i < 60 && Object.FindObjectOfType<UnpaidItemsPopup>() == null; i++)
