@@ -274,6 +274,22 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Plays a party from its character at home: her chat's option starts its project (home loaded again with its
+        /// task), whose task is played to its collect and its popup paid.
+        /// </summary>
+        static void PlayParty(GameSession game, CharacterFactory character, string taskMarker)
+        {
+            ChatWindow window = ChatSetup.Bubble(character);
+            ChatSetup.TapBubble(window);
+            ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+            game.Run(30);
+            TasksSetup.TapTaskOption(game, TasksSetup.TaskAt(taskMarker));
+            TasksSetup.CollectDrops(game);
+            game.Press<ProjectNoPostPopup>("HandleButtonPressed");
+            game.Run(30);
+        }
+
         [Fact]
         public void AKrewmatesPartyIsJoinedFromHerKredCardOnTheKrewChatAndItsGuestProjectPlayedToItsCollect()
         {
@@ -282,14 +298,7 @@ namespace Game.Tests
                 // First a party of the player's own at home, played to its collect (home keeps its project's name).
                 game.Press<StartPartyButton>("OnButtonPress");
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
-                ChatWindow hosted = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
-                ChatSetup.TapBubble(hosted);
-                ChatSetup.Pick(game, ChatSetup.Options(hosted).Single());
-                game.Run(30);
-                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
-                TasksSetup.CollectDrops(game);
-                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
-                game.Run(30);
+                PlayParty(game, ChatSetup.Placed(game, "_chat3_marker"), "shoot_task_marker");
 
                 // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.
                 game.FriendSends("/player_profile/friend-7", new System.Net.Http.StringContent("{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}"));
@@ -330,14 +339,7 @@ namespace Game.Tests
                 game.Run(10);
                 CharacterFactory host = ChatSetup.Placed(game, "_chat3_marker");
                 Assert.Equal("friend-7", host.NPCUniqueId);
-                ChatWindow window = ChatSetup.Bubble(host);
-                ChatSetup.TapBubble(window);
-                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
-                game.Run(30);
-                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("party_task_marker"));
-                TasksSetup.CollectDrops(game);
-                game.Press<ProjectNoPostPopup>("HandleButtonPressed");
-                game.Run(30);
+                PlayParty(game, host, "party_task_marker");
                 Assert.Null(parties.GetCurrentParty());
                 Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
                 Assert.Equal(0, game.Exceptions);
