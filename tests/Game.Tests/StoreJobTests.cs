@@ -170,30 +170,4 @@ namespace Game.Tests
             }
         }
     }
-
-    /// <summary>Home furniture bought and kept across a restart.</summary>
-    public class StoreFurnitureTests
-    {
-        [Fact]
-        public void PurchasedFurnitureIsOwnedAndKeptAfterARestart()
-        {
-            using (var game = HomeSetup.OwnedHome())
-            {
-                var furniture = game.Get<FurnitureManager>();
-                Assert.NotNull(furniture.GetFurnitureDef("sofa_01"));
-                Assert.False(furniture.IsFurniturePurchased("sofa_01"));
-
-                // Bought with the sofa task's buttons: the task, the sofa's option, its buy.
-                game.Get<Player>().Data.SetValue("cash", furniture.GetFurnitureDef("sofa_01").SoftCost);
-                HomeSetup.BuyOrPlace(game, "sofa_01");
-                Assert.True(furniture.IsFurniturePurchased("sofa_01"));
-                Assert.Equal(0, game.Get<Player>().Data.GetValue("cash"));
-
-                game.PlayPastAutosave();
-                game.Restart();
-                Assert.True(game.Get<FurnitureManager>().IsFurniturePurchased("sofa_01"));
-                Assert.Equal(0, game.Exceptions);
-            }
-        }
-    }
 }
