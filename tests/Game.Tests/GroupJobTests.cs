@@ -105,13 +105,7 @@ namespace Game.Tests
                 GroupSetup.CreateKrew(game, "Moon Krew");
 
                 // Star Krew found with the tab's search; its row's join button asks first to leave Moon Krew.
-                game.Press(GroupMoreCreate.Tab(game), "OnSearchButton");
-                game.Run(5);
-                GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
-                GroupMoreCreate.Type(search, "NameKeyboardText", "Star");
-                game.Press(search, "OnSubmitButton");
-                GroupJoinUI row = null;
-                Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Star Krew")) != null));
+                GroupJoinUI row = GroupMoreCreate.Search(game, "Star", "Star Krew");
                 string[] alerts = GroupMoreCreate.AlertTitles();
                 game.Press(row, "OnJoinButton");
                 game.Run(5);
@@ -307,13 +301,7 @@ namespace Game.Tests
 
                 // The player finds her krew with the krew tab's search and joins it from its row; at the next start
                 // (the krew chat logs in) her party is seen.
-                game.Press(GroupMoreCreate.Tab(game), "OnSearchButton");
-                game.Run(5);
-                GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
-                GroupMoreCreate.Type(search, "NameKeyboardText", "Mia");
-                game.Press(search, "OnSubmitButton");
-                GroupJoinUI row = null;
-                Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == "Mia Krew")) != null));
+                GroupJoinUI row = GroupMoreCreate.Search(game, "Mia", "Mia Krew");
                 game.Press(row, "OnJoinButton");
                 Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup != null));
                 GroupSetup.Restart(game);

@@ -37,6 +37,19 @@ namespace Game.Tests
             return screen.GetComponentInChildren<GroupTab>();
         }
 
+        /// <summary>Searches krews by name with the group tab's search button and popup; returns the found krew's row.</summary>
+        public static GroupJoinUI Search(GameSession game, string text, string krew)
+        {
+            game.Press(Tab(game), "OnSearchButton");
+            game.Run(5);
+            GroupPopup search = UnityEngine.Object.FindObjectsOfType<GroupPopup>().Last();
+            Type(search, "NameKeyboardText", text);
+            game.Press(search, "OnSubmitButton");
+            GroupJoinUI row = null;
+            Assert.True(GroupRun.Until(game, () => (row = UnityEngine.Object.FindObjectsOfType<GroupJoinUI>().FirstOrDefault(j => j.gameObject.activeInHierarchy && j.Base.SocialName == krew)) != null));
+            return row;
+        }
+
         /// <summary>Taps a keyboard text field of the popup and types the text (what the keyboard's polling sets), then done.</summary>
         public static void Type(GroupPopup popup, string field, string text)
         {
