@@ -27,7 +27,7 @@ namespace Game.Tests
         /// <summary>Taps a button of the chat, which its script hooks to its handler itself (the bubble's, an option's), as the player does.</summary>
         static void Tap(Component button)
         {
-            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            GameSession.Tap(button.gameObject);
         }
 
         /// <summary>Taps the speech bubble (its button, which ChatWindow.Awake hooks to OnBubbleClick).</summary>

@@ -22,7 +22,7 @@ namespace Game.Tests
                 CustomizeWardrobeTests.PressOk(game);
                 game.Run(5);
                 Assert.True(caption.gameObject.activeSelf);
-                caption.OnPointerClick(null);
+                GameSession.Tap(caption.gameObject);
                 ((TouchScreenKeyboard)PlaySetup.GetField(caption, "keyboard")).text = "Beach day";
                 game.Run(1);
                 CustomizeWardrobeTests.PressOk(game);

@@ -93,7 +93,13 @@ namespace Game.Tests
         {
             ButtonCall call = UnityEngine.Object.FindObjectsOfType<ButtonCall>().LastOrDefault(c => c.Target is T && (target == null || c.Target == target) && c.Handler == handler && Equals(c.Argument, argument));
             if (call == null) throw new InvalidOperationException("No button calls " + typeof(T).Name + "." + handler + "(" + argument + ")");
-            ExecuteEvents.Execute(call.Toggle != null ? call.Toggle.gameObject : call.Button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Tap(call.Toggle != null ? call.Toggle.gameObject : call.Button.gameObject);
+        }
+
+        /// <summary>A player's tap on the object, through the event system (its click handlers; an inactive one takes none).</summary>
+        public static void Tap(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         }
 
         /// <summary>Taps the button wired to that handler of the script given (see Press&lt;T&gt;).</summary>

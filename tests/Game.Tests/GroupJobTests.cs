@@ -189,7 +189,7 @@ namespace Game.Tests
         static void Send(GameSession game, GroupChatScreen screen, string text)
         {
             var field = screen.GetComponentInChildren<SelectableKeyboardText>();
-            field.OnPointerClick(null);
+            GameSession.Tap(field.gameObject);
             var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
             keyboard.text = text;
             keyboard.status = TouchScreenKeyboard.Status.Done;   // done pressed: the keyboard closes
@@ -312,7 +312,7 @@ namespace Game.Tests
                 Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
                 game.Press<ChatHUD>("OnChatButton");
                 game.Run(10);
-                UnityEngine.Object.FindObjectsOfType<ChatAvatar>().Single(a => a.Id == "friend-7").OnPointerClick(null);
+                GameSession.Tap(UnityEngine.Object.FindObjectsOfType<ChatAvatar>().Single(a => a.Id == "friend-7").gameObject);
                 game.Run(5);
                 GroupKredUI kred = UnityEngine.Object.FindObjectOfType<GroupKredUI>();
                 Assert.True(((Component)PlaySetup.GetField(kred, "rsvpButton")).gameObject.activeSelf);

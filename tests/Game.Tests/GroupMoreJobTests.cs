@@ -54,7 +54,7 @@ namespace Game.Tests
         public static void Type(GroupPopup popup, string field, string text)
         {
             var keyboardText = popup.GetComponentsInChildren<SelectableKeyboardText>(true).First(k => k.gameObject.name == field);
-            keyboardText.OnPointerClick(new PointerEventData(null));
+            GameSession.Tap(keyboardText.gameObject);
             Assert.True(keyboardText.IsKeyboardActive());
             keyboardText.Text = text;
         }

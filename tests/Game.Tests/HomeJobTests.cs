@@ -31,7 +31,7 @@ namespace Game.Tests
         public static void BuyOrPlace(GameSession game, string furnitureId, GameObject placed = null)
         {
             if (placed != null)
-                ExecuteEvents.Execute(placed, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                GameSession.Tap(placed);
             else
                 game.Press(UnityEngine.Object.FindObjectsOfType<FurnitureClickable>().Single(c => !(c is FurnitureItem) && c.FurnitureDefs.Any(d => d.Id == furnitureId)), "OnClick");
             game.Run(30);
@@ -102,7 +102,7 @@ namespace Game.Tests
         static void Tap(HuntPeck hunt)
         {
             var item = (Component)PlaySetup.GetField(hunt, "huntFlashScene");
-            item.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+            GameSession.Tap(item.gameObject);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace Game.Tests
         /// <summary>Taps a button or toggle (on the bottom HUD, a screen, a popup) as the player does and lets the game run.</summary>
         public static void Tap(GameSession game, Component button)
         {
-            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            GameSession.Tap(button.gameObject);
             game.Run(10);
         }
 
