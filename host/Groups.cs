@@ -1,6 +1,6 @@
 // The groups area's prefabs and scene parts: the krew Chat screen (its message and avatar lists, keyboard text), the group
-// tab's row parts on the Contacts screen's row, the krew popup, and the start-party button that a home able to host a
-// party holds; the buttons of these and of the club, event reward and event progress prefabs.
+// tab's row parts on the Contacts screen's row, the krew popup, and the start-party button's marker and canvas in each
+// location; the buttons of these and of the club, event reward and event progress prefabs.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -117,16 +117,12 @@ public static partial class Program
             if (part.GetComponent<RectTransform>() == null) part.gameObject.AddComponent<RectTransform>();
         row.transform.Find("groupTitleObject").gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
 
-        // A home that can host a party holds the start-party button.
+        // The start-party button's marker in each location (its placer puts the button's canvas there when the player
+        // can host a party in that home).
+        FrameDriver.Prefabs["Prefabs/UI/start_party_button_canvas-dev"] = ButtonCanvasPrefab("start_party_button_canvas-dev", typeof(StartPartyButton));
         SceneParts.Add((location, data, sceneName) =>
         {
-            HomeManager homes = data != null && GameManager.Instance != null ? GameManager.Instance.GetGtComponent<HomeManager>() : null;
-            HomeManager.PlayerHomeData home = homes != null ? homes.GetPlayerHomeData(data.UniqueId) : null;
-            if (home != null && home.CanHostParty)
-            {
-                GameObject button = NewChild(location, "StartPartyButton");
-                ButtonCalls(button, button.AddComponent<StartPartyButton>(), "OnButtonPress");
-            }
+            if (data != null && !data.isUIScreen) NewChild(location, "start_party_marker").AddComponent<StartPartyButtonPlacer>();
         });
 
         // The krew (group) popup with its name and slogan keyboard texts (opened by a tap) and its big decline button,

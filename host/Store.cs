@@ -37,8 +37,8 @@ public static partial class Program
     static partial void RegisterStore()
     {
         ButtonTable.AddRange(StoreButtons);
-        // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per filter type (each turned
-        // on sets its filter).
+        // The IAP screen: its row prefab, its list's open and close tweens, one filter toggle per tab the screen fills (gems,
+        // cash, energy and droplets, in the filter type's order; each turned on sets its filter).
         SceneReferences[(typeof(IAPScreen), "iapItemPrefab")] = owner => PopupPrefab(typeof(IAPItem));
         Component iap = CanvasScreenPrefab("IAP", typeof(IAPScreen));
         GameObject curves = (GameObject)PartField(iap, "listAnimationCurves");
@@ -48,7 +48,7 @@ public static partial class Program
             tween.Identifier = id;
             tween.enabled = false;
         }
-        var toggles = new pellaNo.UI.gtToggle[System.Enum.GetValues(typeof(IAPScreen.FilterType)).Length];
+        var toggles = new pellaNo.UI.gtToggle[(int)IAPScreen.FilterType.Droplets + 1];
         for (int i = 0; i < toggles.Length; i++)
         {
             toggles[i] = NewChild(iap, "FilterToggle" + i).AddComponent<pellaNo.UI.gtToggle>();

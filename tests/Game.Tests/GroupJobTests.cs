@@ -63,6 +63,16 @@ namespace Game.Tests
             Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup == null));
         }
 
+        /// <summary>Leaves the Contacts screen with the bottom HUD's OK, and home for downtown and back by the travel buttons.</summary>
+        public static void Home(GameSession game)
+        {
+            CustomizeWardrobeTests.PressOk(game);
+            game.Run(30);
+            TasksSetup.TravelBy(game, "exit_marker");
+            TasksSetup.TravelBy(game, "home_marker");
+            Assert.Equal("home", game.Scene);
+        }
+
         /// <summary>Plays past the autosave and starts the game again: the chat logs in and the event is picked at the player's level.</summary>
         public static void Restart(GameSession game)
         {
@@ -238,6 +248,10 @@ namespace Game.Tests
             {
                 var homes = game.Get<HomeManager>();
                 var home = homes.GetPlayerHomeData("home");
+                // No button at home before the player has a krew; once she has one, home entered again holds it.
+                Assert.Null(UnityEngine.Object.FindObjectOfType<StartPartyButton>());
+                GroupSetup.CreateKrew(game, "Party Krew");
+                GroupSetup.Home(game);
                 game.Press<StartPartyButton>("OnButtonPress");
                 var parties = game.Get<PartyManager>();
                 Assert.True(GroupRun.Until(game, () => parties.PlayerIsHostingParty()));
@@ -252,8 +266,9 @@ namespace Game.Tests
                 ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat3_marker"));
                 ChatSetup.TapBubble(window);
                 ChatSetup.Pick(game, ChatSetup.Options(window).Single());
-                game.Run(30);   // the chat's load of home brings in the project's task
+                game.Run(30);   // the chat's load of home brings in the project's task, and no party button while she hosts
                 Assert.True(Assert.Single(game.Get<ProjectManager>().ProjectInstances).ProjectDefinition.IsParty);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<StartPartyButton>());
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("shoot_task_marker"));
                 TasksSetup.CollectDrops(game);
                 Assert.True(parties.PlayerIsHostingParty());
@@ -289,21 +304,22 @@ namespace Game.Tests
         {
             using (var game = GroupSetup.InLocation())
             {
-                // First a party of the player's own at home, played to its collect (home keeps its project's name).
+                // The second player, Mia: her profile and her krew, as her device sends them. The player finds her krew
+                // with the krew tab's search and joins it from its row.
+                game.FriendSends("/player_profile/friend-7", new System.Net.Http.StringContent("{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}"));
+                game.FriendSends("/group_create/friend-7", new System.Net.Http.StringContent("{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}"));
+                GroupJoinUI row = GroupMoreCreate.Search(game, "Mia", "Mia Krew");
+                game.Press(row, "OnJoinButton");
+                Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup != null));
+
+                // A party of the player's own at home, played to its collect (home keeps its project's name).
+                GroupSetup.Home(game);
                 game.Press<StartPartyButton>("OnButtonPress");
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 PlayParty(game, ChatSetup.Placed(game, "_chat3_marker"), "shoot_task_marker");
 
-                // The second player, Mia: her profile, her krew and a party at her home, as her device sends them.
-                game.FriendSends("/player_profile/friend-7", new System.Net.Http.StringContent("{\"Name\": \"Mia\", \"Sex\": \"girl\", \"Customizations\": {}, \"CustomizationColours\": {}}"));
-                game.FriendSends("/group_create/friend-7", new System.Net.Http.StringContent("{\"name\": \"Mia Krew\", \"slogan\": \"party on\", \"private\": false}"));
+                // Mia's party at her home; at the next start (the krew chat logs in) it is seen.
                 game.FriendSends("/start_party/friend-7", new System.Net.Http.StringContent("{\"house\": \"home\", \"duration\": 3600, \"furniture_list\": [], \"max_progress\": 100, \"max_guests\": 4, \"guest_points\": 10, \"host_points\": 50}"));
-
-                // The player finds her krew with the krew tab's search and joins it from its row; at the next start
-                // (the krew chat logs in) her party is seen.
-                GroupJoinUI row = GroupMoreCreate.Search(game, "Mia", "Mia Krew");
-                game.Press(row, "OnJoinButton");
-                Assert.True(GroupRun.Until(game, () => game.Get<GroupManager>().JoinedGroup != null));
                 GroupSetup.Restart(game);
                 var parties = game.Get<PartyManager>();
                 Assert.True(GroupRun.Until(game, () => parties.CanShowRSVPButton("friend-7")));

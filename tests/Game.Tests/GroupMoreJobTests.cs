@@ -259,7 +259,8 @@ namespace Game.Tests
                 GroupSetup.CreateKrew(game, "Clash Krew");
                 Assert.True(GroupRun.Until(game, () => queued != null));   // the promo queues the new krew
 
-                // A party hosted during the event earns the krew its points.
+                // A party hosted during the event (its button at home, entered again) earns the krew its points.
+                GroupSetup.Home(game);
                 game.Press<StartPartyButton>("OnButtonPress");
                 Assert.True(GroupRun.Until(game, () => game.Get<PartyManager>().PlayerIsHostingParty()));
                 System.Threading.Thread.Sleep(1100);   // the server's matchmaking wait
