@@ -74,6 +74,13 @@ namespace Game.Tests
             TasksSetup.TravelBy(game, "exit_marker");
             TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
             TasksSetup.CollectDrops(game);
+            // The complete popup's title and text, those of five stars (the date's target reached).
+            var popup = UnityEngine.Object.FindObjectOfType<ProjectCompletePopup>();
+            string title = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "headerText")).text, text = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "bodyText")).text;
+            Assert.NotEmpty(title);
+            Assert.NotEmpty(text);
+            Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_header:five_star"), title);
+            Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_body:five_star"), text);
             game.Press<ProjectCompletePopup>("HandlePostToFeedButtonPressed");
             game.Run(120);
         }
@@ -239,6 +246,24 @@ namespace Game.Tests
                 game.Restart();
                 Assert.Contains(game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me), p => p.PostText == post.PostData.PostText);
                 Assert.True(game.Get<FameManager>().PlayerFame >= paid);
+
+                // A check window of the post's life later (an eighth of it: the server's update check moves the game's
+                // clock on), the post's notice in the tray tells of its likes, its project's name and genre filled in. A
+                // window whose likes an NPC's like notice told already has none, so the clock moves on a window at a time.
+                var saved = (LocalPostData)game.Get<SocialNetwork>().GetCurrentFeedPosts(SocialNetwork.FeedFilter.Me).Single(p => p.PostText == post.PostData.PostText);
+                var date = game.Get<ProjectManager>().GetProjectDefinition(saved.PostFameInfo.projectId);
+                string notice = GroupMoreCreate.ListItem(game, "social_post_notif_texts:project");
+                Assert.NotEmpty(notice);
+                notice = notice.Replace("%project_name%", date.ProjectName).Replace("%project_genre%", date.Genre);
+                var tray = (GameObject)PlaySetup.GetField(game.Get<NotificationTray>(), "itemContainer");
+                Func<bool> told = () => tray.GetComponentsInChildren<SocialPostNotification>(true).Any(n => ((pellaNo.UI.gtUIText)PlaySetup.GetField(n, "postContent")).text == notice);
+                for (int i = 0; i < 8 && !told(); i++)
+                {
+                    pellaNo.gtTime.SetServerTime(pellaNo.gtTime.SecondsSince1970() + saved.PostFameInfo.Lifespan / 8);
+                    PeopleSetup.RunUntil(told, 3);
+                }
+                Assert.True(told());
+                pellaNo.gtTime.SetServerTime((uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
                 Assert.Equal(0, game.Exceptions);
             }
         }

@@ -75,9 +75,15 @@ namespace Game.Tests
                 Assert.Empty(projects.ProjectInstances);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.Completed, vars.GetValue(Plain));
 
-                // The complete popup; its button pays the role's rewards once the scene has come in again.
+                // The complete popup, its title and text those of five stars (the role's target reached); its button pays
+                // the role's rewards once the scene has come in again.
                 var popup = UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>();
                 Assert.NotNull(popup);
+                string title = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "title")).text, text = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "message")).text;
+                Assert.NotEmpty(title);
+                Assert.NotEmpty(text);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_nopost_header:five_star"), title);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_nopost_body:five_star"), text);
                 int cash = data.GetValue("cash");
                 game.Press(popup, "HandleButtonPressed");
                 game.Run(60);
