@@ -16,6 +16,9 @@ namespace Game.Tests
         /// <summary>The name the player types when the agent's chat asks for it.</summary>
         public const string Name = "Ana";
 
+        /// <summary>The name popup's title, the second parameter of the agent's chat's launch_keyboard event.</summary>
+        const string NameTitle = "What's Your Name?";
+
         /// <summary>
         /// Taps the home agent's bubble and its options in turn (by default "Any work for me?"), as the player does, and
         /// types the player's name in the name popup that follows.
@@ -28,7 +31,9 @@ namespace Game.Tests
                 ChatSetup.Pick(game, ChatSetup.Options(window)[answer]);
             // The popup's text field has opened the device keyboard: the name typed, then its done key.
             game.Run(5);
-            var field = UnityEngine.Object.FindObjectOfType<KeyboardPopup>().GetComponentInChildren<SelectableKeyboardText>();
+            var popup = UnityEngine.Object.FindObjectOfType<KeyboardPopup>();
+            Assert.Equal(NameTitle, ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "headerText")).text);
+            var field = popup.GetComponentInChildren<SelectableKeyboardText>();
             var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
             keyboard.text = Name;
             game.Run(1);
