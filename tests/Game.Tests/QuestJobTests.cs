@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using pellaNo.Manager;
 using pellaNo.Objects;
@@ -161,6 +162,13 @@ namespace Game.Tests
                 Assert.Equal(Next, row.QuestName.text);
                 Assert.Equal(quest.questGoals[0].goalName, Assert.Single(row.GetComponentsInChildren<GoalItemUI>()).GoalName.text);
                 Assert.Equal("+25", Assert.Single(row.GetComponentsInChildren<RewardUIItem>()).RewardText);
+                // Its mastery tab, shown since the tutorial's end allowed achievements, lists the masteries in place of
+                // the quests.
+                game.Press<QuestScreenUI>("OnAchievementsButton");
+                game.Run(2);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<QuestItemUI>());
+                Assert.Equal(game.Get<MasteryManager>().Masteries.Values.Select(m => m.name).OrderBy(n => n),
+                    UnityEngine.Object.FindObjectsOfType<AchievementItemUI>().Select(r => r.AchievementName.text).OrderBy(n => n));
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(30);
 
