@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using pellaNo.Manager;
 using pellaNo.Objects;
@@ -16,6 +17,9 @@ namespace Game.Tests
         /// <summary>The name the player types when the agent's chat asks for it.</summary>
         public const string Name = "Ana";
 
+        /// <summary>The name popup's title, the second parameter of the agent's chat's launch_keyboard event.</summary>
+        const string NameTitle = "What's Your Name?";
+
         /// <summary>
         /// Taps the home agent's bubble and its options in turn (by default "Any work for me?"), as the player does, and
         /// types the player's name in the name popup that follows.
@@ -28,7 +32,9 @@ namespace Game.Tests
                 ChatSetup.Pick(game, ChatSetup.Options(window)[answer]);
             // The popup's text field has opened the device keyboard: the name typed, then its done key.
             game.Run(5);
-            var field = UnityEngine.Object.FindObjectOfType<KeyboardPopup>().GetComponentInChildren<SelectableKeyboardText>();
+            var popup = UnityEngine.Object.FindObjectOfType<KeyboardPopup>();
+            Assert.Equal(NameTitle, ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "headerText")).text);
+            var field = popup.GetComponentInChildren<SelectableKeyboardText>();
             var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
             keyboard.text = Name;
             game.Run(1);
@@ -75,9 +81,15 @@ namespace Game.Tests
                 Assert.Empty(projects.ProjectInstances);
                 Assert.Equal((int)gtProjectManager.ProjectVariable.Completed, vars.GetValue(Plain));
 
-                // The complete popup; its button pays the role's rewards once the scene has come in again.
+                // The complete popup, its title and text those of five stars (the role's target reached); its button pays
+                // the role's rewards once the scene has come in again.
                 var popup = UnityEngine.Object.FindObjectOfType<ProjectNoPostPopup>();
                 Assert.NotNull(popup);
+                string title = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "title")).text, text = ((pellaNo.UI.gtUIText)PlaySetup.GetField(popup, "message")).text;
+                Assert.NotEmpty(title);
+                Assert.NotEmpty(text);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_nopost_header:five_star"), title);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "project_complete_nopost_body:five_star"), text);
                 int cash = data.GetValue("cash");
                 game.Press(popup, "HandleButtonPressed");
                 game.Run(60);
@@ -150,6 +162,13 @@ namespace Game.Tests
                 Assert.Equal(Next, row.QuestName.text);
                 Assert.Equal(quest.questGoals[0].goalName, Assert.Single(row.GetComponentsInChildren<GoalItemUI>()).GoalName.text);
                 Assert.Equal("+25", Assert.Single(row.GetComponentsInChildren<RewardUIItem>()).RewardText);
+                // Its mastery tab, shown since the tutorial's end allowed achievements, lists the masteries in place of
+                // the quests.
+                game.Press<QuestScreenUI>("OnAchievementsButton");
+                game.Run(2);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<QuestItemUI>());
+                Assert.Equal(game.Get<MasteryManager>().Masteries.Values.Select(m => m.name).OrderBy(n => n),
+                    UnityEngine.Object.FindObjectsOfType<AchievementItemUI>().Select(r => r.AchievementName.text).OrderBy(n => n));
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(30);
 
