@@ -5,6 +5,7 @@ using pellaNo;
 using pellaNo.GameSystems;
 using pellaNo.Objects;
 using pellaNo.Social;
+using pellaNo.UI;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -332,6 +333,10 @@ namespace Game.Tests
                 game.Run(5);
                 GroupKredUI kred = UnityEngine.Object.FindObjectOfType<GroupKredUI>();
                 Assert.True(((Component)PlaySetup.GetField(kred, "rsvpButton")).gameObject.activeSelf);
+                // Its text: kred to send her, her name filled in.
+                string kredText = ((gtUIText)PlaySetup.GetField(kred, "normalText")).text;
+                Assert.Contains("Mia", kredText);
+                Assert.Equal(GroupMoreCreate.ListItem(game, "group_kred_text:kred_send").Replace("%name%", "Mia"), kredText);
                 game.Press(kred, "OnRSVPButton");
                 game.Run(5);
                 game.Press<Alert>("HandlePositiveButtonPressed");
