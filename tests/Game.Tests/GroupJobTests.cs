@@ -356,13 +356,15 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                // At the krew event's level its screen opens; the back key moves on to the community promo, whose OK
-                // button opens the IAP screen's droplets tab. The pack is paid by the test's own call.
+                // At the krew event's level (its screen, open by itself, closed) the gift box button opens the event's
+                // screen; the back key moves on to the community promo, whose OK opens the IAP screen's droplets tab.
+                // The pack is paid by the test's own call.
                 PlaySetup.LevelUpTo(game, 5);
                 var events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal
                 Assert.Equal(0, events.CommunityProgress);
-                for (int i = 0; i < 3 && UnityEngine.Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoType != PromoTypes.Community; i++)
+                var screen = ScreenSetup.Press<PromoScreen>(game, "Gacha");
+                for (int i = 0; i < 3 && screen.CurrentPromo.PromoType != PromoTypes.Community; i++)
                 {
                     BackKeyManager.Instance.OnBackKey();
                     game.Run(5);

@@ -43,6 +43,14 @@ namespace Game.Tests
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
+        /// <summary>The label of the bottom HUD's OK, which the Promos screen sets for its promo.</summary>
+        public static string OkText(GameSession game)
+        {
+            var ok = (BottomHudOkButton)PlaySetup.GetField(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>(), "okButton");
+            Assert.True(ok.gameObject.activeInHierarchy);
+            return ((pellaNo.UI.gtUIText)PlaySetup.GetField(ok, "mainText")).text;
+        }
+
         public static int SaleMinLevel(GameSession game, string type)
         {
             var sales = (IList)typeof(SaleManager).GetField("activeSales", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<SaleManager>());
@@ -54,24 +62,38 @@ namespace Game.Tests
     public class ShopPromoTests
     {
         [Fact]
-        public void SpendingGemsInTheRunningEventEarnsItsRewardAtItsCostAndTheProgressIsKept()
+        public void SpendingGemsInTheEventThatStartsAfterTheTutorialEarnsItsRewardAtItsCostAndTheProgressIsKept()
         {
             using (ShopSetup.ServerClock())
             using (var game = new GameSession())
             {
+                // Before the tutorial's end (the bottom HUD, whose OK is the screen's, is hidden) no event runs: its
+                // screen doesn't open by itself, on arrival or after a restart.
                 game.CreatePlayer();
-                // The event's screen opened on arrival (the bottom HUD is hidden in the tutorial): the back key closes
-                // it, and it stays closed (its open delay).
+                Assert.Null(game.Get<PromoManager>().GetActiveEventPromo());
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
+                game.Restart();
+                game.Run(60);
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
+
+                // Past the tutorial, at the event's level, its screen opens by itself; its OK closes it, and it stays
+                // closed (its open delay).
+                PlaySetup.PlayFirstQuest(game);
+                var data = game.Get<Player>().Data;
+                data.AdjustValue("xp", data.CurrentLevelData.XpCutoff - data.XP);
+                game.Run(5);
+                game.Press<LevelupPopup>("HandleButtonPressed");
+                game.Run(10);
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
-                Assert.Equal(promo.PromoID, Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoID);
-                BackKeyManager.Instance.OnBackKey();
-                game.Run(5);
+                var screen = Object.FindObjectOfType<PromoScreen>();
+                Assert.Equal(promo.PromoID, screen.CurrentPromo.PromoID);
+                Assert.Equal("OK", ShopSetup.OkText(game));
+                CustomizeWardrobeTests.PressOk(game);
                 Assert.Null(game.Get<UIManager>().CurrentUIScreen);
                 Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
                 PromoReward reward = promo.Rewards[0];
-                var data = game.Get<Player>().Data;
                 data.IncrementValue("gems", reward.Cost + 10);
                 Assert.Equal(0, promo.CurrentEventProgress); // gaining gems is no progress
                 int cash = data.GetValue("cash");
@@ -101,8 +123,9 @@ namespace Game.Tests
         public void ARewardCostingMoreThanTheProgressIsRefused()
         {
             using (ShopSetup.ServerClock())
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
+                PlaySetup.LevelUpTo(game, 2);   // the event's level
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
                 PromoReward reward = promo.Rewards[0];

@@ -107,6 +107,7 @@ namespace Game.Tests
         {
             using (var game = PlaySetup.PastTutorial())
             {
+                PlaySetup.LevelUpTo(game, 2);   // the event's level
                 var data = game.Get<Player>().Data;
                 data.SetValue("gems", 20);
                 data.Energy = 3;   // spent down: the top HUD's refill box shows
