@@ -5,6 +5,7 @@ using System.Reflection;
 using pellaNo.Web;
 using UnityEngine;
 using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
@@ -172,6 +173,78 @@ namespace Game.Tests
                 SpecialOffer again = game.Get<PromoManager>().Offers["shop_offer"];
                 Assert.True(again.IsActive);
                 Assert.Equal(end, again.Data.EndTime);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Starter Offer bought on the Promos screen by its OK, through billing (its product in IAPManager/iapTextFile,
+    /// named by PromoManager/offersCsv): unpaid first, then paid by the test's own call, validated, granted by the
+    /// reward popup's collect and consumed, once.
+    /// </summary>
+    public class ShopOfferPurchaseTests
+    {
+        [Fact]
+        public void TheStarterOfferIsBoughtByItsOKUnpaidFirstThenPaidAndItsRewardIsGrantedOnce()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.PastTutorial())
+            {
+                var promos = game.Get<PromoManager>();
+                SpecialOffer offer = promos.Offers["shop_offer"];
+                PlaySetup.LevelUpTo(game, offer.Data.LevelReq);
+                Assert.True(offer.IsActive);
+                var data = game.Get<Player>().Data;
+                var vars = game.Get<VariableTable>();
+                PromoReward reward = Assert.Single(offer.Data.Rewards);
+                int cash = data.GetValue(reward.StringValue1);
+
+                // The gift box button opens the running promos' screen; No Thanks moves on to the offer, whose OK
+                // shows its product's store price (the billing stand-in lists none), not the "$" of a product not found.
+                var screen = ScreenSetup.Press<PromoScreen>(game, "Gacha");
+                for (int i = 0; i < 5 && screen.CurrentPromo.PromoID != offer.UniqueId; i++)
+                {
+                    game.Press(screen, "CloseCurrentPromo");
+                    game.Run(5);
+                }
+                Assert.Equal(offer.UniqueId, screen.CurrentPromo.PromoID);
+                IAPProduct product = game.Get<IAPManager>().GetIAPProduct(offer.StoreIapId);
+                Assert.NotNull(product);
+                Assert.Equal(game.Get<IAPManager>().GetFormattedPrice(product), ShopSetup.OkText(game));
+
+                // Unpaid: billing answers cancelled, the failure popup shows and nothing is granted.
+                CustomizeWardrobeTests.PressOk(game);
+                lock (Debug.History) Assert.DoesNotContain(Debug.History, l => l.Contains("was not found!"));
+                Assert.Equal(cash, data.GetValue(reward.StringValue1));
+                Assert.Equal(0, vars.GetValue("has_purchased_iap"));
+                Assert.False(offer.IsExpired);
+                game.Press<SimplePopup>("HandleButtonPressed");
+                game.Run(5);
+
+                // Paid: receipt validation finds the billing's receipt, the reward popup's collect grants the offer's
+                // reward and consumes the receipt, and the offer ends.
+                AInAppPurchase.PayNextPurchase();
+                CustomizeWardrobeTests.PressOk(game);
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<GiftContentsPopup>() != null));
+                Assert.True(offer.IsExpired);
+                game.Run(10);
+                game.Press<GiftContentsPopup>("HandleButtonPressed");
+                game.Run(10);
+                Assert.Equal(cash + reward.Amount, data.GetValue(reward.StringValue1));
+                Assert.Equal(1, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
+                Assert.Null(AInAppPurchase.GetReceiptBySku(product.ProductId));
+                Assert.False(promos.IsPromoActive(offer.UniqueId));
+                Assert.Equal(0, vars.GetValue("is_cheater"));
+                Assert.Equal(0, game.Exceptions);
+
+                // Once: after a restart it is neither granted again nor offered.
+                game.PlayPastAutosave();
+                game.Restart();
+                game.Run(60);
+                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
+                Assert.Equal(cash + reward.Amount, game.Get<Player>().Data.GetValue(reward.StringValue1));
+                Assert.True(game.Get<PromoManager>().Offers[offer.UniqueId].IsExpired);
+                Assert.False(game.Get<PromoManager>().IsPromoActive(offer.UniqueId));
             }
         }
     }
