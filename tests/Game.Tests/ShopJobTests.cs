@@ -77,8 +77,9 @@ namespace Game.Tests
                 game.Run(60);
                 Assert.Null(Object.FindObjectOfType<PromoScreen>());
 
-                // Past the tutorial, at the event's level, its screen opens by itself; its OK closes it, and it stays
-                // closed (its open delay).
+                // Past the tutorial, at the event's level, its screen opens by itself; its OK moves on to the featured
+                // promo, whose link button shows the data's text and opens its page, and its No Thanks closes the
+                // screen, which stays closed (its open delay).
                 PlaySetup.PlayFirstQuest(game);
                 var data = game.Get<Player>().Data;
                 data.AdjustValue("xp", data.CurrentLevelData.XpCutoff - data.XP);
@@ -91,6 +92,16 @@ namespace Game.Tests
                 Assert.Equal(promo.PromoID, screen.CurrentPromo.PromoID);
                 Assert.Equal("OK", ShopSetup.OkText(game));
                 CustomizeWardrobeTests.PressOk(game);
+                Promo featured = screen.CurrentPromo;
+                Assert.Equal(PromoTypes.Featured, featured.PromoType);
+                Assert.True(((GameObject)PlaySetup.GetField(screen, "urlButton")).activeInHierarchy);
+                Assert.False(string.IsNullOrEmpty(featured.ExternalLinkDisplay));
+                Assert.Equal(featured.ExternalLinkDisplay, ((pellaNo.UI.gtUIText)PlaySetup.GetField(screen, "urlButtonText")).text);
+                Assert.StartsWith("https://", featured.ExternalLink);
+                game.Press(screen, "OnUrlButtonClicked");
+                lock (Debug.History) Assert.Equal("Application.OpenURL: " + featured.ExternalLink, Debug.History.Last(l => l.StartsWith("Application.OpenURL")));
+                game.Press(screen, "CloseCurrentPromo");
+                game.Run(5);
                 Assert.Null(game.Get<UIManager>().CurrentUIScreen);
                 Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
