@@ -357,8 +357,8 @@ namespace Game.Tests
             using (var game = PlaySetup.PastTutorial())
             {
                 // At the krew event's level (its screen, open by itself, closed) the gift box button opens the event's
-                // screen; the back key moves on to the community promo, whose OK opens the IAP screen's droplets tab.
-                // The pack is paid by the test's own call.
+                // screen; the back key moves on to the community promo, whose OK, with its data's label, opens the IAP
+                // screen's droplets tab. The pack is paid by the test's own call.
                 PlaySetup.LevelUpTo(game, 5);
                 var events = game.Get<CommunityEventManager>();
                 Assert.True(GroupRun.Until(game, () => events.CommunityGoal == 100));   // the server's first goal
@@ -369,6 +369,8 @@ namespace Game.Tests
                     BackKeyManager.Instance.OnBackKey();
                     game.Run(5);
                 }
+                Assert.False(string.IsNullOrEmpty(screen.CurrentPromo.EventButtonText));
+                Assert.Equal(screen.CurrentPromo.EventButtonText, ShopSetup.OkText(game));
                 CustomizeWardrobeTests.PressOk(game);
                 game.Run(10);
                 IAPItem pack = UnityEngine.Object.FindObjectsOfType<IAPItem>().Single(i => i.Product.Product == IAPProduct.ProductType.Droplets);
