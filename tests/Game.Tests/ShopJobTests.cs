@@ -5,6 +5,7 @@ using System.Reflection;
 using pellaNo.Web;
 using UnityEngine;
 using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
 
 namespace Game.Tests
 {
@@ -43,6 +44,14 @@ namespace Game.Tests
             return Object.FindObjectsOfType<GiftboxUI>().Single(c => c.gameObject.activeInHierarchy);
         }
 
+        /// <summary>The label of the bottom HUD's OK, which the Promos screen sets for its promo.</summary>
+        public static string OkText(GameSession game)
+        {
+            var ok = (BottomHudOkButton)PlaySetup.GetField(game.Get<UIManager>().GetUIObjectComponent<BottomHUD>(), "okButton");
+            Assert.True(ok.gameObject.activeInHierarchy);
+            return ((pellaNo.UI.gtUIText)PlaySetup.GetField(ok, "mainText")).text;
+        }
+
         public static int SaleMinLevel(GameSession game, string type)
         {
             var sales = (IList)typeof(SaleManager).GetField("activeSales", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<SaleManager>());
@@ -54,24 +63,49 @@ namespace Game.Tests
     public class ShopPromoTests
     {
         [Fact]
-        public void SpendingGemsInTheRunningEventEarnsItsRewardAtItsCostAndTheProgressIsKept()
+        public void SpendingGemsInTheEventThatStartsAfterTheTutorialEarnsItsRewardAtItsCostAndTheProgressIsKept()
         {
             using (ShopSetup.ServerClock())
             using (var game = new GameSession())
             {
+                // Before the tutorial's end (the bottom HUD, whose OK is the screen's, is hidden) no event runs: its
+                // screen doesn't open by itself, on arrival or after a restart.
                 game.CreatePlayer();
-                // The event's screen opened on arrival (the bottom HUD is hidden in the tutorial): the back key closes
-                // it, and it stays closed (its open delay).
+                Assert.Null(game.Get<PromoManager>().GetActiveEventPromo());
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
+                game.Restart();
+                game.Run(60);
+                Assert.Null(Object.FindObjectOfType<PromoScreen>());
+
+                // Past the tutorial, at the event's level, its screen opens by itself; its OK moves on to the featured
+                // promo, whose link button shows the data's text and opens its page, and its No Thanks closes the
+                // screen, which stays closed (its open delay).
+                PlaySetup.PlayFirstQuest(game);
+                var data = game.Get<Player>().Data;
+                data.AdjustValue("xp", data.CurrentLevelData.XpCutoff - data.XP);
+                game.Run(5);
+                game.Press<LevelupPopup>("HandleButtonPressed");
+                game.Run(10);
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
-                Assert.Equal(promo.PromoID, Object.FindObjectOfType<PromoScreen>().CurrentPromo.PromoID);
-                BackKeyManager.Instance.OnBackKey();
+                var screen = Object.FindObjectOfType<PromoScreen>();
+                Assert.Equal(promo.PromoID, screen.CurrentPromo.PromoID);
+                Assert.Equal("OK", ShopSetup.OkText(game));
+                CustomizeWardrobeTests.PressOk(game);
+                Promo featured = screen.CurrentPromo;
+                Assert.Equal(PromoTypes.Featured, featured.PromoType);
+                Assert.True(((GameObject)PlaySetup.GetField(screen, "urlButton")).activeInHierarchy);
+                Assert.False(string.IsNullOrEmpty(featured.ExternalLinkDisplay));
+                Assert.Equal(featured.ExternalLinkDisplay, ((pellaNo.UI.gtUIText)PlaySetup.GetField(screen, "urlButtonText")).text);
+                Assert.StartsWith("https://", featured.ExternalLink);
+                game.Press(screen, "OnUrlButtonClicked");
+                lock (Debug.History) Assert.Equal("Application.OpenURL: " + featured.ExternalLink, Debug.History.Last(l => l.StartsWith("Application.OpenURL")));
+                game.Press(screen, "CloseCurrentPromo");
                 game.Run(5);
                 Assert.Null(game.Get<UIManager>().CurrentUIScreen);
                 Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
                 PromoReward reward = promo.Rewards[0];
-                var data = game.Get<Player>().Data;
                 data.IncrementValue("gems", reward.Cost + 10);
                 Assert.Equal(0, promo.CurrentEventProgress); // gaining gems is no progress
                 int cash = data.GetValue("cash");
@@ -101,8 +135,9 @@ namespace Game.Tests
         public void ARewardCostingMoreThanTheProgressIsRefused()
         {
             using (ShopSetup.ServerClock())
-            using (var game = PlaySetup.InLocation())
+            using (var game = PlaySetup.PastTutorial())
             {
+                PlaySetup.LevelUpTo(game, 2);   // the event's level
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
                 PromoReward reward = promo.Rewards[0];
@@ -149,6 +184,78 @@ namespace Game.Tests
                 SpecialOffer again = game.Get<PromoManager>().Offers["shop_offer"];
                 Assert.True(again.IsActive);
                 Assert.Equal(end, again.Data.EndTime);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Starter Offer bought on the Promos screen by its OK, through billing (its product in IAPManager/iapTextFile,
+    /// named by PromoManager/offersCsv): unpaid first, then paid by the test's own call, validated, granted by the
+    /// reward popup's collect and consumed, once.
+    /// </summary>
+    public class ShopOfferPurchaseTests
+    {
+        [Fact]
+        public void TheStarterOfferIsBoughtByItsOKUnpaidFirstThenPaidAndItsRewardIsGrantedOnce()
+        {
+            using (ShopSetup.ServerClock())
+            using (var game = PlaySetup.PastTutorial())
+            {
+                var promos = game.Get<PromoManager>();
+                SpecialOffer offer = promos.Offers["shop_offer"];
+                PlaySetup.LevelUpTo(game, offer.Data.LevelReq);
+                Assert.True(offer.IsActive);
+                var data = game.Get<Player>().Data;
+                var vars = game.Get<VariableTable>();
+                PromoReward reward = Assert.Single(offer.Data.Rewards);
+                int cash = data.GetValue(reward.StringValue1);
+
+                // The gift box button opens the running promos' screen; No Thanks moves on to the offer, whose OK
+                // shows its product's store price (the billing stand-in lists none), not the "$" of a product not found.
+                var screen = ScreenSetup.Press<PromoScreen>(game, "Gacha");
+                for (int i = 0; i < 5 && screen.CurrentPromo.PromoID != offer.UniqueId; i++)
+                {
+                    game.Press(screen, "CloseCurrentPromo");
+                    game.Run(5);
+                }
+                Assert.Equal(offer.UniqueId, screen.CurrentPromo.PromoID);
+                IAPProduct product = game.Get<IAPManager>().GetIAPProduct(offer.StoreIapId);
+                Assert.NotNull(product);
+                Assert.Equal(game.Get<IAPManager>().GetFormattedPrice(product), ShopSetup.OkText(game));
+
+                // Unpaid: billing answers cancelled, the failure popup shows and nothing is granted.
+                CustomizeWardrobeTests.PressOk(game);
+                lock (Debug.History) Assert.DoesNotContain(Debug.History, l => l.Contains("was not found!"));
+                Assert.Equal(cash, data.GetValue(reward.StringValue1));
+                Assert.Equal(0, vars.GetValue("has_purchased_iap"));
+                Assert.False(offer.IsExpired);
+                game.Press<SimplePopup>("HandleButtonPressed");
+                game.Run(5);
+
+                // Paid: receipt validation finds the billing's receipt, the reward popup's collect grants the offer's
+                // reward and consumes the receipt, and the offer ends.
+                AInAppPurchase.PayNextPurchase();
+                CustomizeWardrobeTests.PressOk(game);
+                Assert.True(PeopleSetup.RunUntil(() => Object.FindObjectOfType<GiftContentsPopup>() != null));
+                Assert.True(offer.IsExpired);
+                game.Run(10);
+                game.Press<GiftContentsPopup>("HandleButtonPressed");
+                game.Run(10);
+                Assert.Equal(cash + reward.Amount, data.GetValue(reward.StringValue1));
+                Assert.Equal(1, vars.GetValue(IAPManager.NumIapPurchasedVarKey));
+                Assert.Null(AInAppPurchase.GetReceiptBySku(product.ProductId));
+                Assert.False(promos.IsPromoActive(offer.UniqueId));
+                Assert.Equal(0, vars.GetValue("is_cheater"));
+                Assert.Equal(0, game.Exceptions);
+
+                // Once: after a restart it is neither granted again nor offered.
+                game.PlayPastAutosave();
+                game.Restart();
+                game.Run(60);
+                Assert.Null(Object.FindObjectOfType<GiftContentsPopup>());
+                Assert.Equal(cash + reward.Amount, game.Get<Player>().Data.GetValue(reward.StringValue1));
+                Assert.True(game.Get<PromoManager>().Offers[offer.UniqueId].IsExpired);
+                Assert.False(game.Get<PromoManager>().IsPromoActive(offer.UniqueId));
             }
         }
     }
