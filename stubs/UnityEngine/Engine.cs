@@ -378,6 +378,10 @@ namespace UnityEngine
     public static partial class Time
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
+        // The real time counts from the last whole second of this machine's clock, so that its whole seconds turn with
+        // that clock's (a game clock of a server's whole seconds plus whole real seconds since doesn't step back a
+        // second when it is set again).
+        static readonly double startFraction = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds % 1.0;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
@@ -388,7 +392,7 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get { return time; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+        public static float realtimeSinceStartup { get { return (float)(startFraction + clock.Elapsed.TotalSeconds); } }
 
         internal static void Advance(float dt)
         {
