@@ -81,11 +81,7 @@ namespace Game.Tests
                 // promo, whose link button shows the data's text and opens its page, and its No Thanks closes the
                 // screen, which stays closed (its open delay).
                 PlaySetup.PlayFirstQuest(game);
-                var data = game.Get<Player>().Data;
-                data.AdjustValue("xp", data.CurrentLevelData.XpCutoff - data.XP);
-                game.Run(5);
-                game.Press<LevelupPopup>("HandleButtonPressed");
-                game.Run(10);
+                PlaySetup.LevelUp(game);
                 var promos = game.Get<PromoManager>();
                 Promo promo = promos.GetActiveEventPromo();
                 var screen = Object.FindObjectOfType<PromoScreen>();
@@ -106,6 +102,7 @@ namespace Game.Tests
                 Assert.Null(Object.FindObjectOfType<PromoScreen>());
                 Assert.Equal(PromoEventTypes.GemSpending, promo.PromoEventType);
                 PromoReward reward = promo.Rewards[0];
+                var data = game.Get<Player>().Data;
                 data.IncrementValue("gems", reward.Cost + 10);
                 Assert.Equal(0, promo.CurrentEventProgress); // gaining gems is no progress
                 int cash = data.GetValue("cash");
@@ -151,7 +148,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Special offers (PromoManager/offersCsv, GameContent/Offers): an offer starts when the player reaches its level.</summary>
+    /// <summary>Special offers (PromoManager/offersCsv, GameContent/Offers): an offer starts when the player reaches its level, and is bought.</summary>
     public class ShopSpecialOfferTests
     {
         [Fact]
@@ -186,15 +183,12 @@ namespace Game.Tests
                 Assert.Equal(end, again.Data.EndTime);
             }
         }
-    }
 
-    /// <summary>
-    /// The Starter Offer bought on the Promos screen by its OK, through billing (its product in IAPManager/iapTextFile,
-    /// named by PromoManager/offersCsv): unpaid first, then paid by the test's own call, validated, granted by the
-    /// reward popup's collect and consumed, once.
-    /// </summary>
-    public class ShopOfferPurchaseTests
-    {
+        /// <summary>
+        /// The Starter Offer bought on the Promos screen by its OK, through billing (its product in IAPManager/iapTextFile,
+        /// named by PromoManager/offersCsv): unpaid first, then paid by the test's own call, validated, granted by the
+        /// reward popup's collect and consumed, once.
+        /// </summary>
         [Fact]
         public void TheStarterOfferIsBoughtByItsOKUnpaidFirstThenPaidAndItsRewardIsGrantedOnce()
         {
