@@ -125,11 +125,10 @@ public class ASocial_Wrapper
 		{
 			optionsScreen = gameObject2.GetComponent<OptionsScreen>();
 		}
-		// This tests contactsScreen, so OnResume can run on it a second time, and optionsScreen is
-		// never used.
-		if (contactsScreen != null)
+		// This refreshes the options screen when it is open.
+		if (optionsScreen != null)
 		{
-			contactsScreen.OnResume();
+			optionsScreen.OnResume();
 		}
 		// Instance is dereferenced without a null check, so this needs Init to have run first.
 		if (CustomAndroidUtils.SocialLoginPopup != null && !Instance.IsSignedIn())
@@ -306,12 +305,15 @@ public class ASocial_Wrapper
 			global::Zenmetor.Plugins.ASocial.Facebook.Request(fbInviteParams);
 			return;
 		}
-		// The added handler is never removed, so every later OnFacebookLogin raise sends this
-		// invite again, and repeated calls stack more copies.
-		OnFacebookLogin += delegate
+		// The added handler removes itself when it runs, so this invite is sent once after the
+		// next OnFacebookLogin raise.
+		Action handler = null;
+		handler = delegate
 		{
+			OnFacebookLogin -= handler;
 			global::Zenmetor.Plugins.ASocial.Facebook.Request(fbInviteParams);
 		};
+		OnFacebookLogin += handler;
 		LoginFB();
 	}
 
@@ -485,10 +487,12 @@ public class ASocial_Wrapper
 			friendStepComplete = true;
 			break;
 		}
-		// The flags are never cleared after success, so later step callbacks can raise
-		// OnFacebookLogin again while isLoggingIn stays true.
+		// The flags are cleared after success, so each login raises OnFacebookLogin once.
 		if (infoStepComplete && friendStepComplete && isLoggingIn && IsFacebookLoggedIn())
 		{
+			isLoggingIn = false;
+			infoStepComplete = false;
+			friendStepComplete = false;
 			try
 			{
 				if (this.OnFacebookLogin != null)
