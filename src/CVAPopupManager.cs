@@ -141,9 +141,8 @@ public class CVAPopupManager {
 				CVAPopupSettings s = new CVAPopupSettings();
 				List<string> entry = csvDataIn[dataIter];
 				// Rows whose first cell starts with '#' are comments and skipped, as are rows with
-				// an empty first cell. If the first cell is empty, indexing [0] on it throws
-				// before IsNullOrEmpty is reached.
-				if ((entry.Count > mapCounter && entry[mapCounter][0] == '#') || string.IsNullOrEmpty(entry[mapCounter]))
+				// an empty first cell.
+				if (entry.Count <= mapCounter || string.IsNullOrEmpty(entry[mapCounter]) || entry[mapCounter][0] == '#')
 				{
 					dataIter++;
 				}
@@ -238,7 +237,7 @@ public class CVAPopupManager {
 				CVAPopupContent c = new CVAPopupContent();
 				List<string> entry = csvDataIn[dataIter];
 				// Same comment and empty-row rule as the settings CSV.
-				if ((entry.Count > mapCounter && entry[mapCounter][0] == '#') || string.IsNullOrEmpty(entry[mapCounter]))
+				if (entry.Count <= mapCounter || string.IsNullOrEmpty(entry[mapCounter]) || entry[mapCounter][0] == '#')
 				{
 					dataIter++;
 				}
@@ -345,6 +344,9 @@ public class CVAPopupManager {
 			// product is captured here and may be null when GetCVAProduct found no match, so this
 			// action reads product.Product only when clicked, not while the popup is set up.
 			buttonOneAction = () => {
+				if(product == null) {
+					return;
+				}
 				if(product.Product == IAPProduct.ProductType.Energy) {
 					if(GameManager.Instance == null ||
 					   GameManager.Instance.GetGtComponent<Player>() == null ||
