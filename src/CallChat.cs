@@ -486,6 +486,12 @@ public class CallChat : gtBaseChatWindow
 		{
 			ngui.OnUIScreenClosed -= ReInit;
 		}
+		SceneManager gsm = GameManager.Instance.GetGtComponent<SceneManager>();
+		if (gsm != null)
+		{
+			gsm.OnScenesFinishedChanging -= ReInit;
+			gsm.OnFlashScenesFinishedLoading -= ReInit;
+		}
 
 		closing = true;
 		isAnimating = true;
