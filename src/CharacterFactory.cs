@@ -132,7 +132,7 @@ public class CharacterFactory : gtCharacterFactory
         // Cleared first so the restart decides visibility again from scratch rather than keeping
         // the old forced-visible state.
         AlwaysVisible = false;
-        GameObject.Destroy(chatNodeObj);
+        if (chatNodeObj != null) GameObject.Destroy(chatNodeObj.gameObject);
         chatNodeObj = null;
         // Releases the current NPC before InitializeFactory picks a new one, so the old NPC does
         // not stay marked as in a scene.
@@ -617,7 +617,7 @@ public class CharacterFactory : gtCharacterFactory
             if (isProject)
             {
                 Dictionary<string, string> projNpcData = GameManager.Instance.GetGtComponent<ProjectManager>().GetNpcsForScene(gtLocation.CurrentLocation.Data);
-                if (projNpcData.ContainsKey(npcId))
+                if (projNpcData.ContainsValue(npcId))
                 {
                     NPC tempNpc = GameManager.Instance.GetGtComponent<NPCManager>().GetNPCByUniqueId(npcId);
                     SetNPC(tempNpc);
