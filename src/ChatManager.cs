@@ -150,6 +150,7 @@ public class ChatManager : gtComponent
 
         gluonChat.OnLoggedInEvent += HandleOnLoggedInEvent;
         gluonChat.OnDisconnectedEvent += HandleOnDisconnectedEvent;
+        gluonChat.OnLogInFailedEvent += delegate { loggingIn = false; };
         gluonChat.ShouldFilterProfanity = true;
         
         InitAndLogIn();
@@ -590,10 +591,10 @@ public class ChatManager : gtComponent
 
     private void LoadSaveData(Dictionary<string, object> loadedData)
     {
-        // Without META the data is not used, and saveData stays unset until something else sets
-        // it.
+        // Without META the data is not used, and fresh save data is set up instead.
         if (!loadedData.ContainsKey("META"))
         {
+            SetupSaveData();
             return;
         }
         
@@ -728,6 +729,7 @@ public class ChatManager : gtComponent
     private void HandleOnDisconnectedEvent()
     {
         gtCrittercism.LeaveBreadcrumb("Gluon disconnected!");
+        loggingIn = false;
         // Reconnects right away if the level requirement is met; otherwise it waits for the
         // level-up hook.
         InitAndLogIn();

@@ -37,6 +37,7 @@ namespace pellaNo.Social
 
 		public event Action OnLoggedInEvent = delegate { }; 
 		public event Action OnDisconnectedEvent = delegate { }; 
+		public event Action OnLogInFailedEvent = delegate { }; 
 
 		/* Holds a list of errors that will be displayed in the main thread
 		 * This is needed because when gluon encounters a network failure
@@ -419,6 +420,7 @@ namespace pellaNo.Social
 			else
 			{
 				gtGluonLog("HandleGluonLogInCallback - failed to log in.");
+				OnLogInFailedEvent();
 			}
 		}
 		
