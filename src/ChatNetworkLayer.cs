@@ -125,6 +125,11 @@ public class ChatNetworkLayer
 			gtRequest.Method = gtRequest.RequestMethod.Get;
 			gtRequest.CallOnComplete += delegate(gtResponse responseRedirect)
 			{
+				if (responseRedirect.StatusCode != 200)
+				{
+					gtLogger.LogError("selfie cache", "Selfie download did not work. Error code is --> " + responseRedirect.StatusCode);
+					return;
+				}
 				string text;
 				// The downloaded bytes are written to the cache before the callback, so the next
 				// GetSelfiePost for this selfieId is served from disk.
