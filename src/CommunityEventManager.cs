@@ -70,6 +70,8 @@ public class CommunityEventManager : gtComponent
 
 	private bool dropletsPopupIsActive;
 
+	private int sentDroplets;
+
 	private CommunityEventNetwork networkLayer;
 
 	private gtRemoteConstantsManager remoteManager;
@@ -190,6 +192,7 @@ public class CommunityEventManager : gtComponent
 				// send response also carries progress.
 				if (num3 > 0 && num2 != 0u && num >= this.playerProgressTimeChecked + num2)
 				{
+					this.sentDroplets = num3;
 					this.networkLayer.IncrementCommunityProgress(this.activeEventId, num3, new CommunityEventManager.ServerResponseDelegate(this.PlayerProgressCallback));
 					this.playerProgressTimeChecked = num;
 				}
@@ -290,6 +293,7 @@ public class CommunityEventManager : gtComponent
 		int value = this.player.Data.GetValue("droplets");
 		if (value != 0)
 		{
+			this.sentDroplets = value;
 			this.networkLayer.IncrementCommunityProgress(this.activeEventId, value, new CommunityEventManager.ServerResponseDelegate(this.PlayerProgressCallback));
 			this.playerProgressTimeChecked = num;
 		}
@@ -340,9 +344,10 @@ public class CommunityEventManager : gtComponent
 	{
 		if (this.player != null)
 		{
-			// The server has accepted the contribution, so the local counter is cleared before the
-			// progress is applied.
-			this.player.Data.SetValue("droplets", 0);
+			// The server has accepted the contribution, so the amount sent is removed from the local
+			// counter before the progress is applied.
+			this.player.Data.SetValue("droplets", this.player.Data.GetValue("droplets") - this.sentDroplets);
+			this.sentDroplets = 0;
 		}
 		this.CommunityProgressCallback(progress, goals);
 	}
