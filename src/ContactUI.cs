@@ -261,6 +261,10 @@ public class BaseContactUIItem : HeadshotProvider
 		{
 			removeButton.SetActive(false);
 		}
+		else
+		{
+			removeButton.SetActive(true);
+		}
 	}
 	
 	public void EnableCrown()
