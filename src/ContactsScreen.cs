@@ -666,7 +666,8 @@ public class ContactsScreen : UICanvasScreen, gtScrollRectItemCreator
 
     public void ShowGiftButton()
     {
-        if (screenType != ScreenType.Normal)
+        NPC selectedNpc = string.IsNullOrEmpty(selectedId) ? null : GameManager.Instance.GetGtComponent<NPCManager>().GetNPCByUniqueId(selectedId);
+        if (screenType != ScreenType.Normal || (selectedNpc != null && selectedNpc.RelationshipStatus == -1))
         {
             sendGiftButton.gameObject.SetActive(true);
         }

@@ -52,6 +52,25 @@ namespace Game.Tests
                 Assert.Equal(exceptions, game.Exceptions);
             }
         }
+
+        [Fact]
+        public void ABrokenUpContactIsMadeUpWithThroughTheScreensButton()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                NPC npc = PeopleSetup.MeetPasserBy(game, 1);
+                GameManager.Instance.HandledGameEvent("breakup", new List<object> { npc.UniqueId });
+                game.Get<Player>().Data.IncrementValue("gems", 100);
+
+                // The contact, selected, shows the makeup button; its popup's yes makes up.
+                var screen = ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN);
+                Assert.Equal(npc.UniqueId, screen.SelectedId);
+                ScreenSetup.Tap(game, (Component)PlaySetup.GetField(screen, "sendGiftButton"));
+                game.Press<Alert>("HandlePositiveButtonPressed");
+                game.Run(10);
+                Assert.Equal(1, npc.RelationshipStatus);
+            }
+        }
     }
 
     /// <summary>The Contacts screen's krew tab, reached by its toggle once the krew quest has started.</summary>
