@@ -12,9 +12,10 @@ public class CustPopup : SimplePopup {
 		var player = GameManager.Instance.GetGtComponent<Player>();
 
 		foreach (var storeItem in storeItems) {
+			if (storeItem == null) { continue; }
 			var cust = player.GetAvatarFlashSceneData().GetCustomization(storeItem.Name);
 			// Items with no matching customization are skipped.
-			if (cust == null || storeItem == null) { continue; }
+			if (cust == null) { continue; }
 
 			var newCustItem = Instantiate(custItemPrefab) as CustItem;
 			newCustItem.transform.SetParent(contentsList);
