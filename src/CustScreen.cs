@@ -219,7 +219,7 @@ public class CustScreen : UISceneScreen, gtScrollRectItemCreator
 
                     for (int i = 0; i < CustomizationTypes.Count; i++)
                     {
-                        CustomizationTypes[i].gameObject.SetActive(true);
+                        CustomizationTypes[i].gameObject.SetActive(i >= 2 || !giftingEngine.IsActive);
                         CustomizationTypes[i].Setup(i, CustTypeSelected, itemGender);
                     }
 
@@ -775,7 +775,7 @@ public class CustScreen : UISceneScreen, gtScrollRectItemCreator
     /// <returns></returns>
     public Vector2 GetItemSize(int index)
     {
-        var scrollItem = scrollItems[index];
+        var scrollItem = scrollItems[index * GetItemsPerCell()];
         if(scrollItem.type == CustScrollItemType.Header)
         {
             return FeaturedHeaderPrefab.GetComponent<RectTransform>().rect.size;
@@ -799,7 +799,7 @@ public class CustScreen : UISceneScreen, gtScrollRectItemCreator
     {
         int itemsPerCell = GetItemsPerCell();
         // The scroll rect passes a row index, so it is turned into the index of the first item on
-        // that row; GetItemSize still uses the row index directly.
+        // that row, as GetItemSize also does.
         index = index * itemsPerCell;
         
         var scrollItem = scrollItems[index];
@@ -963,7 +963,7 @@ public class CustScreen : UISceneScreen, gtScrollRectItemCreator
             string testPart = customization.name;
             string testID = testPart.Substring(0, testPart.IndexOf('_'));
 
-            if (!isSelected && selectedType > -1 && CustomizationTypes[selectedType].CategoryId == "makeup" && slot == "mouth")
+            if (!isSelected && selectedType > -1 && selectedType < CustomizationTypes.Count && CustomizationTypes[selectedType].CategoryId == "makeup" && slot == "mouth")
             {
                 // In the makeup category the two characters after the first underscore are also
                 // compared, so mouths with the same prefix but different variants are told apart.
