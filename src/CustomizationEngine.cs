@@ -187,7 +187,7 @@ public class CustomizationEngine : gtComponent
 
                     return cooldownIsActive;
                 }
-                else if (item.Name == topName)
+                else if (item.Name == topName && this.partyCooldowns.ContainsKey(topName))
                 {
                     cooldownIsActive = this.IsItemOnCooldown(item, currentTime, ref topName);
 
@@ -283,7 +283,7 @@ public class CustomizationEngine : gtComponent
 
     private bool IsItemOnCooldown(StoreItem storeItem, uint currentTime, ref string itemName)
     {
-        if (storeItem != null && storeItem.PartyCooldown > 0)
+        if (storeItem != null && storeItem.PartyCooldown > 0 && this.partyCooldowns.ContainsKey(itemName))
         {
             if (currentTime >= this.partyCooldowns[itemName] + storeItem.PartyCooldown)
             {
