@@ -648,6 +648,10 @@ public class FameManager : gtStaticComponent<FameManager>
             {
                 needsToCheckInactive = true;
             }
+            else
+            {
+                CheckInactivity(gtTime.SecondsSince1970());
+            }
         }
     }
 
@@ -713,9 +717,8 @@ public class FameManager : gtStaticComponent<FameManager>
             }
 
             // Lifespan split into 8 check windows; a 4000 second lifespan gives an interval of
-            // 500. A lifespan under 8 seconds makes the interval zero, which the division below
-            // does not allow for.
-            uint interval = fameInfo.Lifespan / NumNotifCheckIntervals;
+            // 500. A lifespan under 8 seconds uses an interval of one second.
+            uint interval = Math.Max(1u, fameInfo.Lifespan / NumNotifCheckIntervals);
             uint nextCheckStart = fameInfo.lifespanStart + (fameInfo.nextCheckInterval * interval);
             if (currentTime >= nextCheckStart)
             {
@@ -1095,7 +1098,10 @@ public class FameManager : gtStaticComponent<FameManager>
             {
                 gtLogger.LogError("fame", "Unable to find NPC with ID: "+ likedNpcIds[i]);
             }
-            names[i] = npc.Name;
+            else
+            {
+                names[i] = npc.Name;
+            }
         }
 
         return string.Format(NPCLikesNotifFormats[formatIdx], names);
