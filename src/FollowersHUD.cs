@@ -172,9 +172,9 @@ public class FollowersHUD : MonoBehaviour, IPersistentUI
             uiManager.OnUIScreenChanged -= OnUIScreenChanged;
         }
 
-        if (fameManager)
+        if (fameManager && fameManager.FameLeaderboard != null)
         {
-            // Assumes FameLeaderboard is still set; Start only subscribed when it was not null.
+            // Start only subscribed when FameLeaderboard was not null.
             fameManager.FameLeaderboard.OnPlayerRankChanged -= HandlePlayerRankChanged;
             fameManager.FameLeaderboard.OnPlayerPassedRank -= HandleRankReached;
         }
