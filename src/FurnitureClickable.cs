@@ -307,6 +307,7 @@ public class FurnitureClickable : MonoBehaviour
 		furnitureManger.PurchaseFurniture(selectedFurnitureDef.Id);
 		furnitureManger.PlaceFurniture(selectedFurnitureDef);
 		optionsHandler.CloseOptions();
+		hideFurniture = true;
 
 		if( furnitureManger.PetHandler.IsPetDog( selectedFurnitureDef.Id ) )
 		{
