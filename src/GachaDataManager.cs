@@ -53,7 +53,7 @@ public class GachaDataManager
         Dictionary<string, Giftbox> giftboxLookup = new Dictionary<string, Giftbox>();
         
         // A copy of the same name from an asset bundle takes precedence over the asset passed in.
-        TextAsset assetBundleCSV = gtAssetBundleManager.LoadFile<TextAsset>(giftboxCSV.name);
+        TextAsset assetBundleCSV = giftboxCSV != null ? gtAssetBundleManager.LoadFile<TextAsset>(giftboxCSV.name) : null;
         
         if (assetBundleCSV != null)
             giftboxCSV = assetBundleCSV;
@@ -353,7 +353,7 @@ public class GachaDataManager
         AvatarOutfits = new Dictionary<string, AvatarOutfit>();
         
         // As with gift boxes, a same-named copy from an asset bundle replaces the asset passed in.
-        TextAsset assetBundleCSV = gtAssetBundleManager.LoadFile<TextAsset>(avatarOutfitsCSV.name);
+        TextAsset assetBundleCSV = avatarOutfitsCSV != null ? gtAssetBundleManager.LoadFile<TextAsset>(avatarOutfitsCSV.name) : null;
         
         if (assetBundleCSV != null)
             avatarOutfitsCSV = assetBundleCSV;
