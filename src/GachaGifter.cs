@@ -99,6 +99,10 @@ public class GachaGifter
     {
         if (PreviousGiftTimes != null && PreviousGiftTimes.ContainsKey(giftboxId) && gachaManager.Data.Giftboxes.ContainsKey(giftboxId))
         {
+            // A parked timer never runs out.
+            if (PreviousGiftTimes[giftboxId] == uint.MaxValue)
+                return int.MaxValue;
+            
             uint time = gtTime.SecondsSince1970();
             
             GachaDataManager.Giftbox box = gachaManager.Data.Giftboxes[giftboxId];
