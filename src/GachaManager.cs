@@ -112,6 +112,7 @@ public class GachaManager : gtComponent
 								if (CurrentGiftboxProgress[giftbox.UniqueId].Progress >= item.Threshold && item.ItemType == GachaDataManager.ItemType.Clothing && item.Sex == player.Sex)
 								{
 									// progress already passed this new clothing item's threshold, so show it as won
+									AwardClothingItem(item);
 									GameManager.Instance.GetGtComponent<PopupManager>().PopupEventReward(item);
 									isCollected = true;
 								}
