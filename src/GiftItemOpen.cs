@@ -119,6 +119,12 @@ public class GiftItemOpen : GiftItemUI
 	{
 		base.Reset();
 
+		gtButton button = this.gameObject.GetComponent<gtButton>();
+		if(button != null)
+		{
+			button.enabled = true;
+		}
+
 		if(boxTopImage != null)
 		{
 			boxTopImage.gameObject.SetActive(true);
