@@ -268,6 +268,11 @@ public class GiftingEngine : gtComponent
 
     private void ReturnGift()
     {
+        if (friend == null)
+        {
+            gtLogger.LogError("GiftingEngine", "Could not find friend to return gift to");
+            return;
+        }
         StartGifting(friend.Id);
     }
 
