@@ -203,12 +203,17 @@ public class GiftingNetworkLayer {
                 // Get the amount
                 int amount = int.Parse(msgData["val"].ToString());
 
-                rewardClaimer.QueueGift(currencyType, amount, msgData["msg"].ToString(), message.Hash);
+                string currencyStatusText = string.Empty;
+                if (msgData.ContainsKey("msg") && msgData["msg"] != null) {
+                    currencyStatusText = msgData["msg"].ToString();
+                }
+
+                rewardClaimer.QueueGift(currencyType, amount, currencyStatusText, message.Hash);
                 if (rewardClaimer.CanGiveRewards()) {
 
                     string headerText = listMan.GetRandomItem(gtHelpers.Hash("popup_text:gift_generic_title"));
 
-                    giftingEngine.OnCurrencyGiftReceived(currencyType, amount, headerText, msgData["msg"].ToString(), message.Hash);
+                    giftingEngine.OnCurrencyGiftReceived(currencyType, amount, headerText, currencyStatusText, message.Hash);
                 }
 
                 if (!string.IsNullOrEmpty(message.FromUuid))

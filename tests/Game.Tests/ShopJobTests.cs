@@ -397,13 +397,14 @@ namespace Game.Tests
     /// <summary>Gifting: currency gifts that arrive as messages (GiftingNetworkLayer, GiftingEngine, RewardClaimer).</summary>
     public class ShopGiftingTests
     {
-        static void Deliver(GameSession game, uint id, string hash, int type, int amount)
+        static void Deliver(GameSession game, uint id, string hash, int type, int amount, string text = "A gift")
         {
+            var gift = new Dictionary<string, object> { { "type", type }, { "val", amount } };
+            if (text != null) gift["msg"] = text;
             var message = gtMessage.CreateFromDict(new Dictionary<string, object>
             {
                 { "from_uuid", "fyber" }, { "msg_type", (uint)GiftingMessageTypes.SendGiftMessageType.GiftTypeGiftItem },
-                { "hash", hash }, { "ts", 0.0 }, { "sender_ver", "1" }, { "id", id },
-                { "msg_data", new Dictionary<string, object> { { "type", type }, { "val", amount }, { "msg", "A gift" } } }
+                { "hash", hash }, { "ts", 0.0 }, { "sender_ver", "1" }, { "id", id }, { "msg_data", gift }
             });
             var handlers = (IDictionary)typeof(gtMessagingManager).GetField("handlers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Get<MessagingManager>());
             ((gtMessagingManager.MessageHandler)handlers[(uint)GiftingMessageTypes.SendGiftMessageType.GiftTypeGiftItem])(new List<gtMessage> { message });
@@ -431,6 +432,23 @@ namespace Game.Tests
                 game.Get<RewardManager>().TriggerAllRewards();
                 game.Run(3);
                 Assert.Equal(cash + 40, data.GetValue("cash"));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ACurrencyGiftWithoutAStatusTextIsCreditedToo()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var data = game.Get<Player>().Data;
+                int cash = data.GetValue("cash");
+                Deliver(game, 78, "gift-hash-78", 0, 30, null);
+                game.Press(Object.FindObjectOfType<SimplePopup>(), "HandleButtonPressed");
+                game.Run(3);
+                game.Get<RewardManager>().TriggerAllRewards();
+                game.Run(3);
+                Assert.Equal(cash + 30, data.GetValue("cash"));
                 Assert.Equal(0, game.Exceptions);
             }
         }
