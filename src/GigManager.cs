@@ -346,7 +346,7 @@ public class GigManager: gtComponent
             saveData.UpdateInSave("id", string.Empty, false);
             saveData.UpdateInSave("project_name", string.Empty, false);
             saveData.UpdateInSave("start_time", 0, false);
-            saveData.UpdateInSave("next_gig_at", 0, false);
+            saveData.UpdateInSave("next_gig_at", nextGigAvaiableAt, false);
             saveData.UpdateInSave("pending_end", false, false);
             saveData.UpdateInSave("pending_completes", pendingCompletes, false);
         }
@@ -368,6 +368,9 @@ public class GigManager: gtComponent
         if (loadedData.ContainsKey("META"))
         {
             SaveMetaData metaData = new SaveMetaData((Dictionary<string, object>)loadedData["META"]);
+
+            if (metaData.Version == 1 && loadedData.ContainsKey("next_gig_at"))
+                nextGigAvaiableAt = System.Convert.ToInt32(loadedData["next_gig_at"]);
 
             // if the version is 1 and we have a gig id, fire the project back up and
             // load the gigs info
@@ -687,12 +690,11 @@ public class GigManager: gtComponent
                 }
             }
 
-            // This loop uses its own index for separators, so when both cost lists are non-empty
-            // no ';' joins them; reading that string back relies on the first-time block adding
-            // none.
+            // This loop adds a ';' whenever costs already holds entries, so both cost lists are
+            // joined by the same separator.
             for (int i = 0; i < taskOption.PerClickCosts.Count; i++)
             {
-                costs += i > 0 ? ";" : string.Empty;
+                costs += !string.IsNullOrEmpty(costs) ? ";" : string.Empty;
                 costs += string.Format("{0}={1}", taskOption.PerClickCosts[i].Name, taskOption.PerClickCosts[i].Amount);
             }
 
@@ -1387,6 +1389,7 @@ public class GigManager: gtComponent
         {
             // oh no! we failed to get the groupkig :c
             activeGroupGig = null;
+            lastGetGigInfo = int.MaxValue;
             ShowWhoopsPopup("Something happened and your project wan unable to be started. Please try again.");
         }
 
@@ -1400,6 +1403,7 @@ public class GigManager: gtComponent
         {
             // oh no! we failed to get the group gig :c
             activeGroupGig = null;
+            lastGetGigInfo = int.MaxValue;
             ShowWhoopsPopup("Something happened and your project wan unable to be started. Please try again.");
         }
 

@@ -117,6 +117,12 @@ namespace Game.Tests
                 game.PlayPastAutosave();
                 game.Restart();
                 Assert.Empty(game.Get<ProjectManager>().ProjectInstances);
+                // The krew's wait is kept too: the gig button shows the timer popup, not the gig start popup.
+                game.CloseEventScreen();
+                ScreenSetup.Press<ContactsScreen>(game, UIManager.CONTACTS_SCREEN).GigButtonClicked();
+                game.Run(5);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SimpleTimerPopup>());
+                Assert.Null(UnityEngine.Object.FindObjectOfType<GigStartPopup>());
             }
         }
     }
