@@ -54,6 +54,12 @@ public class GigStartPopup : Popup
     {
         base.OnCloseButton();
 
+        SelfieEngine selfieEngine = GameManager.Instance.GetGtComponent<SelfieEngine>();
+        if (selfieEngine != null)
+        {
+            selfieEngine.SetActive(false, null);
+        }
+
         if (OnCloseEvents != null)
         {
             OnCloseEvents();
@@ -73,8 +79,6 @@ public class GigStartPopup : Popup
     {
         if(succeeded)
         {
-            OnCloseButton();
-
             SocialNetwork socialNetwork = GameManager.Instance.GetGtComponent<SocialNetwork>();
             GigManager gigMan = GameManager.Instance.GetGtComponent<GigManager>();
 
@@ -86,6 +90,8 @@ public class GigStartPopup : Popup
             // The capture texture is destroyed right after encoding; the PNG bytes already passed
             // hold the image.
             UnityEngine.Object.Destroy(captureTexture);
+
+            OnCloseButton();
 
             GameManager.Instance.GetGtComponent<SceneManager>().StartSceneTransition("Feed", string.Empty);
         }
