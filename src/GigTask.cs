@@ -182,7 +182,13 @@ public class GigTask : Task
             saveData.totalClicks[optionIndex] = taskOption.TotalClicksRequired;
             // Writing -1 into displayedOptions removes this option from the displayed set, so
             // OptionsOpened will keep it locked from then on.
-            saveData.displayedOptions[optionIndex] = -1;
+            for (int j = 0; j < saveData.displayedOptions.Length; j++)
+            {
+                if (saveData.displayedOptions[j] == optionIndex)
+                {
+                    saveData.displayedOptions[j] = -1;
+                }
+            }
         }
     }
 
@@ -226,9 +232,9 @@ public class GigTask : Task
                 playerTaskOption.SpendCosts();
                 
                 int taskIndex = Definition.TaskOptions.IndexOf(playerTaskOption);
-                // ManuallyProgress sets the click count rather than adding to it, so passing 1
-                // leaves the option at one click.
-                ManuallyProgress(taskIndex, 1);
+                // ManuallyProgress sets the click count rather than adding to it, so the current
+                // count plus one is passed.
+                ManuallyProgress(taskIndex, playerTaskOption.TotalClicks + 1);
             }
             else
             {
