@@ -70,11 +70,11 @@ public class GroupLeaderUI : MonoBehaviour
         contactComponent.DisableComponentObjects();
     }
     /// <summary>
-    /// Only the title object is hidden. The edit control sits on its own object and keeps its
-    /// active state.
+    /// The title object is hidden. The edit control sits on its own object and is hidden with it.
     /// </summary>
     public void DisableComponentObjects()
     {
+        groupTitleEdit.SetActive(false);
         groupTitleObject.SetActive(false);
     }
 
