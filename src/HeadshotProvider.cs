@@ -37,6 +37,7 @@ public class HeadshotProvider : MonoBehaviour
             // The pending load for the old id is cancelled so a late callback cannot overwrite the
             // new headshot.
             this.headshotLoader.CancelLoadHeadshot(this.lastHeadshotId, this.SetLoadedHeadshot);
+            this.ReleaseHeadshotTexture();
             this.headshotImage.texture = null;
 
             this.headshotLoader.LoadHeadshot(headshotId, this.SetLoadedHeadshot, true);
