@@ -630,17 +630,16 @@ public class HeadshotStudio : gtComponent
 
                 if (npc == null && !KillSwitchManager.IsKilled("headshots_save"))
                 {
-                    if (KillSwitchManager.IsKilled("calbelix_headshots") &&
+                    bool skipUpload = KillSwitchManager.IsKilled("calbelix_headshots") &&
                          ((GameManager.Instance.GetGtComponent<VariableTable>().GetValue("is_syvania") >= 1) ||
                           (GameManager.Instance.GetGtComponent<NetworkManager>().RemoteConstantManager.Get<int>("is_syvania", 0) >= 1) ||
                           (GameManager.Instance.GetGtComponent<VariableTable>().GetValue("is_dordania") >= 1) ||
-                          (GameManager.Instance.GetGtComponent<NetworkManager>().RemoteConstantManager.Get<int>("is_dordania", 0) >= 1)))
-                        break;
+                          (GameManager.Instance.GetGtComponent<NetworkManager>().RemoteConstantManager.Get<int>("is_dordania", 0) >= 1));
 
                     List<string> headshots = new List<string> { "1x", "2x" };
                     // Index 0 uploads the 1x bytes and index 1 the 2x bytes, matching the labels
                     // in headshots.
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; !skipUpload && i < 2; i++)
                     {
                         gtRequest request = gtRequest.GetRequestGameObject("UploadHeadshot_" + headshots[i]);
                         request.Init();
@@ -712,7 +711,7 @@ public class HeadshotStudio : gtComponent
     private void HandleRedirectRoundHeadshotComplete(string id, gtResponse response)
     {
         // The entries for the first request are moved onto the follow-up request; on failure the
-        // callbacks are dropped without being called.
+        // callbacks are called with null.
         gtRequest currentHeadShotRequest = requestMap[id];
         Action<Texture2D> callback = callbackMap[currentHeadShotRequest];
 
@@ -737,6 +736,10 @@ public class HeadshotStudio : gtComponent
         else
         {
             gtLogger.LogError("headshot loader", "HeadshotStudio redirect call failed. error code --> " + response.StatusCode);
+            if (callback != null)
+            {
+                callback(null);
+            }
         }
     }
 
