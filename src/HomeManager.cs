@@ -28,7 +28,10 @@ public class HomeManager : gtComponent
 		Dictionary<string, object> loadedData = (Dictionary<string, object>)component.GetSaveData(this.fileName);
 		if (loadedData != null)
 		{
-			this.LoadSavedData(loadedData);
+			if (!this.LoadSavedData(loadedData))
+			{
+				this.SetupSaveData();
+			}
 		}
 		else
 		{
@@ -451,7 +454,7 @@ public class HomeManager : gtComponent
 
 	private bool LoadSavedData(Dictionary<string, object> loadedData)
 	{
-		// Data without a META entry is not restored, and no save file is created in that case.
+		// Data without a META entry is not restored; Start then sets up a new save file.
 		if (loadedData.ContainsKey("META"))
 		{
 			this.saveData = new SaveFile(new SaveMetaData(this.fileName, 1), loadedData);
