@@ -70,6 +70,7 @@ public class KeyboardText : MonoBehaviour
                     {
                         OnKeyboardSelected(false);
                     }
+                    keyboard = null;
                 }
                 else if (keyboard.done)
                 {
