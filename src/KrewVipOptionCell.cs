@@ -11,6 +11,16 @@ public class KrewVipOptionCell : SelfieCustOptionCell
     private string loadingHeadshotId;
     private NPC npc;
 
+    private void OnEnable()
+    {
+        // A cell shown again with the same option gets no SetUp, so the headshot freed in
+        // OnDisable is loaded again here.
+        if (headshotLoader != null && npc != null && iconImage.texture == null)
+        {
+            SetIcon(CustOption);
+        }
+    }
+
     private void OnDisable()
     {
         if (headshotLoader != null)
@@ -19,6 +29,7 @@ public class KrewVipOptionCell : SelfieCustOptionCell
             // headshot while hidden.
             headshotLoader.CancelLoadHeadshot(loadingHeadshotId, SetIcon);
             ReleaseHeadshot();
+            iconImage.texture = null;
         }
     }
 
