@@ -230,9 +230,9 @@ public class MasteryManager : gtStaticComponent<MasteryManager>
         // clears them, so unclaimed rewards come back after restarts.
         if (!sceneData.isUIScreen)
         {
-            foreach (KeyValuePair<string, List<int>> kvp in pendingLevels)
+            foreach (KeyValuePair<string, List<int>> kvp in new List<KeyValuePair<string, List<int>>>(pendingLevels))
             {
-                foreach (int level in kvp.Value)
+                foreach (int level in new List<int>(kvp.Value))
                 {
                     QueueMasteryPopup(kvp.Key, level);
                 }
@@ -396,7 +396,7 @@ public class MasteryManager : gtStaticComponent<MasteryManager>
     private void RemoveMasteryNotifications( string masteryName )
     {
         NotificationTray tray = GameManager.Instance.GetGtComponent<NotificationTray>();
-        tray.RemoveItems("MasteryProgress", delegate (GameObject obj)
+        if (tray) tray.RemoveItems("MasteryProgress", delegate (GameObject obj)
         {
             MasteryNotification notification = obj.GetComponent<MasteryNotification>();
             return notification != null && notification.AchievementText == masteryName;
@@ -532,7 +532,7 @@ public class MasteryManager : gtStaticComponent<MasteryManager>
         }
         // Only levels still pending may pay out, so a replayed popup callback cannot grant the
         // same rewards twice once the entry is gone.
-        if (!pendingLevels.ContainsKey(masteryId))
+        if (!pendingLevels.ContainsKey(masteryId) || !pendingLevels[masteryId].Contains(level))
         {
             gtLogger.LogError("manager", string.Format("Attempting to generate rewards for non-pending mastery: {0}", masteryId));
             return;
