@@ -395,9 +395,8 @@ public class MostFollowedScreen : UICanvasScreen, gtScrollRectItemCreator
 			mfItem.npcName = null;
 			mfItem.rank = threshold.rankToPass;
 			// The button shows once the player's 0-based leaderboard index is at or above the
-			// threshold rank; -1 when the player is absent also passes, so every threshold shows a
-			// button.
-			mfItem.showCollectButton = playerLeaderboardIndex <= threshold.rankToPass;
+			// threshold rank; when the player is absent (-1) no threshold shows a button.
+			mfItem.showCollectButton = playerLeaderboardIndex >= 0 && playerLeaderboardIndex <= threshold.rankToPass;
 			mfItem.energyReward = threshold.energyReward;
 			mfItem.cashReward = threshold.cashReward;
 			mfItem.gemsReward = threshold.gemsReward;
