@@ -549,7 +549,7 @@ public class FameManager : gtStaticComponent<FameManager>
             {
                 for (int i = 1; i < values.Count; i++)
                 {                     
-                    inactiveFameAwards[i - 1] = double.Parse(values[i]);
+                    inactiveFameAwards[i - 1] = double.Parse(values[i], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }

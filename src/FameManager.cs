@@ -711,7 +711,7 @@ public class FameDataSource
 
                 // Column order in the file is project probability, project fame, normal
                 // probability, normal fame, which differs from the field order.
-                if (!float.TryParse(row[column++], out npcLikeInfo.LikeProjectPostProb))
+                if (!float.TryParse(row[column++], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out npcLikeInfo.LikeProjectPostProb))
                 {
                     gtLogger.LogError("fame", "Unable to parse like project post probability.");
                 }
@@ -721,7 +721,7 @@ public class FameDataSource
                     gtLogger.LogError("fame", "Unable to parse project post awarded fame.");
                 }
 
-                if (!float.TryParse(row[column++], out npcLikeInfo.LikeNormalPostProb))
+                if (!float.TryParse(row[column++], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out npcLikeInfo.LikeNormalPostProb))
                 {
                     gtLogger.LogError("fame", "Unable to parse like normal post probability.");
                 }

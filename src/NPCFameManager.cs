@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -116,7 +117,7 @@ public class NPCFameManager
 				row = data [rows++];
 				// On a failed parse TryParse sets the multiplier to 0, so the rival stops gaining
 				// fame until the file is corrected.
-				if (!double.TryParse (row [collumn], out rivalNpcFameMultiplier)) {
+				if (!double.TryParse (row [collumn], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rivalNpcFameMultiplier)) {
 					gtLogger.LogError ("NPCFame", "Unable to parse rival fame multiplier!");
 				}
 			}
@@ -227,7 +228,7 @@ public class NPCFameManager
 		// Stays 1.0 only until TryParse runs, which sets 0 on failure, so unparsable cells become
 		// 0.
 		float value = 1.0f;
-		if (!float.TryParse (floatString, out value)) {
+		if (!float.TryParse (floatString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) {
 			gtLogger.LogError ("NPCFame", "NPC Fame File line {0} collumn {1} is not a float!", row, collumn);
 		}
 		return value;

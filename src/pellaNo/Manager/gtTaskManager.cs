@@ -605,9 +605,9 @@ namespace pellaNo.Manager
 				int.TryParse(	csvRows[i][2], out data.xpReward);
 				int.TryParse(	csvRows[i][3], out data.cashReward);
 				int.TryParse(	csvRows[i][4], out data.gemReward);
-				float.TryParse(	csvRows[i][5], out data.gemRewardChance);
+				float.TryParse(	csvRows[i][5], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out data.gemRewardChance);
 				int.TryParse(	csvRows[i][6], out data.energyReward);
-				float.TryParse(	csvRows[i][7], out data.energyRewardChance);
+				float.TryParse(	csvRows[i][7], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out data.energyRewardChance);
 				int.TryParse(	csvRows[i][8], out data.eventReward);
 				int.TryParse(	csvRows[i][9], out data.projectReward);
 				int.TryParse(	csvRows[i][10], out data.cooldown);
