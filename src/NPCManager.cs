@@ -69,6 +69,8 @@ public class NPCManager : gtStaticComponent<NPCManager>
 
     private MasteryManager mastery;
 
+    private int randomFallbackDepth;
+
     public JobsData jobData;
 
     public TextAsset NPCSCSV;
@@ -898,7 +900,7 @@ public class NPCManager : gtStaticComponent<NPCManager>
     /// <summary>
     /// Rerolls about a hundred times looking for an NPC under maxfame. If the last pick is still
     /// too famous, or the list is empty, it falls back to contacts and then to friends, and returns
-    /// null only when all three lists are empty.
+    /// null when all three lists are empty or the chain of fallbacks finds no match.
     /// </summary>
     private NPC GetRandomUnknown(long maxfame)
     {
@@ -918,13 +920,23 @@ public class NPCManager : gtStaticComponent<NPCManager>
         }
         if (unknownNPCs.Count <= 0 || (maxfame != 0L && unknownNPCs[index].Fame >= maxfame))
         {
+            if (randomFallbackDepth >= 2)
+            {
+                return null;
+            }
             if (contactNPCs.Count > 0)
             {
-                return GetRandomContact(maxfame);
+                randomFallbackDepth++;
+                NPC fallbackNpc = GetRandomContact(maxfame);
+                randomFallbackDepth--;
+                return fallbackNpc;
             }
             if (friendNPCs.Count > 0)
             {
-                return GetRandomFriend(maxfame);
+                randomFallbackDepth++;
+                NPC fallbackNpc = GetRandomFriend(maxfame);
+                randomFallbackDepth--;
+                return fallbackNpc;
             }
             gtLogger.LogWarning("NPCManager", "You had not NPC to randomly return, this should never happen!");
             return null;
@@ -953,13 +965,23 @@ public class NPCManager : gtStaticComponent<NPCManager>
         }
         if (contactNPCs.Count <= 0 || (maxfame != 0L && contactNPCs[index].Fame >= maxfame))
         {
+            if (randomFallbackDepth >= 2)
+            {
+                return null;
+            }
             if (unknownNPCs.Count > 0)
             {
-                return GetRandomUnknown(maxfame);
+                randomFallbackDepth++;
+                NPC fallbackNpc = GetRandomUnknown(maxfame);
+                randomFallbackDepth--;
+                return fallbackNpc;
             }
             if (friendNPCs.Count > 0)
             {
-                return GetRandomFriend(maxfame);
+                randomFallbackDepth++;
+                NPC fallbackNpc = GetRandomFriend(maxfame);
+                randomFallbackDepth--;
+                return fallbackNpc;
             }
             gtLogger.LogWarning("NPCManager", "You had not NPC to randomly return, this should never happen!");
             return null;
