@@ -388,7 +388,7 @@ public class NavigationButton : gtNavigationButton
 			{
 				gtEntranceData entranceData = targetLocationNames[i];
 				
-				if (entranceData != null && entranceData.isAvailable && (ExcludeVarLock || entranceData.isNotVarLocked))
+				if (entranceData != null && entranceData.isAvailable && (!ExcludeVarLock || entranceData.isNotVarLocked))
 				{
 					availableEntranceData = entranceData;
 				}
