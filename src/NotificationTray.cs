@@ -145,12 +145,13 @@ public class NotificationTray : gtComponent
 					queuedHighestPriority = hudQueue[0];
 				}
 				
-				// An active item from the HUD queue, or with a higher Priority value, is closed so
-				// that the queue head can be shown. A closed tray opens instead.
+				// An active item from the HUD queue, or from the same queue with a higher Priority
+				// value, is closed so that the queue head can be shown. A closed tray opens instead.
 				if (activeQueueItem == null || 
 					(queuedHighestPriority != null && 
 						 (activeQueueItem.TrayItem.QueueType > queuedHighestPriority.TrayItem.QueueType || 
-						  activeQueueItem.TrayItem.Priority > queuedHighestPriority.TrayItem.Priority)))
+						  (activeQueueItem.TrayItem.QueueType == queuedHighestPriority.TrayItem.QueueType &&
+						   activeQueueItem.TrayItem.Priority > queuedHighestPriority.TrayItem.Priority))))
 				{
 					if (!disabled && currentState == OpenState.Close)
 					{
@@ -434,7 +435,7 @@ public class NotificationTray : gtComponent
 		
 		// if we're opening, but not yet opened, flag that we want to actually close
 		// as soon as we get the callback
-		if (IsOpening())
+		if (currentState == OpenState.Opening || IsOpening())
 		{
 			closeOnOpen = true;
 			return;
