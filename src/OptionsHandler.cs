@@ -173,8 +173,13 @@ public class OptionsHandler : MonoBehaviour
     /// </summary>
     public void HideCurrentOptions()
     {
-        if (currentOptionObjs == null || currentOptionObjs.Count == 0)
+        if (currentOptionObjs == null)
         {
+            return;
+        }
+        if (currentOptionObjs.Count == 0)
+        {
+            FinishClose(null);
             return;
         }
 
@@ -444,7 +449,7 @@ public class OptionsHandler : MonoBehaviour
                         pellaNo.gtTweener.RemoveTween(ugf);
                     }
                     // Tweens only when the height differs, avoiding a zero-length tween.
-                    if (rt.anchoredPosition.y != toPos.y)
+                    if (rt.position.y != toPos.y)
                     {
                         pellaNo.gtTweener.AddTween(ugf, 250, pellaNo.gtTweener.ProgressStyle.EaseInOut).TweenY(toPos.y);
                     }
@@ -452,7 +457,7 @@ public class OptionsHandler : MonoBehaviour
             }
             else
             {
-                rt.anchoredPosition = toPos;
+                rt.position = toPos;
             }
             --index;
         }
