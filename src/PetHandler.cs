@@ -250,7 +250,7 @@ public class PetHandler
 
             petDef.IsDog = false;
             // An IsDog value that fails to parse leaves IsDog false and logs a warning.
-            if( !bool.TryParse( petData[index++], out petDef.IsDog ) )
+            if( index >= petData.Count || !bool.TryParse( petData[index++], out petDef.IsDog ) )
                 gtLogger.LogWarning( "Pets", "Pets CSV missing \"IsDog\" field. Defaulting to false." );
             
 			petDefs[petDef.Id] = petDef;
