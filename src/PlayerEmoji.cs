@@ -152,6 +152,10 @@ public class PlayerEmoji : gtComponent
             {
                 emojiCallbackMap.Remove(createData);
             }
+            else
+            {
+                emojiCallbackMap[createData] = actionList;
+            }
         }
     }
 
