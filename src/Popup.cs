@@ -179,9 +179,10 @@ public class Popup : MonoBehaviour
     /// <returns></returns>
     private IEnumerator WaitForOpenAnimationComplete(bool doClose)
     {
-        // Polls once per frame; any animator state other than "open" ends the wait, including idle
-        // states.
-        while(IsOpening())
+        // Lets the animator take up the trigger first, then polls once per frame; any animator state
+        // other than "open" ends the wait once no transition is in progress, including idle states.
+        yield return new WaitForEndOfFrame();
+        while(IsOpening() || animator.IsInTransition(0))
         {
             yield return new WaitForEndOfFrame();
         }

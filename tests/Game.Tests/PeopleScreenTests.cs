@@ -89,6 +89,7 @@ namespace Game.Tests
                 Assert.Equal(GroupMoreCreate.ListItem(game, "group_popup_text:too_low_level_title"), GroupMoreCreate.SimpleTitles().Single());
 
                 game.Press<SimplePopup>("HandleButtonPressed");
+                game.Run(2);   // the popup, closed while it opened, closes once its open is over
                 BackKeyManager.Instance.OnBackKey();
                 game.Run(10);
                 GroupSetup.KrewChat(game);   // the krew quest's chat started: the screen opens on the krew tab
