@@ -43,7 +43,7 @@ public class ProjectCompletePopup : SelfieSharePopup {
 			// Progress above 100% can push id past the key count, and this check skips the scene
 			// in that case.
 			if (id < projectInstance.ProjectDefinition.SelfieCusts.Keys.Count && projectInstance.ProjectDefinition.SelfieCusts.ContainsKey(id.ToString())) {
-				List<string> projectSelfieCusts = projectInstance.ProjectDefinition.SelfieCusts[id.ToString()] as List<string>;
+				List<string> projectSelfieCusts = new List<string>(projectInstance.ProjectDefinition.SelfieCusts[id.ToString()] as List<string>);
 				PartyManager pm = GameManager.Instance.GetGtComponent<PartyManager>();
 				string guestID = string.Empty;
 				if (string.IsNullOrEmpty(projectInstance.ProjectDefinition.PartyHostId)
@@ -62,8 +62,8 @@ public class ProjectCompletePopup : SelfieSharePopup {
 				// is the host or no host is set.
 				string guestReplace = "guest";
 				if (projectSelfieCusts.Contains (guestReplace)) {
-					// This edits the list stored in the project definition itself, so the marker
-					// is gone and the guest id stays in it for later popups of the same project.
+					// This edits a copy of the stored list, so the project definition keeps its
+					// marker for later popups of the same project.
 					projectSelfieCusts.Remove (guestReplace);
 				}
 				if (!string.IsNullOrEmpty(guestID)) {
@@ -117,7 +117,7 @@ public class ProjectCompletePopup : SelfieSharePopup {
 					// The id here comes from the selfie-set scaling above, so these poses only
 					// line up with star counts when the set has six keys. Without SelfieCusts this
 					// code is not reached.
-					switch(id) {
+					switch(Mathf.Min(id, 5)) {
 						case 5: vipEmo = "pose_love"; break;
 						case 4: vipEmo = "pose_happy"; break;
 						case 3: vipEmo = "pose_normal"; break;
