@@ -395,8 +395,8 @@ public class ProjectManager : gtProjectManager
 				savedAuditionTitles.Add(projectDef.ProjectTitle);
 				savedAuditionCancelTimes.Add(projectDef.AutoCancelTime);
 
-				// The date data triple of min mastery, max mastery and duration is appended only
-				// for auditions with DateData. That list can therefore be shorter than the others.
+				// The date data triple of min mastery, max mastery and duration is appended for
+				// auditions with DateData. Other auditions get an empty entry to keep indexes aligned.
 				if (projectDef.DateData != null)
 				{
 					List<int> dateData = new List<int>();
@@ -404,6 +404,10 @@ public class ProjectManager : gtProjectManager
 					dateData.Add(projectDef.DateData.MaxMastery);
 					dateData.Add(projectDef.DateData.Duration);
 					savedDateRoles.Add(dateData);
+				}
+				else
+				{
+					savedDateRoles.Add(new List<int>());
 				}
 
 				saveData.UpdateInSave("AuditionProjects", savedAuditionProjects);
@@ -1445,6 +1449,8 @@ public class ProjectManager : gtProjectManager
 				}
 			}
 
+			pct = (((float)projectInstance.Progress) / projectInstance.DateData.TargetPerformance);
+
 			if ((!KillSwitchManager.IsKilled("gacha")) && pct >= 1f)
 			{
 				ProjectReward giftboxReward = new ProjectReward();
@@ -1454,12 +1460,10 @@ public class ProjectManager : gtProjectManager
 				giftboxReward.Chance = projectInstance.DateData.GiftboxChance;
 				rewardsList.Add(giftboxReward);
 			}
-
-			pct = (((float)projectInstance.Progress) / projectInstance.DateData.TargetPerformance);
 		}
 		else
 		{
-			rewardsList = projectInstance.ProjectRole.ProjectRewards;
+			rewardsList = new List<ProjectReward>(projectInstance.ProjectRole.ProjectRewards);
 
 			if (promoManager != null)
 			{
@@ -1471,6 +1475,7 @@ public class ProjectManager : gtProjectManager
 						if (rewardsList[i].Name == "promoEvent" || rewardsList[i].Name == "promoDateEvent")
 						{
 							rewardsList.RemoveAt(i);
+							i--;
 						}
 					}
 				}
@@ -2171,6 +2176,10 @@ public class ProjectManager : gtProjectManager
 				dateData.Add(auditionProjects[i].DateData.MaxMastery);
 				dateData.Add(auditionProjects[i].DateData.Duration);
 				dateDataList.Add(dateData);
+			}
+			else
+			{
+				dateDataList.Add(new List<int>());
 			}
 
 			auditionRoleList.Add(auditionProjects[i].RoleId);

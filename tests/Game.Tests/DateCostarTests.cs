@@ -68,6 +68,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADateDoneInFullListsItsGiftboxesAmongTheRewardsOfItsCompletePopup()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                NPC npc = PeopleSetup.MeetPasserBy(game, 1);
+                TasksSetup.TravelBy(game, "home_marker");
+                PickWithSceneButton<AddDateButton>(game, ContactsScreen.ScreenType.AddDate, npc);
+                ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat2_marker"));
+                ChatSetup.TapBubble(window);
+                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
+                // The date's data gives three gift boxes, each sure, for a full date.
+                var instance = Assert.Single(game.Get<ProjectManager>().ProjectInstances);
+                instance.DateData.GiftboxId = "shop_box";
+                instance.DateData.NumGiftboxes = 3;
+                instance.DateData.GiftboxChance = 1;
+
+                TasksSetup.TravelBy(game, "exit_marker");
+                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
+                TasksSetup.CollectDrops(game);
+                Assert.Equal(instance.DateData.TargetPerformance, instance.Progress);
+                var popup = Object.FindObjectOfType<ProjectCompletePopup>();
+                var rewards = ((Transform)PlaySetup.GetField(popup, "rewardLayout")).GetComponentsInChildren<RewardUIItem>().Select(r => r.RewardText);
+                Assert.Contains("+3", rewards);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
         public void AfterTheTutorialACostarAddedByTheCostarButtonOfTheAgentsNextShootReachesItsVisitLevelByItsWorkAndItsHomeIsVisitedAndLeft()
         {
             using (var game = PlaySetup.PastTutorial())
