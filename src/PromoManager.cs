@@ -21,7 +21,7 @@ public class PromoManager : gtComponent
 	public PromoActivated OnPromoChanged;
 	public delegate void PromoActivated(Promo promo);
 	
-	private readonly int csvColumns = 9;
+	private readonly int csvColumns = 10;
 
 	private List<PromoEvent> csvEvents = new List<PromoEvent>();
 	private Dictionary<string, Promo> activePromos = new Dictionary<string, Promo>();
@@ -1011,8 +1011,8 @@ public class PromoManager : gtComponent
 					continue;
 				}
 				
-				// Rows shorter than csvColumns are rejected here. PromoEvent also reads columns 9
-				// and 10.
+				// Rows shorter than csvColumns are rejected here. PromoEvent also reads the
+				// optional column 10.
 				if(row.Count < this.csvColumns) {
 					gtLogger.LogWarning("manager", string.Format("event_timing Csv item at row {0} is formatted incorrectly. Wrong number of columns! Skipping...", i));
 					continue;
