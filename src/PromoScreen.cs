@@ -196,7 +196,7 @@ public class PromoScreen : UICanvasScreen
             return;
         }
         // If awarding some crossover first launch rewards, award them now
-        if (CurrentPromo.PromoID == "crossover_kkh_first")
+        if (CurrentPromo != null && CurrentPromo.PromoID == "crossover_kkh_first")
         {
             CrossoverManager manager = pellaNo.Manager.gtGameManager.Instance.GetGtComponent<CrossoverManager>();
             if (manager != null)
@@ -305,10 +305,9 @@ public class PromoScreen : UICanvasScreen
         gtUIScreen.ScreenCallback onCancelShutdown = null, 
         string openingScreen = "") 
     {
-        LaunchKKH(true);
         gtLogger.Log("Expiring crossover promo - " + CurrentPromo.PromoID);
         promoManager.Offers[CurrentPromo.PromoID].IsExpired = true;
-        CloseCurrentPromo();
+        LaunchKKH(true);
     }
 
     public void OpenFreeGiftbox(
@@ -1278,7 +1277,7 @@ public class PromoScreen : UICanvasScreen
         }
 
         // Show the green complete fill if the goal is reached
-        if (communityManager.CommunityProgress >= communityManager.CommunityGoal)
+        if (communityManager != null && communityManager.CommunityProgress >= communityManager.CommunityGoal)
         {
             comEventGoalFill.gameObject.SetActive(true);
         }
