@@ -112,6 +112,13 @@ public class QuestItemUI : MonoBehaviour
     {
         activeQuest = quest;
         questScreen = questUI;
+        projectData = null;
+        isDelayProjQuest = false;
+        isWaitForRandomQuest = false;
+        if (CallNowButton != null)
+        {
+            CallNowButton.gameObject.SetActive(false);
+        }
 
         // Reference equality is deliberate: only the exact quest instance that is current gets
         // re-selected.
