@@ -963,9 +963,9 @@ public class QuestManager : gtQuestManager
                     continue;
                 }
 
-                // Looks at the quest's last goal. If it is already the waiting trigger for this
+                // Looks at the quest's first goal. If it is already the waiting trigger for this
                 // project, no goal is added.
-                QuestGoalData linkedGoal3 = activeQuests[i].activeGoals[activeQuests[i].activeGoals.Count - 1].linkedGoal;
+                QuestGoalData linkedGoal3 = activeQuests[i].activeGoals[0].linkedGoal;
                 if (linkedGoal3.goalCategory == "trigger" && linkedGoal3.hashData[0] == string.Format("start_delayed_{0}", projectName))
                 {
                     break;
@@ -1140,9 +1140,8 @@ public class QuestManager : gtQuestManager
                 {
                     ProjectManager.ProjectDefinition projectDefinition = (ProjectManager.ProjectDefinition)projectMan.GetProjectDefinition(eventData.eventParams[0]);
                     ChangeNumProjectVariable(projectDefinition, 1);
-                    // The date NPC is the speaker of the active chat. This line assumes a chat
-                    // window is open.
-                    if (projectDefinition.IsDate)
+                    // The date NPC is the speaker of the active chat, when a chat window is open.
+                    if (projectDefinition.IsDate && activeChatWindow != null && activeChatWindow.SpeakerFactory != null)
                     {
                         NPC nPCByUniqueId = npcManager.GetNPCByUniqueId(activeChatWindow.SpeakerFactory.NPCUniqueId);
                         if (nPCByUniqueId != null)
