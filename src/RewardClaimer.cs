@@ -156,6 +156,12 @@ public class RewardClaimer : gtComponent
 
 	public void QueueGift(List<string> items, string friendId, string message, string hash)
 	{
+		if (giftClaimList.ContainsKey(hash))
+		{
+			gtCrittercism.LogHandledException("Recieved a gift with a duplicate hash.");
+			return;
+		}
+
 		ClaimableItemGift giftItem = new ClaimableItemGift(items, friendId, message);
 		giftClaimList.Add(hash, giftItem);
 		gtCrittercism.LeaveBreadcrumb(
