@@ -4,6 +4,7 @@ using pellaNo.Objects;
 using pellaNo.Utilities;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Holds timed sales read from a CSV and answers queries by a category key ("cash", "gems",
@@ -166,9 +167,9 @@ public class SaleManager : gtComponent
         for (int i = 0; i < activeSales.Count; i++)
         {
             // Only rows whose category matches exactly are considered, so a multiplier is never
-            // taken from an item sale; it comes from the first such row in file order, which may
-            // differ from the row that made the sale active.
-            if (activeSales[i].Category == saleType)
+            // taken from an item sale; it comes from the first such row in file order that is
+            // inside its time window and level range.
+            if (activeSales[i].Category == saleType && TimeCheck(activeSales[i]) && player.Data.CurrentLevel >= activeSales[i].MinLevel)
             {
                 return activeSales[i].IapMultiplier;
             }
@@ -311,7 +312,7 @@ public class SaleManager : gtComponent
                 string saleText = rowData[5];
 
                 float iapMultiplier = 0.0f;
-                if (!float.TryParse(rowData[7], out iapMultiplier))
+                if (!float.TryParse(rowData[7], NumberStyles.Float, CultureInfo.InvariantCulture, out iapMultiplier))
                 {
                     gtCrittercism.LogHandledException(string.Format("SaleManager.ParseActiveSaleData() - Could not convert iapMultiplier: {0} to float", rowData[7]));
                 }
