@@ -1175,10 +1175,10 @@ public class SelfieCustScreen : UISceneScreen
         for (int i = 0; i < emotions.Length; i++)
         {
             KrewVipOption emotion = emotions[i];
-            // An emotion tied to a variable is left out while that variable is non-zero, unless
+            // An emotion tied to a variable is left out while that variable is 0, unless
             // debug unlock is on.
             bool lockedOnVariable = !string.IsNullOrEmpty(emotion.LockedOnVariable) &&
-                                    varTable.GetValue(emotion.LockedOnVariable) != 0;
+                                    varTable.GetValue(emotion.LockedOnVariable) == 0;
             if (!lockedOnVariable || selfieDataSource.DebugUnlockOptions)
             {
                 options.Add(emotion);
@@ -1288,7 +1288,7 @@ public class SelfieCustScreen : UISceneScreen
         }
 
         // A background counts as a magazine only when its AdditionalInfo is exactly "is_magazine".
-        if (background.AdditionalInfo == "is_magazine")
+        if (background != null && background.AdditionalInfo == "is_magazine")
         {
             return true;
         }
