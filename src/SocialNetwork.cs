@@ -646,25 +646,31 @@ public class SocialNetwork : gtComponent
     }
 
     /// <summary>
-    /// This returns the PostTime of the last post in the list that is not a GamePost, or 0 when
+    /// This returns the oldest PostTime among posts in the list that are not a GamePost, or 0 when
     /// there is none. The value is passed to GetGlobalFeedBefore to page further back.
     /// </summary>
     private uint GetOldestGlobalPostTime()
     {
         List<SocialPostData> posts = remotePosts.posts;
         
+        uint oldest = 0;
+        bool found = false;
         // Locally generated posts can appear in the middle of the posts list,
-        // so we need to iterate from the end until we find a remote post.
+        // and newer posts can be appended after older ones, so every remote post is checked.
         for (int i = posts.Count - 1; i >= 0; i--)
         {
 			// GamePosts are skipped when choosing the paging time.
 			if (posts [i].PostType == SocialPostData.PostTypes.GamePost)
 				continue;
 
-			return posts [i].PostTime;
+			if (!found || posts [i].PostTime < oldest)
+			{
+				oldest = posts [i].PostTime;
+				found = true;
+			}
 		}
         
-        return 0;
+        return oldest;
     }
     
     /// <summary>
