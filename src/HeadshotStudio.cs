@@ -582,7 +582,7 @@ public class HeadshotStudio : gtComponent
             return;
         }
         
-        Dictionary<string, object> uploadInfo = responseDict["upload_info"] as Dictionary<string, object>;
+        Dictionary<string, object> uploadInfo = responseDict.ContainsKey("upload_info") ? responseDict["upload_info"] as Dictionary<string, object> : null;
         if (uploadInfo == null)
         {
             gtLogger.LogError("headshots", "upload info JSON was NULL");

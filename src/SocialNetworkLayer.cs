@@ -190,7 +190,7 @@ public class SocialNetworkLayer : MonoBehaviour {
             return;
         }
 
-        Dictionary<string, object> uploadInfo = json["upload_info"] as Dictionary<string, object>;
+        Dictionary<string, object> uploadInfo = json.ContainsKey("upload_info") ? json["upload_info"] as Dictionary<string, object> : null;
         if (uploadInfo == null) {
             gtLogger.LogError("Feed", "Upload Info JSON is null!");
             return;
