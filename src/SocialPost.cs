@@ -336,10 +336,12 @@ public class SocialPost : MonoBehaviour
                 gigMan.ActiveGroupGig.GigId != PostData.GigId)
             {
                 goToGigButton.gameObject.SetActive(false);
+                joinGigButton.gameObject.SetActive(true);
             }
             else
             {
                 joinGigButton.gameObject.SetActive(false);
+                goToGigButton.gameObject.SetActive(true);
             }
 
             UpdateGigInfo();
