@@ -101,7 +101,7 @@ public class SocialPostNotification : MonoBehaviour
         this.headshotId = headshotId;
         
         // Stays hidden until a texture arrives. SetHeadshot shows it only for a non-null texture.
-        headshot.gameObject.SetActive(false);
+        if (headshot != null) headshot.gameObject.SetActive(false);
         if(!string.IsNullOrEmpty(this.headshotId) && headshot != null)
         {
             HeadshotStudio headshotStudio = GameManager.Instance.GetGtComponent<HeadshotStudio>();
