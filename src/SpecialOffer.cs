@@ -93,12 +93,12 @@ public class SpecialOffer
                     }
                 }
 
-                // offerEndTime is unsigned, so offerEndTime - 3600 wraps instead of going negative
-                // and this check passes for any nonzero end; the int passed on is end minus an
-                // hour.
-                if (!string.IsNullOrEmpty(localNotificationText) && isOfferActive && (offerEndTime - 3600) > 0)
+                // The reminder fires one hour before the saved end, as a delay from now; none is
+                // scheduled once an hour or less remains.
+                long announceTime = (long)offerEndTime - gtTime.SecondsSince1970() - 3600;
+                if (!string.IsNullOrEmpty(localNotificationText) && isOfferActive && announceTime > 0)
                 {
-                    GameManager.Instance.GetGtComponent<NotificationManager>().ScheduleNotification("offer_" + UniqueId, (int)offerEndTime - 3600, localNotificationText);
+                    GameManager.Instance.GetGtComponent<NotificationManager>().ScheduleNotification("offer_" + UniqueId, (int)announceTime, localNotificationText);
                 }
 
                 UpdateSaveData();
