@@ -149,15 +149,22 @@ public class TaskUIObject : gtTaskUIObject
 			}
 		}
 		//now spawn any remaining options
-		for (int i = task.Definition.VisibleOptions - displayedTaskOptions.Count; i > 0; i--)
+		for (int i = 0; i < task.Definition.VisibleOptions; i++)
 		{
+			if (i < task.SaveData.displayedOptions.Length && task.SaveData.displayedOptions[i] != -1)
+			{
+				continue;
+			}
 			TaskOptionUIObject newObj = OpenRandomTaskOption();
 			if(newObj != null)
 			{
 				displayedTaskOptions.Add(newObj);
-				// The save index is the list position, which matches the slot only while restored
-				// options filled the leading slots.
-				task.SaveData.displayedOptions[displayedTaskOptions.Count - 1] = task.Definition.TaskOptions.IndexOf(newObj.OptionData);
+				// The save index is the empty slot being filled; slots past the saved array are not
+				// stored.
+				if (i < task.SaveData.displayedOptions.Length)
+				{
+					task.SaveData.displayedOptions[i] = task.Definition.TaskOptions.IndexOf(newObj.OptionData);
+				}
 				openedGos.Add(newObj.gameObject);
 			}
 		}
