@@ -178,6 +178,10 @@ public class TopHUD : MonoBehaviour
 		if (saleMan == null)
 		{
 			saleMan = GameManager.Instance.GetGtComponent<SaleManager>();
+			if (saleMan == null)
+			{
+				return;
+			}
 		}
 
 		cashActiveSaleTag.SetActive(saleMan.GetSaleActive("cash"));
