@@ -151,9 +151,9 @@ public abstract class TweenerAnimationCurve : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        // With animDuration of zero or less, this returns on every frame. No curve is applied and
-        // onFinished never runs.
-        if (elapsedTime >= animDuration)
+        // A tween that has reached its duration does nothing here. With animDuration of zero or
+        // less, the tween completes on this frame.
+        if (animDuration > 0.0f && elapsedTime >= animDuration)
         {
             return;
         }
@@ -168,23 +168,23 @@ public abstract class TweenerAnimationCurve : MonoBehaviour
             elapsedTime = animDuration;
         }
 
-        float normalizedTime = elapsedTime / animDuration;
+        float normalizedTime = animDuration > 0.0f ? elapsedTime / animDuration : 1.0f;
 
         UpdateTween(tweenX, ApplyXAnim, normalizedTime);
         UpdateTween(tweenY, ApplyYAnim, normalizedTime);
 
         if (elapsedTime == animDuration)
         {
-            if (onFinished != null)
-            {
-                // Stop runs after the callback. A restart called from inside onFinished is
-                // therefore switched off again, and elapsedTime is reset.
-                onFinished(this);
-            }
-
             // Because Stop resets elapsedTime, calling Play after the tween has finished replays
             // it from the start.
             Stop();
+
+            if (onFinished != null)
+            {
+                // Stop runs before the callback, so a restart called from inside onFinished
+                // stays in effect.
+                onFinished(this);
+            }
         }
     }
 
