@@ -172,7 +172,7 @@ public class ValueTicker : MonoBehaviour
 
         // The count turns itself off one frame after reaching end, when the displayed value stops
         // changing.
-        enabled = oldCurrent != curCopy;
+        enabled = oldCurrent != curCopy || current != end;
     }
 
     /// <summary>
