@@ -67,7 +67,17 @@ public class gtAudioController : MonoBehaviour
 	public void Pause() { this.audioSource.Pause(); }
 	public void UnPause() { this.audioSource.UnPause(); }
 
-	public void Stop() { this.audioSource.Stop(); }
+	public void Stop()
+	{
+		this.audioSource.Stop();
+
+		// A stopped clip has not played to its end, so its wait ends without raising OnFinish.
+		if( this.waitCoroutine != null )
+		{
+			StopCoroutine( this.waitCoroutine );
+			this.waitCoroutine = null;
+		}
+	}
 
 	/// <summary>
 	/// Halves the current volume on each call, so two calls leave 1.0 at 0.25.
@@ -80,8 +90,8 @@ public class gtAudioController : MonoBehaviour
 		{
 			float totalDuration = this.audioSource.clip.length;
 			// Finish is detected by polling playback time against clip length every frame, within
-			// 1 ms.
-			while( ( totalDuration - this.audioSource.time ) > 0.001f )
+			// 1 ms, or by the source no longer playing with its time reset to zero.
+			while( ( this.audioSource.isPlaying || this.audioSource.time > 0f ) && ( totalDuration - this.audioSource.time ) > 0.001f )
 			{
 				yield return null;
 			}
