@@ -85,7 +85,7 @@ public class gtObjectPooler
 		{
 			// NOTE: the activeInHierarchy by default catches a gameobject being deactivated by its own component
 			// versus just being disabled itself like in activeself
-			if (pooledObjects[i].activeInHierarchy)
+			if (pooledObjects[i] != null && pooledObjects[i].activeInHierarchy)
 			{
 				objCount++;
 			}
@@ -98,7 +98,7 @@ public class gtObjectPooler
 		List<GameObject> objs = new List<GameObject>();
 		for (int i = 0; i < pooledObjects.Count; i++)
 		{
-			if (pooledObjects[i].activeInHierarchy)
+			if (pooledObjects[i] != null && pooledObjects[i].activeInHierarchy)
 			{
 				objs.Add(pooledObjects[i]);
 			}
