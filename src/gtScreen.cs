@@ -156,8 +156,8 @@ public static class gtScreen
         else
           factor *= Mathf.Min(heightVal, widthVal);
       }
-      else
-        factor += heightVal+widthVal;
+      else if (heightVal+widthVal != 0)
+        factor = heightVal+widthVal;
 
       return factor;
     }
@@ -228,15 +228,15 @@ public static class gtScreen
       // The per-axis values are only used when one axis is disabled; with both axes enabled the
       // factor is 2 times the smaller screen-to-2x-max ratio.
       if (useHeight && res2xMax.y < Screen.height)
-        heightVal = res2xMax.y/(ScreenValues.y);
+        heightVal = (ScreenValues.y)/res2xMax.y;
       if (useWidth && res2xMax.x < Screen.width)
-        widthVal = res2xMax.x/(ScreenValues.x);
+        widthVal = (ScreenValues.x)/res2xMax.x;
 
       if (useHeight && useWidth)
         factor *= Mathf.Min(ScreenValues.y/res2xMax.y, 
                             ScreenValues.x/res2xMax.x);
-      else
-        factor += heightVal+widthVal;
+      else if (heightVal+widthVal != 0)
+        factor *= heightVal+widthVal;
 
       return factor;
     }
