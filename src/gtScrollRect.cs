@@ -442,27 +442,27 @@ public class gtScrollRect : ScrollRect
       }
     }
 
-    // The summed size of the bottom rects is added to the position only, so it is not part of
-    // containerSize.
+    // The summed size of the bottom rects is added to containerSize, so they get scroll space after
+    // the items.
     if (rectsToAddBottom != null)
     {
       foreach (RectTransform rect in rectsToAddBottom)
       {
         if (VariableAxis == Axis.Y)
         {
-          currPosition.y += rect.rect.height;
+          containerSize.y += rect.rect.height;
         }
         else
         {
-          currPosition.x += rect.rect.width;
+          containerSize.x += rect.rect.width;
         }
       }
     }
     
     try
     {
-      // Only the item extents set the content size, because containerSize tracks the largest xMax
-      // and yMax of the items.
+      // The item extents and the bottom rects set the content size, because containerSize tracks
+      // the largest xMax and yMax of the items plus the bottom rects.
       content.sizeDelta = containerSize;
     }
     catch (Exception ex)
