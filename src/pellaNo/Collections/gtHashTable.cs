@@ -104,14 +104,14 @@ namespace pellaNo.Collections
 		}
 		
 		/// <summary>
-		/// Boxed uint and int keys are different Hashtable keys, so Add(5u, v) and this[5] do not
-		/// refer to the same entry.
+		/// Boxed uint and int keys are different Hashtable keys, so a uint key is stored cast to
+		/// int, matching the uint indexer; Add(5u, v) and this[5] refer to the same entry.
 		/// </summary>
 		public void Add(uint key, T value)
 		{
-			if ( !ContainsKey( key ) )
+			if ( !ContainsKey( (int)key ) )
 			{
-				base.Add(key, value );
+				base.Add((int)key, value );
 			}
 			else
 			{
