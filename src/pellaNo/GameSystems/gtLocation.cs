@@ -113,11 +113,11 @@ namespace pellaNo.GameSystems
 
             var audioManager = gtGameManager.Instance.GetGtComponent<gtAudioManager>();
 			if(audioManager != null && this.locationData != null){
-				// Keeps the music already playing and ends Init here.
+				// Keeps the music already playing.
 				if(usePreviousSceneAudio){
-                    return;
+                    // Nothing to play.
 				}
-                if (!string.IsNullOrEmpty(this.locationData.soundCatagory))
+                else if (!string.IsNullOrEmpty(this.locationData.soundCatagory))
                 {
                     audioManager.PlayBGM(this.locationData.soundCatagory);
                 }
