@@ -150,6 +150,8 @@ namespace pellaNo.GameSystems
                     // With several entrances the last available one is chosen; availability
                     // filtering happens in GetLastAvailableOption.
                     gtEntranceData myLoc = GetLastAvailableOption(true);
+                    if (myLoc == null)
+                        return;
                     gtLocationData newLoc = gtGameManager.Instance.GetGtComponent<gtSceneManager>().GetLocationDataFromLocationId(myLoc.targetLocation);
                     if(newLoc != null)
                     ChangeScene(newLoc);
@@ -223,9 +225,9 @@ namespace pellaNo.GameSystems
 
                         if (checkData != null)
                         {
-                            // With excludeVarLocked true, var-locked entrances are counted too;
-                            // only false requires isNotVarLocked.
-                            if (checkData.isAvailable && (excludeVarLocked || checkData.isNotVarLocked))
+                            // With excludeVarLocked true only entrances where isNotVarLocked is
+                            // true are counted; false counts var-locked entrances too.
+                            if (checkData.isAvailable && (!excludeVarLocked || checkData.isNotVarLocked))
                                 num++;
                         }
                     }
@@ -284,10 +286,9 @@ namespace pellaNo.GameSystems
 
 					if (ti != null)
 					{
-						// The var-lock test is the reverse of GetNumAvailableOptions: with
-						// ExcludeVarLock false only entrances where isNotVarLocked is false are
-						// accepted.
-						if (ti.isAvailable && (ExcludeVarLock || !ti.isNotVarLocked))
+						// With ExcludeVarLock true only entrances where isNotVarLocked is true are
+						// accepted, as in GetNumAvailableOptions.
+						if (ti.isAvailable && (!ExcludeVarLock || ti.isNotVarLocked))
 							checkData = ti;
 					}
                 }
