@@ -105,6 +105,20 @@ namespace Game.Tests
                 Assert.Equal(0, game.Exceptions);
             }
         }
+
+        [Fact]
+        public void ALevelAboveTheLevelTableIsHeldAtTheTablesTopLevel()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                var data = game.Get<Player>().Data;
+                data.CurrentLevel = 9;   // as a save made with a longer level table loads it
+                game.Run(30);
+                Assert.True(data.CurrentLevelData.IsMaxLevel);
+                Assert.Equal(data.CurrentLevelData.Level, data.CurrentLevel);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
     }
 
     /// <summary>Player select's "use a saved game": the found-save popup and the sign-ins it offers, which the stand-ins refuse.</summary>

@@ -163,7 +163,7 @@ namespace pellaNo.GameSystems
         /// Clamps an out-of-range level to the last table row as a side effect, through
         /// SetCurrentLevel.
         /// </summary>
-        public PlayerLevelData CurrentLevelData { get { if (levelList != null && levelList.Count > 0) { if (currentLevel > levelList.Count) { SetCurrentLevel(levelList.Count); } return levelList[currentLevel - 1]; } return null; } }
+        public PlayerLevelData CurrentLevelData { get { if (levelList != null && levelList.Count > 0) { if (currentLevel > levelList.Count) { currentLevel = levelList.Count; SetCurrentLevel(levelList.Count); } return levelList[currentLevel - 1]; } return null; } }
         /// <summary>
         /// Returns null at the top level; AdjustValue relies on this to cap xp.
         /// </summary>
