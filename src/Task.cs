@@ -87,7 +87,7 @@ public class Task : gtTask
 
 		// The slot is found by the option's position in the definition list, so
 		// saveData.totalClicks must follow the same order.
-		saveData.totalClicks[Definition.TaskOptions.IndexOf(optionInfo)] = 0;
+		saveData.totalClicks[Definition.TaskOptions.IndexOf(optionInfo)] = optionInfo.TotalClicks;
 	}
 
 	private void OnFinishedClosing(gtEvent e)

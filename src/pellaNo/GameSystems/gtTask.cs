@@ -309,8 +309,8 @@ namespace pellaNo.GameSystems
 				if (option.IsOptionComplete() || forceResetAll)
 				{
 					option.ResetOption();
-					// Only the click count is cleared here; cooldownLeft is left as it is.
-					this.saveData.totalClicks[this.Definition.TaskOptions.IndexOf(option)] = 0;
+					// Only the click count is saved here; cooldownLeft is left as it is.
+					this.saveData.totalClicks[this.Definition.TaskOptions.IndexOf(option)] = option.TotalClicks;
 				}
 			}
 			OnTaskCooldownUpdate(this);
