@@ -116,6 +116,7 @@ namespace pellaNo.IO
 				if (!DecompressData(data, uncompressedData, (uint)compressedSize, (uint)uncompressedSize))
 				{
 					gtLogger.LogError("Error decompressing file! Native code returned false!");
+					uncompressedData = null;
 				}
 
                 break;

@@ -94,6 +94,11 @@ public static class gtFileManager
 
 			var decompressedBuffer = gtCompression.Uncompress(outBuffer, fileHeader.fileSize, type);
 			outBuffer.EndRead();
+			if (decompressedBuffer == null)
+			{
+				outBuffer = null;
+				return gtLogger.LogError("managers", gtErrorCode.BadData, string.Empty);
+			}
 			// The decompressed buffer replaces the original one; fileHeader.fileSize is passed to
 			// Uncompress as the expected size.
 			outBuffer = new gtBuffer(decompressedBuffer);
