@@ -17,23 +17,27 @@ namespace pellaNo.IO
 			buffer.AppendValue(this.headerTag, -1);
 			buffer.AppendValue(this.dataCode);
 			buffer.AppendValue(this.version);
+			if (headerTag == gtFileManager.FileHeaderTag) buffer.AppendValue(0);
 			buffer.AppendValue(this.fileSize);
 			buffer.AppendValue(this.fileFlag);
+			if (headerTag == gtFileManager.FileHeaderTag) buffer.AppendValue(string.Empty, 16);
 			buffer.AppendValue(this.timestamp);
 		}
 
 		public void Write(BinaryWriter writer)
 		{
 			// Only the first four tag characters are written, so the tag needs at least four; the
-			// layout written is always the shorter one with no skipped fields.
+			// layout written follows the tag, with zeros in the skipped fields of the longer one.
 			writer.Write(headerTag[0]);
 			writer.Write(headerTag[1]);
 			writer.Write(headerTag[2]);
 			writer.Write(headerTag[3]);
 			writer.Write(this.dataCode);
 			writer.Write(this.version);
+			if (headerTag == gtFileManager.FileHeaderTag) writer.Write(0);
 			writer.Write(this.fileSize);
 			writer.Write(this.fileFlag);
+			if (headerTag == gtFileManager.FileHeaderTag) writer.Write(new byte[16]);
 			writer.Write(this.timestamp);
 		}
 
