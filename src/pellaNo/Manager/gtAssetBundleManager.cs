@@ -307,8 +307,8 @@ namespace pellaNo.Manager
 			bool a_foundAsset = false;
 			if (!string.IsNullOrEmpty(key))
 			{
-				// There is no break: every bundle that contains the file starts its own coroutine,
-				// so the callback can fire once per matching bundle, in completion order.
+				// Stops at the first bundle in priority order that contains the file, so only one
+				// coroutine starts and the callback fires once.
 				for (int i = 0; i < m_keyList.Count; i++)
 				{
 					AssetBundleRef bundle = null;
@@ -330,6 +330,7 @@ namespace pellaNo.Manager
 					{
 						gtGameManager.Instance.StartCoroutine(WaitForAssetBundleLoad<T>(bundle, assetPath, onAssetBundleLoaded, onAssetLoaded, data));
 						a_foundAsset = true;
+						break;
 					}
 				}
 			}
@@ -513,8 +514,17 @@ namespace pellaNo.Manager
 			/// </typeparam>
 			public T Load<T>(string name) where T : UnityEngine.Object
 			{
-				// A direct cast, which throws if the stored object is not a T.
-				return m_objectList.ContainsKey(name) ? (T)m_objectList[name] : null;
+				// Falls back to the full object array when the stored object is not a T.
+				T found = m_objectList.ContainsKey(name) ? m_objectList[name] as T : null;
+				if(found == null && m_objectReferences != null)
+				{
+					for(int i = 0; i < m_objectReferences.Length; i++)
+					{
+						if(m_objectReferences[i] != null && m_objectReferences[i].name == name && m_objectReferences[i] is T)
+							return (T)m_objectReferences[i];
+					}
+				}
+				return found;
 			}
 			
 			/// <summary>
