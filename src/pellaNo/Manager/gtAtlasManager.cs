@@ -196,8 +196,9 @@ namespace pellaNo.Manager
 	
 
 			// One set is shared by every pending load. doneCB fires when the last queued sprite
-			// finishes. If every sprite was already cached, doneCB is never called.
+			// finishes. If every sprite was already cached, doneCB is called once the loop ends.
 			HashSet<string> spritesToLoad = new HashSet<string>();
+			bool anyQueued = false;
 
 			for(int i = 0 ; i < loader.pSprites.Length; i++ )	
 			{
@@ -208,6 +209,7 @@ namespace pellaNo.Manager
 					SpritePathInfo spriteBLSPPath = new SpritePathInfo(spriteEntr.width, spriteEntr.height, (uint)spriteEntr.dataHash, gtLocalizationManager.GetCurrentLanguageCode());
 					spritesToLoad.Add(spriteBLSPPath.GetBLSPName(false));
 
+					anyQueued = true;
 					BatchedSpriteData callbackData = new BatchedSpriteData(currentAtlas, spriteEntr, doneCB, spritesToLoad);
 					SpriteInfo.LoadSpriteDataAsync(OnSpriteLoaded, spriteBLSPPath, callbackData);
 				}
@@ -217,6 +219,11 @@ namespace pellaNo.Manager
 					// data.
 					currentAtlas.StoreNewSprite(curSprite,null);//Just nees to get the atlas 
 				}	
+			}
+
+			if(!anyQueued && doneCB != null)
+			{
+				doneCB(true);
 			}
 		}
 		
