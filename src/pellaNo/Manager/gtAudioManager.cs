@@ -190,9 +190,18 @@ namespace pellaNo.Manager
 			
 			this.currentBgTrack = track;
 
-			// When the same clip is already loaded, the call returns without restarting the music.
+			// When the same clip is already loaded, it is not reloaded; it is only restarted if the music was stopped.
 			if( this.bgmController.Clip && this.bgmController.Clip.name == Path.GetFileNameWithoutExtension( this.currentBgTrack.CurrentMusicTrack.Name ) )
 			{
+				if( this.wasBGMPlaying == false )
+				{
+					this.wasBGMPlaying = true;
+					if( this.interruptTrackController.IsPlaying == false )
+					{
+						this.bgmController.IsMuted = this.IsMuted();
+						this.bgmController.Play();
+					}
+				}
 				return;
 			}
 
