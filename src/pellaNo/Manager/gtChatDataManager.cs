@@ -489,7 +489,7 @@ namespace pellaNo.Manager
 
             // On equal priority the chat in progress wins, for example active 5 against a best new
             // 5 keeps the active one.
-            if (validTrees.Count == 0 || activeNode != null && highestPrio <= activeNode.priority)
+            if (validTrees.Count == 0 || activeNode != null && highestPrio <= FindActiveChatTree(gtHelpers.Hash(activeNode.chatTreeName)).baseChatNode.priority)
             {
                 return activeNode;
             }
