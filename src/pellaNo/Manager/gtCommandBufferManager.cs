@@ -132,9 +132,14 @@ namespace pellaNo.Manager
                 cmd = NextCommand(nextCommand, cmd);
             }
 
-            // Any buffer still active after the loop is cleared and released, and the one now at
-            // the end of the pool becomes active.
-            if (m_activeCmdBuffer != null)
+            // A command that asked to be processed again stays pending for the next call. Any
+            // other buffer still active after the loop is cleared and released, and the one now
+            // at the end of the pool becomes active.
+            if (cmd != null)
+            {
+                m_lastCmdBegunProcessing[m_currentBuffer] = null;
+            }
+            else if (m_activeCmdBuffer != null)
             {
                 m_activeCmdBuffer.Clear();
                 m_commandPool.Release(m_activeCmdBuffer);
