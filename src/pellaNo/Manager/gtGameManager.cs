@@ -2166,10 +2166,18 @@ namespace pellaNo.Manager
                     {
                         if (currentBundleDef != null)
                         {
-                            gtLogger.LogSuccess("softupdate", string.Format("Loaded cached level bundle {0} - {1}", currentBundleDef.url, currentBundleDef.version));
-                            // Success is assumed here. A failed load passes a null bundle on to
-                            // OnAssetBundleDownloadComplete.
-                            OnAssetBundleDownloadComplete(currentBundleDef, currentAssetDownload.assetBundle);
+                            AssetBundle loadedBundle = currentAssetDownload.assetBundle;
+                            if (loadedBundle != null)
+                            {
+                                gtLogger.LogSuccess("softupdate", string.Format("Loaded cached level bundle {0} - {1}", currentBundleDef.url, currentBundleDef.version));
+                                // Only a loaded bundle is passed on to OnAssetBundleDownloadComplete.
+                                OnAssetBundleDownloadComplete(currentBundleDef, loadedBundle);
+                            }
+                            else
+                            {
+                                gtLogger.LogError("softupdate", string.Format("Failed to load cached level bundle {0} - {1}", currentBundleDef.url, currentBundleDef.version));
+                                currentAssetIndex++;
+                            }
                         }
 
                         currentAssetDownload.Dispose();
@@ -2240,7 +2248,7 @@ namespace pellaNo.Manager
         }
 
         /// <summary>
-        /// During loading, this only forces the save and clears the flag. The restart itself then
+        /// During loading, this only forces the save and keeps the flag. The restart itself then
         /// comes from CheckForGameManagerUpdate. Outside of loading, it restarts right away. It
         /// returns true whenever a download was pending.
         /// </summary>
@@ -2266,9 +2274,9 @@ namespace pellaNo.Manager
             if (!IsLoading)
             {
                 Restart(true);
+                hasDownloaded = false;
             }
 
-            hasDownloaded = false;
             return true;
         }
 
@@ -2496,10 +2504,10 @@ namespace pellaNo.Manager
                 // From here on the step runs the second pass: one call per frame downloads the
                 // immediate videos by index.
                 hasImmediateLevelVideos = true;
-                if (restart == false)
+                if (restart == false && !IsLoading)
                 {
-                    // The background coroutine starts here as well as after the immediate pass.
-                    // Both use currentAssetIndex and the current download field.
+                    // Outside of loading the background coroutine starts here; during loading it
+                    // starts after the immediate pass. Both use currentAssetIndex and the current download field.
                     StartCoroutine(DownloadBackgroundVideos());
                 }
             }
