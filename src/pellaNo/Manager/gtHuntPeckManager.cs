@@ -97,6 +97,7 @@ namespace pellaNo.Manager
             SceneManager sceneManager = GameManager.Instance.GetGtComponent<SceneManager>();
             if (sceneManager != null && !sceneManager.IsFlashScenesFinishedLoading)
             {
+                sceneManager.OnFlashScenesFinishedLoading -= PlaceHuntsInScene;
                 sceneManager.OnFlashScenesFinishedLoading += PlaceHuntsInScene;
             }
             else
