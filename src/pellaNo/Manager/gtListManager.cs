@@ -61,8 +61,7 @@ namespace pellaNo.Manager
         }
 
         /// <summary>
-        /// The anchor table is created even when the file fails to load; lists stays null then, so
-        /// Destroy would throw on lists.Clear.
+        /// The anchor table is created even when the file fails to load; lists stays null then.
         /// </summary>
         public gtErrorCode Init(string directory, string fileName, int maxCategories)
         {
@@ -86,7 +85,10 @@ namespace pellaNo.Manager
         public void Destroy()
         {
             gtLocalizationManager.RemoveLanguageChangeListener(OnLanguageChange);
-            lists.Clear();
+            if (lists != null)
+            {
+                lists.Clear();
+            }
             lists = null;
             loadedFile = null;
             lastCategoryRefAnchor = null;
