@@ -733,6 +733,8 @@ public class ProjectManager : gtProjectManager
 			for (int i = 0; i < projectDef.ProjectScenes.Count; i++)
 			{
 				ProjectTaskCategory taskCategory = projectDef.ProjectScenes[i].TaskCategory;
+				if (taskCategory == null)
+					continue;
 
 				// Random-display categories start with DisplayAmt tasks. Any other display type
 				// starts with all of its tasks.

@@ -128,9 +128,10 @@ namespace pellaNo.Manager
 				var taskCategory = projectDefinition.ProjectScenes[i].TaskCategory;
 				// Random groups show DisplayAmt tasks. Every other display type passes
 				// int.MaxValue, which acts as "show every task in the category".
-				int amt = (taskCategory.DisplayType == TaskDisplayType.Random) ? taskCategory.DisplayAmt : int.MaxValue;
+				int amt = (taskCategory != null && taskCategory.DisplayType == TaskDisplayType.Random) ? taskCategory.DisplayAmt : int.MaxValue;
 
-				gtTaskManager.Instance.StartCategory(TaskTypes.Project, projectDefinition.ProjectScenes[i].SceneName, taskCategory.CategoryId, amt);
+				if (taskCategory != null)
+					gtTaskManager.Instance.StartCategory(TaskTypes.Project, projectDefinition.ProjectScenes[i].SceneName, taskCategory.CategoryId, amt);
 
 				foreach (var category in projectDefinition.ProjectScenes[i].AddCategories)
 				{
@@ -187,9 +188,10 @@ namespace pellaNo.Manager
 			for (int i = 0; i < projectDefinition.ProjectScenes.Count; ++i)
 			{
 				var taskCategory = projectDefinition.ProjectScenes[i].TaskCategory;
-				int amt = (taskCategory.DisplayType == TaskDisplayType.Random) ? taskCategory.DisplayAmt : int.MaxValue;
+				int amt = (taskCategory != null && taskCategory.DisplayType == TaskDisplayType.Random) ? taskCategory.DisplayAmt : int.MaxValue;
 
-				gtTaskManager.Instance.StartCategory(TaskTypes.Project, projectDefinition.ProjectScenes[i].SceneName, taskCategory.CategoryId, amt);
+				if (taskCategory != null)
+					gtTaskManager.Instance.StartCategory(TaskTypes.Project, projectDefinition.ProjectScenes[i].SceneName, taskCategory.CategoryId, amt);
 
 				foreach (var category in projectDefinition.ProjectScenes[i].AddCategories)
 				{
@@ -214,7 +216,8 @@ namespace pellaNo.Manager
 			// Clear the progress bar
 			foreach (var scene in projectInstance.ProjectDefinition.ProjectScenes)
 			{
-				gtTaskManager.Instance.EndCategory(scene.SceneName, scene.TaskCategory.CategoryId);
+				if (scene.TaskCategory != null)
+					gtTaskManager.Instance.EndCategory(scene.SceneName, scene.TaskCategory.CategoryId);
 
 				foreach (var category in scene.AddCategories)
 				{
