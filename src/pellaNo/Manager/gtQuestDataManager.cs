@@ -1016,6 +1016,7 @@ namespace pellaNo.Manager
 							{
 								activeQuests[i].activeGoals[j].currentStatus = GoalStatus.Incomplete;
 								activeQuests[i].activeGoals[j].progressCount = 0;
+								activeQuests[i].goalsComplete = false;
 
 								OnGoalReset(activeQuests[i], activeQuests[i].activeGoals[j]);
 
