@@ -1080,12 +1080,16 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
             loadedServerState = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
 
             byte[] iv = Convert.FromBase64String((string)saveGameInfo.meta["iv"]);
+            int skippedFiles = 0;
             foreach (KeyValuePair<string, string> file in saveGameInfo.files) {
                 string bucket = file.Key.Split('_')[0];
                 string url = file.Value;
 
-                if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(url)) {
+                if (string.IsNullOrEmpty(bucket) || string.IsNullOrEmpty(url)) {
                     gtLogger.LogWarning("save", "Null load file. Skipping...");
+                    queuedLoadFiles -= 1;
+                    loadFailures++;
+                    skippedFiles++;
                     continue;
                 }
 
@@ -1099,6 +1103,16 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
                 };
 
                 request.Send(string.Empty);
+            }
+
+            // Every entry was skipped, so no request is left to finish the load.
+            if (skippedFiles > 0 && skippedFiles == saveGameInfo.files.Count) {
+                activeServerRequest = false;
+                currentLoadStatus = LoadStatus.LoadFailed;
+                gtCrittercism.FailTransaction(SERVER_LOAD_FLOW);
+                if (onLoad != null) {
+                    onLoad(false);
+                }
             }
         }
     }
@@ -1114,6 +1128,7 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
                 gtLogger.LogSuccess("Save", "SERVER LOAD DATA RESPONSE SUCCESS!");
             }
         } else {
+            loadFailures++;
             gtLogger.LogError("Save", "Server Load Data failed with status {0} {1}", response.StatusCode, response.GetStatusString());
         }
 
@@ -1748,7 +1763,7 @@ public class gtSaveGameManager : gtStaticComponent<gtSaveGameManager> {
             }
 
             // We are just doing single file uploads
-            Dictionary<string, object> uploadInfoObject = json["upload_info"] as Dictionary<string, object>;
+            Dictionary<string, object> uploadInfoObject = json.ContainsKey("upload_info") ? json["upload_info"] as Dictionary<string, object> : null;
             if (uploadInfoObject == null) {
                 gtLogger.LogError("Save", "No upload_info json!");
                 return;
