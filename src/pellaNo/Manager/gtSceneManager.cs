@@ -222,6 +222,11 @@ namespace pellaNo.Manager
 		{
 			// A reload keeps the current scene. It fades out, restarts character factories and
 			// location state in place, then fades back in.
+			if (transitionObject == null)
+			{
+				ReloadFadeOutComplete(null);
+				return;
+			}
 			transitionObject.image.gameObject.SetActive(true);
 			// The alpha is tweened from 1 to 0 on the overlay, and here that is the fade-out leg.
 			gtTweenObject tweenObj = gtTweener.AddTween(transitionObject, TransitionDuration * 1000.0f, gtTweener.ProgressStyle.EaseInOut, true);
@@ -392,9 +397,10 @@ namespace pellaNo.Manager
 
 			if (isTextTransing)
 			{
-				// For a text transition, a location with that asset name must exist as a unique id
-				// in the table, otherwise sceneData becomes null.
-				sceneData = GetLocationDataFromLocationId(sceneData.assetFileName);
+				// For a text transition, a location with that asset name is looked up as a unique id
+				// in the table, otherwise the given sceneData is kept.
+				gtLocationData tableData = GetLocationDataFromLocationId(sceneData.assetFileName);
+				if (tableData != null) { sceneData = tableData; }
 			}
 
 			// The level starts loading now but is held with allowSceneActivation false. It only
@@ -619,16 +625,22 @@ namespace pellaNo.Manager
 
 			gtLocation.CurrentLocation.Awake();
 			PreSceneChange(gtLocation.CurrentLocation.Data);
+			if (transitionObject == null)
+			{
+				ReloadFadeInComplete(null);
+				return;
+			}
 			transitionObject.image.gameObject.SetActive(true);
 			gtTweenObject tweenObj = gtTweener.AddTween(transitionObject, TransitionDuration * 1000.0f, gtTweener.ProgressStyle.EaseInOut, true);
-			// This fade-in ends in OnFadeInComplete, which hides the overlays and resets the stage
-			// to InScene.
-			tweenObj.TweenAlpha(0.0f, 1.0f).WithCallback(OnFadeInComplete);
+			// This fade-in ends in ReloadFadeInComplete, which re-initialises the location and then
+			// runs OnFadeInComplete to hide the overlays and reset the stage to InScene.
+			tweenObj.TweenAlpha(0.0f, 1.0f).WithCallback(ReloadFadeInComplete);
 		}
 
 		private void ReloadFadeInComplete(gtEvent e)
 		{
 			PostSceneChange(gtLocation.CurrentLocation.Data);
+			OnFadeInComplete(e);
 		}
 	}
 
