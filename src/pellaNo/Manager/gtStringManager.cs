@@ -307,7 +307,8 @@ namespace pellaNo.Manager
             //iterate the new files and build the string table again
             for (int i = 0; i < files.Count; i++)
             {
-                JSONClass strings = JSON.Parse(files[i].text).AsObject;
+                var json = JSON.Parse(files[i].text);
+                JSONClass strings = json != null ? json.AsObject : null;
                 if (strings == null)
                 {
                     gtLogger.LogError("managers", "Failed to parse JSON from string file");
