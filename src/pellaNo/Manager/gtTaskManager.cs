@@ -282,7 +282,7 @@ namespace pellaNo.Manager
 			// These removals mirror the subscriptions made in InitializeTask; both sets need to
 			// change together or handlers stay attached.
 			task.OnTaskComplete -= TaskCompleted;
-			task.OnTaskComplete -= OnTaskComplete;
+			task.OnTaskComplete -= RaiseTaskComplete;
 			task.OnTaskDestroyed -= UnSetupTask;
 			registeredTasks.Remove(task);
 			activeTasks.Remove(task);
@@ -486,7 +486,7 @@ namespace pellaNo.Manager
 			}
 			task.Initialize(taskPrefab, taskLoadingData);
 			task.OnTaskComplete += TaskCompleted;
-			task.OnTaskComplete += OnTaskComplete;
+			task.OnTaskComplete += RaiseTaskComplete;
 			task.OnTaskDestroyed += UnSetupTask;
 			RegisterTask(task);
 
@@ -499,6 +499,13 @@ namespace pellaNo.Manager
 			}
 			if (!task.IsDisabled())
 				MoveTaskToUnavailable(task);
+		}
+
+		private void RaiseTaskComplete(gtTask task)
+		{
+			Action<gtTask> handler = OnTaskComplete;
+			if (handler != null)
+				handler(task);
 		}
 
 		/// <summary>
