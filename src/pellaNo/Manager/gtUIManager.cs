@@ -167,6 +167,8 @@ namespace pellaNo.Manager
         {
             for (int i = 0; i < registeredHUDObjects.Count; ++i)
             {
+                if (registeredHUDObjects[i] == null || !registeredHUDObjects[i].canvas || registeredHUDObjects[i].canvas.transform.parent == null)
+                    continue;
                 for (int j = 0; j < HudPrefabs.Length; ++j)
                 {
                     // Matches on the canvas's direct parent; toggling that node shows or hides
@@ -319,7 +321,11 @@ namespace pellaNo.Manager
                 // their close callback. The canvas stays registered.
                 if (canvas.priority > Priority.ConcedePriority)
                 {
-                    GetCanvasLayer(canvas).CloseCanvas(reference);
+                    gtUILayer layer = GetCanvasLayer(canvas);
+                    if (layer != null)
+                    {
+                        layer.CloseCanvas(reference);
+                    }
                 }
                 else
                 {
