@@ -372,7 +372,8 @@ namespace pellaNo.Objects
             // The target is shifted by the gap between the marker's raw and parallaxed x. This
             // turns a point given in unparallaxed world space into a camera position that shows
             // the marker where it is actually drawn.
-            panTarget.x -= markerPosition.x - parallaxPosition.x;
+            if (parallaxPosition != Vector3.zero)
+                panTarget.x -= markerPosition.x - parallaxPosition.x;
 
             this.panTime = panTime;
             this.panTarget = panTarget;
@@ -525,12 +526,13 @@ namespace pellaNo.Objects
                 }
                 else
                 {
-                    isZooming = false;
                     isPanning = false;
                     targPos = panTarget;
-                    // Zoom ends exactly on target even for pans that only panned. That holds
-                    // because zoomTarget keeps its last value from PanCameraToAndZoom.
-                    zoomValue = zoomTarget;
+                    // Zoom ends exactly on target for zooming pans; pans that only panned keep
+                    // the current zoom.
+                    if (isZooming)
+                        zoomValue = zoomTarget;
+                    isZooming = false;
                     // Resetting the drag origin to the current pointer stops the first drag after
                     // a pan from jumping by the distance the camera travelled.
                     touchStart = CameraObj.ScreenToWorldPoint(Input.mousePosition);
@@ -538,10 +540,11 @@ namespace pellaNo.Objects
 
                     if ( panCallback != null )
                     { 
-                        // The callback is read before being cleared, so a callback that starts a
-                        // new pan keeps its own callback only if it sets one after this returns.
-                        panCallback();
+                        // The callback is cleared before it runs, so a callback that starts a
+                        // new pan keeps that pan's own callback.
+                        panFinishedCb finishedCallback = panCallback;
                         panCallback = null;
+                        finishedCallback();
                     }
                 }
 
