@@ -166,14 +166,15 @@ namespace pellaNo.Rendering
             }
             else
             {
-                // Without defaults the loop starts at 1, so customizationNames[0] stays null.
-                customizationNames = new string[customizations.Count];
+                // Without defaults entry 0 stays empty (nothing chosen), as SelectedCust counts
+                // from 1 here too.
+                customizationNames = new string[customizations.Count + 1];
                 defaultCount = 0;
                 
                 // Fill the rest of the names
-                for (int i = 1; i < customizations.Count; i++)
+                for (int i = 1; i < customizations.Count + 1; i++)
                 {
-                    customizationNames[i] = customizations[i].name;
+                    customizationNames[i] = customizations[i - 1].name;
                 }
             }
         }
@@ -298,18 +299,22 @@ namespace pellaNo.Rendering
 
                     if ( loadedCB != null )
                     {
-                        // Mark the slot sprites as selected
+                        // Mark the slot sprites that this customization covers as selected
                         for ( int i = 0; i < _slotSprites.Count; ++i )
                         {
                             if ( !displayedCustomizations.ContainsKey( _slotSprites[i].Name ) )
                             {
-                                displayedCustomizations[_slotSprites[i].Name] = new SelectedCustomization( _slotSprites[i].Name, true );
+                                displayedCustomizations[_slotSprites[i].Name] = new SelectedCustomization( _slotSprites[i].Name, false );
                             }
                             
                             // find unloaded bl2d slot sprites to load
                             if ( i < customizations[ currCustIndex - defaultCount ].sprites.Count )
                             {
                                 SpriteHeader spriteHeader = customizations[ currCustIndex - defaultCount ].sprites[i];
+                                if ( !spriteHeader.IsEmptyCustomizationSprite )
+                                {
+                                    displayedCustomizations[spriteHeader.SpriteName] = new SelectedCustomization( spriteHeader.SpriteName, true );
+                                }
                                 
                                 if ( flashScene.loadingSprites.ContainsKey( spriteHeader.SpriteName ) )
                                 {
