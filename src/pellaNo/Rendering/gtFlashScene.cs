@@ -276,8 +276,12 @@ namespace pellaNo.Rendering
 						{
 							gtLogger.Log("rendering", "Loaded blb2 for " + name);
 							// InitSprites runs as the callback once the blb2 data is in the atlas.
-							// If the blb2 fails to load, no sprite loading starts here.
+							// If the blb2 fails to load, the sprites are loaded one by one instead.
 							gtAtlasManager.LoadBLB2IntoAtlas(batchedTextureData, InitSprites);
+						}
+						else
+						{
+							InitSprites(true);
 						}
 					}
 					else
@@ -1477,6 +1481,17 @@ namespace pellaNo.Rendering
 							trianglesNeeded++;
 							triangles[trianglesNeeded] = (1) + (verticesNeeded - 4);
 							trianglesNeeded++;
+						}
+						else
+						{
+							// Submesh sprites keep placeholder vertices here, matching DrawCurrentFrames.
+							for(int j = 0; j < spriteData.verts.Length; j++)
+							{
+								allVerts[verticesNeeded] = Vector3.zero;
+								allColors[verticesNeeded] = Color.white;
+								allUVs[verticesNeeded] = Vector2.zero;
+								verticesNeeded++;
+							}
 						}
 					}
 					else if(spriteData.IsMarker)
