@@ -396,10 +396,10 @@ namespace pellaNo.Rendering
                             
                             newSpriteHeader.spriteColor = mem.ReadColour();
 
-                            // With 2x assets the second set of values takes the place of the
+                            // Without 2x assets the second set of values takes the place of the
                             // first. The order of those two sets in the stream is fixed whatever
                             // is then kept.
-                            if( HasUnscaledSprites() && gtScreen.Use2xAssets() )
+                            if( HasUnscaledSprites() && !gtScreen.Use2xAssets() )
                             {
                                 newSpriteHeader.spriteWidth = unscaledWidth;
                                 newSpriteHeader.spriteHeight = unscaledHeight;
