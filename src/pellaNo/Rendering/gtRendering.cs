@@ -249,6 +249,7 @@ namespace pellaNo.Rendering
 				if ( result != gtErrorCode.SUCCESS && result != gtErrorCode.NotBlFile )
 					return;
 				
+				bltaData = newData;
 				LoadData( buffer );
 
 				atlasTexture.name = AtlasName;
