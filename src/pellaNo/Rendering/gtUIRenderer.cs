@@ -21,6 +21,7 @@ namespace pellaNo.Rendering
 			set {
 				if(mesh != value) {
 					mesh = value;
+					SetVerticesDirty();
 				}
 			}
 		}
