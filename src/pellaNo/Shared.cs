@@ -103,16 +103,16 @@ public static class gtTime
 
   public static uint SecondsSinceDateTime(DateTime dateTime)
   {
-    // TimeSpan.Seconds is only the seconds part (0 to 59), not the total, and a negative span cast
-    // to uint wraps around to a large value.
-    return (uint)(UnixTimeStampToDateTime(SecondsSince1970(false))
-                    - dateTime).Seconds;
+    // TimeSpan.TotalSeconds is the whole elapsed time; a negative span (a time in the future)
+    // gives 0.
+    return (uint)Math.Max(0.0, (UnixTimeStampToDateTime(SecondsSince1970(false))
+                    - dateTime).TotalSeconds);
   }
   public static uint SecondsSinceDateTime(DateTimeOffset dateTimeOffset)
   {
-    return (uint)((UnixTimeStampToDateTime(SecondsSince1970(false))
-                    - dateTimeOffset.DateTime).Seconds +
-                            dateTimeOffset.Offset.Seconds);
+    return (uint)Math.Max(0.0, (UnixTimeStampToDateTime(SecondsSince1970(false))
+                    - dateTimeOffset.DateTime).TotalSeconds +
+                            dateTimeOffset.Offset.TotalSeconds);
   }
 
   public static uint MinutesSinceDateTime(DateTime dateTime)
@@ -130,13 +130,13 @@ public static class gtTime
   public static uint HoursSinceDateTime(DateTime dateTime)
   {
     return (uint)(UnixTimeStampToDateTime(SecondsSince1970(false))
-                    - dateTime).Hours;
+                    - dateTime).TotalHours;
   }
   public static uint HoursSinceDateTime(DateTimeOffset dateTimeOffset)
   {
     return (uint)((UnixTimeStampToDateTime(SecondsSince1970(false))
-                    - dateTimeOffset.DateTime).Hours +
-                            dateTimeOffset.Offset.Hours);
+                    - dateTimeOffset.DateTime).TotalHours +
+                            dateTimeOffset.Offset.TotalHours);
   }
 
   public static uint DaysSinceDateTime(DateTime dateTime)
