@@ -154,7 +154,12 @@ namespace pellaNo.UI
 			// Open can run before Unity calls Start, so it forces the one-time initialisation
 			// first. Start deactivates the object, so this must come before opening.
 			if (!initialized)
+			{
 				Start();
+				// Start has already opened canvases that open automatically.
+				if (priority == gtUIManager.Priority.None || priority == gtUIManager.Priority.ConcedePriority || startEnabled)
+					return;
+			}
 
 			if (priority == gtUIManager.Priority.None || !gtStaticComponent<gtUIManager>.Exists())
 			{
