@@ -41,27 +41,26 @@ namespace pellaNo.UI
 				float preferred = LayoutUtility.GetPreferredSize(child, axis);
 				float flexible = LayoutUtility.GetFlexibleSize(child, axis);
 
-				// Force-expand makes every child at least 1 flexible, scaled here by the child's
-				// scale, so a scale of 0.5 gives 0.5.
+				// Force-expand makes every child at least 1 flexible; the child's scale is
+				// applied when the totals are summed.
 				if ((axis == 0 ? childForceExpandWidth : childForceExpandHeight))
-					flexible = Mathf.Max(flexible, 1) * childScale;
+					flexible = Mathf.Max(flexible, 1);
 
 				//Our layout should be along the other axis
 				if (alongOtherAxis)
 				{
-					// Across the stacking axis the running maximum is multiplied by each child's
-					// scale in turn, so scales compound over the children rather than applying
-					// only to the largest child.
-					totalMin = Mathf.Max(min + combinedPadding, totalMin) * childScale;
-					totalPreferred = Mathf.Max(preferred + combinedPadding, totalPreferred) * childScale;
-					totalFlexible = Mathf.Max(flexible, totalFlexible) * childScale;
+					// Across the stacking axis each child's size is scaled before it is compared
+					// with the running maximum, so the scale applies only to that child.
+					totalMin = Mathf.Max(min * childScale + combinedPadding, totalMin);
+					totalPreferred = Mathf.Max(preferred * childScale + combinedPadding, totalPreferred);
+					totalFlexible = Mathf.Max(flexible * childScale, totalFlexible);
 				}
 				else //We are stacking along the current axis
 				{
-					// Along the stacking axis each child adds its size plus one spacing, both
-					// scaled: min 100, spacing 10, scale 0.5 adds 55.
-					totalMin += (min + spacing) * childScale;
-					totalPreferred += (preferred + spacing) * childScale;
+					// Along the stacking axis each child adds its scaled size plus one unscaled
+					// spacing: min 100, spacing 10, scale 0.5 adds 60.
+					totalMin += min * childScale + spacing;
+					totalPreferred += preferred * childScale + spacing;
 
 					// Increment flexible size with element's flexible size.
 					totalFlexible += flexible * childScale;
@@ -71,8 +70,7 @@ namespace pellaNo.UI
 			//Deal with overlap (all the extra padding added). Remove it for vertical and revert back to the 'alongOtherAxis' (prob. largest value)
 			if (!alongOtherAxis && rectChildren.Count > 0)
 			{
-				// One spacing too many was added for the last child; only the unscaled amount is
-				// removed, so with scaled children the total keeps a remainder of spacing.
+				// One spacing too many was added for the last child; it is removed here.
 				totalMin -= spacing;
 				totalPreferred -= spacing;
 			}
@@ -109,9 +107,9 @@ namespace pellaNo.UI
 
 					// Fit the inner size between min and either the full rect size (flexible) or
 					// preferred, then divide by scale so the scaled result fills that space; a
-					// scale of 0 divides by zero.
+					// scale of 0 keeps the unscaled space.
 					float requiredSpace = Mathf.Clamp(innerSize, min, flexible > 0 ? size : preferred);
-                	float scalar = requiredSpace / childScale;
+                	float scalar = childScale != 0 ? requiredSpace / childScale : requiredSpace;
 
                     float startOffset = GetStartOffset(axis, scalar);
                     SetChildAlongAxis(child, axis, startOffset, scalar);
@@ -167,8 +165,9 @@ namespace pellaNo.UI
 					if (axis == 0)  //horizontal Alignment?
 					{
 						// Both branches of the inner test read width, since axis is already 0
-						// here; shifts left by the scaled pivot part of the width.
-						float sizeDelta = (axis == 0 ? child.rect.width : child.rect.width) * pivot * childScale;
+						// here; shifts left by the pivot part of the width that scaling removes, so
+						// an unscaled child (scale 1) is not moved.
+						float sizeDelta = (axis == 0 ? child.rect.width : child.rect.width) * pivot * (1 - childScale);
 						child.anchoredPosition = new Vector2(child.anchoredPosition.x - sizeDelta, child.anchoredPosition.y);
 					}
                   	else
