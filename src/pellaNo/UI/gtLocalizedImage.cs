@@ -142,8 +142,8 @@ namespace pellaNo.UI
                         if (LocalizationImages[i].LocSprite != null)
                         {
                             //Check for 2x
-                            CustIconCache iconCache = GameManager.Instance.GetGtComponent<CustIconCache>();
-                            // GameManager.Instance is read above without a null check, unlike the
+                            CustIconCache iconCache = GameManager.Instance != null ? GameManager.Instance.GetGtComponent<CustIconCache>() : null;
+                            // GameManager.Instance is checked for null above, as in the
                             // base class.
                             if(gtScreen.Use2xAssets() && iconCache != null)
                             {
