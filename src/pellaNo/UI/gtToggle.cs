@@ -115,6 +115,11 @@ namespace pellaNo.UI
 			((RectTransform)offState.rectTransform).SetParent (toggle.rectTransform);
 			gtImage onState = gtImage.CreateUIImage("toggle-img-on");
 			((RectTransform)onState.rectTransform).SetParent (toggle.rectTransform);
+			toggle.targetGraphic = offState;
+			toggle.onGameObject = onState.gameObject;
+			toggle.offGameObject = offState.gameObject;
+			toggle.onGameObject.SetActive (toggle.isOn);
+			toggle.offGameObject.SetActive (!toggle.isOn);
 
 			gtUIObject.AttachToHierarchy(toggle.transform, ignoreHeirarchy);
 
