@@ -85,8 +85,9 @@ namespace pellaNo.UI
                         if (priority > canvasQueue[idx].canvas.priority)
                         {
                             // A higher-priority screen goes behind the front one, then the front
-                            // is closed temporarily. Its removal then moves the new screen to
-                            // index 0 and opens it.
+                            // is closed temporarily. Its removal, or its move behind the new
+                            // screen when it stays queued, brings the new screen to index 0 and
+                            // opens it.
                             if (idx == 0)
                             {
                                 if (canvasQueue.Count > idx + 1)
@@ -98,7 +99,15 @@ namespace pellaNo.UI
                                     canvasQueue.Add(newCanvas);
                                 }
 
-                                CloseCanvas(canvasQueue[idx], true);
+                                gtUIManager.CanvasReference front = canvasQueue[idx];
+                                CloseCanvas(front, true);
+
+                                if (front.canvas.allowQueuing && canvasQueue.IndexOf(front) == 0)
+                                {
+                                    canvasQueue.RemoveAt(0);
+                                    canvasQueue.Insert(1, front);
+                                    OpenCurrentCanvas();
+                                }
                             }
                             else if (newCanvas.canvas.allowQueuing)
                             {
