@@ -113,7 +113,7 @@ namespace pellaNo.Utilities
             for(int j = 0; j < data[i].Count; j++)
             {
                 // Every field is quoted, and each row ends with "\n", the last row included.
-                rtn += "\"" + data[i][j] + "\"";
+                rtn += "\"" + data[i][j].Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                 if(j < data[i].Count - 1)
                 {
                     rtn += ",";
@@ -220,15 +220,15 @@ namespace pellaNo.Utilities
         }
         else
         {
-            // We need to also add an empty string if the last character was a comma.
-            if(line.Length > 0 && line[line.Length-1] == ',')
+            // We need to also add an empty string if the last character was a comma or a closing quote.
+            if(line.Length > 0 && (line[line.Length-1] == ',' || line[line.Length-1] == '"'))
             {
                 rtn.Add(currVal);
             }
         }
 
-        // Example: a,"b,c", gives ["a", "b,c", ""]. A final empty field that is not followed by a
-        // comma, as in a,"", is not added, so that line gives ["a"]. An empty line gives an empty
+        // Example: a,"b,c", gives ["a", "b,c", ""]. A final quoted empty field, as in a,"", is
+        // added, so that line gives ["a", ""]. An empty line gives an empty
         // list.
         return rtn;
     }
