@@ -343,7 +343,7 @@ namespace pellaNo.Web
 
         private void CompleteRequest(Dictionary<string, string> headers, gtWebError error, string statusString)
         {
-			this.CallOnComplete( new gtResponse( this.request, headers, error, statusString, Time.time - launchTime, this.UserData ) );
+			this.CallOnComplete( new gtResponse( this.request, headers, error, statusString, Time.unscaledTime - launchTime, this.UserData ) );
 			this.request = null;
         }
 
@@ -351,7 +351,7 @@ namespace pellaNo.Web
         {
             while ( !this.request.isDone )
             {
-                if ( Time.time - this.launchTime > this.timeOut )
+                if ( Time.unscaledTime - this.launchTime > this.timeOut )
                 {
                     string errorMessage = "HTTP/1.1 408 BAD"; 
                     gtLogger.LogWarning( "web", "Warning: gtRequest timed out" );
