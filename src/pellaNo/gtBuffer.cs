@@ -104,7 +104,7 @@ namespace pellaNo
 
 		/// <summary>
 		/// Starts Closed, so BeginRead must be called before any read. Capacity is 0 even though
-		/// bytes holds data, so the first append reallocates and keeps none of the wrapped bytes.
+		/// bytes holds data, so the first append reallocates and copies the wrapped bytes over.
 		/// </summary>
 		public gtBuffer(byte[] bytes)
 		{
@@ -152,9 +152,9 @@ namespace pellaNo
 				byte[] data = new byte[targetSize];
 				if (bufferData != null)
 				{
-						// Only the first bufferCapacity bytes are carried over, not
+						// Only the first bufferSize bytes are carried over, not
 						// bufferData.Length.
-						MemoryCopy(bufferData, 0, data, 0, bufferCapacity);
+						MemoryCopy(bufferData, 0, data, 0, bufferSize);
 				}
 
 				bufferData = data;
