@@ -1253,11 +1253,9 @@ namespace pellaNo
             {
               // Execute this event and update its data
               var evt = new gtTweenEvent(eventType, tweenedObject.gameObject, progress);
-              // UserData carries the previous wasCalled flag rather than the user data given when
-              // registering.
-              evt.UserData = progressEventList[i].wasCalled;
-              // The callback's return value is stored and handed back on the next call, letting it
-              // detect that it already ran.
+              // UserData carries the user data given when registering.
+              evt.UserData = progressEventList[i].pUserData;
+              // The callback's return value is stored in wasCalled.
               progressEventList[i].wasCalled = progressEventList[i].progressCustomCb(evt);
             }
           }
