@@ -176,7 +176,7 @@ namespace pellaNo
 					if (stringBuild[tag + 1] == '@')
 					{
 						int colon = stringBuild.ToString().IndexOf('#', tag + 1);
-						if (colon != -1)
+						if (colon != -1 && colon < tagEnd)
 						{
 							valueName = stringBuild.ToString(tag + 2, colon - tag - 2);
 							string stringIndex = stringBuild.ToString(colon + 1, tagEnd - colon - 1);
