@@ -162,6 +162,11 @@ namespace UnityEngine
     public static partial class Resources
     {
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        /// <summary>Every object of the type, inactive ones and assets too.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            lock (Object.live) return Object.live.OfType<T>().Where(o => !o.destroyed).ToArray();
+        }
         public static string Root
         {
             get

@@ -263,6 +263,8 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return (Transform)components[0]; } }
+        /// <summary>The scene the object stands in: none for a prefab's.</summary>
+        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(!transform.root.gameObject.isAsset); } }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf { get { return activeSelfValue; } }
@@ -485,5 +487,15 @@ namespace UnityEngine
             Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
             return CreateInstance(type);
         }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        readonly bool valid;
+        internal Scene(bool valid) { this.valid = valid; }
+        public bool IsValid() { return valid; }
     }
 }

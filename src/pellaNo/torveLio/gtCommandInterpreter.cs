@@ -45,7 +45,7 @@ public class gtCommandInterpreter
 	/// </summary>
 	public static void ProcessServerCommand(Dictionary<string,System.Object> msgData)
 	{
-		gtDeveloperConsoleObject gtObject = UnityEngine.Object.FindObjectOfType<gtDeveloperConsoleObject>();
+		gtDeveloperConsoleObject gtObject = Resources.FindObjectsOfTypeAll<gtDeveloperConsoleObject>().FirstOrDefault(o => o.gameObject.scene.IsValid());
 		if(gtObject == null)
 		{
 			gtLogger.LogError("server", "Dev console not found, could not process command from server.");
