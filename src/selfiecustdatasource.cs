@@ -126,7 +126,9 @@ public class SelfieCustDataSource : gtStaticComponent<SelfieCustDataSource> {
 		// which items get new-item callouts.
 		Dictionary<string, object> saveData = (Dictionary<string, object>)saveGameManager.GetSaveData(SaveFileName);
 		if (saveData != null) {
-			LoadSavedData(saveData);
+			if (!LoadSavedData(saveData)) {
+				SetupSaveData();
+			}
 		} else {
 			SetupSaveData();
 			gtLogger.LogWarning(SaveFileName, "No save data was loaded, does it exist?");
