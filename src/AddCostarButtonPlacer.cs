@@ -23,7 +23,7 @@ public class AddCostarButtonPlacer : MonoBehaviour
 			PurgeChildGameObjects();
 
 			// don't show it if the scene corresponds to a Project that's paired with an NPC already
-			ProjectManager projectManager = (ProjectManager)GameManager.Instance.GetGtComponent<ProjectManager>();
+			ProjectManager projectManager = GameManager.Instance.GetGtComponent<ProjectManager>();
 			gtProjectManager.ProjectInstance inst = projectManager.GetProjectInstance(gtLocation.CurrentLocation.Data);
 			var sceneNpcMap = projectManager.GetNpcsForScene(gtLocation.CurrentLocation.Data);
             gtProjectManager.WorkingHelper wh = null;

@@ -22,7 +22,7 @@ public class AddDateButtonPlacer : MonoBehaviour
             // Unlike the co-star placer, this removes every child, including TaskUIObject ones.
             PurgeChildGameObjects();
 
-            ProjectManager projectManager = (ProjectManager)GameManager.Instance.GetGtComponent<ProjectManager>();
+            ProjectManager projectManager = GameManager.Instance.GetGtComponent<ProjectManager>();
 
             string sceenUID = gtLocation.CurrentLocation.Data.UniqueId;
             // The scene's unique id suffix is what marks working and tutorial scenes.

@@ -28,7 +28,7 @@ public class EventRewardPopup : Popup {
 			// exist. Otherwise no row is created.
 			if (contentsItem != null) {
 				// Recycle the same way the viewer does.
-				var contentsItemIcon = contentsItem.GetComponent<CustItemIcon>() as CustItemIcon;
+				var contentsItemIcon = contentsItem.GetComponent<CustItemIcon>();
 				if (contentsItemIcon != null) {
 					GachaManager.SetGiftboxIcon(contentsItemIcon, clothingItem.ItemId, clothingItem.ItemIcon);
 				}

@@ -85,8 +85,8 @@ public class KeyboardPopup: Popup
         {
 			keyboardText.CloseKeyboard();
         }
-	    PopupManager popupManager = GameManager.Instance.GetGtComponent<PopupManager>() as PopupManager;
-	    ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>() as ListManager;
+	    PopupManager popupManager = GameManager.Instance.GetGtComponent<PopupManager>();
+	    ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>();
 		// Whitespace-only text counts as empty: "   " trims to length 0 and is rejected like "".
 		if (string.IsNullOrEmpty(keyboardText.Text) || keyboardText.Text.Trim().Length <= 0)
         {
@@ -109,7 +109,7 @@ public class KeyboardPopup: Popup
 		}
         if (!string.IsNullOrEmpty(variableName))
         {
-            gtVariableTable variableTable = GameManager.Instance.GetGtComponent<gtVariableTable>() as gtVariableTable;
+            gtVariableTable variableTable = GameManager.Instance.GetGtComponent<gtVariableTable>();
 			Player player = GameManager.Instance.GetGtComponent<Player>();
             if (variableName == "player_name")
 			{
@@ -159,7 +159,7 @@ public class KeyboardPopup: Popup
 
     private void ReopenKeyboardPopup(SimplePopup popup)
     {
-        PopupManager p = GameManager.Instance.GetGtComponent<PopupManager>() as PopupManager;
+        PopupManager p = GameManager.Instance.GetGtComponent<PopupManager>();
         p.PopupKeyboard(variableName, originalText, headerString);
     }
 

@@ -205,7 +205,7 @@ public class LevelupPopup : Popup
 	{
 		if(playLevelSound)
 		{
-			AudioManager audioManager = GameManager.Instance.GetGtComponent<AudioManager>() as AudioManager;
+			AudioManager audioManager = GameManager.Instance.GetGtComponent<AudioManager>();
 			if (audioManager != null)
 			{
 				audioManager.PlaySoundById("level_up", false);

@@ -86,7 +86,7 @@ public class MasteryPopup : Popup
         }
 
         // Display icon
-        MasteryManager tracker = GameManager.Instance.GetGtComponent<MasteryManager>() as MasteryManager;
+        MasteryManager tracker = GameManager.Instance.GetGtComponent<MasteryManager>();
         // The indexer throws KeyNotFoundException when masteryId is not in Masteries.
         masteryIcon.sprite = tracker.GetMasterySprite(masteryId, tracker.Masteries[masteryId]);
         masteryIcon.SetNativeSize();
@@ -96,7 +96,7 @@ public class MasteryPopup : Popup
 
     protected void Start()
     {
-        AudioManager a = GameManager.Instance.GetGtComponent<AudioManager>() as AudioManager;
+        AudioManager a = GameManager.Instance.GetGtComponent<AudioManager>();
         if (a != null)
         {
             a.PlaySoundById("ach_complete", false);
@@ -119,7 +119,7 @@ public class MasteryPopup : Popup
         // while the quest screen still opens.
         HandleButtonClicked(buttonCallback);
         // Open quest screen
-        UIManager u = GameManager.Instance.GetGtComponent<UIManager>() as UIManager;
+        UIManager u = GameManager.Instance.GetGtComponent<UIManager>();
         u.OpenScreen("Quest", null, "open_mastery");
     }
 

@@ -272,7 +272,7 @@ public class MessageScroller : MonoBehaviour, gtScrollRectItemCreator
                 {
                     button.onClick.AddListener(this.OnLoadMoreButton);
                     this.loadMoreButton = button;
-                    RectTransform rt = (RectTransform)item.GetComponent<RectTransform>();
+                    RectTransform rt = item.GetComponent<RectTransform>();
                     rt.sizeDelta = new Vector2(width, rt.sizeDelta.y);
                 }
                 return;
