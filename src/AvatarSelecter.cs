@@ -41,8 +41,8 @@ public class AvatarSelecter : AvatarController
             girlPrefab = girlAb != null ? girlAb : Resources.Load<GameObject>("Characters/girl");
             boyPrefab = boyAb != null ? boyAb :Resources.Load<GameObject>("Characters/boy");
 
-            girlSceneObject = (GameObject)GameObject.Instantiate(girlPrefab);
-            boySceneObject = (GameObject)GameObject.Instantiate(boyPrefab);
+            girlSceneObject = GameObject.Instantiate(girlPrefab);
+            boySceneObject = GameObject.Instantiate(boyPrefab);
 
             SetupHandlers();
 

@@ -20,7 +20,7 @@ public class EventRewardPopup : Popup {
 		var custIconCache = GameManager.Instance.GetGtComponent<CustIconCache>();
 		if (custIconCache != null && contentsItemPrefab != null && contentsContainer != null) {
 
-			contentsItem = Instantiate(contentsItemPrefab) as ContentsItem;
+			contentsItem = Instantiate(contentsItemPrefab);
 			contentsItem.transform.SetParent(contentsContainer);
 			contentsItem.transform.localScale = Vector3.one;
 

@@ -362,7 +362,7 @@ public class PlacedCharacter : gtCharacterFactory
         }
 
         // instantiate the character
-        placeFlashScene = (Instantiate(character) as GameObject).GetComponent<gtFlashScene>();
+        placeFlashScene = Instantiate(character).GetComponent<gtFlashScene>();
         // Keeps the base factory's display reference on the new instance.
         displayPrefabInstance = placeFlashScene.gameObject;
 

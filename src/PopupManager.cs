@@ -1008,7 +1008,7 @@ public class PopupManager : gtComponent
 
         // Each call makes a new instance. Nothing here tracks or stacks instances, so two calls
         // show two popups.
-        return (Popup) Instantiate(popupPrefab);
+        return Instantiate(popupPrefab);
     }
 
     private SelfieSharePopup CreateSelfieSharePopup(SelfieSharePopup prefab, string title, string popupMessage,

@@ -215,7 +215,7 @@ namespace pellaNo.GameSystems
 					{
                         // No parent is given here. Parenting comes from the marker or the factory
                         // attachment below.
-                        displayPrefabInstance = (GameObject)Instantiate(DisplayPrefab, transform.position, Quaternion.identity);
+                        displayPrefabInstance = Instantiate(DisplayPrefab, transform.position, Quaternion.identity);
                     }
 
 

@@ -170,7 +170,7 @@ namespace pellaNo.UI
                 selectedGameObject = obj.gameObject;
             }
 
-            GameObject gobj = (GameObject)Instantiate(selectedGameObject);
+            GameObject gobj = Instantiate(selectedGameObject);
             return gobj.GetComponent<gtButton>();
         }
 		public static gtButton CreateUIButton(string name = "Button", bool ignoreHierarchy = true)
