@@ -336,7 +336,7 @@ public class AnalyticsManager : gtAnalyticsManager
         userData[ "lvl" ] = data.CurrentLevel;
         userData[ "num_frnd" ] = GameManager.Instance.GetGtComponent<SocialManager>().Friends.Count;
         userData[ "fame" ] = GameManager.Instance.GetGtComponent<FameManager>().PlayerFame.ToString( "0.##" );
-        userData[ "gbox" ] = (int)GameManager.Instance.GetGtComponent<GachaManager>( ).PendingGiftboxes.Count;
+        userData[ "gbox" ] = GameManager.Instance.GetGtComponent<GachaManager>( ).PendingGiftboxes.Count;
         userData[ "gender" ] = ((int)this.player.Sex == (int)Player.PlayerSex.Male ? "m" : "f");
         userData[ "home" ] = GameManager.Instance.GetGtComponent<HomeManager>( ).GetNumOwnedHomes( );
         userData[ "tis" ] = GameManager.Instance.GetSessionTime( );

@@ -66,7 +66,7 @@ public class BottomHUDButton : MonoBehaviour, IPointerClickHandler
         AudioManager audioManager = GameManager.Instance.GetGtComponent<AudioManager>();
 
         // Locked buttons neither play the click sound nor run the callback.
-        if (!isLocked && (UnityEngine.Object)audioManager != (UnityEngine.Object)null)
+        if (!isLocked && audioManager != null)
         {
             audioManager.PlaySoundById("click_02", true);
         }

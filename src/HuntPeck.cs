@@ -58,13 +58,13 @@ public class HuntPeck : gtHuntPeck
         if (UnityEngine.Random.Range(0,100) < chance)
         {
             // max + 1 makes max reachable, since the int overload excludes the upper bound.
-            rand = (int)UnityEngine.Random.Range(min, max + 1);
+            rand = UnityEngine.Random.Range(min, max + 1);
         }
 
         // A failed roll, or min and max of zero or below, grants nothing and logs no currency.
         if (rand > 0)
         {
-            GameManager.Instance.GetGtComponent<RewardManager>().GenerateReward(generatePos, name, (int)rand);
+            GameManager.Instance.GetGtComponent<RewardManager>().GenerateReward(generatePos, name, rand);
             if (name == "gems")
             {
                 GameManager.Instance.GetGtComponent<AnalyticsManager>().LogCurrencySource(rand, "hc", "Game", "Hunt", null);

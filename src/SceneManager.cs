@@ -237,7 +237,7 @@ public class SceneManager : gtSceneManager
 		
 		while(bfsQueue.Count > 0)
 		{
-			gtLocationData curDataInFromQueue = bfsQueue.Dequeue() as gtLocationData;
+			gtLocationData curDataInFromQueue = bfsQueue.Dequeue();
 			for(int i = 0; i < curDataInFromQueue.Adjacent.Count; ++i)
 			{
 				// For each adjacent entrance, see if we know about it in the database
@@ -274,7 +274,7 @@ public class SceneManager : gtSceneManager
 		
 		while(bfsQueue.Count > 0)
 		{
-			gtLocationData curDataInFromQueue = bfsQueue.Dequeue() as gtLocationData;
+			gtLocationData curDataInFromQueue = bfsQueue.Dequeue();
 			for(int i = 0; i < curDataInFromQueue.Adjacent.Count; ++i)
 			{
 				// For each adjacent entrance, see if we know about it in the database
