@@ -43,23 +43,23 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 		this.chatBubbleOption = chatBubbleOption;
 		// The path may or may not end in a slash; one is added only when it is missing, so the
 		// pointer folders never get a doubled separator.
-		bool flag = assetPath.EndsWith("/");
+		bool endsWithSlash = assetPath.EndsWith("/");
 		this.bubbleImage.sprite = gtFileManager.LoadResource<Sprite>(new AssetPath(assetPath, this.chatBubbleOption.Id, string.Empty));
-		Sprite sprite = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers1/", assetPath, (!flag) ? "/" : string.Empty), this.chatBubbleOption.Id + "_angle_point", string.Empty));
-		Sprite sprite2 = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers2/", assetPath, (!flag) ? "/" : string.Empty), this.chatBubbleOption.Id + "_straight_point", string.Empty));
+		Sprite slantedPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers1/", assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_angle_point", string.Empty));
+		Sprite straightPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers2/", assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_straight_point", string.Empty));
 		// The index tables must refer to valid entries of the pointer list, which is expected to
 		// hold eight images, one per direction.
 		for (int i = 0; i < this.SlantedPointerIndices.Length; i++)
 		{
-			gtImage gtImage = this.pointers[this.SlantedPointerIndices[i]];
-			gtImage.sprite = sprite;
-			gtImage.SetNativeSize();
+			gtImage pointer = this.pointers[this.SlantedPointerIndices[i]];
+			pointer.sprite = slantedPointer;
+			pointer.SetNativeSize();
 		}
 		for (int j = 0; j < this.StraightPointerIndices.Length; j++)
 		{
-			gtImage gtImage2 = this.pointers[this.StraightPointerIndices[j]];
-			gtImage2.sprite = sprite2;
-			gtImage2.SetNativeSize();
+			gtImage pointer = this.pointers[this.StraightPointerIndices[j]];
+			pointer.sprite = straightPointer;
+			pointer.SetNativeSize();
 		}
 		this.ClearText();
 		// The direction value is used as a list index, so the enum order has to match the order of
@@ -127,10 +127,10 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 					bool flag = gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text);
 					if (flag)
 					{
-						ListManager gtComponent = GameManager.Instance.GetGtComponent<ListManager>();
-						string randomItem = gtComponent.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
-						string randomItem2 = gtComponent.GetRandomItem(gtHelpers.Hash("popup_text:profanity"));
-						this.popupManager.PopupSimple(randomItem, randomItem2, "ok", null, "popup_generic", true, false);
+						ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>();
+						string title = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
+						string message = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity"));
+						this.popupManager.PopupSimple(title, message, "ok", null, "popup_generic", true, false);
 						this.ClearText();
 					}
 				}
@@ -166,10 +166,10 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 				bool flag = gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text);
 				if (flag)
 				{
-					ListManager gtComponent = GameManager.Instance.GetGtComponent<ListManager>();
-					string randomItem = gtComponent.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
-					string randomItem2 = gtComponent.GetRandomItem(gtHelpers.Hash("popup_text:profanity"));
-					this.popupManager.PopupSimple(randomItem, randomItem2, "ok", null, "popup_generic", true, false);
+					ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>();
+					string title = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
+					string message = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity"));
+					this.popupManager.PopupSimple(title, message, "ok", null, "popup_generic", true, false);
 					this.ClearText();
 				}
 			}
@@ -190,9 +190,9 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 
 	private void ShowPointer(ChatBubbleOption.PointerDirection pointerDir)
 	{
-		foreach (gtImage gtImage in this.pointers)
+		foreach (gtImage pointer in this.pointers)
 		{
-			gtImage.gameObject.SetActive(false);
+			pointer.gameObject.SetActive(false);
 		}
 		this.pointers[(int)pointerDir].gameObject.SetActive(true);
 	}
