@@ -124,8 +124,7 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 					// The profanity check runs on every frame while the keyboard is closed and
 					// focus is kept, and clearing to the placeholder is what stops the popup from
 					// reopening.
-					bool flag = gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text);
-					if (flag)
+					if (gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text))
 					{
 						ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>();
 						string title = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
@@ -163,8 +162,7 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 			}
 			else
 			{
-				bool flag = gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text);
-				if (flag)
+				if (gtScriptableObject<gtStringManager>.Instance.DoesStringContainProfanity(this.text.text))
 				{
 					ListManager listManager = GameManager.Instance.GetGtComponent<ListManager>();
 					string title = listManager.GetRandomItem(gtHelpers.Hash("popup_text:profanity_title"));
