@@ -45,8 +45,8 @@ public class SelfieChat : MonoBehaviour, ISelfieClickListener
 		// pointer folders never get a doubled separator.
 		bool endsWithSlash = assetPath.EndsWith("/");
 		this.bubbleImage.sprite = gtFileManager.LoadResource<Sprite>(new AssetPath(assetPath, this.chatBubbleOption.Id, string.Empty));
-		Sprite slantedPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers1/", assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_angle_point", string.Empty));
-		Sprite straightPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format("{0}{1}ChatPointers2/", assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_straight_point", string.Empty));
+		Sprite slantedPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format(PointerSlantedPath, assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_angle_point", string.Empty));
+		Sprite straightPointer = gtFileManager.LoadResource<Sprite>(new AssetPath(string.Format(PointerStraightPath, assetPath, (!endsWithSlash) ? "/" : string.Empty), this.chatBubbleOption.Id + "_straight_point", string.Empty));
 		// The index tables must refer to valid entries of the pointer list, which is expected to
 		// hold eight images, one per direction.
 		for (int i = 0; i < this.SlantedPointerIndices.Length; i++)
