@@ -250,17 +250,17 @@ namespace pellaNo.Rendering
 		public static SpriteInfo LoadSpriteData(SpritePathInfo spritePathInfo, out byte[] imageData)
 		{
 			string bLSPName = spritePathInfo.GetBLSPName(true);
-			bool flag = true;
+			bool foundLanguageFile = true;
 			TextAsset textAsset = gtFileManager.LoadResource<TextAsset>(new AssetPath("ExternalSprites/", bLSPName, string.Empty));
 			if (textAsset == null)
 			{
 				bLSPName = spritePathInfo.GetBLSPName(false);
 				textAsset = gtFileManager.LoadResource<TextAsset>(new AssetPath("ExternalSprites/", bLSPName, string.Empty));
-				flag = false;
+				foundLanguageFile = false;
 			}
 			if (textAsset == null || textAsset.bytes == null)
 			{
-				if (!flag)
+				if (!foundLanguageFile)
 				{
 					gtLogger.LogError("rendering", "Couldn't load sprite from resources: " + spritePathInfo.resourceName);
 				}
@@ -289,15 +289,15 @@ namespace pellaNo.Rendering
 				spriteInfo.uvs[3] = Vector2.zero;
 				// Records the offset of the image size field, before that value is read.
 				spriteInfo.imgDataIndex = buffer.Index;
-				int num = buffer.ReadInt32();
+				int imageDataSize = buffer.ReadInt32();
 				// A negative size means the file is corrupt, so the sprite is dropped.
-				if (num < 0)
+				if (imageDataSize < 0)
 				{
 					imageData = null;
 					gtLogger.LogError("rendering", "rawImgDataSz was less than Zero during creation of external sprite {0}, {1}, {2}", spriteInfo.spriteWidth, spriteInfo.spriteHeight, spriteInfo.hashVal);
 					return null;
 				}
-				imageData = buffer.ReadBytes(num);
+				imageData = buffer.ReadBytes(imageDataSize);
 				spriteInfo.resourceName = spritePathInfo.resourceName;
 				buffer = null;
 				return spriteInfo;
@@ -336,7 +336,7 @@ namespace pellaNo.Rendering
 			AsyncSpriteData asyncSpriteData = (AsyncSpriteData)data;
 			OnSpriteLoadedAsync onLoadedCb = asyncSpriteData.onLoadedCb;
 			SpritePathInfo spritePathInfo = asyncSpriteData.spritePathInfo;
-			byte[] array = null;
+			byte[] imageData = null;
 			string bLSPName = spritePathInfo.GetBLSPName(false);
 			// The logged name is always the non-language one, even if the language file was
 			// loaded.
@@ -368,10 +368,10 @@ namespace pellaNo.Rendering
 				spriteInfo.uvs[2] = Vector2.zero;
 				spriteInfo.uvs[3] = Vector2.zero;
 				spriteInfo.imgDataIndex = buffer.Index;
-				int num = buffer.ReadInt32();
-				if (num < 0)
+				int imageDataSize = buffer.ReadInt32();
+				if (imageDataSize < 0)
 				{
-					array = null;
+					imageData = null;
 					gtLogger.LogError("rendering", "rawImgDataSz was less than Zero during creation of external sprite {0}, {1}, {2}", spriteInfo.spriteWidth, spriteInfo.spriteHeight, spriteInfo.hashVal);
 					if (onLoadedCb != null)
 					{
@@ -380,12 +380,12 @@ namespace pellaNo.Rendering
 				}
 				else
 				{
-					array = buffer.ReadBytes(num);
+					imageData = buffer.ReadBytes(imageDataSize);
 					spriteInfo.resourceName = spritePathInfo.resourceName;
 					buffer = null;
 					if (onLoadedCb != null)
 					{
-						onLoadedCb(spriteInfo, array, spritePathInfo, asyncSpriteData.data);
+						onLoadedCb(spriteInfo, imageData, spritePathInfo, asyncSpriteData.data);
 					}
 				}
 			}
