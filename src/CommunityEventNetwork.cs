@@ -35,23 +35,23 @@ public class CommunityEventNetwork
 	public void IncrementCommunityProgress(string eventId, int playerProgress, CommunityEventManager.ServerResponseDelegate callback)
 	{
 		this.playerProgressCallback = callback;
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-		dictionary2.Add("name", eventId);
-		dictionary2.Add("val", playerProgress);
-		object[] value = new object[]
+		Dictionary<string, object> body = new Dictionary<string, object>();
+		Dictionary<string, object> eventEntry = new Dictionary<string, object>();
+		eventEntry.Add("name", eventId);
+		eventEntry.Add("val", playerProgress);
+		object[] events = new object[]
 		{
-			dictionary2
+			eventEntry
 		};
-		dictionary.Add("event", value);
-		string text = Json.Serialize(dictionary, false);
-		if (!string.IsNullOrEmpty(text))
+		body.Add("event", events);
+		string json = Json.Serialize(body, false);
+		if (!string.IsNullOrEmpty(json))
 		{
 			gtRequest requestGameObject = gtRequest.GetRequestGameObject("community_event_player");
 			requestGameObject.Init(-1f, true, true);
 			requestGameObject.SetEndpoint("/green_lanternv2", false);
 			requestGameObject.Method = gtRequest.RequestMethod.Post;
-			requestGameObject.BodyData = text;
+			requestGameObject.BodyData = json;
 			requestGameObject.CallOnComplete += new gtRequest.CompletionCallback(this.ICPCallback);
 			gtRequest.ErrorType error = requestGameObject.Send("SALT_COMMUNITY_POST_PLACEHOLDER");
 			if (error != gtRequest.ErrorType.NoError)
@@ -104,19 +104,19 @@ public class CommunityEventNetwork
 		{
 			try
 			{
-				int arg = Convert.ToInt32(dictionary["count"]);
+				int progress = Convert.ToInt32(dictionary["count"]);
 				if (dictionary.ContainsKey("goals"))
 				{
-					IEnumerable enumerable = dictionary["goals"] as IEnumerable;
-					if (enumerable != null)
+					IEnumerable goalValues = dictionary["goals"] as IEnumerable;
+					if (goalValues != null)
 					{
-						List<int> list = new List<int>();
-						foreach (object obj in enumerable)
+						List<int> goals = new List<int>();
+						foreach (object goal in goalValues)
 						{
-							int item = Convert.ToInt32(obj);
-							list.Add(item);
+							int item = Convert.ToInt32(goal);
+							goals.Add(item);
 						}
-						callback(arg, list.ToArray());
+						callback(progress, goals.ToArray());
 					}
 				}
 			}
