@@ -113,8 +113,7 @@ public class CommunityEventNetwork
 						List<int> goals = new List<int>();
 						foreach (object goal in goalValues)
 						{
-							int item = Convert.ToInt32(goal);
-							goals.Add(item);
+							goals.Add(Convert.ToInt32(goal));
 						}
 						callback(progress, goals.ToArray());
 					}
