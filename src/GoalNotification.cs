@@ -239,11 +239,11 @@ public class GoalNotification : MonoBehaviour
         {
             string s = "Wait for text from Perry ";
             uint t = 0;
-            QuestManager gtComponent = GameManager.Instance.GetGtComponent<QuestManager>();
+            QuestManager questManager = GameManager.Instance.GetGtComponent<QuestManager>();
 
-            if (gtComponent != null)
+            if (questManager != null)
             {
-                var projects = gtComponent.DelayedProjects;
+                var projects = questManager.DelayedProjects;
 
                 if (projects != null)
                 {
@@ -274,9 +274,9 @@ public class GoalNotification : MonoBehaviour
         else if (this.isTimed && this.goalText != null && this.timerText != null && this.Goal != null && this.Goal.linkedGoal != null)
         {
             VariableTable table = GameManager.Instance.GetGtComponent<VariableTable>();
-            QuestManager gtComponent = GameManager.Instance.GetGtComponent<QuestManager>();
+            QuestManager questManager = GameManager.Instance.GetGtComponent<QuestManager>();
 
-            if (table != null && gtComponent != null && gtComponent.Data != null)
+            if (table != null && questManager != null && questManager.Data != null)
             {
                 string text = table.FillInString(this.Goal.linkedGoal.goalName);
                 if (this.Goal.linkedGoal.timesToComplete > 1)
@@ -285,7 +285,7 @@ public class GoalNotification : MonoBehaviour
                 }
 
                 //Set the clock time text.
-                uint timeLeft = gtComponent.Data.GetQuestTimeRemaining(this.Quest);
+                uint timeLeft = questManager.Data.GetQuestTimeRemaining(this.Quest);
                 // Zero and uint.MaxValue both mean no running timer, so the branch switches itself
                 // off and the last text remains.
                 if (timeLeft != 0 && timeLeft != uint.MaxValue)
