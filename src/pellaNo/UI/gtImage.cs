@@ -204,10 +204,10 @@ namespace pellaNo.UI
 				typeof(RectTransform), 
 				typeof(CanvasRenderer),
 				typeof(gtImage));
-			gtImage text = obj.GetComponent<gtImage>();
+			gtImage image = obj.GetComponent<gtImage>();
 			// ignoreHierarchy is passed through; the editor path passes false.
 			gtUIObject.AttachToHierarchy(obj.transform, ignoreHierarchy);
-			return text;
+			return image;
 		}
 		
 		/// <summary>
