@@ -133,15 +133,15 @@ public class ASocial_PGS_Wrapper : ASocial_Wrapper
 	{
 		if (!string.IsNullOrEmpty(PlayGameServices.GetDisplayName()))
 		{
-			string text = PlayGameServices.GetDisplayName();
+			string displayName = PlayGameServices.GetDisplayName();
 			// Keeps only the first word of the display name, so "Ann Lee" becomes "Ann"; a name
 			// with no space is kept whole.
-			int num = text.IndexOf(" ");
-			if (num >= 0 && num < text.Length)
+			int spaceIndex = displayName.IndexOf(" ");
+			if (spaceIndex >= 0 && spaceIndex < displayName.Length)
 			{
-				text = text.Substring(0, num);
+				displayName = displayName.Substring(0, spaceIndex);
 			}
-			mPlayerName = text;
+			mPlayerName = displayName;
 		}
 		else
 		{
