@@ -15,7 +15,7 @@ public class ProjectNoPostPopup : SimplePopup {
 	public void SetProjectInstance(ProjectManager.ProjectInstance instance) {
 		starsUI.SetProjectProgress(instance);
 
-        //SP-617 Change: In 1.3, Project reward should read the number of booster/stats/glam assigned by designer
+        //Project reward reads the number of booster/stats/glam assigned by designer
         RewardDisplayer rewardDisplayer = new RewardDisplayer();
 		Dictionary<string, int> rewards = GameManager.Instance.GetGtComponent<ProjectManager>().GetRewardsForProject(instance);
 		rewardDisplayer.DisplayRewards(rewards, rewardContainer, true, false);
