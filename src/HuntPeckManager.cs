@@ -13,9 +13,9 @@ public class HuntPeckManager : gtHuntPeckManager
 	public override void OnPostLoadInit()
 	{
 		base.OnPostLoadInit();
-		SaveGameManager component = GameManager.Instance.GetGtComponent<SaveGameManager>();
-		this.SetupSaveData(component.GetSaveData(this.MetaKey) as Dictionary<string, object>);
-		component.OnGameSaveHighestTriggered += this.OnSaveTriggered;
+		SaveGameManager saveGameManager = GameManager.Instance.GetGtComponent<SaveGameManager>();
+		this.SetupSaveData(saveGameManager.GetSaveData(this.MetaKey) as Dictionary<string, object>);
+		saveGameManager.OnGameSaveHighestTriggered += this.OnSaveTriggered;
 	}
 
 	protected override void SetupHuntPeck(gtHuntPeck gtHuntPeck, gtHuntPeckDef def)
@@ -63,8 +63,8 @@ public class HuntPeckManager : gtHuntPeckManager
 			bool dirty = this.saveData.Dirty;
 			if (this.saveData.DoFinalize())
 			{
-				SaveGameManager component = GameManager.Instance.GetGtComponent<SaveGameManager>();
-				component.RegisterSaveData(this.saveData, bucket, dirty);
+				SaveGameManager saveGameManager = GameManager.Instance.GetGtComponent<SaveGameManager>();
+				saveGameManager.RegisterSaveData(this.saveData, bucket, dirty);
 				return true;
 			}
 		}

@@ -165,13 +165,13 @@ public class SelfieCustOptionCell : MonoBehaviour
     {
         string iconId = data.GetIconIdentifier();
 
-        CustIconCache component = GameManager.Instance.GetGtComponent<CustIconCache>();
+        CustIconCache iconCache = GameManager.Instance.GetGtComponent<CustIconCache>();
 
         // Prefers a dedicated icon texture and falls back to the plain identifier.
-        var customizationIcon = component.GetIconFromCache(iconId + "_icon", true);
+        var customizationIcon = iconCache.GetIconFromCache(iconId + "_icon", true);
         if (customizationIcon == null)
         {
-            customizationIcon = component.GetIconFromCache(iconId, true);
+            customizationIcon = iconCache.GetIconFromCache(iconId, true);
         }
 
         if (customizationIcon != null)

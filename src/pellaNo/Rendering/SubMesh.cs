@@ -50,10 +50,10 @@ namespace pellaNo.Rendering
 		{
 			if ((bool)sortedObject)
 			{
-				MeshFilter component = sortedObject.GetComponent<MeshFilter>();
-				if ((bool)component.sharedMesh)
+				MeshFilter meshFilter = sortedObject.GetComponent<MeshFilter>();
+				if ((bool)meshFilter.sharedMesh)
 				{
-					UnityEngine.Object.DestroyImmediate(component.sharedMesh);
+					UnityEngine.Object.DestroyImmediate(meshFilter.sharedMesh);
 				}
 				UnityEngine.Object.DestroyImmediate(sortedObject);
 			}
