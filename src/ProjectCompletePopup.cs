@@ -144,7 +144,7 @@ public class ProjectCompletePopup : SelfieSharePopup {
 		bodyText.SetText(projectInstance.PopupMessage);
 		starsUI.SetProjectProgress(projectInstance);
 
-        // SP-617 Change: In 1.3, Project reward should read the number of booster/stats/glam assigned by designer
+        // Project reward reads the number of booster/stats/glam assigned by designer
         RewardDisplayer rewardDisplayer = new RewardDisplayer();
 		Dictionary<string, int> rewards = GameManager.Instance.GetGtComponent<ProjectManager>().GetRewardsForProject(projectInstance);
 		rewardDisplayer.DisplayRewards(rewards, rewardLayout, true, false);
