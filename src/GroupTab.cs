@@ -697,11 +697,11 @@ public class GroupTab : UnityEngine.MonoBehaviour
                             isInvited = true;
                         }
                     }
-                    GroupInviteUI invatiteUI = obj.GetComponent<GroupInviteUI>();
-                    invatiteUI.Base.Init(friend.Id, friend.GroupName, friend.Name, String.Empty, this.contactsScreen, this);
-                    invatiteUI.Base.SetSelected(selectedId == friend.Id);
-                    invatiteUI.DisableOtherComponentObjects();
-                    invatiteUI.Init(isInvited);
+                    GroupInviteUI inviteUI = obj.GetComponent<GroupInviteUI>();
+                    inviteUI.Base.Init(friend.Id, friend.GroupName, friend.Name, String.Empty, this.contactsScreen, this);
+                    inviteUI.Base.SetSelected(selectedId == friend.Id);
+                    inviteUI.DisableOtherComponentObjects();
+                    inviteUI.Init(isInvited);
                 }
                 break;
             }
