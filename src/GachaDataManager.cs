@@ -246,7 +246,7 @@ public class GachaDataManager
                         // again for the reusable flag.
                         if(!int.TryParse(line[csvIndex], out rawBoxTypeInt))
                         {
-                            gtLogger.LogWarning("Gacha", "Failed to parse item type: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse item type: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         }
                         else
                         {
@@ -255,32 +255,32 @@ public class GachaDataManager
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out revealCategory))
-                            gtLogger.LogWarning("Gacha", "Failed to parse revealCategory: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse revealCategory: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out rewardPriority) && line[csvIndex] != string.Empty)
-                            gtLogger.LogWarning("Gacha", "Failed to parse rewardPriority: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse rewardPriority: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out threshold) && line[csvIndex] != string.Empty)
-                            gtLogger.LogWarning("Gacha", "Failed to parse threshold: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse threshold: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         // An unreadable weight becomes 0 and is logged. Blank cells are logged
                         // too, unlike the optional columns.
                         if(!int.TryParse(line[csvIndex], out weight))
-                            gtLogger.LogWarning("Gacha", "Failed to parse weight: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse weight: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out quantity) && line[csvIndex] != string.Empty)
-                            gtLogger.LogWarning("Gacha", "Failed to parse quanity: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse quanity: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         // If this cell cannot be parsed, the item stays reusable. A parsed value
                         // counts as reusable only when it equals 1, so 0, 2 and -1 all mean false.
                         if(!int.TryParse(line[csvIndex], out rawBoxTypeInt))
                         {
-                            gtLogger.LogWarning("Gacha", "Failed to parse isReusable: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse isReusable: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         }
                         else
                         {
@@ -289,7 +289,7 @@ public class GachaDataManager
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out fanfare))
-                            gtLogger.LogWarning("Gacha", "Failed to parse fanfare: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse fanfare: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         string genderString = line[csvIndex];
@@ -311,11 +311,11 @@ public class GachaDataManager
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out replacementMin) && line[csvIndex] != string.Empty)
-                            gtLogger.LogWarning("Gacha", "Failed to parse replacementMin: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse replacementMin: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         if(!int.TryParse(line[csvIndex], out replacementMax) && line[csvIndex] != string.Empty)
-                            gtLogger.LogWarning("Gacha", "Failed to parse replacementMax: '{0}' in: {1}, line {2}, collumn {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
+                            gtLogger.LogWarning("Gacha", "Failed to parse replacementMax: '{0}' in: {1}, line {2}, column {3}", line[csvIndex], giftboxCSV.name, i, csvIndex);
                         ++csvIndex;
                         
                         GiftboxItem item = new GiftboxItem(itemGiftboxId, itemId, itemType, revealCategory, rewardPriority, threshold, weight, quantity, isReusable, itemIcon, fanfare, gender, replacementId, replacementMin, replacementMax);

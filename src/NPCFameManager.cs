@@ -81,7 +81,7 @@ public class NPCFameManager
 				
 				List<string> row = data [i];
 				if (row.Count != 5) {	
-					gtLogger.LogError ("NPCFame", "NPC Fame File line {0} does not have 5 collumns!", i);
+					gtLogger.LogError ("NPCFame", "NPC Fame File line {0} does not have 5 columns!", i);
 					continue;
 				}
 				// Each of rows 0 to 3 holds a label column plus four coefficients for
@@ -104,20 +104,20 @@ public class NPCFameManager
 				}
 				
 			}
-			// Last 2 lines has a percentage collumn two, we need to handle otherwise we will get a parse error
+			// Last 2 lines has a percentage column two, we need to handle otherwise we will get a parse error
 			if (data.Count != 6) {
 				gtLogger.LogError ("NPCFame", "NPC Fame File does not have 6 rows!");
 			} else {
 				// Rows 4 and 5 carry their value in column 1; rows is post-incremented so the
 				// error logged by GetFloatFromString reports the next row number.
 				var rows = 4;
-				var collumn = 1;
+				var column = 1;
 				var row = data [rows++];
-				maxfameChange = GetFloatFromString (row [collumn], rows, collumn);
+				maxfameChange = GetFloatFromString (row [column], rows, column);
 				row = data [rows++];
 				// On a failed parse TryParse sets the multiplier to 0, so the rival stops gaining
 				// fame until the file is corrected.
-				if (!double.TryParse (row [collumn], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rivalNpcFameMultiplier)) {
+				if (!double.TryParse (row [column], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rivalNpcFameMultiplier)) {
 					gtLogger.LogError ("NPCFame", "Unable to parse rival fame multiplier!");
 				}
 			}
@@ -203,33 +203,33 @@ public class NPCFameManager
 		return Mathf.Pow(fameValues[0]* (rank) , fameValues[1]) + (fameValues[2] * (rank)) + fameValues[3];
 	}
 	/// <summary>
-	/// A helper methods to fill accumulate multiple rows/collumns of fame values to a singe list
+	/// A helper methods to fill accumulate multiple rows/columns of fame values to a singe list
 	/// </summary>
 	/// <param name="floatList">Float list.</param>
 	/// <param name="csvRow">Csv row.</param>
 	/// <param name="row">Row.</param>
-	/// <param name="collumns">Collumns.</param>
-	private void AddValuesToList(List<float> floatList, List<string> csvRow , int row , int collumns)
+	/// <param name="columns">Collumns.</param>
+	private void AddValuesToList(List<float> floatList, List<string> csvRow , int row , int columns)
 	{
-		// Reads columns 1 to collumns inclusive; column 0 is the row label.
-		for (int i = 1; i < (collumns +1); i++) {
+		// Reads columns 1 to columns inclusive; column 0 is the row label.
+		for (int i = 1; i < (columns +1); i++) {
 			floatList.Add (GetFloatFromString (csvRow[i], row, i));
 		}
 	}
 	/// <summary>
-	/// Tries to parse floats, logging if it is not a float with the row and collumn
+	/// Tries to parse floats, logging if it is not a float with the row and column
 	/// </summary>
 	/// <returns>The float from string.</returns>
 	/// <param name="floatString">Float string.</param>
 	/// <param name="row">Row.</param>
-	/// <param name="collumn">Collumn.</param>
-	private float GetFloatFromString(string floatString, int row, int collumn)
+	/// <param name="column">Collumn.</param>
+	private float GetFloatFromString(string floatString, int row, int column)
 	{
 		// Stays 1.0 only until TryParse runs, which sets 0 on failure, so unparsable cells become
 		// 0.
 		float value = 1.0f;
 		if (!float.TryParse (floatString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) {
-			gtLogger.LogError ("NPCFame", "NPC Fame File line {0} collumn {1} is not a float!", row, collumn);
+			gtLogger.LogError ("NPCFame", "NPC Fame File line {0} column {1} is not a float!", row, column);
 		}
 		return value;
 	}
