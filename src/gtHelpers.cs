@@ -341,7 +341,7 @@ public static class gtHelpers {
         Gizmos.DrawLine( new Vector3( rect.xMin, rect.yMax, 1 ), new Vector3( rect.xMin, rect.yMin, 1 ) );
     }
 
-    public static string GetHeirarchyDirectory( GameObject obj )
+    public static string GetHierarchyDirectory( GameObject obj )
     {
         // backtrack up the layer to build the proper folder structure
         string accStr = obj.name;

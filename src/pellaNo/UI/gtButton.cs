@@ -236,7 +236,7 @@ namespace pellaNo.UI
 		    if (gtScreen.Use2xAssets())
 		    {
 		        SpriteState spriteState = this.spriteState;
-		        string buildHierarchy = gtHelpers.GetHeirarchyDirectory(gameObject);
+		        string buildHierarchy = gtHelpers.GetHierarchyDirectory(gameObject);
 #pragma warning disable 0618
 		        CustIconCache iconCache = GameManager.Instance.GetGtComponent<CustIconCache>();
 #pragma warning restore 0618

@@ -342,7 +342,7 @@ namespace pellaNo.UI
                     }
                     else
                     {
-                        string fullName = gtHelpers.GetHeirarchyDirectory(gameObject);
+                        string fullName = gtHelpers.GetHierarchyDirectory(gameObject);
                         gtLogger.LogWarning("gui", "Missing 2x sprite for gtImage object " + fullName + ".");
                     }
                 }

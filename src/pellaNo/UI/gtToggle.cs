@@ -211,7 +211,7 @@ namespace pellaNo.UI
 			if (gtScreen.Use2xAssets() == true)
 			{
 				SpriteState spriteState = this.spriteState;
-				string heirarchyName = gtHelpers.GetHeirarchyDirectory(gameObject);
+				string heirarchyName = gtHelpers.GetHierarchyDirectory(gameObject);
 				CustIconCache cache = GameManager.Instance.GetGtComponent<CustIconCache>();
 				
 				if (cache != null)

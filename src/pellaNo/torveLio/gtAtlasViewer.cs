@@ -43,7 +43,7 @@ public class gtAtlasViewer : MonoBehaviour
 			CloseButton.OnPress += OnClose;
 		}
 
-		SetVisiblity();
+		SetVisibility();
 
 	}
 	#endregion
@@ -66,7 +66,7 @@ public class gtAtlasViewer : MonoBehaviour
 	public void SetActive(string atlasName = null)
 	{
 		isActive = !isActive;
-		SetVisiblity();
+		SetVisibility();
 		if (!string.IsNullOrEmpty(atlasName))
 		{
 			gtTextureAtlas atlas = gtAtlasManager.GetAtlasByNameLowerCase(atlasName);
@@ -96,7 +96,7 @@ public class gtAtlasViewer : MonoBehaviour
 
 	#region Private
 
-	protected virtual void SetVisiblity()
+	protected virtual void SetVisibility()
 	{
 		// Children are switched as well as the root, so they show again when the panel is
 		// reopened.

@@ -43,7 +43,7 @@ public class gtDeveloperConsoleObject : MonoBehaviour
 		}
 
 		Clear();
-		SetVisiblity();
+		SetVisibility();
 	}
 
 	public virtual void Start()
@@ -116,7 +116,7 @@ public class gtDeveloperConsoleObject : MonoBehaviour
 	public void SetActive()
 	{
 		isActive = !isActive;
-		SetVisiblity();
+		SetVisibility();
 	}
 
 	public void ClearCommands()
@@ -157,7 +157,7 @@ public class gtDeveloperConsoleObject : MonoBehaviour
 
 	#region Private
 
-	protected virtual void SetVisiblity()
+	protected virtual void SetVisibility()
 	{
 		for (int i = 0; i < transform.childCount; i++)
 		{
