@@ -20,7 +20,7 @@ public class EventRewardPopup : Popup {
 		var custIconCache = GameManager.Instance.GetGtComponent<CustIconCache>();
 		if (custIconCache != null && contentsItemPrefab != null && contentsContainer != null) {
 
-			contentsItem = Instantiate(contentsItemPrefab) as ContentsItem;
+			contentsItem = Instantiate(contentsItemPrefab);
 			contentsItem.transform.SetParent(contentsContainer);
 			contentsItem.transform.localScale = Vector3.one;
 
@@ -28,7 +28,7 @@ public class EventRewardPopup : Popup {
 			// exist. Otherwise no row is created.
 			if (contentsItem != null) {
 				// Recycle the same way the viewer does.
-				var contentsItemIcon = contentsItem.GetComponent<CustItemIcon>() as CustItemIcon;
+				var contentsItemIcon = contentsItem.GetComponent<CustItemIcon>();
 				if (contentsItemIcon != null) {
 					GachaManager.SetGiftboxIcon(contentsItemIcon, clothingItem.ItemId, clothingItem.ItemIcon);
 				}

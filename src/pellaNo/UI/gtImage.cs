@@ -204,10 +204,10 @@ namespace pellaNo.UI
 				typeof(RectTransform), 
 				typeof(CanvasRenderer),
 				typeof(gtImage));
-			gtImage text = obj.GetComponent<gtImage>();
+			gtImage image = obj.GetComponent<gtImage>();
 			// ignoreHierarchy is passed through; the editor path passes false.
 			gtUIObject.AttachToHierarchy(obj.transform, ignoreHierarchy);
-			return text;
+			return image;
 		}
 		
 		/// <summary>
@@ -342,7 +342,7 @@ namespace pellaNo.UI
                     }
                     else
                     {
-                        string fullName = gtHelpers.GetHeirarchyDirectory(gameObject);
+                        string fullName = gtHelpers.GetHierarchyDirectory(gameObject);
                         gtLogger.LogWarning("gui", "Missing 2x sprite for gtImage object " + fullName + ".");
                     }
                 }
