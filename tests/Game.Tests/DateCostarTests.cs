@@ -52,34 +52,7 @@ namespace Game.Tests
                 Assert.True(instance.IsDate);
                 Assert.Equal(npc.UniqueId, instance.DateNpcId);
                 Assert.Equal(2, npc.RelationshipLevel);
-
-                TasksSetup.TravelBy(game, "exit_marker");
-                TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
-                TasksSetup.CollectDrops(game);
-                Assert.Equal(instance.DateData.TargetPerformance, instance.Progress);
-                Assert.Empty(projects.ProjectInstances);
-                // The date's headshot, made on the selfie engine's headshot rig, doesn't make the date the player's avatar
-                // (on which a received item or the gacha's is shown).
-                Assert.True(game.Get<HeadshotStudio>().HeadshotExists(npc.UniqueId));
-                CharacterFactory avatar = game.Get<Player>().Avatar;
-                Assert.True(avatar == null || avatar.NPCUniqueId == "player");
-                Assert.Equal(exceptions, game.Exceptions);
-            }
-        }
-
-        [Fact]
-        public void ADateDoneInFullListsItsGiftboxesAmongTheRewardsOfItsCompletePopup()
-        {
-            using (var game = PlaySetup.PastTutorial())
-            {
-                NPC npc = PeopleSetup.MeetPasserBy(game, 1);
-                TasksSetup.TravelBy(game, "home_marker");
-                PickWithSceneButton<AddDateButton>(game, ContactsScreen.ScreenType.AddDate, npc);
-                ChatWindow window = ChatSetup.Bubble(ChatSetup.Placed(game, "_chat2_marker"));
-                ChatSetup.TapBubble(window);
-                ChatSetup.Pick(game, ChatSetup.Options(window).Single());
                 // The date's data gives three gift boxes, each sure, for a full date.
-                var instance = Assert.Single(game.Get<ProjectManager>().ProjectInstances);
                 instance.DateData.GiftboxId = "shop_box";
                 instance.DateData.NumGiftboxes = 3;
                 instance.DateData.GiftboxChance = 1;
@@ -88,10 +61,16 @@ namespace Game.Tests
                 TasksSetup.TapTaskOption(game, TasksSetup.TaskAt("home_date_task_marker"));
                 TasksSetup.CollectDrops(game);
                 Assert.Equal(instance.DateData.TargetPerformance, instance.Progress);
+                Assert.Empty(projects.ProjectInstances);
+                // Its complete popup lists the gift boxes among the rewards.
                 var popup = Object.FindObjectOfType<ProjectCompletePopup>();
-                var rewards = ((Transform)PlaySetup.GetField(popup, "rewardLayout")).GetComponentsInChildren<RewardUIItem>().Select(r => r.RewardText);
-                Assert.Contains("+3", rewards);
-                Assert.Equal(0, game.Exceptions);
+                Assert.Contains("+3", ((Transform)PlaySetup.GetField(popup, "rewardLayout")).GetComponentsInChildren<RewardUIItem>().Select(r => r.RewardText));
+                // The date's headshot, made on the selfie engine's headshot rig, doesn't make the date the player's avatar
+                // (on which a received item or the gacha's is shown).
+                Assert.True(game.Get<HeadshotStudio>().HeadshotExists(npc.UniqueId));
+                CharacterFactory avatar = game.Get<Player>().Avatar;
+                Assert.True(avatar == null || avatar.NPCUniqueId == "player");
+                Assert.Equal(exceptions, game.Exceptions);
             }
         }
 
