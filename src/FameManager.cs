@@ -568,7 +568,10 @@ public class FameManager : gtStaticComponent<FameManager>
             Dictionary<string, object> saveInfo = saveGameManager.GetSaveData(fileName) as Dictionary<string, object>;
             if (saveInfo != null)
             {
-                LoadSavedData(saveInfo);
+                if (!LoadSavedData(saveInfo))
+                {
+                    SetupSaveData();
+                }
             }
             else
             {

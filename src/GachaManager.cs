@@ -147,7 +147,10 @@ public class GachaManager : gtComponent
 		var loadedData = (Dictionary<string, object>)saveGameManager.GetSaveData(fileName);
 		if (loadedData != null)
 		{
-			LoadSavedData(loadedData);
+			if (!LoadSavedData(loadedData))
+			{
+				SetupSaveData();
+			}
 		}
 		else
 		{
@@ -938,8 +941,7 @@ public class GachaManager : gtComponent
 
 	private bool LoadSavedData(Dictionary<string, object> loadedData)
 	{
-		// Saves without a META entry are rejected, leaving saveData null, so OnSaveTriggered keeps
-		// failing to finalize until data is set up.
+		// Saves without a META entry are rejected; OnPostLoadInit then sets up new save data.
 		if (loadedData.ContainsKey("META"))
 		{
 			saveData = new SaveFile(new SaveMetaData(fileName, currentSaveVersion), loadedData);

@@ -321,7 +321,10 @@ public class RewardClaimer : gtComponent
 
 		if (loadedData != null)
 		{
-			LoadSavedData(loadedData);
+			if (!LoadSavedData(loadedData))
+			{
+				SetupSaveData();
+			}
 		}
 		else
 		{
