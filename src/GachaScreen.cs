@@ -120,12 +120,12 @@ public class GachaScreen : UICanvasScreen, gtScrollRectItemCreator
 		{
 			// A box is listed if it is a daily box, or a group, kred or party box while the player
 			// is in a group or the box is pending. Either way it must be active or pending.
-			if (box.Type == GachaDataManager.GiftboxType.DailyBox ||
+			if ((box.Type == GachaDataManager.GiftboxType.DailyBox ||
 				   ((box.Type == GachaDataManager.GiftboxType.GroupBox ||
 					 box.Type == GachaDataManager.GiftboxType.KredBox ||
 					 box.Type == GachaDataManager.GiftboxType.PartyBox) &&
 					(GameManager.Instance.GetGtComponent<GroupManager>().JoinedGroup != null ||
-					 gachaManager.PendingGiftboxes.ContainsKey(box.UniqueId))) &&
+					 gachaManager.PendingGiftboxes.ContainsKey(box.UniqueId)))) &&
 				   (gachaManager.GiftboxIsActive(box.UniqueId) ||
 					(!gachaManager.GiftboxIsActive(box.UniqueId) && gachaManager.PendingGiftboxes.ContainsKey(box.UniqueId))))
 			{

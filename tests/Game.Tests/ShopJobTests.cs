@@ -324,6 +324,8 @@ namespace Game.Tests
                 int gems = data.GetValue("gems"), cash = data.GetValue("cash");
 
                 game.Press(ShopSetup.GachaCard(game), "OnBuyButton");
+                // The screen lists the one box on sale, not the data's daily box that has ended.
+                Assert.Equal(1, Object.FindObjectOfType<GachaScreen>().GetCount());
                 game.Run(2);
                 game.Press<Alert>("HandlePositiveButtonPressed");
                 game.Run(10);
