@@ -25,6 +25,21 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>The supported languages' lookup by code, with which the game picks the device's language.</summary>
+    public class LanguageLookupTests
+    {
+        [Fact]
+        public void AnExactRegionalEntryIsFoundBeforeItsBaseLanguageAndOtherRegionsFallBackToTheBase()
+        {
+            var supported = new pellaNo.Localization.SupportedLanguages();
+            supported.languages.Add(new pellaNo.Localization.LanguageInfo { LanguageCode = "en" });
+            supported.languages.Add(new pellaNo.Localization.LanguageInfo { LanguageCode = "en-gb" });
+
+            Assert.Equal("en-gb", supported.FindLanguageByCode("en-GB").LanguageCode);
+            Assert.Equal("en", supported.FindLanguageByCode("en-US").LanguageCode);
+        }
+    }
+
     public class BufferTests
     {
         [Fact]

@@ -31,9 +31,13 @@ namespace pellaNo.Localization
 			// Converts to lower case so we don't run into case issues, i.e.,
 			// [EN-GB] will appear identical to [en-gb] during lookup
 			languageCode = languageCode.ToLower();
-			// Each entry is tried against all four rules before moving on, so an earlier entry
-			// matched by a locale rule beats a later entry with an exact code match. With "en-GB"
-			// requested and entries "en" then "en-gb", the result is "en".
+			// An exact (or alternate) code match anywhere in the list comes first: with "en-GB"
+			// requested and entries "en" then "en-gb", the result is "en-gb".
+			int exactIndex = FindLanguageIndexByCode( languageCode );
+			if ( exactIndex >= 0 )
+			{
+				return languages[exactIndex];
+			}
 			for( int i = 0; i < languages.Count; ++i )
 			{
 				// Try to match the language code
