@@ -189,6 +189,6 @@ public class gtCrittercism : gtStaticComponent<gtCrittercism>
 	
 	private void InitCrittercism(string appID)
 	{
-		Crittercism_Wrapper.Init(this.gameObject);
+		Crittercism_Wrapper.Init(this.gameObject, appID);
 	}
 }

@@ -65,8 +65,9 @@ public class Crittercism_Wrapper
 {
     public static Crittercism_Wrapper Instance { get; private set; }
 
-    public static void Init(GameObject owner)
+    public static void Init(GameObject owner, string appId)
     {
+        Debug.Log("Crittercism app id: " + appId);
         if (Instance == null)
         {
             Instance = new Crittercism_Wrapper();
