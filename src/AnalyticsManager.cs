@@ -689,18 +689,12 @@ public class AnalyticsManager : gtAnalyticsManager
         gtCrittercism.LeaveBreadcrumb (string.Format ("CDIP Attaching. PlayerId: {0} FacebookId: {1}", playerid, facebookid));
     }
     /// <summary>
-    /// Handle CIDS attach. Marks the request as sent when a facebook id is known, and stores the identity returned by CIDS.
+    /// Handle CIDS attach. On success, marks the request as sent when a facebook id is known, and stores the identity returned by CIDS.
     /// </summary>
     /// <param name="response">Response from CIDS attach.</param>
     private void HandleCIDSAttach(pellaNo.Web.gtResponse response) 
     {    
         gtLogger.Log("SEMCIDS", "HandleCIDSAttach Response" );
-        // Marked sent before checking the response whenever a Facebook id is known, so a failed
-        // attach with Facebook is not retried by the sendCIDSRequest check.
-        if (!string.IsNullOrEmpty(GameManager.Instance.GetGtComponent<SocialManager>().LocalFacebookId))
-        {
-            this.varTable.SetValue("sendCIDSRequest", 1);
-        }
 
         if (response == null) 
         {   
@@ -745,6 +739,12 @@ public class AnalyticsManager : gtAnalyticsManager
             }
         } else {
             text = "CIDS Attach Identiy Successful!";
+            // Marked sent only on success with a Facebook id known, so a failed attach is retried
+            // by the sendCIDSRequest check.
+            if (!string.IsNullOrEmpty(GameManager.Instance.GetGtComponent<SocialManager>().LocalFacebookId))
+            {
+                this.varTable.SetValue("sendCIDSRequest", 1);
+            }
             //Hold onto the variable that was sent back, and save this.
             gtLogger.LogSuccess (text);
             Dictionary<string, object> dataJson = MiniJSON.Json.Deserialize (response.WWWRequest.text) as Dictionary<string, object>;
