@@ -266,6 +266,9 @@ public class PlayerSelect : MonoBehaviour
 		}
 		else
 		{
+			// Handlers unsubscribe themselves on success or failure, as the Facebook ones do.
+			ASocial_Wrapper.Instance.OnMarketLoginSuccess += HandleGameCenterAuthenticated;
+			ASocial_Wrapper.Instance.OnMarketLoginFailed += HandleGameCenterAuthenticateFailed;
 			CustomAndroidUtils.SocialLoginPopup = socialLoginPopup;
 			ASocial_Wrapper.Instance.SignIn();
 		}
@@ -343,12 +346,19 @@ public class PlayerSelect : MonoBehaviour
 	{
 		if (ASocial_Wrapper.Instance != null)
 		{
+			ASocial_Wrapper.Instance.OnMarketLoginSuccess -= HandleGameCenterAuthenticated;
+			ASocial_Wrapper.Instance.OnMarketLoginFailed -= HandleGameCenterAuthenticateFailed;
 			saveManager.LoadSaveInfoFromServer(OnLoaded, ASocial_Wrapper.Instance.GetMarketPrefix() + ASocial_Wrapper.Instance.GetUserIdentifier());
 		}
 	}
 	
 	private void HandleGameCenterAuthenticateFailed(string error)
 	{
+		if (ASocial_Wrapper.Instance != null)
+		{
+			ASocial_Wrapper.Instance.OnMarketLoginSuccess -= HandleGameCenterAuthenticated;
+			ASocial_Wrapper.Instance.OnMarketLoginFailed -= HandleGameCenterAuthenticateFailed;
+		}
 		if (socialLoginPopup)
 		{
 			socialLoginPopup.EndLoading();

@@ -153,7 +153,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnAndroidSignInThatIsRefusedClosesTheFoundSavePopup()
+        public void AnAndroidSignInThatIsRefusedClosesTheFoundSavePopupAndItsOkOffersItAgain()
         {
             using (var game = new GameSession())
             {
@@ -164,6 +164,9 @@ namespace Game.Tests
                 game.Run(30);
                 Assert.True(popup == null);
                 Assert.Null(CustomAndroidUtils.SocialLoginPopup);
+                game.Press<SimplePopup>("HandleButtonPressed");   // the refusal's "ok"
+                game.Run(30);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SaveFoundPopup>());
                 Assert.Equal(0, game.Exceptions);
             }
         }
