@@ -92,6 +92,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ReturningToTheGameWithTheNetworkOffKeepsTheAutosaveGoing()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                game.Manager.disableNetwork = true;
+                for (int i = 0; i < 3; i++)   // the player leaves and returns, a few sessions in
+                {
+                    FrameDriver.Focus(false);
+                    FrameDriver.Focus(true);
+                }
+                Assert.True(game.Manager.Sessions >= 2);
+                game.PlayPastAutosave();
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
         public void ANewPlayersFirstQuestEndsTheTutorialShowingTheHudsAtOnce()
         {
             using (var game = PlaySetup.InLocation())

@@ -921,6 +921,12 @@ namespace pellaNo.Manager
                     assetUpdaterState = AssetUpdaterState.CheckNeeded;
                     CheckForSoftUpdates();
                 }
+                // With no update check sent, no reply will complete the pending time sync, so it
+                // completes now.
+                if (syncingTimeWithServer && assetUpdaterState != AssetUpdaterState.Checking)
+                {
+                    OnServerTimeSyncComplete();
+                }
 
                 CrossoverManager crossOverManager = GetGtComponent<CrossoverManager>();
                 if (crossOverManager != null)
