@@ -1600,9 +1600,8 @@ namespace pellaNo.Rendering
 			mesh.colors = allColors;
 			mesh.SetTriangles(triangles, 0);
 
-			// Optimize can reorder vertices. Later per-frame writes assume index order, so this
-			// relies on the vertex order staying the same.
-			mesh.Optimize();
+			// Not optimized: Optimize can reorder vertices, and the per-frame writes set them by
+			// their index here.
 			mesh.RecalculateBounds();
 			mesh.RecalculateNormals();
 			
@@ -2641,7 +2640,6 @@ namespace pellaNo.Rendering
 			copyTo.colors = copyFrom.colors;
 			copyTo.uv = copyFrom.uv;
 			copyTo.triangles = copyFrom.triangles;
-			copyTo.Optimize();
 			copyTo.RecalculateBounds();
 			copyTo.RecalculateNormals();
 			return copyTo;
@@ -2664,7 +2662,6 @@ namespace pellaNo.Rendering
 			copyTo.colors = copyFrom.colors;
 			copyTo.uv = copyFrom.uv;
 			copyTo.triangles = copyFrom.triangles;
-			copyTo.Optimize();
 			copyTo.RecalculateBounds();
 			copyTo.RecalculateNormals();
 		}
