@@ -54,24 +54,34 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A friend's selfie post with the text, as her game uploads it: the post's data in the path, its image the body.</summary>
+        static void FriendPosts(GameSession game, string text)
+        {
+            var sent = new Dictionary<string, object>
+            {
+                { "post_type", (int)SocialPostData.PostTypes.PlayerPost }, { "poster_id", "friend-7" }, { "category", "selfie" }, { "ttl", SocialNetworkLayer.ServerPostTTL },
+                { "feedData", new Dictionary<string, object> { { "post_text", text }, { "life_time", 3600 }, { "gig_id", null }, { "is_project", false }, { "project_stars", 0 } } },
+            };
+            game.FriendSends("/feed_post_nb64/friend-7/" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MiniJSON.Json.Serialize(sent))),
+                new System.Net.Http.ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()));
+        }
+
+        /// <summary>Opens the feed with the bottom HUD's button (it fetches the global feed from the server) and waits for the post with the text.</summary>
+        static SocialPost FeedPost(GameSession game, string text)
+        {
+            ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);
+            SocialPost post = null;
+            Assert.True(PeopleSetup.RunUntil(() => (post = Object.FindObjectsOfType<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.PostText == text)) != null));
+            return post;
+        }
+
         [Fact]
         public void AFriendsPostInTheFeedIsLikedOnTheServerAndComesBackLiked()
         {
             using (var game = PlaySetup.PastTutorial())
             {
-                // A friend's selfie post, as her game uploads it: the post's data in the path, its image the body.
-                var sent = new Dictionary<string, object>
-                {
-                    { "post_type", (int)SocialPostData.PostTypes.PlayerPost }, { "poster_id", "friend-7" }, { "category", "selfie" }, { "ttl", SocialNetworkLayer.ServerPostTTL },
-                    { "feedData", new Dictionary<string, object> { { "post_text", "Gig tonight" }, { "life_time", 3600 }, { "gig_id", null }, { "is_project", false }, { "project_stars", 0 } } },
-                };
-                game.FriendSends("/feed_post_nb64/friend-7/" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MiniJSON.Json.Serialize(sent))),
-                    new System.Net.Http.ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()));
-
-                // Opening the feed with the bottom HUD's button fetches the global feed from the server.
-                ScreenSetup.Press<FeedUI>(game, UIManager.FEED_SCREEN);
-                SocialPost post = null;
-                Assert.True(PeopleSetup.RunUntil(() => (post = Object.FindObjectsOfType<SocialPost>().FirstOrDefault(p => p.PostData != null && p.PostData.PostText == "Gig tonight")) != null));
+                FriendPosts(game, "Gig tonight");
+                SocialPost post = FeedPost(game, "Gig tonight");
                 game.Run(2);
                 Assert.Equal(SocialPostData.PostTypes.FriendPost, post.PostData.PostType);
                 var like = (pellaNo.UI.gtToggle)PlaySetup.GetField(post, "likeButton");
@@ -81,6 +91,18 @@ namespace Game.Tests
                 Assert.True(like.isOn);
                 // Its selfie comes from the server's images.
                 Assert.True(PeopleSetup.RunUntil(() => post.PostImage != null && post.PostImage.width == 8));
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AFriendsPostsCurlyApostropheDashAndEllipsisStayInItsTextOnTheFeed()
+        {
+            using (var game = PlaySetup.PastTutorial())
+            {
+                const string text = "Mia\u2019s gig \u2013 tonight\u2026";
+                FriendPosts(game, text);
+                Assert.Equal(text, FeedPost(game, text).BodyText.text);
                 Assert.Equal(0, game.Exceptions);
             }
         }

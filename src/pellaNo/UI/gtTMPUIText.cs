@@ -36,8 +36,10 @@ namespace pellaNo.UI
         /// <summary>
         /// Each match is one unit: either a surrogate pair or a single BMP character. Multi-part
         /// emoji therefore arrive as consecutive matches, and the loop below rejoins them.
+        /// General punctuation (U+2000-U+20FF) stays text, except the joiner U+200D and the emoji
+        /// U+203C, U+2049 and U+20E3.
         /// </summary>
-        private static readonly Regex EMOJI_REGEX = new Regex(@"\uD83E[\uDD10-\uDDC0]|\uD83C[\uDC00-\uDFFF]|\uD83D[\uDC00-\uDEFF]|[\uE000-\uF8FF]|[\u2000-\u3299]|\uD83C[\uDDE6-\uDDFF]|\uD83C[\uDDE8-\uDDFC]|[\u20E3]");
+        private static readonly Regex EMOJI_REGEX = new Regex(@"\uD83E[\uDD10-\uDDC0]|\uD83C[\uDC00-\uDFFF]|\uD83D[\uDC00-\uDEFF]|[\uE000-\uF8FF]|[\u200D\u203C\u2049\u2100-\u3299]|\uD83C[\uDDE6-\uDDFF]|\uD83C[\uDDE8-\uDDFC]|[\u20E3]");
         /// <summary>
         /// Every U+FE0F is stripped before matching, so it never separates the parts of a sequence
         /// and never becomes part of a sprite name.
