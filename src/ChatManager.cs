@@ -771,11 +771,12 @@ public class ChatManager : gtComponent
             saveData.UpdateInSave(playerIdsToNicksKey, playerIdsToNicknames);
         }
 
-        // Messages older than the join time are history replayed by the room. They only advance
-        // LastSeenMsgIndex, saving once per message, and are not passed to listeners.
+        // Messages older than the join time are history replayed by the room. They only set
+        // LastSeenMsgIndex to their own index in the room (already added), saving once per
+        // message, and are not passed to listeners.
         if (message.Timestamp.CompareTo(joinedRoomTimestamp) < 0)
         {
-            LastSeenMsgIndex++;
+            LastSeenMsgIndex = room.UserMessages.Count - 1;
         }
         else
         {

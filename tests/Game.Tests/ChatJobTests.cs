@@ -185,4 +185,38 @@ namespace Game.Tests
             }
         }
     }
+
+    /// <summary>The krew chat's last seen message, which the chat keeps in its save.</summary>
+    public class ChatKrewRoom
+    {
+        [Fact]
+        public void AfterARestartTheKrewRoomsReplayedMessageIsStillTheLastOneSeen()
+        {
+            using (var game = GroupSetup.InLocation())
+            {
+                GroupSetup.CreateKrew(game, "Seen Krew");
+                GroupSetup.Restart(game);
+                var chat = game.Get<ChatManager>();
+                Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
+                // A message typed on the Chat screen (the chat HUD's button) and sent with the keyboard's done key.
+                game.Press<ChatHUD>("OnChatButton");
+                game.Run(10);
+                var field = UnityEngine.Object.FindObjectOfType<GroupChatScreen>().GetComponentInChildren<SelectableKeyboardText>();
+                GameSession.Tap(field.gameObject);
+                var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
+                keyboard.text = "hello krew";
+                keyboard.status = TouchScreenKeyboard.Status.Done;
+                keyboard.active = false;
+                Assert.True(GroupRun.Until(game, () => chat.Messages.Count == 1));
+                Assert.Equal(0, chat.LastSeenMsgIndex);
+
+                // At the next start the room replays it as history: the index stays at it.
+                GroupSetup.Restart(game);
+                chat = game.Get<ChatManager>();
+                Assert.True(GroupRun.Until(game, () => chat.Messages.Count == 1));
+                Assert.Equal(0, chat.LastSeenMsgIndex);
+                Assert.Equal(0, game.Exceptions);
+            }
+        }
+    }
 }
