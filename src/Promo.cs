@@ -312,6 +312,7 @@ public class Promo
 								
 								// Try again in 5 seconds.
 								timeTillGvgMatch = 5;
+								gvgTimestamp = pellaNo.gtTime.SecondsSince1970();
 							}
 						});
 					}
@@ -323,6 +324,7 @@ public class Promo
 						
 						// Try again in 5 seconds.
 						timeTillGvgMatch = 5;
+						gvgTimestamp = pellaNo.gtTime.SecondsSince1970();
 					}
 				});
 			}

@@ -276,6 +276,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFailedMatchStatusCheckIsTriedAgainFiveSecondsLaterNotEveryFrame()
+        {
+            using (var game = GroupSetup.InLocation())
+            {
+                var promos = game.Get<PromoManager>();
+                Assert.True(GroupRun.Until(game, () => promos.GetActiveEventPromo() != null && promos.GvgServer != null));
+                uint? queued = null;
+                promos.GvgServer.OnGroupQueued += t => queued = t;
+                GroupSetup.CreateKrew(game, "Clash Krew");
+                Assert.True(GroupRun.Until(game, () => queued != null));
+                // The connection is lost during the matchmaking wait: the status check at its end fails.
+                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                listener.Start();
+                game.Get<NetworkManager>().CurrentServer.hostServer = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                Func<int> failures = () => { lock (Debug.History) return Debug.History.Count(l => l.Contains("Promo.UpdatePromo - GetGroupStatus returned")); };
+                int before = failures();
+                Assert.True(GroupRun.Until(game, () => failures() == before + 2));   // the wait's end, and the retry
+                // Three seconds of play after the retry failed: no check yet.
+                for (int i = 0; i < 90; i++)
+                {
+                    game.Run(1);
+                    System.Threading.Thread.Sleep(2);
+                }
+                Assert.Equal(before + 2, failures());
+            }
+        }
+
+        [Fact]
         public void AGvgRequestWithoutAnEventOrAKrewIsNotSent()
         {
             using (var game = GroupSetup.InLocation())
