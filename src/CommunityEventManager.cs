@@ -354,12 +354,14 @@ public class CommunityEventManager : gtComponent
 
 	/// <summary>
 	/// Handles the reply for a saved event that differs from the active one: grants each saved
-	/// reward for goals reached after savedGoalIndex, then clears the saved rewards.
+	/// reward for goals reached after savedGoalIndex, then clears the saved rewards. The first load
+	/// runs before the active event is known, so a saved event that is active by the reply is left
+	/// to its promo.
 	/// </summary>
 	private void ExpiredEventCallback(int progress, int[] goals)
 	{
 		int communityGoalIndex = this.GetCommunityGoalIndex(progress, goals, this.savedGoalIndex);
-		if (communityGoalIndex > this.savedGoalIndex)
+		if (communityGoalIndex > this.savedGoalIndex && this.savedEventId != this.activeEventId)
 		{
 			List<PromoReward> list = new List<PromoReward>();
 			bool flag = false;
