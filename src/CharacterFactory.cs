@@ -159,9 +159,9 @@ public class CharacterFactory : gtCharacterFactory
                 NPC tempNPC = null;
                 NPCManager npcMGR = GameManager.Instance.GetGtComponent<NPCManager>();
 
-                // Keeps retrying until an NPC not already in a scene is found; if the rules can
-                // never give one, this loop never ends.
-                while (tempNPC == null)
+                // Retries until an NPC not already in a scene is found, at most 100 times; if none
+                // is found the marker is left without one.
+                for (int tries = 0; tempNPC == null && tries < 100; tries++)
                 {
                     tempNPC = npcMGR.GetRandomNPCUsingRules(MarkerName, gtLocation.CurrentLocation.Data.maxFame);
 

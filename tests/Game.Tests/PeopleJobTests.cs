@@ -144,6 +144,22 @@ namespace Game.Tests
                 Assert.Contains(stranger, npcs.Contacts);
             }
         }
+
+        [Fact]
+        public void WithEveryNpcAlreadyInASceneDowntownOpensWithoutAPasserBy()
+        {
+            using (var game = PlaySetup.InLocation())
+            {
+                // Every NPC is held by a character of some scene, so none is free for the passer-by marker.
+                foreach (NPC npc in game.Get<NPCManager>().AllNPCs.Values) npc.IsInAScene = true;
+                // The travel runs beside the test, so a scene set-up that never ends fails here rather than hangs.
+                var travel = new System.Threading.Thread(() => TasksSetup.TravelBy(game, "exit_marker")) { IsBackground = true };
+                travel.Start();
+                Assert.True(travel.Join(TimeSpan.FromSeconds(60)));
+                Assert.Equal("downtown", game.Scene);
+                Assert.True(string.IsNullOrEmpty(ChatSetup.Placed(game, "_npc0_marker").NPCUniqueId));
+            }
+        }
     }
 
     /// <summary>Fame and followers: the player's fame, its bounds, the followers and club it gives.</summary>
