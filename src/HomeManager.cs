@@ -184,7 +184,7 @@ public class HomeManager : gtComponent
 	public int GetNumOwnedHomes()
 	{
 		// The count starts at 1, so the result is always at least one. Each owned home is added
-		// once per location id it lists.
+		// once, however many location ids it lists.
 		int ownedCount = 1;
 		VariableTable component = GameManager.Instance.GetGtComponent<VariableTable>();
 		for (int i = 0; i < this.playerHomeDatas.Count; i++)
@@ -195,6 +195,7 @@ public class HomeManager : gtComponent
 				if (component.GetValue(playerHomeData.OwnedVariable) == 1)
 				{
 					ownedCount++;
+					break;
 				}
 			}
 		}

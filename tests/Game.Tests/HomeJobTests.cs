@@ -219,4 +219,21 @@ namespace Game.Tests
             }
         }
     }
+
+    /// <summary>The owned homes the analytics report: the count the player data gives, one per home owned.</summary>
+    public class HomeOwnedCount
+    {
+        [Fact]
+        public void AnOwnedHomeListingSeveralLocationsIsCountedOnce()
+        {
+            using (var game = HomeSetup.OwnedHome())
+            {
+                // The home's row lists a second location, as a sheet from an asset bundle may.
+                game.Get<HomeManager>().GetPlayerHomeData("home").LocationIds.Add("apartment");
+                var userData = new System.Collections.Generic.Dictionary<string, object>();
+                game.Get<AnalyticsManager>().AddPlayerData(userData);
+                Assert.Equal(2, userData["home"]);
+            }
+        }
+    }
 }
