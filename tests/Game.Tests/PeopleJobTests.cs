@@ -158,6 +158,7 @@ namespace Game.Tests
                 Assert.True(travel.Join(TimeSpan.FromSeconds(60)));
                 Assert.Equal("downtown", game.Scene);
                 Assert.True(string.IsNullOrEmpty(ChatSetup.Placed(game, "_npc0_marker").NPCUniqueId));
+                Assert.Equal(0, game.Exceptions);
             }
         }
     }
