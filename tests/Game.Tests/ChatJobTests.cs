@@ -197,16 +197,8 @@ namespace Game.Tests
                 GroupSetup.CreateKrew(game, "Seen Krew");
                 GroupSetup.Restart(game);
                 var chat = game.Get<ChatManager>();
-                Assert.True(GroupRun.Until(game, () => chat.IsInRoom));
                 // A message typed on the Chat screen (the chat HUD's button) and sent with the keyboard's done key.
-                game.Press<ChatHUD>("OnChatButton");
-                game.Run(10);
-                var field = UnityEngine.Object.FindObjectOfType<GroupChatScreen>().GetComponentInChildren<SelectableKeyboardText>();
-                GameSession.Tap(field.gameObject);
-                var keyboard = (TouchScreenKeyboard)PlaySetup.GetField(field, "keyboard");
-                keyboard.text = "hello krew";
-                keyboard.status = TouchScreenKeyboard.Status.Done;
-                keyboard.active = false;
+                GroupChat.Send(game, GroupChat.Open(game), "hello krew");
                 Assert.True(GroupRun.Until(game, () => chat.Messages.Count == 1));
                 Assert.Equal(0, chat.LastSeenMsgIndex);
 

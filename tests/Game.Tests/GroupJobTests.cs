@@ -188,7 +188,7 @@ namespace Game.Tests
     public class GroupChat
     {
         /// <summary>Opens the Chat screen with the chat HUD's button once the krew's room is joined.</summary>
-        static GroupChatScreen Open(GameSession game)
+        internal static GroupChatScreen Open(GameSession game)
         {
             Assert.True(GroupRun.Until(game, () => game.Get<ChatManager>().IsInRoom));
             game.Press<ChatHUD>("OnChatButton");
@@ -197,7 +197,7 @@ namespace Game.Tests
         }
 
         /// <summary>Taps the screen's text field, types on the device keyboard and presses its done key.</summary>
-        static void Send(GameSession game, GroupChatScreen screen, string text)
+        internal static void Send(GameSession game, GroupChatScreen screen, string text)
         {
             var field = screen.GetComponentInChildren<SelectableKeyboardText>();
             GameSession.Tap(field.gameObject);
